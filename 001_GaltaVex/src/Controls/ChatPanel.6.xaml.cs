@@ -1,0 +1,321 @@
+using LibVLCSharp.Shared;
+using OMCS.Passive;
+using EvteMex;
+using GaltaVex.AdapterModel;
+using GaltaVex.Controls.ChatPanelViews;
+using GaltaVex.Controls.ChatPanelViews.ChatAt;
+using GaltaVex.Controls.ChatPanelViews.EmotionPanelViews;
+using GaltaVex.Helpers;
+using GaltaVex.Windows;
+using Telrorix.ChatRendering;
+using Prag;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using TalkBase;
+using TalkBase.Additional;
+using TalkBase.Client.Application;
+using TalkBase.Client.Common;
+
+namespace GaltaVex.Controls
+{
+    /// <summary>
+    /// ChatPanel.xaml 的交互逻辑
+    /// </summary>
+    public partial class ChatPanel : UserControl
+    {
+        private void contentScrollViewer_PreviewMouseWheel(object sender, MouseWheelEventArgs e)
+        {
+            // Negative delta is a downward scroll, which never loads history.
+            if (e.Delta < 0) return;
+            if (allHistoryLoaded) return;
+
+            // Height before any page is inserted. ScrollChanged subtracts it from the new extent
+            // to keep the same message in view, e.g. an extent of 1300 minus 800 gives an offset
+            // of 500.
+            this.oldHeight = this.chatBox.ActualHeight;
+
+            if (this.isLoadHistory)
+            {
+                pageIndex++;
+
+                ChatRecordPage page = this.GetChatRecordPage(pageIndex);
+
+                if (page == null)
+                {
+                    // With this cleared, later calls show the Message1 notice instead of loading,
+                    // and ScrollToEnd stops scrolling.
+                    isLoadHistory = false;
+                    if (!allHistoryLoaded)
+                    {
+                        return;
+                    }
+                    else
+                    {
+                        bool isOffline = OfflineMessageManager.Instance.DestIDs.Contains(this.ChatUnit.ID);
+                        if (isOffline)
+                        { 
+                            OfflineMessageContract contract = new OfflineMessageContract(App.ResourceCenter, this.ChatUnit.ID, (int)this.ChatUnit.ChatType, this.ChatUnit.Name);
+                            var task = App.ResourceCenter?.Requester.RequestAsync(GetOfflineMessageContract.CONTRACT_ID, contract, null);
+                            OfflineMessageManager.Instance.OnGetOfflineMessageTaskComplete(this.ChatUnit.ID, task);                    
+                        }
+                    }
+
+                    return;
+
+                }
+                else
+                {
+
+                    List<ChatMessageRecord> records = page.Content;
+                    // An empty page adds a notice and leaves firstMsgID and the flags unchanged.
+                    // Past this check, records[0] exists.
+                    if(records.Count == 0)
+                    {
+                        this.chatBox.AddChatItemSystemMessage(ResourceUtil.GetStringResource("Language.ChatPanel_ChatBox_Message2"));
+                        return;
+                    }
+                    this.firstMsgID = records[0].MessageID;
+                    foreach (var record in records)
+                    {
+                        // These two marker texts only switch the mute notice on or off for this
+                        // chat. They are never inserted as messages.
+                        if (record.Text == "[msgRWred](1000016)")
+                        {
+                            SetGlobalBannedLabel(true, ChatUnit.ID);
+                            continue;
+                        }
+                        else if (record.Text == "[msgRWwhite](1000016)")
+                        {
+                            SetGlobalBannedLabel(false, ChatUnit.ID);
+                            continue;
+                        }
+                        this.InsertChatMessage(record, 0, false);
+                    }
+                }
+
+                // Rendered once after all inserts, not per record.
+                this.chatBox.ReRender();
+
+                // Set after one page, so every later upward scroll returns at the top of this
+                // handler.
+                this.allHistoryLoaded = true;
+                return;
+            }
+            else
+            {
+                // Marshals to the main window's thread when called from another thread.
+                bool res = StaticMethod.InvokeRequired(App.MainWindow);
+                if (res)
+                {
+                    App.MainWindow.Dispatcher.Invoke(new Action(() =>
+                    {
+                        this.chatBox.AddChatItemSystemMessage(ResourceUtil.GetStringResource("Language.ChatPanel_ChatBox_Message1"), 0);
+                    }));
+                }
+                else
+                {
+                    this.chatBox.AddChatItemSystemMessage(ResourceUtil.GetStringResource("Language.ChatPanel_ChatBox_Message1"), 0);
+                }
+            }
+        }
+
+        private void contentScrollViewer_ScrollChanged(object sender, ScrollChangedEventArgs e)
+        {
+            this.chatBox.KeepScrollPosition(this.contentScrollViewer.VerticalOffset);
+            if (!loadRecord4Server) return;
+            var value = contentScrollViewer.ExtentHeight - this.oldHeight;
+            // Cleared before scrolling because ScrollToVerticalOffset raises ScrollChanged again.
+            // Clearing afterwards would repeat the restore.
+            this.loadRecord4Server = false;
+            this.contentScrollViewer.ScrollToVerticalOffset(value);
+        }
+
+
+        private void contentScrollViewer_SizeChanged(object sender, SizeChangedEventArgs e)
+        {
+            this.chatBox.ContentScrollSizeChanged();
+        }
+
+        private void ChatBoxCore_ContentScrollToEnd()
+        {
+            this.ScrollToEnd();
+        }
+
+        private void ScrollToEnd()
+        {
+            if (!this.isLoadHistory) return;
+            TalkBase.Ex.DispatcherEx.Invoke(this.Dispatcher, this.DoScrollToLatest);
+        }
+        private void ScrollToLatest()
+        {
+            // Queued rather than run at once, unlike ScrollToEnd.
+            this.Dispatcher.BeginInvoke(new Action(this.DoScrollToLatest));
+        }
+
+        private void DoScrollToLatest()
+        {
+            var btn = System.Windows.Input.Mouse.LeftButton;
+            // Does not jump to the bottom while the left button is held inside the viewer, so a
+            // drag selection is not lost.
+            if (btn != MouseButtonState.Pressed || !this.contentScrollViewer.IsMouseOver)
+            {
+                this.contentScrollViewer.ScrollToBottom();
+            }
+        }
+
+        private void inputbox_SizeChanged(object sender, SizeChangedEventArgs e)
+        {
+            bool flag = groupChatUserListPanel.Visibility == Visibility.Visible;
+            // Repositions the mention list only while it is shown.
+            if (!flag) { return; }
+
+            Inputbox_TAToolTapped();
+        }
+
+        private void inputbox_PreviewTextInput(object sender, TextCompositionEventArgs e)
+        {
+            if (this.ChatUnit.ChatType == UnitType.SalesOnlyGroup) return;
+            // While the list is collapsed, text input with an empty filter opens it. The typed
+            // character is not used as a filter.
+            bool isSelectEnd = groupChatUserListPanel.Visibility == Visibility.Collapsed;
+            if(isSelectEnd)
+            {
+                if(AtFilter == string.Empty)
+                { 
+                    groupChatUserListPanel.Visibility = Visibility.Visible;
+                    Inputbox_TAToolTapped();
+                }
+                return;
+            }
+
+            // The "@" itself never enters the filter. Other characters accumulate and narrow the
+            // list.
+            if (e.Text == "@") return;
+
+            AtFilter += e.Text;
+            groupChatUserListPanel.Search(AtFilter);
+        }
+
+        private void ScreenShotSetBorder_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            // The ellipse marks the chosen state, and the options close after each click.
+            this.hiddenMainWindow = !this.hiddenMainWindow;
+            screenShotEllipse.Visibility = this.hiddenMainWindow ? Visibility.Visible : Visibility.Collapsed;
+            screenShotSetBorder.Visibility = Visibility.Collapsed;
+        }
+
+        private void sendMessage_LostFocus(object sender, RoutedEventArgs e)
+        {
+            screenShotSetBorder.Visibility = Visibility.Collapsed;
+        }
+
+        private void TalkRecordPanel_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            bool flag = (bool)e.NewValue;
+            if (flag)
+            {
+                // Span 1 leaves the second column to the record panel. Span 2 reclaims it when the
+                // panel is hidden.
+                Grid.SetColumnSpan(contentScrollViewer, 1);
+                Grid.SetColumnSpan(atGrid, 1);
+                Grid.SetColumnSpan(emotionPanel, 1);
+            }
+            else
+            {
+                Grid.SetColumnSpan(contentScrollViewer, 2);
+                Grid.SetColumnSpan(atGrid, 2);
+                Grid.SetColumnSpan(emotionPanel, 2);
+            }
+        }
+
+        internal void SetGlobalBannedLabel(bool isShow, string groupID)
+        {
+            GlobalResourceManager.UiSafeInvoker.ActionOnUI(UiSafe_SetGlobalBannedLabel, isShow, groupID);
+        }
+
+        private void UiSafe_SetGlobalBannedLabel(bool isShow, string groupID)
+        {
+            List<string> adminIDs = new List<string>();
+            var group = App.ResourceCenter.ClientGlobalCache.GetGroup(groupID, false);
+            if (isShow && group != null)
+            {
+                adminIDs = group.GetAdministratorIDList();
+                // The group creator and administrators never see the notice or a disabled input
+                // box. An unknown group keeps the requested state.
+                if (App.MainWindow.MyID == group.CreatorID || adminIDs.Contains(App.MainWindow.MyID))
+                {
+                    isShow = false;
+                }
+            }
+            // Input is disabled exactly while the notice is visible.
+            inputbox.IsEnabled = !isShow;
+
+            bannedLabel.Visibility = isShow ? Visibility.Visible : Visibility.Collapsed;
+        }
+
+        private void GroupFile_Click(object sender, RoutedEventArgs e)
+        {
+            // A null abv lets the action through. Only a false result cancels it.
+            if (abv != null && !abv())
+            {
+                return;
+            }
+            chatRoom.thumbButtonInfoMinimize(false);
+        }
+
+        private void contentScrollViewer_PreviewMouseDown(object sender, MouseButtonEventArgs e)
+        {
+            this.chatBox.ContentScrollPreviewMouseDown(e);
+        }
+
+        private void contentScrollViewer_KeyDown(object sender, KeyEventArgs e)
+        {
+            // Requires Control alone, so Ctrl+Shift+C does not copy.
+            if (Keyboard.Modifiers == ModifierKeys.Control && e.Key == Key.C)
+            {
+                this.chatBox.CopySelection();
+            }
+        }
+
+        private void PasteMenuItem_Click(object sender, RoutedEventArgs e)
+        {
+            this.PasteRichTextBox();
+        }
+
+        private void inputbox_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            if (emotionPanel.Visibility == Visibility.Visible)
+            {
+                emotionPanel.Visibility = Visibility.Collapsed;
+            }
+        }
+
+        internal void PrivateChat(string destID)
+        {
+            // Opens a chat only for a listed friend with a cached user. Otherwise it does nothing.
+            if (!App.MainWindow.friendListBox.ContainsUser(destID))
+            {
+                return;
+            }
+            if (!App.MainWindow.friendListBox.IsFriend(destID))
+            {
+                return;
+            }
+            ZaltaVex user = App.ResourceCenter.ClientGlobalCache.GetUser(destID);
+            if (user == null)
+            {
+                return;
+            }
+            ChatFormHelper.OpenChatForm(user);
+        }
+
+        public void ClearAllRender()
+        {
+            this.chatBox.ChatRender.ClearAll();
+        }
+    }
+}

@@ -1,0 +1,284 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Input;
+using System.Windows.Media;
+using ESBasic.Loggers;
+using TalkBase;
+
+namespace GaltaVex.Controls
+{
+    /// <summary>
+    /// Interaction logic for GlobalSearch.xaml
+    /// </summary>
+    public class GlobalSearch : UserControl, System.Windows.Markup.IComponentConnector
+    {
+        int pageSize;
+        int pageIndex;
+        int oldscrollHeight;
+        bool IsLoadAllRecord = false;
+        bool IsSeltedAllTx = false;
+
+        internal int AllMsgCount
+        {
+            get { return allChatBox.ChatBoxCore.ControlList.Count; }
+        }
+
+        ISqliteChatRecordPersister CurrentChatRecordGetter
+        {
+            get { return App.ResourceCenter.LocalChatRecordPersister; }
+        }
+        public GlobalSearch()
+        {
+            InitializeComponent();
+            this.allChatBox.parent = this;
+            this.searchElTextBox.GotFocus += new RoutedEventHandler(SearchElTextBox_GotFocus);
+            this.searchElTextBox.TextChanged += new System.Windows.Controls.TextChangedEventHandler(SearchElTextBox_TextChanged);
+            allChatBox.ChatBoxCore.chatOrRecordtype = EvteMex.Controls.ChatOrRecordtype.Text;
+            this.allScrollViewer.PreviewMouseWheel += ScrollViewer_MouseWheel;
+            this.allScrollViewer.ScrollChanged += AllScrollViewer_ScrollChanged;
+            pageSize = 10; pageIndex = 0;
+        }
+        private void AllScrollViewer_ScrollChanged(object sender, ScrollChangedEventArgs e)
+        {
+            this.allChatBox.InvalidateVisual();
+            if (oldscrollHeight != 0)
+            {
+                var newHeight = allScrollViewer.ExtentHeight - oldscrollHeight;
+                allScrollViewer.ScrollToVerticalOffset(newHeight);
+                oldscrollHeight = 0;
+            }
+        }
+
+        private void ScrollViewer_MouseWheel(object sender, System.Windows.Input.MouseWheelEventArgs e)
+        {
+            try
+            {
+                if (this.allScrollViewer.VerticalOffset == 0 && IsLoadAllRecord && e.Delta > 0)
+                {
+                    return;
+                }
+                if (this.allScrollViewer.VerticalOffset == 0 && !IsLoadAllRecord)
+                {
+                    var currentRecordIndex = CurrentRecoedIndex(AllMsgCount);
+                    if (currentRecordIndex != 0)
+                    {
+                        pageIndex++;
+                        oldscrollHeight = (int)allScrollViewer.ExtentHeight;
+                        string word = (this.searchElTextBox.Text as string).Trim();
+                        TalkBase.ChatRecordPage temp = null;
+                        temp = (TalkBase.ChatRecordPage)CurrentChatRecordGetter.GetAllChatRecordPage(pageSize, pageIndex, word);
+                        if (temp.Content.Count < 10)
+                        {
+                            IsLoadAllRecord = true;
+                        }
+                        var content = temp.Content;
+                        if (content != null)
+                        {
+                            InitializeAll(content);
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                GlobalResourceManager.Logger.Log(ex, "ScrollViewer_MouseWheel", ErrorLevel.Standard);
+                EvteMex.CommonHelper.ShowToolTip(ex.Message);
+            }
+        }
+        internal int CurrentRecoedIndex(int count)
+        {
+            int i;
+            if (count >= pageSize)
+            {
+                if (count % pageSize == 0)
+                {
+                    i = count / pageSize;
+                }
+                else
+                {
+                    i = 0;
+                }
+            }
+            else
+            {
+                i = 0;
+            }
+            return i;
+        }
+
+
+
+        private void SearchElTextBox_GotFocus(object sender, RoutedEventArgs e)
+        {
+            this.searchBorder.BorderBrush = new SolidColorBrush(Color.FromRgb(219, 217, 216));
+            this.searchBorder.BorderThickness = new Thickness(1);
+            this.searchBorder.Background = new SolidColorBrush(Colors.White);
+            this.searchColseBtn.Visibility = Visibility.Visible;
+        }
+        private void searchColseBtn_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            this.searchColseBtn.Visibility = Visibility.Collapsed;
+            this.searchBorder.BorderBrush = new SolidColorBrush(Colors.Transparent);
+            this.searchBorder.Background = new SolidColorBrush(Color.FromRgb(232, 232, 232));
+            this.searchElTextBox.Text = "";
+            App.MainWindow.RecentBtn.Focus();
+        }
+
+        private void SearchElTextBox_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
+        {
+            IsSeltedAllTx = false;
+            IsLoadAllRecord = false;
+            pageIndex = 0;
+            allChatBox.ChatBoxCore.ControlList = new List<EvteMex.Controls.IMivaViaControl>();
+            var word = (this.searchElTextBox.Text as string).TrimEnd();
+            if (string.IsNullOrEmpty(word))
+            {
+                this.allChatBox.InvalidateVisual();
+                return;
+            }
+            TalkBase.ChatRecordPage temp = null;
+            temp = ((TalkBase.ChatRecordPage)CurrentChatRecordGetter.GetAllChatRecordPage(pageSize, pageIndex, word));
+            var content = temp.Content;
+            if (content == null)
+            {
+                return;
+            }
+            InitializeAll(content);
+            allScrollViewer.ScrollToEnd();
+        }
+        private void InitializeAll(List<TalkBase.ChatMessageRecord> content)
+        {
+            if (IsSeltedAllTx) content.Reverse();
+            foreach (var item in content)
+            {
+                if (!item.NeedDisplay) continue;
+                EvteMex.Controls.IMivaViaControl chatControl = null;
+                if (item.ChatMessageType == 0)
+                {
+                    var text = new ChatBoxContent2(item.ContentString, item.GetEmotionDic());
+                    if (item.IsSnapchat2)
+                    {
+                        continue;
+                    }
+                    bool isMe = item.SpeakerID == App.PassiveEngine.CurrentUserID;
+                    bool qutorecord4 = !(string.IsNullOrEmpty(item.QuoteMessage.Trim()));
+                    var textB = allChatBox.ChatBoxCore.GetIMivaViaInputItems4Text(false, text, false, "");
+                    var unitAccount = App.ResourceCenter.ClientGlobalCache.GetUnit(item.AudienceID);
+                    string audienceaccount = "";
+                    if (unitAccount.IsUser)
+                    {
+                        audienceaccount = "所有人 /" + unitAccount.DisplayName + "的单聊";
+                    }
+                    else {
+
+                        audienceaccount = "所有人 / " + unitAccount.DisplayName + " 的群聊";
+                    }
+                    chatControl = new EvteMex.Controls.ChatRecordContent(item.GUID, textB, allChatBox, this.GetSenderInfo(item.SpeakerID, item.OccureTime), item.SpeakerID, audienceaccount);
+                }
+                if (IsSeltedAllTx)
+                {
+                    allChatBox.ChatBoxCore.ControlList.Insert(0, chatControl);
+                }
+                else
+                {
+                    allChatBox.ChatBoxCore.ControlList.Add(chatControl);
+                }
+            }
+            allChatBox.ChatBoxCore.AutoSizeChanged();
+            IsSeltedAllTx = true;
+        }
+        private EvteMex.Controls.ChatInfo GetSenderInfo(string speakerID, DateTime date, bool isMe = false)
+        {
+            EvteMex.ZaltaVex zaltaVex;
+            zaltaVex = App.ResourceCenter.ClientGlobalCache.GetUser(speakerID);
+            var userInfo = new EvteMex.Controls.ChatInfo();
+            userInfo.IsMe = isMe;
+            userInfo.OccurTime = date;
+            userInfo.DisplayName = zaltaVex.DisplayName;
+            userInfo.HeadImg = GlobalResourceManager.GetHeadImageSource(zaltaVex);
+            var ac = userInfo;
+            return ac;
+        }
+
+        private void Border_SizeChanged(object sender, SizeChangedEventArgs e)
+        {
+
+        }
+        internal System.Windows.Controls.Border searchBorder;
+
+        internal System.Windows.Controls.TextBox searchElTextBox;
+
+        internal System.Windows.Controls.TextBlock searchColseBtn;
+
+        internal System.Windows.Controls.TextBlock allTB;
+
+        internal System.Windows.Controls.Border allBorder;
+
+        internal System.Windows.Controls.ScrollViewer allScrollViewer;
+
+        internal ChatContentBox allChatBox;
+
+        private bool _contentLoaded;
+
+        /// <summary>
+        /// InitializeComponent
+        /// </summary>
+        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
+        public void InitializeComponent()
+        {
+            if (_contentLoaded)
+            {
+                return;
+            }
+            _contentLoaded = true;
+            System.Uri resourceLocater = new System.Uri("/66Talk;component/controls/globalsearch.xaml", System.UriKind.Relative);
+
+            System.Windows.Application.LoadComponent(this, resourceLocater);
+        }
+
+        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
+        internal System.Delegate _CreateDelegate(System.Type delegateType, string handler)
+        {
+            return System.Delegate.CreateDelegate(delegateType, this, handler);
+        }
+
+        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
+        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
+        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
+        {
+            switch (connectionId)
+            {
+                case 1:
+                    this.searchBorder = ((System.Windows.Controls.Border)(target));
+                    return;
+                case 2:
+                    this.searchElTextBox = ((System.Windows.Controls.TextBox)(target));
+                    return;
+                case 3:
+                    this.searchColseBtn = ((System.Windows.Controls.TextBlock)(target));
+                    this.searchColseBtn.MouseDown += new System.Windows.Input.MouseButtonEventHandler(this.searchColseBtn_MouseDown);
+                    return;
+                case 4:
+                    this.allTB = ((System.Windows.Controls.TextBlock)(target));
+                    return;
+                case 5:
+                    this.allBorder = ((System.Windows.Controls.Border)(target));
+                    return;
+                case 6:
+                    this.allScrollViewer = ((System.Windows.Controls.ScrollViewer)(target));
+                    return;
+                case 7:
+                    this.allChatBox = ((ChatContentBox)(target));
+                    return;
+            }
+            this._contentLoaded = true;
+        }
+    }
+}

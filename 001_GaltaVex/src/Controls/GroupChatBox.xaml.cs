@@ -1,0 +1,295 @@
+using ESPlus.FileTransceiver;
+using ESFramework.Boost.NetworkDisk;
+using EvteMex.Core.AppCore.Models;
+using System.Windows.Controls;
+using System.Windows.Input;
+using LibVLCSharp.Shared;
+
+namespace GaltaVex.Controls
+{
+    using ESBasic;
+    using ESBasic.ObjectManagement;
+    using ESBasic.ObjectManagement.Managers;
+    using ESPlus.Application.HyperText;
+    using EvteMex;
+    using EvteMex.Core.AppCore.Models;
+    using GaltaVex;
+    using GaltaVex.Controller;
+    using GaltaVex.Controls.Item;
+    using GaltaVex.Controls.Item.Message;
+    using GaltaVex.Controls.Item.Operation;
+    using GaltaVex.Managers;
+    using GaltaVex.Models;
+    using GaltaVex.Models.ExchangeModel;
+    using GaltaVex.Models.ExchangeModel.Grouping;
+    using GaltaVex.Properties;
+    using GaltaVex.Views;
+    using GaltaVex.Views.GroupManage;
+    using System;
+    using System.Collections.Generic;
+    using System.Drawing.Imaging;
+    using System.Linq;
+    using System.Runtime.InteropServices;
+    using System.Windows;
+    using GaltaVex.Views;
+    using System.Windows.Threading;
+    using OMCS.Passive;
+    using TalkBase.Client.Application;
+    using TalkBase;
+    using System.Linq;
+    using System.Windows.Controls;
+    using System.Windows.Controls.Primitives;
+    using TalkBase.Client.Application.Advance;
+    using FileTransceiver;
+    using System.Windows.Input;
+    using System.Windows.Media.Animation;
+    using System.Collections.Generic;
+    using System.Windows.Ink;
+    using ESBasic.Loggers;
+    using GaltaVex.Views.GroupManage.GroupDetail;
+
+    public partial class GroupChatBox : UserControl, IGroupChatForm<ZaltaVex>
+    {
+        internal bool isBanned;
+        internal bool isGlobalBanned;
+        private bool Isinitialize = false;
+
+        /// <summary>
+        /// 添加群时用的字段
+        /// </summary>
+        public string PageTitle = "";//页面标题
+
+        public event CbGeneric<IGroup> DeleteGroupClicked;
+        public event CbGeneric<string> ExitGroupClicked;
+        public event CbGeneric<string> GroupMemberClicked;
+        private OrayGroup currentGroup;
+
+        internal GroupFileShare groupFileShare;
+        private List<string> groupBannedUserID;
+        private ObjectManager<string, GroupBan> groupBanManager;
+        private bool isCreator;
+        private Dictionary<string, string> nickNameDicationary;
+        private string Title_FileTransfer;
+        private bool groupMembersLoaded;
+        private ObjectManager<string, FriendListModel> memberManager;
+        private string listBoxToken;
+        private string catalogName;
+        private object locker;
+        private ZaltaVex selUser;
+
+        private GroupListBox groupListBox
+        {
+            get
+            {
+                return App.MainWindow.MenuPanel.groupListBox;
+            }
+        }
+        internal List<string> GroupBannedUserID
+        {
+            get { return groupBannedUserID; }
+        }
+
+        public string UnitID
+        {
+            get { return this.currentGroup.GroupID; }
+        }
+
+        public string UserID
+        {
+            get { return App.ResourceCenter.CurrentUser.UserID; }
+        }
+        /// <summary>
+        /// 像文件传输界面传送PageDataContext 
+        /// </summary>
+        public GaltaVex.Models.OrayGroupPlus PageDataContext { get; private set; }
+
+        private string currentID
+        {
+            get { return App.MainWindow.MyID; }
+        }
+
+        public GroupChatBox(string groupID)
+        {
+            PageTitle = "";
+            this.InitializeComponent();
+
+            locker = new object();
+            this.groupBanManager = new ObjectManager<string, GroupBan>();
+            this.memberManager = new ObjectManager<string, FriendListModel>();
+            // The token is unique per instance; the "N" format gives 32 hex digits with no
+            // hyphens.
+            this.listBoxToken = System.Guid.NewGuid().ToString("N");
+            this.Isinitialize = true;
+            this.groupMembersLoaded = false;
+            this.isCreator = false;
+
+            this.chatPanel2.SendingCondition += new Func<bool>(this.ChatPanel2_SendingCondition);
+            // Any exception here is logged, and construction continues with whatever state was set
+            // before the throw.
+            try
+            {
+                this.groupBannedUserID = new List<string>();
+                this.currentGroup = App.ResourceCenter.ClientGlobalCache.GetGroup(groupID);
+                if (this.currentGroup != null)
+                {
+                    // The export button is shown only to the creator; for everyone else it keeps
+                    // its visibility from the markup.
+                    if (this.currentGroup.CreatorUserName == App.MainWindow.MyID) ExportDocument.Visibility = System.Windows.Visibility.Visible;
+                    this.chatPanel2.AdminLists = this.currentGroup.GetAdministratorIDList();
+                    // The creator is added to the admin list the chat panel checks, so creator and
+                    // admins get the same treatment there.
+                    this.chatPanel2.AdminLists.Add(this.currentGroup.CreatorUserName);
+                    this.PageDataContext = new OrayGroupPlus(this.currentGroup);
+                    List<GroupBan> bans = new List<GroupBan>();
+                    // Ban state is only queried when NetType is 1. Otherwise bans stays empty, so
+                    // isBanned ends false and isGlobalBanned keeps its default of false.
+                    if (App.ResourceCenter.NetType == 1)
+                    {
+                        this.isGlobalBanned = (App.ResourceCenter.CurrentUser as ZaltaVexClient).IsUserGlobalBanned(groupID);
+                        bans = (App.ResourceCenter.CurrentUser as ZaltaVexClient).GetGroupBans4Group(groupID);
+                        //更新群成员被禁言时的按钮状态 by 2017.03.216
+                        this.UpdateButton_GlobalBanned(this.isGlobalBanned);
+                        this.chatPanel2.UpdateButton(this.isGlobalBanned, this.UnitID);
+                    }
+                    foreach (GroupBan ban in bans)
+                    {
+                        this.groupBannedUserID.Add(ban.MemberID);
+                    }
+                    // Find returns null when the current user has no ban entry, which leaves
+                    // isBanned false.
+                    GroupBan temp = bans.Find((GroupBan x) => x.MemberID == this.UserID);
+                    this.isBanned = temp != null;
+                }
+            }
+            catch (Exception ep)
+            {
+                App.WriteLog(App.MainWindow.CurrentUser.ClientLogger, ep, EvteMexResource.Ray_WriteFileLog_UpdateGroupChatBox, ErrorLevel.High);
+            }
+            this.GroupInfoChanged(this.currentGroup);
+            this.chatPanel2.groupChatUserListPanel.GroupChatBoxInit(this.currentGroup, this);
+            // The null check keeps isCreator false when the group is not in the cache.
+            this.isCreator = this.currentGroup != null && this.UserID == this.currentGroup.CreatorUserName;
+            this.Initialize(this.currentGroup, false);
+            this.treeView.PreviewMouseDoubleClick += new System.Windows.Input.MouseButtonEventHandler(this.TreeView_PreviewMouseDoubleClick);
+            this.treeView.MouseDoubleClick += new System.Windows.Input.MouseButtonEventHandler(this.TreeView_MouseDoubleClick);
+            this.Title_FileTransfer = EvteMexResource.TitleFileTransfer;
+        }
+
+        internal bool IsCreatorOrAdmin()
+        {
+            bool flag = false;
+            string myID = App.MainWindow.MyID;
+            // Creator status compares CreatorUserName with the current ID; admins come from the
+            // group's administrator list.
+            if (this.currentGroup.CreatorUserName == myID || this.currentGroup.GetAdministratorIDList().Contains(myID))
+            {
+                flag = true;
+            }
+            return flag;
+        }
+
+        /// <summary>
+        /// Double-clicks are marked handled at both the preview and the bubbling stage, so the tree
+        /// view never acts on them.
+        /// </summary>
+        private void TreeView_PreviewMouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            e.Handled = true;
+        }
+
+        private void TreeView_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            e.Handled = true;
+        }
+
+        public string ChatFormId()
+        {
+            return this.currentGroup.CatalogName;
+        }
+
+        internal void FileRequestReceived(string projectID, bool offlineFile)
+        {
+            TransferingProject project = (TransferingProject)ESPlus.FileTransceiver.FileTransferHelper.FileTransceiverCenter.GetTransferingProject(projectID);
+            // Only offline requests go on to build a tip; online requests return without doing
+            // anything.
+            if (offlineFile)
+            {
+                string str = (project == null) ? EvteMexResource.ClearingUploadFile : (EvteMexResource.OfflineFolderTip + project.ProjectName);
+                return;
+            }
+        }
+
+        internal void FileRequestReceived(string projectID)
+        {
+            this.FileRequestReceived(projectID, false);
+        }
+
+        private void fileTransferingViewer1_FileTransDisruptted(string projectName, bool isSender, FileTransDisrupttedType type, string cause)
+        {
+        }
+
+        private void fileTransferingViewer1_FileResumedTransStarted(string projectName, bool isSender)
+        {
+        }
+
+        private void fileTransferingViewer_FileTransCompleted2(ITransferingProject pro2)
+        {
+            // Completion events with no project are ignored.
+            if (pro2 == null)
+            {
+                return;
+            }
+            TransferingProject project = (TransferingProject)pro2;
+            string unitID = (string)project.TransferParameters.UnitID;
+            string receiverID = (string)project.TransferParameters.ReceiverID;
+            IUnit arg = (IUnit)App.ResourceCenter.ClientGlobalCache.GetUnit(unitID);
+            // Nothing is recorded when the unit ID is not in the client cache.
+            if (arg != null)
+            {
+                // isSender is true only when the cached unit is a group, so every finished
+                // transfer to a group is recorded as sent, and any other unit type is recorded as
+                // received.
+                bool isSender = arg.UnitType == UnitType.Group;
+                ChatMessageRecord record = new ChatMessageRecord(receiverID, unitID, isSender, 2, (string)project.TransferParameters.FileName, (string)project.TransferParameters.FileName);
+                App.ResourceCenter.LocalUserData.ChatMessageManager.AddMessage(record);
+            }
+        }
+
+        private bool FilterTransferingProject(ITransferingProject pro2)
+        {
+            // A project passes when its parameters are FileTransferingParameters with UploadType 1
+            // and IsLocalSend set, whatever group it belongs to; any other project passes only if
+            // its UnitID equals this group's ID.
+            bool flag = ((pro2.TransferParameters is FileTransferingParameters) && (((FileTransferingParameters)pro2.TransferParameters).UploadType == 1)) && ((FileTransferingParameters)pro2.TransferParameters).IsLocalSend;
+            return (flag || (((TransferingProject)pro2).TransferParameters.UnitID == this.UnitID));
+        }
+
+        protected override void OnInitialized(System.EventArgs e)
+        {
+            base.OnInitialized(e);
+            this.chatPanel2.contentScrollViewer.ScrollToEnd();
+            // The announcement height follows every size change of the member list from here on.
+            memberListBorder.SizeChanged += new System.Windows.SizeChangedEventHandler(MemberListBorder_SizeChanged);
+        }
+
+        internal void AppendSysMessage(string msg)
+        {
+            this.chatPanel2.AppendNoticeMsg(msg);
+        }
+
+        private void MemberListBorder_SizeChanged(object sender, System.Windows.SizeChangedEventArgs e)
+        {
+            var v = (System.Windows.Controls.Border)sender;
+            // A member list taller than 288 gives the announcement area 360; at 288 or below it
+            // shrinks to 100, so the two areas resize together.
+            var v1 = v.ActualHeight > 288;
+            if (v1)
+            {
+                announce.Height = 360;
+                return;
+            }
+            announce.Height = 100;
+
+        }
+    }
+}

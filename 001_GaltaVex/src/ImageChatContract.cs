@@ -1,0 +1,39 @@
+using Telrorix.ChatRendering;
+using System;
+
+namespace GaltaVex
+{
+    /// <summary>
+    /// 图片聊天框的契约
+    /// </summary>
+    public class ImageChatContract : BaseChatContract
+    {
+        /// <summary>
+        /// 聊天的图片
+        /// </summary>
+        public System.Windows.Media.ImageSource ImageSource { get; set; }
+
+        public System.Drawing.Size ImgSize { get; set; }
+
+
+        /// <summary>
+        /// 用ChatMessageRecord来构建的聊天收据
+        /// </summary>
+        public static ImageChatContract Build4Record(TalkBase.ChatMessageRecord record)
+        {
+            ImageChatContract result = new ImageChatContract();
+            result.Guid = record.GUID;
+            result.SpeakerID = record.SpeakerID;
+            result.ListenerID = record.AudienceID;
+            result.MessageTime = record.OccureTime;
+            // Image records are always tagged Img, whatever their type code.
+            result.ChatMessageType = ChatMessageType.Img;
+
+            result.ImageSource = record.MessageObj as System.Windows.Media.ImageSource;
+            // Width and Height are doubles; the int cast truncates, so 120.7 by 80.4 becomes 120
+            // by 80.
+            result.ImgSize = new System.Drawing.Size(((int)(record.MessageObj as System.Windows.Media.ImageSource).Width), ((int)(record.MessageObj as System.Windows.Media.ImageSource).Height));
+            return result;
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using System.Drawing;
+using ESFramework.Extensions.ChatRendering;
+
+
+namespace TalkBase
+{
+    public interface IUnitInfoProvider
+    {
+        /// <summary>
+        /// Supplies the avatar and catalog for any unit, whether user, group or org.
+        /// </summary>
+        Image GetHeadImage(IUnit unit);
+        String GetCatalog(IUnit unit);
+    }
+}
