@@ -106,7 +106,7 @@ namespace GaltaVex.Controls
                         // A transfer still marked in progress or paused when the record is loaded
                         // can no longer continue, so it is shown as failed.
                         FileTransState state = record.FileTransState;
-                        if (state == FileTransState.Transfering || state == FileTransState.Paused)
+                        if (state == FileTransState.Trasnfering || state == FileTransState.Paused)
                         {
                             state = FileTransState.Failed;
                         }

@@ -954,6 +954,50 @@ namespace Telrorix.ChatRendering
             }
         }
 
+        /// <summary>
+        /// 只删除该消息项（及其引用块），前面的时间项保留。
+        /// </summary>
+        public void RemoveChatItem(string msgID)
+        {
+            lock (this)
+            {
+                IChatItem item = this.itemList.FirstOrDefault(item1 => item1.MessageID == msgID);
+                if (item == null)
+                {
+                    return;
+                }
+
+                this.DoRemoveChatItem(item);
+                var txt = item as ChatItemText;
+                if (txt != null && txt.ChatItemReferenced != null)
+                {
+                    this.DoRemoveChatItem(txt.ChatItemReferenced);
+                }
+            }
+        }
+
+        /// <summary>
+        /// 清空所有聊天项，总高度回到初始值。
+        /// </summary>
+        public void ClearAll()
+        {
+            lock (this)
+            {
+                foreach (IChatItem item in this.itemList)
+                {
+                    item.Dispose();
+                }
+                this.itemList.Clear();
+                this.audioMessageItemDic.Clear();
+                this.chatItemFileManager.Clear();
+                this.currentChatItem = null;
+                this.totalHeight = iniStartY;
+                this.chatControl.SetRenderTotalHeight(this.totalHeight);
+                this.visualItems = null;
+            }
+            this.chatControl.InvalidateSurface();
+        }
+
         Dictionary<string, ChatItemAudioMessage> audioMessageItemDic = new Dictionary<string, ChatItemAudioMessage>();
         public void StartPlayAudioMessageAnimation(string msgID)
         {

@@ -646,9 +646,9 @@ namespace Telrorix.ChatRendering.ChatRendering.Platform
             }
 
 
-            SolidColorBrush selBackClolor = GetSolidColorBrush(colorSelectionBack);
-            // This changes the opacity of the shared cached brush for this colour, so every later
-            // use of that colour's brush is drawn at 0.3 opacity.
+            // A clone takes the 0.3 opacity, so the shared cached brush for this colour keeps full
+            // opacity.
+            SolidColorBrush selBackClolor = GetSolidColorBrush(colorSelectionBack).Clone();
             selBackClolor.Opacity = 0.3;
             drawingContext.DrawGeometry(selBackClolor, null, formattedText.BuildHighlightGeometry(startPoint, index, lastIndex - index));
 
