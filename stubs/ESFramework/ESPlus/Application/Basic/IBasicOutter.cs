@@ -1,0 +1,13 @@
+// Stand-in for ESPlus (the maker's closed library): the engine's basic notices from the server.
+using ESBasic;
+
+namespace ESPlus.Application.Basic
+{
+    public interface IBasicOutter
+    {
+        /// <summary>
+        /// The server put this user off line; the engine does not reconnect.
+        /// </summary>
+        event CbGeneric BeingKickedOut;
+    }
+}
