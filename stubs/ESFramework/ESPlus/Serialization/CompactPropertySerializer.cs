@@ -50,9 +50,15 @@ namespace ESPlus.Serialization
             protected override List<MemberInfo> GetSerializableMembers(Type objectType)
             {
                 Dictionary<string, PropertyInfo> byName = new Dictionary<string, PropertyInfo>();
-                foreach (PropertyInfo p in objectType.GetProperties(BindingFlags.Public | BindingFlags.Instance))
+                foreach (PropertyInfo inherited in objectType.GetProperties(BindingFlags.Public | BindingFlags.Instance))
                 {
-                    if (p.GetIndexParameters().Length > 0 || p.GetGetMethod() == null || p.GetSetMethod(true) == null || p.IsDefined(typeof(NotSerializedCompactlyAttribute), true))
+                    if (inherited.GetIndexParameters().Length > 0)
+                    {
+                        continue;
+                    }
+                    // Seen from its declaring class, so that a private setter of a base class is found.
+                    PropertyInfo p = inherited.DeclaringType.GetProperty(inherited.Name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+                    if (p.GetGetMethod() == null || p.GetSetMethod(true) == null || p.IsDefined(typeof(NotSerializedCompactlyAttribute), true))
                     {
                         continue;
                     }
