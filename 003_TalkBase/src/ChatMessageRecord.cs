@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
-using ESFramework.Extensions.ChatRendering;
+using Telrorix.ChatRendering;
 using ESBasic;
 using ESBasic.ObjectManagement;
 using ESBasic.ObjectManagement.Managers;
-using ESBasic.Helpers;
 using ESBasic.Serialization;
-using ESBasic.Threading;
 using DataRabbit;
 using DataRabbit.AutogenCodeing ;
 using DataRabbit.DBAccessing;

@@ -2,16 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ESFramework;
-using ESFramework.Business.AccountCheckImpls;
-using ESBasic.Helpers;
 using DataRabbit;
 using DataRabbit.DBAccessing;
 using DataRabbit.DBAccessing.ORM;
 using DataRabbit.DBAccessing.Application;
 using ESBasic;
-using ESBasic.Sql;
 using DataRabbit.DBAccessing.Relation;
-using ESBasic.CollectionExt;
 
 namespace TalkBase
 {

@@ -1,5 +1,5 @@
  
-using ESFramework.Extensions.ChatRendering;
+using Telrorix.ChatRendering;
 
 namespace TalkBase
 {   
@@ -107,4 +107,77 @@ namespace TalkBase
         Hide = 7
     }
 
+}
+
+namespace TalkBase
+{
+    public enum GroupType
+    {
+        Normal,
+        Enterprise
+    }
+
+    /// <summary>
+    /// 查询聊天记录的时间范围：全部、最近一周（7天）、一个月（31天）、三个月（91天）。
+    /// </summary>
+    public enum ChatRecordTimeScope
+    {
+        All,
+        RecentWeek,
+        RecentMonth,
+        Recent3Month
+    }
+
+    public enum CommunicateMediaType
+    {
+        Audio,
+        Video,
+        Text,
+        File,
+        HelpMode,
+        ControlMode,
+        ASK_GV_FORM
+    }
+
+    public enum CommunicateType
+    {
+        DEFAULT
+    }
+
+    public enum GroupChangedType
+    {
+        MemberInfoChanged,
+        SomeoneBePulledIn,
+        SomeoneBeRemoved,
+        GroupInfoChanged,
+        MyselfBeRemoved,
+        GroupDeleted,
+        SomeoneQuit,
+        SomeoneJoin,
+        MemberDeleted
+    }
+
+    /// <summary>
+    /// 聊天记录的消息类型（ChatMessageRecord.ChatMessageType）。
+    /// </summary>
+    public enum ChatMsgType
+    {
+        File = 2
+    }
+
+    public enum ChangePasswordResult
+    {
+        Success
+    }
+
+    public enum ChangePhoneResult
+    {
+        SUCCESS
+    }
+
+    public enum RegisterMode
+    {
+        account,
+        phone
+    }
 }

@@ -11,6 +11,6 @@ namespace TalkBase
         void SetChatRecordNoDisplay(string msgGuid);
 
         //更改传送文件的状态
-        void UpdateRecordFileTransState(string guid, ESFramework.Extensions.ChatRendering.FileTransState state);
+        void UpdateRecordFileTransState(string guid, Telrorix.ChatRendering.FileTransState state);
     }
 }

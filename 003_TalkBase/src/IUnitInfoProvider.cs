@@ -1,6 +1,6 @@
 using System;
 using System.Drawing;
-using ESFramework.Extensions.ChatRendering;
+using Telrorix.ChatRendering;
 
 
 namespace TalkBase

@@ -1,18 +1,13 @@
 using System.Collections.Generic;
-using ESFramework.Business.AccountCheckImpls;
 using DataRabbit;
 using DataRabbit.DBAccessing;
 using DataRabbit.DBAccessing.ORM;
 using DataRabbit.DBAccessing.Application;
 using ESBasic;
-using ESBasic.Sql;
 using DataRabbit.DBAccessing.Relation;
-using ESBasic.CollectionExt;
-using ESBasic.Helpers;
 using System.IO;
-using ESFramework.Extensions.ChatRendering;
+using Telrorix.ChatRendering;
 using ESFramework;
-using ESFramework.Plugin;
 
 namespace TalkBase
 {

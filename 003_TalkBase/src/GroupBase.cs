@@ -1,0 +1,139 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+
+namespace TalkBase
+{
+    /// <summary>
+    /// 群组的基类：成员、管理员、群名片与群设置。
+    /// </summary>
+    [Serializable]
+    public class GroupBase : IGroup
+    {
+        private List<string> memberList = new List<string>();
+        private List<string> administratorList = new List<string>();
+        private Dictionary<string, string> nickNameDicationary = new Dictionary<string, string>();
+
+        public string GroupID { get; set; } = string.Empty;
+
+        public string ID
+        {
+            get { return this.GroupID; }
+        }
+
+        public string Name { get; set; } = string.Empty;
+
+        public string CommentName { get; set; } = string.Empty;
+
+        public string DisplayName
+        {
+            get { return string.IsNullOrEmpty(this.CommentName) ? this.Name : this.CommentName; }
+        }
+
+        public bool IsUser
+        {
+            get { return false; }
+        }
+
+        public UnitType UnitType
+        {
+            get { return UnitType.Group; }
+        }
+
+        public LastWordsRecord LastWordsRecord { get; set; }
+
+        public GroupType GroupType { get; set; } = GroupType.Normal;
+
+        public string CreatorID { get; set; } = string.Empty;
+
+        public DateTime CreateTime { get; set; } = DateTime.Now;
+
+        public List<string> MemberList
+        {
+            get { return this.memberList; }
+        }
+
+        public int MemberCount
+        {
+            get { return this.memberList.Count; }
+        }
+
+        public List<string> GetAdministratorIDList()
+        {
+            return this.administratorList;
+        }
+
+        public void AddMember(string userID)
+        {
+            if (!this.memberList.Contains(userID))
+            {
+                this.memberList.Add(userID);
+            }
+        }
+
+        public void RemoveMember(string userID)
+        {
+            this.memberList.Remove(userID);
+        }
+
+        public string Announce { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 1 为全员禁言。
+        /// </summary>
+        public int IsBanWords { get; set; }
+
+        public bool IsBanWords2
+        {
+            get { return this.IsBanWords == 1; }
+        }
+
+        /// <summary>
+        /// 1 为私密群。
+        /// </summary>
+        public int IsPrivate { get; set; }
+
+        public bool IsPrivate2
+        {
+            get { return this.IsPrivate == 1; }
+        }
+
+        public string BusinessInfo { get; set; } = string.Empty;
+
+        public void SetAdmin(string targetID, bool isAdd)
+        {
+            if (isAdd)
+            {
+                if (!this.administratorList.Contains(targetID))
+                {
+                    this.administratorList.Add(targetID);
+                }
+            }
+            else
+            {
+                this.administratorList.Remove(targetID);
+            }
+        }
+
+        /// <summary>
+        /// 成员ID -> 群名片。
+        /// </summary>
+        public Dictionary<string, string> NickNameDicationary
+        {
+            get { return this.nickNameDicationary; }
+        }
+
+        public void UpdateMemberNickname(string memberID, string nickname)
+        {
+            this.nickNameDicationary[memberID] = nickname;
+        }
+
+        public byte[] HeadImageData { get; set; }
+
+        public Image HeadImage
+        {
+            get { return this.HeadImageData == null ? null : Image.FromStream(new MemoryStream(this.HeadImageData)); }
+        }
+    }
+}

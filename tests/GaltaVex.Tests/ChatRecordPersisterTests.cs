@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using DataRabbit.DBAccessing.Application;
+using DataRabbit.DBAccessing;
+using TalkBase;
+using Telrorix.ChatRendering;
+using Xunit;
+
+namespace GaltaVex.Tests
+{
+    /// <summary>
+    /// 本地聊天记录：SqliteChatRecordPersister2 按客户端的用法存取。
+    /// </summary>
+    public class ChatRecordPersisterTests : IDisposable
+    {
+        private readonly string dbPath = Path.Combine(Path.GetTempPath(), "chat-" + Guid.NewGuid().ToString("N") + ".db");
+        private readonly DateTime t0 = new DateTime(2024, 5, 1, 10, 0, 0);
+
+        public void Dispose()
+        {
+            File.Delete(this.dbPath);
+        }
+
+        private ChatMessageRecord Text(string speaker, string audience, bool group, string text, int minute)
+        {
+            ChatMessageRecord r = new ChatMessageRecord(speaker, audience, new ChatBoxContent2(text, new Dictionary<uint, uint> { { 1, 7 } }), group);
+            r.OccureTime = this.t0.AddMinutes(minute);
+            return r;
+        }
+
+        [Fact]
+        public void StoresFriendAndGroupMessages_ReadsThemBackNewestFirst_AndUpdatesAFileRecord()
+        {
+            SqliteChatRecordPersister2 persister = new SqliteChatRecordPersister2(this.dbPath);
+            persister.InsertChatMessageRecord(this.Text("me", "tom", false, "m1", 1));
+            persister.InsertChatMessageRecord(this.Text("tom", "me", false, "m2", 2));
+            persister.InsertChatMessageRecord(this.Text("me", "ann", false, "other", 3));
+            persister.InsertChatMessageRecord(this.Text("tom", "g1", true, "group", 4));
+            ChatMessageRecord file = new ChatMessageRecord("me", "tom", false, (int)ChatMsgType.File, "/share/x/a%20b.txt");
+            file.OccureTime = this.t0.AddMinutes(5);
+            persister.InsertChatMessageRecord(file);
+
+            // 第 0 页是最新的两条，页内按时间正序
+            ChatRecordPage page0 = persister.GetChatRecordPage(ChatRecordTimeScope.All, "me", "tom", 2, 0);
+            Assert.Equal(new[] { "m2", "a b.txt" }, page0.Content.Select(r => r.ContentString));
+            Assert.Equal(2, page0.TotalCount);
+            ChatRecordPage last = persister.GetChatRecordPage(ChatRecordTimeScope.All, "me", "tom", 2, int.MaxValue);
+            Assert.Equal(1, last.PageIndex);
+            Assert.Equal("m1", last.Content.Single().ContentString);
+            Assert.Equal(new Dictionary<uint, uint> { { 1, 7 } }, last.Content[0].GetEmotionDic());
+            Assert.Equal(this.t0.AddMinutes(1), last.Content[0].OccureTime);
+
+            ChatRecordPage groupPage = persister.GetGroupChatRecordPage(ChatRecordTimeScope.All, "g1", 10, 0);
+            Assert.Equal("group", groupPage.Content.Single().ContentString);
+            Assert.True(groupPage.Content[0].IsGroupChat2);
+            Assert.Equal(file.GUID, persister.GetLastFriendRecord("tom", "me").GUID);
+            Assert.Equal(new[] { "m1", "m2" }, persister.GetChatRecordList4Load("me", "tom", file.GUID, 10).Select(r => r.ContentString));
+
+            persister.UpdateRecordFileTransState(file.GUID, FileTransState.Completed);
+            persister.UpdateRecordSourceFileUrl(file.GUID, "/share/y/c.txt");
+            ChatMessageRecord stored = persister.GetChatMessageRecord4GUID(file.GUID);
+            Assert.Equal(FileTransState.Completed, stored.FileTransState);
+            Assert.Equal("/share/y/c.txt", stored.SourceFileUrl);
+            Assert.Equal(2, stored.ChatMessageType);
+        }
+
+        [Fact]
+        public void EmptyConversation_RecordStoredTwice_AndPagePastTheEnd()
+        {
+            SqliteChatRecordPersister2 persister = new SqliteChatRecordPersister2(this.dbPath);
+            ChatRecordPage empty = persister.GetChatRecordPage(ChatRecordTimeScope.All, "me", "nobody", 10, int.MaxValue);
+            Assert.Empty(empty.Content);
+            Assert.Equal(0, empty.PageIndex);
+            Assert.Null(persister.GetLastFriendRecord("me", "nobody"));
+            Assert.Null(persister.GetLastGUID4ChatRecord(true));
+
+            ChatMessageRecord first = this.Text("me", "tom", false, "first", 1);
+            persister.InsertChatMessageRecord(first);
+            ChatMessageRecord again = this.Text("me", "tom", false, "second", 2);
+            again.GUID = first.GUID;
+            persister.InsertChatMessageRecord(again);
+            // 再次打开已有的库文件
+            persister = new SqliteChatRecordPersister2(this.dbPath);
+            Assert.Equal("first", persister.GetChatRecordPage(ChatRecordTimeScope.All, "me", "tom", 10, 0).Content.Single().ContentString);
+
+            Assert.Empty(persister.GetChatRecordPage(ChatRecordTimeScope.All, "me", "tom", 10, 3).Content);
+        }
+
+        [Fact]
+        public void ServerPersister_EmptyTargets_AndRecordsBeforeATime()
+        {
+            SqliteChatRecordPersister2 client = new SqliteChatRecordPersister2(this.dbPath);
+            client.InsertChatMessageRecord(this.Text("me", "tom", false, "old", 1));
+            client.InsertChatMessageRecord(this.Text("tom", "me", false, "at", 2));
+            client.InsertChatMessageRecord(this.Text("me", "g1", true, "g-old", 1));
+
+            ChatRecordPersister4Server server = new ChatRecordPersister4Server();
+            TransactionScopeFactory factory = new TransactionScopeFactory(new SqliteDataConfiguration(this.dbPath));
+            factory.Initialize();
+            server.Initialize(factory);
+            Assert.Empty(server.GetFirstChatRecordList("", this.t0.AddDays(1), 10));
+            Assert.Empty(server.GetFirstGroupChatRecordList(new string[0], this.t0.AddDays(1), 10));
+            Assert.Equal(new[] { "old" }, server.GetFirstChatRecordList("tom", this.t0.AddMinutes(2), 10).Select(r => r.ContentString));
+            Assert.Equal(new[] { "g-old" }, server.GetFirstGroupChatRecordList(new[] { "g1", "g2" }, this.t0.AddMinutes(2), 10).Select(r => r.ContentString));
+        }
+    }
+}
