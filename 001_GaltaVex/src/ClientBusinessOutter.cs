@@ -96,7 +96,7 @@ namespace GaltaVex
             // The first four reply bytes form an Int32 in this machine's byte order, cast onto
             // ChangePhoneResult.
             var result = (TalkBase.ChangePhoneResult)BitConverter.ToInt32(resultInfo, 0);
-            if (result == TalkBase.ChangePhoneResult.成功)
+            if (result == TalkBase.ChangePhoneResult.SUCCESS)
             {
                 // Only on success does the current user's cached phone change, keeping the local
                 // cache in step with the server.

@@ -12,5 +12,10 @@ namespace TalkBase
         /// </summary>
         Image GetHeadImage(IUnit unit);
         String GetCatalog(IUnit unit);
+
+        /// <summary>
+        /// 该单元的聊天窗口是否为当前显示的聊天窗口。
+        /// </summary>
+        bool CheckUnitIsCurrentChatForm(IUnit unit);
     }
 }

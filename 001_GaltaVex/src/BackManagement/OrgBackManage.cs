@@ -467,7 +467,7 @@ namespace GaltaVex.BackManagement {
                 // skipped with a notice.
                 for (int i = 0; i < this.selUserID.Count; i++) {
                     var oray = App.ResourceCenter.ClientGlobalCache.GetUser(this.selUserID[i]);
-                    if (oray.UserState == UserState.IsStoped) {
+                    if (oray.UserState == UserState.StopUsing) {
                         CommonHelper.ShowToolTip("用户\"" + oray.ID + "\"已经被删除");
                         //最后一次循环时必须刷新列表
                         if (i == this.selUserID.Count - 1) {
@@ -479,7 +479,7 @@ namespace GaltaVex.BackManagement {
                     // Each request runs off the UI thread and is awaited before the next, so i in
                     // the lambda still holds this iteration's value.
                     var task = Task.Factory.StartNew(() => {
-                        App.ResourceCenter.ClientOutter.ChangeUserState4Admin(oray.ID, UserState.IsStoped);
+                        App.ResourceCenter.ClientOutter.ChangeUserState4Admin(oray.ID, UserState.StopUsing);
                         App.ResourceCenter.ClientGlobalCache.GetUser(oray.ID);
                         //最后一次循环时必须刷新列表
                         if (i == this.selUserID.Count - 1) {
@@ -748,7 +748,7 @@ namespace GaltaVex.BackManagement {
                 var listID = new List<string> { id };
                 //当前员工启用转停用
                 if (state == UserState.Welcome || state == UserState.Initial) {
-                    App.ResourceCenter.ClientOutter.ChangeUserState4Admin(id, UserState.IsStoped);
+                    App.ResourceCenter.ClientOutter.ChangeUserState4Admin(id, UserState.StopUsing);
                     CommonHelper.ShowToolTip(id + "已停用!");
                     this.AgainLoadData(listID);
                     this.backMain.personBack.AgainLoadUserData(listID);

@@ -370,7 +370,7 @@ namespace GaltaVex.BackManagement
                     ZaltaVex user = App.ResourceCenter.ClientGlobalCache.GetUser(this.selUserID[i]);
                     // Deleting means setting StopUse. Users already in that state are skipped with
                     // a tip, but a refresh still runs if such a user is last in the selection.
-                    if (user.UserState == TalkBase.UserState.StopUse)
+                    if (user.UserState == TalkBase.UserState.StopUsing)
                     {
                         CommonHelper.ShowToolTip("账号" + user.ID + "已被删除");
                         if (i == this.selUserID.Count - 1)
@@ -385,7 +385,7 @@ namespace GaltaVex.BackManagement
                     // the refresh and the success tip once per batch.
                     await Task.Factory.StartNew(() =>
                     {
-                        App.ResourceCenter.ClientOutter.ChangeUserState4Admin(user.ID, TalkBase.UserState.StopUse);
+                        App.ResourceCenter.ClientOutter.ChangeUserState4Admin(user.ID, TalkBase.UserState.StopUsing);
                         if (i == this.selUserID.Count - 1)
                         {
                             CommonHelper.ShowToolTip("删除成功");
@@ -444,9 +444,9 @@ namespace GaltaVex.BackManagement
                 TalkBase.UserState state = App.ResourceCenter.ClientGlobalCache.GetUser(userid).UserState;
                 // Freezed and Unfreeze both go to StopUse. Every other state, StopUse included,
                 // goes to Freezed, and the tip reports that as enabled.
-                if (state == TalkBase.UserState.Freezed || state == TalkBase.UserState.Unfreeze)
+                if (state == TalkBase.UserState.Frozen || state == TalkBase.UserState.Unfreeze)
                 {
-                    App.ResourceCenter.ClientOutter.ChangeUserState4Admin(userid, TalkBase.UserState.StopUse);
+                    App.ResourceCenter.ClientOutter.ChangeUserState4Admin(userid, TalkBase.UserState.StopUsing);
                     // The local pages and the organization view are refreshed together, so both
                     // show the new state.
                     AgainLoadUserData(new List<string> { userid });
@@ -455,7 +455,7 @@ namespace GaltaVex.BackManagement
                 }
                 else
                 {
-                    App.ResourceCenter.ClientOutter.ChangeUserState4Admin(userid, TalkBase.UserState.Freezed);
+                    App.ResourceCenter.ClientOutter.ChangeUserState4Admin(userid, TalkBase.UserState.Frozen);
                     AgainLoadUserData(new List<string> { userid });
                     backMain.orgBack.AgainLoadData(new List<string> { userid });
                     CommonHelper.ShowToolTip(userid + "已启用");
@@ -625,7 +625,7 @@ namespace GaltaVex.BackManagement
                 }
                 else
                 {
-                    App.ResourceCenter.ClientOutter.ChangeUserState4Admin(userid, TalkBase.UserState.Freezed);
+                    App.ResourceCenter.ClientOutter.ChangeUserState4Admin(userid, TalkBase.UserState.Frozen);
                     AgainLoadUserData(new List<string> { userid });
                     backMain.orgBack.AgainLoadData(new List<string> { userid });
                     CommonHelper.ShowToolTip(userid + (string)EvteMex.GlobalResourceManager.UiResourceDict["BackStage_PersonnelManagement_Multiple_ShowMessage_F"]);

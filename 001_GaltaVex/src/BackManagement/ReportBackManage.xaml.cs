@@ -222,7 +222,7 @@ namespace GaltaVex.BackManagement
 
                 var user = App.ResourceCenter.ClientGlobalCache.GetUser(userId);
                 // Uses the cached user state to skip freezing an account that is already frozen.
-                if (user.UserState == TalkBase.UserState.Freezed)
+                if (user.UserState == TalkBase.UserState.Frozen)
                 {
                     CommonHelper.ShowToolTip(user.ID + "已经处于冻结状态！");
                     return;
@@ -232,7 +232,7 @@ namespace GaltaVex.BackManagement
                 Cursor = Cursors.Wait;
                 // The account is frozen before the report is marked handled, so a failed freeze
                 // leaves the report unhandled.
-                App.ResourceCenter.ClientOutter.ChangeUserState4Admin(userId, TalkBase.UserState.Freezed);
+                App.ResourceCenter.ClientOutter.ChangeUserState4Admin(userId, TalkBase.UserState.Frozen);
                 App.ResourceCenter.ClientOutter.HandleReport(report.AutoID, FREEZE);
                 UpdateReports(report.AutoID, FREEZE);
             }

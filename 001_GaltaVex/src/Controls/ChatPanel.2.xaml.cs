@@ -52,9 +52,9 @@ namespace GaltaVex.Controls
             ChatRecordPage page = null;
             // Only group units load a page here, so for any other unit type page stays null and
             // the method returns false.
-            if (this.ChatUnit.Type == TalkBase.UnitType.Group)
+            if (this.ChatUnit.UnitType == TalkBase.UnitType.Group)
             {
-                page = (ChatRecordPage)CurrentChatRecordGetter.GetLeast(ChatRecordTimeScope.All, this.ChatUnit.Key, int.MaxValue, 0);
+                page = (ChatRecordPage)CurrentChatRecordGetter.GetLeast(ChatRecordTimeScope.All, this.ChatUnit.ID, int.MaxValue, 0);
             }
 
             if (page == null || page.Content.Count < 1)
@@ -66,13 +66,13 @@ namespace GaltaVex.Controls
             // firstMsgID never matches, the list stays empty and the result is false.
             foreach (var record in page.Content)
             {
-                if (string.Equals(record.msgID, this.firstMsgID))
+                if (string.Equals(record.GUID, this.firstMsgID))
                 {
                     flag = true;
                 }
                 if (flag)
                 {
-                    list.Add(record.msgID);
+                    list.Add(record.GUID);
                 }
             }
             return list.Contains(msgID);
@@ -280,11 +280,11 @@ namespace GaltaVex.Controls
             // IsUser selects a one-to-one send; otherwise the key is sent to as a group.
             if (this.ChatUnit.IsUser)
             {
-                message = ((IClientOutter)App.ResourceCenter).SendAudioMessage((string)this.ChatUnit.Key, audioMessage, guid);
+                message = ((IClientOutter)App.ResourceCenter).SendAudioMessage((string)this.ChatUnit.ID, audioMessage, guid);
             }
             else
             {
-                message = ((IClientOutter)App.ResourceCenter).SendGroupAudioMessage((string)this.ChatUnit.Key, audioMessage, guid);
+                message = ((IClientOutter)App.ResourceCenter).SendGroupAudioMessage((string)this.ChatUnit.ID, audioMessage, guid);
             }
 
             if (message == null)
@@ -316,14 +316,14 @@ namespace GaltaVex.Controls
         {
             // One record window is kept per chat unit key; an existing one is shown again instead
             // of opening a second.
-            FlatChatRecordWindow flatChatRecordWindow = App.MainWindow.chatRecordManager.Get((string)this.ChatUnit.Key);
+            FlatChatRecordWindow flatChatRecordWindow = App.MainWindow.chatRecordManager.Get((string)this.ChatUnit.ID);
             if (flatChatRecordWindow != null)
             {
                 flatChatRecordWindow.Show();
                 return;
             }
-            FlatChatRecordWindow flatChatRecordWindow2 = new FlatChatRecordWindow((string)this.ChatUnit.Key);
-            App.MainWindow.chatRecordManager.Add((string)this.ChatUnit.Key, flatChatRecordWindow2);
+            FlatChatRecordWindow flatChatRecordWindow2 = new FlatChatRecordWindow((string)this.ChatUnit.ID);
+            App.MainWindow.chatRecordManager.Add((string)this.ChatUnit.ID, flatChatRecordWindow2);
             flatChatRecordWindow2.Show();
         }
 

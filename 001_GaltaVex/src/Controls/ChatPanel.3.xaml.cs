@@ -127,8 +127,8 @@ namespace GaltaVex.Controls
                     {
                         if (reference.MessageType == 0)
                         {
-                            ChatMessageRecord quoted = App.ResourceCenter.ChatMessageRecordPersister.GetChatMessageRecord(reference.MessageID);
-                            reference.Content = quoted.GetText("[message]");
+                            ChatMessageRecord quoted = App.ResourceCenter.ChatMessageRecordPersister.GetChatMessageRecord4GUID(reference.MessageID);
+                            reference.Content = quoted.GetTextWithPicPlaceholder("[message]");
                         }
                         else if (reference.MessageType == 1)
                         {
@@ -151,9 +151,9 @@ namespace GaltaVex.Controls
                     string richString = Telrorix.ChatRendering.ChatRenderFactory.ParseEmotionRichText(content, out valueDic);
 
                     ChatBoxContent2 cc = new ChatBoxContent2(richString, valueDic);
-                    if (ChatUnit.UnitType == UnitType.Friend)
+                    if (ChatUnit.UnitType == UnitType.User)
                     {
-                        record = App.ResourceCenter.ClientOutter.SendChatMessage(ChatUnit.Code, cc, isSnpChat, reference, false);
+                        record = App.ResourceCenter.ClientOutter.SendChatMessage(ChatUnit.ID, cc, isSnpChat, reference, false);
                     }
                     else if (ChatUnit.UnitType == UnitType.Group)
                     {
@@ -161,11 +161,11 @@ namespace GaltaVex.Controls
                         // the document.
                         string atMemberIDs = GetAtMemberIDs();
 
-                        record = App.ResourceCenter.ClientOutter.SendGroupChatMessage(ChatUnit.Code, cc, atMemberIDs, reference, false);
+                        record = App.ResourceCenter.ClientOutter.SendGroupChatMessage(ChatUnit.ID, cc, atMemberIDs, reference, false);
                     }
                     else
                     {
-                        App.ResourceCenter.ClientOutter.SendOrgChatMessage(ChatUnit.Code, cc, null, false);
+                        App.ResourceCenter.ClientOutter.SendOrgChatMessage(ChatUnit.ID, cc, null, false);
                     }
                 }
                 else if (isImage)
@@ -177,27 +177,27 @@ namespace GaltaVex.Controls
 
                     // Only friend and group units send images; for other units record stays null
                     // and the send ends at the warning.
-                    if (ChatUnit.UnitType == UnitType.Friend)
+                    if (ChatUnit.UnitType == UnitType.User)
                     {
                         // A bitmap takes precedence over the file path.
                         if (bit == null)
                         {
-                            record = App.ResourceCenter.ClientOutter.SendImageMessage(ChatUnit.Code, filePath, false, null);
+                            record = App.ResourceCenter.ClientOutter.SendImageMessage(ChatUnit.ID, filePath, false, null);
                         }
                         else
                         {
-                            record = App.ResourceCenter.ClientOutter.SendImageMessage(ChatUnit.Code, bit, false, null);
+                            record = App.ResourceCenter.ClientOutter.SendImageMessage(ChatUnit.ID, bit, false, null);
                         }
                     }
                     else if (ChatUnit.UnitType == UnitType.Group)
                     {
                         if (bit == null)
                         {
-                            record = App.ResourceCenter.ClientOutter.SendGroupImageMessage(ChatUnit.Code, filePath);
+                            record = App.ResourceCenter.ClientOutter.SendGroupImageMessage(ChatUnit.ID, filePath);
                         }
                         else
                         {
-                            record = App.ResourceCenter.ClientOutter.SendGroupImageMessage(ChatUnit.Code, bit);
+                            record = App.ResourceCenter.ClientOutter.SendGroupImageMessage(ChatUnit.ID, bit);
                         }
                     }
                 }

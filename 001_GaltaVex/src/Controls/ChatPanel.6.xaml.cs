@@ -58,7 +58,7 @@ namespace GaltaVex.Controls
                         bool isOffline = OfflineMessageManager.Instance.DestIDs.Contains(this.ChatUnit.ID);
                         if (isOffline)
                         { 
-                            OfflineMessageContract contract = new OfflineMessageContract(App.ResourceCenter, this.ChatUnit.ID, (int)this.ChatUnit.ChatType, this.ChatUnit.Name);
+                            OfflineMessageContract contract = new OfflineMessageContract(App.ResourceCenter, this.ChatUnit.ID, (int)this.ChatUnit.UnitType, this.ChatUnit.Name);
                             var task = App.ResourceCenter?.Requester.RequestAsync(GetOfflineMessageContract.CONTRACT_ID, contract, null);
                             OfflineMessageManager.Instance.OnGetOfflineMessageTaskComplete(this.ChatUnit.ID, task);                    
                         }
@@ -78,17 +78,17 @@ namespace GaltaVex.Controls
                         this.chatBox.AddChatItemSystemMessage(ResourceUtil.GetStringResource("Language.ChatPanel_ChatBox_Message2"));
                         return;
                     }
-                    this.firstMsgID = records[0].MessageID;
+                    this.firstMsgID = records[0].GUID;
                     foreach (var record in records)
                     {
                         // These two marker texts only switch the mute notice on or off for this
                         // chat. They are never inserted as messages.
-                        if (record.Text == "[msgRWred](1000016)")
+                        if (record.ContentString == "[msgRWred](1000016)")
                         {
                             SetGlobalBannedLabel(true, ChatUnit.ID);
                             continue;
                         }
-                        else if (record.Text == "[msgRWwhite](1000016)")
+                        else if (record.ContentString == "[msgRWwhite](1000016)")
                         {
                             SetGlobalBannedLabel(false, ChatUnit.ID);
                             continue;
@@ -178,7 +178,7 @@ namespace GaltaVex.Controls
 
         private void inputbox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            if (this.ChatUnit.ChatType == UnitType.SalesOnlyGroup) return;
+            if (this.ChatUnit.UnitType == UnitType.SalesOnlyGroup) return;
             // While the list is collapsed, text input with an empty filter opens it. The typed
             // character is not used as a filter.
             bool isSelectEnd = groupChatUserListPanel.Visibility == Visibility.Collapsed;

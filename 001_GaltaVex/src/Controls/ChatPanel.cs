@@ -257,7 +257,7 @@ namespace GaltaVex.Controls
                 return null;
             }
 
-            ChatMessageRecord quoted = (ChatMessageRecord)App.ResourceCenter.LocalChatRecordPersister.GetChatMessageRecord(quote.MessageGuid);
+            ChatMessageRecord quoted = (ChatMessageRecord)App.ResourceCenter.LocalChatRecordPersister.GetChatMessageRecord4GUID(quote.MessageGuid);
             // A quote whose record is not in the local store shows no quote at all.
             if (quoted == null)
             {

@@ -196,11 +196,11 @@ namespace GaltaVex.Controls
             ChatRecordPage page = null;
             if (this.ChatUnit.UnitType == UnitType.Group) //如果是群
             {
-                page = this.CurrentChatRecordGetter.GetGroupChatRecordByPage(ChatRecordTimeScope.All, this.ChatUnit.ID, this.pageSize, pageIndex);
+                page = this.CurrentChatRecordGetter.GetGroupChatRecordPage(ChatRecordTimeScope.All, this.ChatUnit.ID, this.pageSize, pageIndex);
             }
             else
             {
-                page = this.CurrentChatRecordGetter.GetChatRecordByPage(ChatRecordTimeScope.All, App.MainWindow.MyID, this.ChatUnit.ID, this.pageSize, pageIndex);
+                page = this.CurrentChatRecordGetter.GetChatRecordPage(ChatRecordTimeScope.All, App.MainWindow.MyID, this.ChatUnit.ID, this.pageSize, pageIndex);
             }
             return page;
         }
@@ -212,11 +212,11 @@ namespace GaltaVex.Controls
             {
                 // int.MaxValue with page 0 asks for every record of the conversation in a single
                 // page.
-                page = this.CurrentChatRecordGetter.GetGroupChatRecordByPage(ChatRecordTimeScope.All, this.ChatUnit.ID, int.MaxValue, 0);
+                page = this.CurrentChatRecordGetter.GetGroupChatRecordPage(ChatRecordTimeScope.All, this.ChatUnit.ID, int.MaxValue, 0);
             }
             else
             {
-                page = this.CurrentChatRecordGetter.GetChatRecordByPage(ChatRecordTimeScope.All, App.MainWindow.MyID, this.ChatUnit.ID, int.MaxValue, 0);
+                page = this.CurrentChatRecordGetter.GetChatRecordPage(ChatRecordTimeScope.All, App.MainWindow.MyID, this.ChatUnit.ID, int.MaxValue, 0);
             }
 
             if (page != null && page.TotalCount > 0)

@@ -202,7 +202,7 @@ namespace GaltaVex.Controls
             string UserId = TalkBase.Comment4OfflineFile.ParseUserID(pro.Comment);
             string senderID = (string)EvteMex.CommonHelper.GetUserID4OMCS(pro.SenderID);
             TalkBase.IUnit unit = resourceCenter.ClientGlobalCache.GetUnit(UserId);
-            bool IsGroup = (unit != null) && (unit.UnitType == TalkBase.UnitType.GroupMember);
+            bool IsGroup = (unit != null) && (unit.UnitType == TalkBase.UnitType.Group);
             // OriginPath is used for both text fields of the record.
             TalkBase.ChatMessageRecord record = new TalkBase.ChatMessageRecord(senderID, UserId, IsGroup, (int)TalkBase.ChatMsgType.File, pro.OriginPath, pro.OriginPath);
             record.GUID = TalkBase.Comment4OfflineFile.ParseGuID(pro.Comment);

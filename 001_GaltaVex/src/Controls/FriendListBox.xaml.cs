@@ -269,7 +269,7 @@ namespace GaltaVex.Controls
         /// <param name="newName"></param>
         public void ChangeCatelogName(string oldName, string newName)
         {
-            bool isOffline = this.resourceCenter.ClientGlobalCache.CurrentUser.UserStatus == UserStatus.Offline;
+            bool isOffline = this.resourceCenter.ClientGlobalCache.CurrentUser.UserStatus == UserStatus.OffLine;
             if (isOffline)
             {
                 return;
@@ -498,7 +498,7 @@ namespace GaltaVex.Controls
                 {
                     for (int y = 0; y < friendLit[i].UserList.Count; y++)
                     {
-                        friendLit[i].UserList[y].UserStatus = UserStatus.Offline;
+                        friendLit[i].UserList[y].UserStatus = UserStatus.OffLine;
                     }
                     // Once every member is Offline, the order falls back to the current user
                     // first, then DisplayName.
@@ -1026,7 +1026,7 @@ namespace GaltaVex.Controls
             }
             // Non-text records show the localized voice/video label in the recent list instead of
             // message text.
-            mainWindow.RecentListBox.LastWordChanged(tareg, mediaType == CommunicateMediaType.Text ? chat.ContentText : GlobalResourceManager.GetString("FriendListBox_VoideAndVice"), true);
+            mainWindow.RecentListBox.LastWordChanged(tareg, mediaType == CommunicateMediaType.Text ? chat.ContentString : GlobalResourceManager.GetString("FriendListBox_VoideAndVice"), true);
 
             IOwnerChatForm obj = (IOwnerChatForm)MainWindow.ChatFormController.GetExistedForm(unitId);
             bool IsExitstedForm = obj != null;
@@ -1168,7 +1168,7 @@ namespace GaltaVex.Controls
                 return false;
             }
             // False for users not in the cache and for users in the Stop state.
-            return zaltaVex.UserState != TalkBase.UserState.Stop;
+            return zaltaVex.UserState != TalkBase.UserState.StopUsing;
         }
 
         internal bool IsShowStopingUser(string id)
@@ -1178,7 +1178,7 @@ namespace GaltaVex.Controls
             {
                 return false;
             }
-            return temp.UserState != TalkBase.UserState.Stop;
+            return temp.UserState != TalkBase.UserState.StopUsing;
         }
 
         /// <summary>
@@ -1201,7 +1201,7 @@ namespace GaltaVex.Controls
                 return false;
             }
             //当前聊天的是已删除或者已经停用的用户
-            if (destUser.UserState == UserState.Stop)
+            if (destUser.UserState == UserState.StopUsing)
             {
                 CommonHelper.ShowToolTip("该用户已停用");
                 return false;
@@ -1291,8 +1291,8 @@ namespace GaltaVex.Controls
             {
                 return 1;
             }
-            bool xOffline = x.UserStatus == UserStatus.Offline;
-            bool yOffline = y.UserStatus == UserStatus.Offline;
+            bool xOffline = x.UserStatus == UserStatus.OffLine;
+            bool yOffline = y.UserStatus == UserStatus.OffLine;
             if (xOffline == yOffline)
             {
                 return x.DisplayName.CompareTo(y.DisplayName);

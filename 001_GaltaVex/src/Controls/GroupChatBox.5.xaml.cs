@@ -45,7 +45,7 @@ namespace GaltaVex.Controls
 		private void AddFriend_Click(object sender, RoutedEventArgs e)
 		{
 			// While the current user is hidden, clicking add-friend does nothing.
-			bool flag = App.ResourceCenter.ClientGlobalCache.CurrentUser.UserStatus == UserStatus.hide;
+			bool flag = App.ResourceCenter.ClientGlobalCache.CurrentUser.UserStatus == UserStatus.Hide;
 			if (!flag)
 			{
 				ZaltaVex zaltaVex = (e.Source as FrameworkElement).DataContext as ZaltaVex;
@@ -194,7 +194,7 @@ namespace GaltaVex.Controls
 				bool flag2 = flag;
 				if (flag2)
 				{
-					bool isHide = App.ResourceCenter.ClientGlobalCache.CurrentUser.UserStatus == UserStatus.hide;
+					bool isHide = App.ResourceCenter.ClientGlobalCache.CurrentUser.UserStatus == UserStatus.Hide;
 					if (isHide)
 					{
 						return;
@@ -213,7 +213,7 @@ namespace GaltaVex.Controls
 				}
 				else
 				{
-					bool isHide = App.ResourceCenter.ClientGlobalCache.CurrentUser.UserStatus == UserStatus.hide;
+					bool isHide = App.ResourceCenter.ClientGlobalCache.CurrentUser.UserStatus == UserStatus.Hide;
 					if (isHide)
 					{
 						return;
@@ -245,7 +245,7 @@ namespace GaltaVex.Controls
 
 		private void accounce4Panel_PreviewMouseDown(object sender, MouseButtonEventArgs e)
 		{
-			bool flag = App.ResourceCenter.ClientGlobalCache.CurrentUser.UserStatus == UserStatus.hide;
+			bool flag = App.ResourceCenter.ClientGlobalCache.CurrentUser.UserStatus == UserStatus.Hide;
 			if (!flag)
 			{
 				OrayGroupPlus orayGroupPlus = (e.Source as FrameworkElement).DataContext as OrayGroupPlus;

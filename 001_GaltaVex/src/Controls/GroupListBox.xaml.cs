@@ -453,12 +453,12 @@ namespace GaltaVex.Controls
         private string GetCatalogName(OrayGroup group)
         {
             TalkBase.GroupType e = group.GroupType;
-            if (e == TalkBase.GroupType.NormalGroup)
+            if (e == TalkBase.GroupType.Normal)
             {
                 return "群列表";
             }
 
-            if (e == TalkBase.GroupType.Organization)
+            if (e == TalkBase.GroupType.Enterprise)
             {
                 return "群列表";
             }

@@ -24,7 +24,7 @@ namespace GaltaVex.Controls {
             this.resourceCenter = App.ResourceCenter;
             this.notifyListPanel_User = new NotifyListPanel(resourceCenter, TalkBase.NotifyType.User);
             this.notifyListPanel_Group = new NotifyListPanel(resourceCenter, TalkBase.NotifyType.Group);
-            this.notifyListPanel_MySelfRequst = new NotifyListPanel(resourceCenter, TalkBase.NotifyType.MySelfRequst);
+            this.notifyListPanel_MySelfRequst = new NotifyListPanel(resourceCenter, TalkBase.NotifyType.MySelfRequstFriend);
             this.InitTabControl();
             this.InitializeData();
         }
@@ -114,7 +114,7 @@ namespace GaltaVex.Controls {
         [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void OnAddFriendRequestRequsted(string requesterID, bool isAgree) {
             this.notifyListPanel_MySelfRequst.RemoveNotifyItem4Requesting(requesterID, true);
-            TalkBase.RequsetType requsetType = isAgree ? TalkBase.RequsetType.Agree : TalkBase.RequsetType.Disagree;
+            TalkBase.RequsetType requsetType = isAgree ? TalkBase.RequsetType.Agree : TalkBase.RequsetType.Reject;
             EvteMex.AddFriendRequest addFriendRequest = new EvteMex.AddFriendRequest() { RequesterID = requesterID, RequesterCatalogName = "", AccepterID = resourceCenter.CurrentUserID, AccepterCatalogName = "", State = (int)requsetType, Notified = 1, CreateTime = DateTime.Now };
             this.notifyListPanel_MySelfRequst.AddNotifyItem(addFriendRequest, false);
         }

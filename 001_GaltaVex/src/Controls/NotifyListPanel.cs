@@ -51,7 +51,7 @@ namespace GaltaVex.Controls
             {
                 // Friend requests are shown only in a Friend or NoResult list. Any other list
                 // ignores them.
-                if ((this.notifyType != TalkBase.NotifyType.NoResult) && (this.notifyType != TalkBase.NotifyType.Friend)) return;
+                if ((this.notifyType != TalkBase.NotifyType.NoResult) && (this.notifyType != TalkBase.NotifyType.User)) return;
                 NotifyItemPanel panel = new NotifyItemPanel();
                 panel.Initialize(addFriendRequest);
                 this.AddItemPanel(panel);

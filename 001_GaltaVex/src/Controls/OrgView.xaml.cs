@@ -289,7 +289,7 @@ namespace GaltaVex.Controls
         /// </summary>
         private void InsertIntoOrgLevelManager(OrayOrganization orayOrganization)
         {
-            OrgItemLevel parentNode = this.FindItem(orayOrganization.ParentID, UnitType.ORGANIZATION);
+            OrgItemLevel parentNode = this.FindItem(orayOrganization.ParentID, UnitType.Org);
             if(parentNode != null)
             {
                 OrgItemLevel item = parentNode.OrgItemLevelList.Find(x => x.ID == orayOrganization.ID);
@@ -307,7 +307,7 @@ namespace GaltaVex.Controls
             {
                 lock (this.locker)
                 {
-                    OrgItemLevel parentNode = this.FindItem(orayOrganization.ParentID, UnitType.ORGANIZATION);
+                    OrgItemLevel parentNode = this.FindItem(orayOrganization.ParentID, UnitType.Org);
                     if (parentNode == null)
                         return;
 
@@ -356,7 +356,7 @@ namespace GaltaVex.Controls
         {
             lock (this.locker)
             {
-                OrgItemLevel orgItemLevel = FindItem(orgID, UnitType.ORGANIZATION);
+                OrgItemLevel orgItemLevel = FindItem(orgID, UnitType.Org);
                 if (orgItemLevel != null)
                 {
                     orgItemLevel.Name = newName;
@@ -439,7 +439,7 @@ namespace GaltaVex.Controls
             // organization's direct children. The result is null if the user, the organization
             // node or the child is missing. Organizations are looked up directly in
             // orgNodeManager.
-            if (unitType == UnitType.USER)
+            if (unitType == UnitType.User)
             {
                 ZaltaVex user = resourceCenter.ClientGlobalCache.GetUser(id);
                 if (user == null)
@@ -461,7 +461,7 @@ namespace GaltaVex.Controls
                     }
                 }
             }
-            if (unitType == UnitType.ORGANIZATION)
+            if (unitType == UnitType.Org)
             {
                 return this.orgNodeManager.Get(id);
             }
@@ -473,7 +473,7 @@ namespace GaltaVex.Controls
         {
             lock (this.locker)
             {
-                BasicOrgItemLevel node = this.FindItem(unit.ID, UnitType.USER);
+                BasicOrgItemLevel node = this.FindItem(unit.ID, UnitType.User);
                 if (node != null)
                     node.DisplayName = unit.DisplayName;
                 this.BindSource();
@@ -748,7 +748,7 @@ namespace GaltaVex.Controls
             {
                 // The organization node comes from orgNodeManager, not from the clicked
                 // DataContext. An unregistered organization is neither toggled nor reported.
-                OrgItemLevel orgNode = this.FindItem(node.ID, UnitType.ORGANIZATION);
+                OrgItemLevel orgNode = this.FindItem(node.ID, UnitType.Org);
                 if (orgNode == null)
                 {
                     return;
@@ -900,7 +900,7 @@ namespace GaltaVex.Controls
                 // logs the error, shows the message and leaves the node in place.
                 this.resourceCenter.ClientOutter.DeleteOrgItem(node.ID);
 
-                OrgItemLevel parent = this.FindItem(node.ParentID, UnitType.ORGANIZATION);
+                OrgItemLevel parent = this.FindItem(node.ParentID, UnitType.Org);
                 if (parent != null)
                 {
                     parent.OrgItemLevelList.Remove(node);

@@ -21,7 +21,7 @@ namespace GaltaVex.Controls
 
             InitializeComponent();
 
-            smsCodeButton.Initialize(TalkBase.SmsCodeType.为修改登陆密码发送短信验证码);
+            smsCodeButton.Initialize(TalkBase.SmsCodeType.ResetPassword);
             smsCodeButton.Button_Clicked += SmsCodeButton_Button_Clicked;
 
             if (currentUser != null)

@@ -209,7 +209,7 @@ namespace GaltaVex.Controls
         {
             ZaltaVex p = (e.Source as FrameworkElement).DataContext as ZaltaVex;
             // While the user is invisible, the request is dropped without a message.
-            bool flag = this.resourceCenter.ClientGlobalCache.CurrentUser.UserStatus == UserStatus.Invisible;
+            bool flag = this.resourceCenter.ClientGlobalCache.CurrentUser.UserStatus == UserStatus.Hide;
             if (!flag)
             {
                 try
@@ -251,7 +251,7 @@ namespace GaltaVex.Controls
         //解除成员的群禁言
         private void BanManagerRemoveBtn_Click(object sender, RoutedEventArgs e)
         {
-            bool flag = this.resourceCenter.ClientGlobalCache.CurrentUser.UserStatus == UserStatus.Invisible;
+            bool flag = this.resourceCenter.ClientGlobalCache.CurrentUser.UserStatus == UserStatus.Hide;
             if (flag)
             {
                 return;

@@ -567,7 +567,7 @@ internal static class CommonHelper
         {
             // Each group is reported as quit by the current user, then removed from both the group
             // list and the recent list.
-            App.MainWindow.Event2ChatFormBridge.do_globalUserCache_GroupChanged(item, GroupChangedType.Quit, App.PassiveEngine.CurrentUserID, null);
+            App.MainWindow.Event2ChatFormBridge.do_globalUserCache_GroupChanged(item, GroupChangedType.SomeoneQuit, App.PassiveEngine.CurrentUserID, null);
             App.MainWindow.GroupListBox.RemoveGroup(item);
             App.MainWindow.RecentListBox.RemoveUnit(item);
         }

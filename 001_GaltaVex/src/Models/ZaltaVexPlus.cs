@@ -235,11 +235,11 @@ namespace GaltaVex.Models
             {
                 if (user.ID != App.PassiveEngine.CurrentUserID)
                 {
-                    if (this.UserStatus == UserStatus.Offline && user.UserStatus != UserStatus.Offline)
+                    if (this.UserStatus == UserStatus.OffLine && user.UserStatus != UserStatus.OffLine)
                     {
                         return 1;
                     }
-                    else if (this.UserStatus != UserStatus.Offline && user.UserStatus == UserStatus.Offline)
+                    else if (this.UserStatus != UserStatus.OffLine && user.UserStatus == UserStatus.OffLine)
                     {
                         return -1;
                     }

@@ -32,7 +32,7 @@ namespace GaltaVex.Views
         {
             InitializeComponent();
 
-            this.smsCodeButton.Initialize(SmsCodeType.CHANGE_MY_PHONE);
+            this.smsCodeButton.Initialize(SmsCodeType.ChangePhone);
             this.smsCodeButton.Button_Clicked += SmsCodeButton_Button_Clicked;
             this.newPhone = "";
         }

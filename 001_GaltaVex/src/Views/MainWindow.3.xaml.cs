@@ -120,7 +120,7 @@ namespace GaltaVex.Views
 		{
 			try
 			{
-				bool isDisconnected = this.resourceCenter.ClientGlobalCache.CurrentUser.UserStatus == UserStatus.Offline;
+				bool isDisconnected = this.resourceCenter.ClientGlobalCache.CurrentUser.UserStatus == UserStatus.OffLine;
 				// While offline, nothing is sent and the click does nothing.
 				if (isDisconnected)
 				{
@@ -166,7 +166,7 @@ namespace GaltaVex.Views
 		{
 			try
 			{
-				bool isDisconnected = this.resourceCenter.ClientGlobalCache.CurrentUser.UserStatus == UserStatus.Offline;
+				bool isDisconnected = this.resourceCenter.ClientGlobalCache.CurrentUser.UserStatus == UserStatus.OffLine;
 				if (isDisconnected)
 				{
 					return;

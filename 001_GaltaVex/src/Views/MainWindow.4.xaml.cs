@@ -99,7 +99,7 @@ namespace GaltaVex.Views
 			{
 				return null;
 			}
-			if (unit.UnitType == UnitType.Department)
+			if (unit.UnitType == UnitType.Org)
 			{
 				return null;
 			}
@@ -113,11 +113,11 @@ namespace GaltaVex.Views
 			if (unit.UnitType == UnitType.Group)
 			{
 				IGroup group = (IGroup)unit;
-				if (group.Type == GroupType.Normal)
+				if (group.GroupType == GroupType.Normal)
 				{
 					return "Group";
 				}
-				if (group.Type == GroupType.Enterprise)
+				if (group.GroupType == GroupType.Enterprise)
 				{
 					return "Group";
 				}

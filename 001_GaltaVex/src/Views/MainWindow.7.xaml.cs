@@ -232,7 +232,7 @@ namespace GaltaVex.Views
         /// <returns></returns>
         internal string ParseChatMessageRecord(ChatMessageRecord record)
         {
-            string returnStr = record.Content;
+            string returnStr = record.ContentString;
             // Keys are character positions in Content. Working from the highest position down
             // keeps the lower ones valid, because each one-character replacement with "i-" plus
             // three digits adds four characters after that point.

@@ -234,11 +234,11 @@ namespace GaltaVex.Views
             //设置status为离线
             if (!this.gotoReloadLogin)
             {
-                this.resourceCenter.ClientGlobalCache.CurrentUser.Status = UserStatus.Offline;
-                this.twinkleNotifyIcon1.SetIconStatus(UserStatus.Offline);
+                this.resourceCenter.ClientGlobalCache.CurrentUser.Status = UserStatus.OffLine;
+                this.twinkleNotifyIcon1.SetIconStatus(UserStatus.OffLine);
                 foreach (ZaltaVex  item in this.resourceCenter.ClientGlobalCache.GetAllUser())
                 {
-                    item.Status = UserStatus.Offline;
+                    item.Status = UserStatus.OffLine;
                 }
             }
             

@@ -185,7 +185,7 @@ namespace GaltaVex.Views
             ZaltaVex user = null;
             OrgItemLevel item = null;
 
-            if (unitType == UnitType.Organization)
+            if (unitType == UnitType.Org)
             {
                 item = orgNodeManager.Get(id);
             }
@@ -231,7 +231,7 @@ namespace GaltaVex.Views
             else
             {
                 // 获取并展开当前节点
-                OrgItemLevel item = this.FindItem(selItem.ID, UnitType.Organization);
+                OrgItemLevel item = this.FindItem(selItem.ID, UnitType.Org);
                 if (item != null)
                 {
                     item.IsExpanded = !item.IsExpanded;
@@ -277,7 +277,7 @@ namespace GaltaVex.Views
                     }
                     // The department is looked up in the main window's organisation tree, not in
                     // this dialog's orgNodeManager.
-                    OrgItemLevel org = App.MainWindow.orgViewBox.FindItem(iD, UnitType.Organization) as OrgItemLevel;
+                    OrgItemLevel org = App.MainWindow.orgViewBox.FindItem(iD, UnitType.Org) as OrgItemLevel;
                     if (org == null)
                     {
                         CommonHelper.ShowToolTip("组织结构获取失败");

@@ -27,7 +27,7 @@ namespace GaltaVex.Views
                 useriD_WrapPanel.Visibility = Visibility.Collapsed;
             }
             phone_WrapPanel.Visibility = Visibility.Visible;
-            smsCodeButton.Initialize(SmsCodeType.register);
+            smsCodeButton.Initialize(SmsCodeType.Register);
             smsCodeButton.LoggedIn = false;
             smsCodeButton.Button_Clicked += new Action(SmsCodeButton_Button_Clicked);
             this.Height = 280;
@@ -204,9 +204,9 @@ namespace GaltaVex.Views
                     default:
                         // On success the server packs the new account ID into FailureCause after
                         // the Success prefix, so "Success10001" gives AccountID "10001".
-                        if (response.FailureCause.StartsWith(RegisterResult.Success.ToString()))
+                        if (response.FailureCause.StartsWith(RegisterResult.Succeed.ToString()))
                         {
-                            AccountID = response.FailureCause.Substring(RegisterResult.Success.ToString().Length);
+                            AccountID = response.FailureCause.Substring(RegisterResult.Succeed.ToString().Length);
                         }
                         else
                         {
@@ -218,7 +218,7 @@ namespace GaltaVex.Views
                 // The prefix test is repeated here so that only a success closes the dialog with
                 // DialogResult true. Every other outcome re-enables the button so the user can try
                 // again.
-                if (response.FailureCause.StartsWith(RegisterResult.Success.ToString()))
+                if (response.FailureCause.StartsWith(RegisterResult.Succeed.ToString()))
                 {
                     DialogResult = true;
                     this.Close();

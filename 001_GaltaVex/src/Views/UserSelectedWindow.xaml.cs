@@ -483,7 +483,7 @@ namespace GaltaVex.Views
             }
 
             // Disabled users get a tooltip instead of a menu.
-            if (user.UserState == UserState.StopUse)
+            if (user.UserState == UserState.StopUsing)
             {
                 CommonHelper.ShowToolTip(Language.strUserStopUse);
                 return;
