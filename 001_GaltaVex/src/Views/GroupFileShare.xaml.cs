@@ -12,7 +12,7 @@ using ESBasic.Loggers;
 using ESFramework;
 using ESFramework.Boost.Helpers;
 using ESFramework.Boost.NetworkDisk.Passive;
-using ESFramework.Extensions.ChatRendering;
+using Telrorix.ChatRendering;
 using ESPlus.Rapid;
 using GaltaVex.Controller;
 using GaltaVex.Controls;

@@ -2,7 +2,7 @@ using ESBasic;
 using ESBasic.Loggers;
 using ESFramework;
 using ESFramework.Boost;
-using ESFramework.Extensions.ChatRendering;
+using Telrorix.ChatRendering;
 using ESPlus.Application.FileTransfering.Passive;
 using ESPlus.FileTransceiver;
 using EvteMex;

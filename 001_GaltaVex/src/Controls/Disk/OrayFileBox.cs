@@ -18,7 +18,7 @@ using ESPlus.FileTransceiver;
 using ESPlus.Application.FileTransceiver;
 using ESFramework.Boost.Windows;
 using ESFramework.Boost.Helpers;
-using ESFramework.Extensions.ChatRendering;
+using Telrorix.ChatRendering;
 using TalkWpf.Controls.ToolTipHelper;
 using System.Windows.Threading;
 using Common;
