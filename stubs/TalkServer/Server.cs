@@ -172,7 +172,7 @@ namespace TalkServer
                 return "InvalidAccount";
             }
             UserData user = new UserData { UserID = account, Name = name, PasswordMD5 = SecurityHelper.MD5String2(pass) };
-            return this.Users.TryAdd(account, user) ? "Success" + account : "AccountExists";
+            return this.Users.TryAdd(account, user) ? "Succeed" + account : "AccountExists";
         }
         #endregion
 
