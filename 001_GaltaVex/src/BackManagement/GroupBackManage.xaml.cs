@@ -57,7 +57,7 @@ namespace GaltaVex.BackManagement
                     Group modifyGroup = groups.Find(x => x.ID == id);
                     if (modifyGroup != null)
                     {
-                        CydebexGroup cydebexGroup = App.ResourceCenter.ClientGlobalCache.GetGroup(id , false);
+                        OrayGroup cydebexGroup = App.ResourceCenter.ClientGlobalCache.GetGroup(id , false);
                         // Keeps the old row number so the serial column stays the same after the
                         // edit.
                         Group gp = new Group(cydebexGroup, modifyGroup.id);
@@ -72,7 +72,7 @@ namespace GaltaVex.BackManagement
                     Group modifyGroup = groups.Find(x => x.ID == id);
                     if (modifyGroup != null)
                     {
-                        CydebexGroup cydebexGroup = App.ResourceCenter.ClientGlobalCache.GetGroup(id , false);
+                        OrayGroup cydebexGroup = App.ResourceCenter.ClientGlobalCache.GetGroup(id , false);
                         Group gp = new Group(cydebexGroup, modifyGroup.id);
                         ModifyGroup(modifyGroup, gp);
                         break;
@@ -120,7 +120,7 @@ namespace GaltaVex.BackManagement
                 i++;
             }
 
-            CydebexGroup cydebexGroups = App.ResourceCenter.ClientGlobalCache.GetGroup(id , false);
+            OrayGroup cydebexGroups = App.ResourceCenter.ClientGlobalCache.GetGroup(id , false);
             Group gp = new Group(cydebexGroups, count);
             book[i].Add(gp);
             GroupRender_UISafe(currPage);
@@ -171,11 +171,11 @@ namespace GaltaVex.BackManagement
         /// <summary>
         /// 加载数据
         /// </summary>
-        internal void InitializeGroup(List<CydebexGroup> groups = null)
+        internal void InitializeGroup(List<OrayGroup> groups = null)
         {
 
             book = new List<List<Group>>();
-            List<CydebexGroup> cydebexGroups = new List<CydebexGroup>();
+            List<OrayGroup> cydebexGroups = new List<OrayGroup>();
             if (groups == null)
             {
                 cydebexGroups = App.MainWindow.friendListBox.GetAllGroup();
@@ -523,7 +523,7 @@ namespace GaltaVex.BackManagement
                 this.Cursor = Cursors.Wait;
                 Button set = (Button)sender;
                 string id = set.Tag.ToString();
-                CydebexGroup cydebexGroup = App.ResourceCenter.ClientGlobalCache.GetGroup(id , false);
+                OrayGroup cydebexGroup = App.ResourceCenter.ClientGlobalCache.GetGroup(id , false);
                 MessageBoxWindow messageBox = new MessageBoxWindow(ResourceUtil.GetGlobalStrings(32548), string.Format(ResourceUtil.GetGlobalStrings(45512), cydebexGroup.Name), ButtonEnum.YesNo);
                 if (messageBox.ShowDialog() == true && messageBox.ButtonResult == ButtonResult.Yes)
                 {
@@ -571,7 +571,7 @@ namespace GaltaVex.BackManagement
                     Searchbook = book;
                 }
 
-                List<CydebexGroup> cydebexGroups = App.MainWindow.friendListBox.GetGroup4filter(txt);
+                List<OrayGroup> cydebexGroups = App.MainWindow.friendListBox.GetGroup4filter(txt);
                 cydebexGroups = cydebexGroups.OrderBy(r => DateTime.Parse(r.CreateTime.ToString())).ToList();
                 cydebexGroups.Reverse();
                 InitializeGroup(cydebexGroups);
@@ -615,11 +615,11 @@ namespace GaltaVex.BackManagement
                     return;
                 }
 
-                List<CydebexGroup> cydebexGroups = new List<CydebexGroup>();
+                List<OrayGroup> cydebexGroups = new List<OrayGroup>();
                 string names = "";
                 foreach (string id in this.selUserID)
                 {
-                    CydebexGroup cydebexGroup;
+                    OrayGroup cydebexGroup;
                     cydebexGroup = App.ResourceCenter.ClientGlobalCache.GetGroup(id , false);
                     cydebexGroups.Add(cydebexGroup);
                     names += cydebexGroup.Name + ResourceUtil.GetGlobalStrings(45506);

@@ -86,7 +86,7 @@ namespace GaltaVex.Controls
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static object GetLocalChatRecordPersister(object a)
         {
-            return ((ResourceCenter<ZaltaVex, CydebexGroup, CydebexOrganization>)a).LocalChatRecordPersister;
+            return ((ResourceCenter<ZaltaVex, OrayGroup, OrayOrganization>)a).LocalChatRecordPersister;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

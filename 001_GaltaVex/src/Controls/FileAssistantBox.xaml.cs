@@ -29,7 +29,7 @@ namespace GaltaVex.Controls
     {
         public const string Token4ConvertToOfflineFile = "转为离线发送";
 
-        private ResourceCenter<ZaltaVex, CydebexGroup, CydebexOrganization> resourceCenter;
+        private ResourceCenter<ZaltaVex, OrayGroup, OrayOrganization> resourceCenter;
         private ZaltaVex currentFriend;
         private bool isInHisBlackList = false;
         List<TabPageModel> TabPages = new List<TabPageModel>();

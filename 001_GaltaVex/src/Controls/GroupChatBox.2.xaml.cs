@@ -15,7 +15,7 @@ namespace GaltaVex.Controls
     public partial class GroupChatBox : UserControl, GaltaVex.Controller.IGroupChatForm<ZaltaVex>, GaltaVex.Controller.IChatForm<ZaltaVex>, TalkBase.Client.Application.IOwnerChatForm, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void GroupInfoChanged(EvteMex.CydebexGroup group)
+        public void GroupInfoChanged(EvteMex.OrayGroup group)
         {
             // This panel shows a single group, so change notices for any other group are ignored.
             if (group.ID != currentGroup.ID)
@@ -233,7 +233,7 @@ namespace GaltaVex.Controls
             string memberName = App.MainWindow.groupListBox.GetMemberName(UnitID, userID);
             string operatorName = (zaltaVex.ID == App.ResourceCenter.CurrentUserID) ? "你" : zaltaVex.Name;
             this.DeleteUser(userID);
-            this.currentGroup.AddOrRemoveMember(userID, false);
+            this.currentGroup.RemoveMember(userID);
             // Also clears any ban entry, so a member who leaves is no longer listed as banned.
             this.groupBannedUserID.Remove(userID);
 

@@ -209,7 +209,7 @@ namespace GaltaVex.Controls
         {
             // The creator goes through aep with the whole group, and any other member goes through
             // aeq with only the ID. If the handler is null, nothing happens.
-            bool isDeletingGroup = (App.ResourceCenter.UserID == this.currentGroup.CreateID);
+            bool isDeletingGroup = (App.ResourceCenter.UserID == this.currentGroup.CreatorID);
             if (isDeletingGroup)
             {
                 this.aep?.Invoke(this.currentGroup);
@@ -259,9 +259,9 @@ namespace GaltaVex.Controls
             // are added if absent.
             List<string> lst = sw.UserIDSelected;
             //群主与自己始终保留在群中
-            if (!lst.Contains(this.currentGroup.CreateID))
+            if (!lst.Contains(this.currentGroup.CreatorID))
             {
-                lst.Add(this.currentGroup.CreateID);
+                lst.Add(this.currentGroup.CreatorID);
             }
             if (!lst.Contains(App.ResourceCenter.UserID))
             {

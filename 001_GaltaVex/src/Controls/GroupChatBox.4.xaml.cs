@@ -103,7 +103,7 @@ namespace GaltaVex.Controls
 
             foreach (var item in currentGroup.MemberList)
             {
-                if (item == App.ResourceCenter.ClientGlobalCache.CurrentUser.UnitID)
+                if (item == App.ResourceCenter.ClientGlobalCache.CurrentUser.ID)
                     continue;
 
                 ZaltaVex zaltaVex = App.ResourceCenter.ClientGlobalCache.GetUser(item);

@@ -320,7 +320,7 @@ namespace GaltaVex.Controls
             {
                 // GlobalBanned is set locally at once so AuthPower sees the new state before any
                 // server update arrives.
-                currentGroup.GlobalBanned = isSetAllGroupBan ? 1 : 0;//临时更新再做一次内存数据更新
+                currentGroup.IsBanWords = isSetAllGroupBan ? 1 : 0;//临时更新再做一次内存数据更新
                 chatPanel2.AuthPower(true, currentGroup.ID);
                 App.MainWindow.groupBanned.Header = isSetAllGroupBan ? "全员发言" : "禁止该群员发言";
                 // The header is saved to settings so the button shows the same state after a

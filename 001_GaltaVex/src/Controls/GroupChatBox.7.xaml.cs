@@ -292,7 +292,7 @@ namespace GaltaVex.Controls
                     AddGroupBlackList addblack = new AddGroupBlackList(selUser.ID, currentGroup.ID);
                     if (addblack.ShowDialog() == true && addblack.DialogResult == true)
                     {
-                        CydebexGroup group = App.ResourceCenter.ClientGlobalCache.GetGroup(currentGroup.ID);
+                        OrayGroup group = App.ResourceCenter.ClientGlobalCache.GetGroup(currentGroup.ID);
                         if (group == null)
                             return;
 

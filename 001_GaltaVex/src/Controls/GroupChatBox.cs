@@ -92,13 +92,13 @@ namespace GaltaVex.Controls
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static bool CachePrepairUnit(object a, object b)
         {
-            return ((BaseGlobalCache<ZaltaVex, CydebexGroup, CydebexOrganization>)a).PrepairUnit((IUnit)b);
+            return ((BaseGlobalCache<ZaltaVex, OrayGroup, OrayOrganization>)a).PrepairUnit((IUnit)b);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void CacheCancelPrepairUnit(object a, object b)
         {
-            ((BaseGlobalCache<ZaltaVex, CydebexGroup, CydebexOrganization>)a).CancelPrepairUnit((IUnit)b);
+            ((BaseGlobalCache<ZaltaVex, OrayGroup, OrayOrganization>)a).CancelPrepairUnit((IUnit)b);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

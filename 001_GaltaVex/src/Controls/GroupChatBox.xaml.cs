@@ -134,11 +134,11 @@ namespace GaltaVex.Controls
                 {
                     // The export button is shown only to the creator; for everyone else it keeps
                     // its visibility from the markup.
-                    if (this.currentGroup.CreatorUserName == App.MainWindow.MyID) ExportDocument.Visibility = System.Windows.Visibility.Visible;
+                    if (this.currentGroup.CreatorID == App.MainWindow.MyID) ExportDocument.Visibility = System.Windows.Visibility.Visible;
                     this.chatPanel2.AdminLists = this.currentGroup.GetAdministratorIDList();
                     // The creator is added to the admin list the chat panel checks, so creator and
                     // admins get the same treatment there.
-                    this.chatPanel2.AdminLists.Add(this.currentGroup.CreatorUserName);
+                    this.chatPanel2.AdminLists.Add(this.currentGroup.CreatorID);
                     this.PageDataContext = new OrayGroupPlus(this.currentGroup);
                     List<GroupBan> bans = new List<GroupBan>();
                     // Ban state is only queried when NetType is 1. Otherwise bans stays empty, so
@@ -168,7 +168,7 @@ namespace GaltaVex.Controls
             this.GroupInfoChanged(this.currentGroup);
             this.chatPanel2.groupChatUserListPanel.GroupChatBoxInit(this.currentGroup, this);
             // The null check keeps isCreator false when the group is not in the cache.
-            this.isCreator = this.currentGroup != null && this.UserID == this.currentGroup.CreatorUserName;
+            this.isCreator = this.currentGroup != null && this.UserID == this.currentGroup.CreatorID;
             this.Initialize(this.currentGroup, false);
             this.treeView.PreviewMouseDoubleClick += new System.Windows.Input.MouseButtonEventHandler(this.TreeView_PreviewMouseDoubleClick);
             this.treeView.MouseDoubleClick += new System.Windows.Input.MouseButtonEventHandler(this.TreeView_MouseDoubleClick);
@@ -181,7 +181,7 @@ namespace GaltaVex.Controls
             string myID = App.MainWindow.MyID;
             // Creator status compares CreatorUserName with the current ID; admins come from the
             // group's administrator list.
-            if (this.currentGroup.CreatorUserName == myID || this.currentGroup.GetAdministratorIDList().Contains(myID))
+            if (this.currentGroup.CreatorID == myID || this.currentGroup.GetAdministratorIDList().Contains(myID))
             {
                 flag = true;
             }
@@ -204,7 +204,7 @@ namespace GaltaVex.Controls
 
         public string ChatFormId()
         {
-            return this.currentGroup.CatalogName;
+            return this.currentGroup.ID;
         }
 
         internal void FileRequestReceived(string projectID, bool offlineFile)

@@ -128,7 +128,7 @@ namespace GaltaVex.Views
 				}
 
 				// Only the group creator may delete the group. Anyone else is logged and ignored.
-				bool notManager = group.ManagerID != this.MyID;
+				bool notManager = group.CreatorID != this.MyID;
 				if (notManager)
 				{
 					GalrilixLog.Info("只有群创建者才能解散群");
@@ -179,7 +179,7 @@ namespace GaltaVex.Views
 				}
 				else
 				{
-					bool isManager = group.ManagerID == this.MyID;
+					bool isManager = group.CreatorID == this.MyID;
 					// The creator cannot leave the group, only delete it.
 					if (isManager)
 					{

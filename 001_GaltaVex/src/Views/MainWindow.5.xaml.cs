@@ -242,7 +242,7 @@ namespace GaltaVex.Views
         public System.Drawing.Icon GetHeadIcon(string userID)
         {
             ZaltaVex user = resourceCenter.ClientGlobalCache.GetUser(userID);
-            return OrayIcons.GetHeadByIndex(user.HeadNo);
+            return OrayIcons.GetHeadByIndex(user.HeadImageIndex);
         }
 
         public System.Drawing.Icon Icon64

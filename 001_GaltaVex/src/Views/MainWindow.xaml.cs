@@ -173,8 +173,8 @@ namespace GaltaVex.Views
         {
             // Builds text such as "【1001】name可以聊天啦~" from the current user's ID and name. The icon
             // status is then taken from the user's current Status.
-            this.twinkleNotifyIcon1.AnimateIcon_GB32(string.Format("【{0}】{1}可以聊天啦~", this.resourceCenter.ClientGlobalCache.CurrentUser.UserID, this.resourceCenter.ClientGlobalCache.CurrentUser.UserName));
-            this.twinkleNotifyIcon1.SetIconStatus(this.resourceCenter.ClientGlobalCache.CurrentUser.Status);
+            this.twinkleNotifyIcon1.AnimateIcon_GB32(string.Format("【{0}】{1}可以聊天啦~", this.resourceCenter.ClientGlobalCache.CurrentUser.UserID, this.resourceCenter.ClientGlobalCache.CurrentUser.Name));
+            this.twinkleNotifyIcon1.SetIconStatus(this.resourceCenter.ClientGlobalCache.CurrentUser.UserStatus);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -190,7 +190,7 @@ namespace GaltaVex.Views
             // left as they are.
             if (logonResponse.LogonResult != LogonResult.Succeed)
             {
-                this.twinkleNotifyIcon1.AnimateIcon_GB32(string.Format("无法连接到服务器，请检查网络设置或联系管理员!", this.resourceCenter.ClientGlobalCache.CurrentUser.UserID, this.resourceCenter.ClientGlobalCache.CurrentUser.UserName));
+                this.twinkleNotifyIcon1.AnimateIcon_GB32(string.Format("无法连接到服务器，请检查网络设置或联系管理员!", this.resourceCenter.ClientGlobalCache.CurrentUser.UserID, this.resourceCenter.ClientGlobalCache.CurrentUser.Name));
                 Console.WriteLine("重连成功重新获取消息111");
                 return;
             }
@@ -199,7 +199,7 @@ namespace GaltaVex.Views
             Droppedlogo.Visibility = Visibility.Collapsed;
             // Status must be set before ShowLatestStatus, which reads it for the tray icon. Units
             // are reloaded last, once the user counts as online again.
-            this.resourceCenter.ClientGlobalCache.CurrentUser.Status = UserStatus.Online;
+            this.resourceCenter.ClientGlobalCache.CurrentUser.UserStatus = UserStatus.Online;
             this.ShowLatestStatus();
             this.resourceCenter.ClientGlobalCache.ReloadAllUnits();
         }
@@ -222,7 +222,7 @@ namespace GaltaVex.Views
             {
                 eeinfo = "，关闭视频原因：" + CommonOptions.StopCallMsg;
             }
-            this.twinkleNotifyIcon1.AnimateIcon_GB32(string.Format("直播连接中断了。{0}{1}{2}", this.resourceCenter.ClientGlobalCache.CurrentUser.UserID, this.resourceCenter.ClientGlobalCache.CurrentUser.UserName, eeinfo));
+            this.twinkleNotifyIcon1.AnimateIcon_GB32(string.Format("直播连接中断了。{0}{1}{2}", this.resourceCenter.ClientGlobalCache.CurrentUser.UserID, this.resourceCenter.ClientGlobalCache.CurrentUser.Name, eeinfo));
 
             // Without a reconnect in progress, only the dropped marker is shown and all cached
             // statuses are left as they were.
@@ -234,7 +234,7 @@ namespace GaltaVex.Views
             //设置status为离线
             if (!this.gotoReloadLogin)
             {
-                this.resourceCenter.ClientGlobalCache.CurrentUser.Status = UserStatus.OffLine;
+                this.resourceCenter.ClientGlobalCache.CurrentUser.UserStatus = UserStatus.OffLine;
                 this.twinkleNotifyIcon1.SetIconStatus(UserStatus.OffLine);
                 foreach (ZaltaVex  item in this.resourceCenter.ClientGlobalCache.GetAllUser())
                 {
