@@ -58,7 +58,7 @@ namespace GaltaVex.Controls
                         bool isOffline = OfflineMessageManager.Instance.DestIDs.Contains(this.ChatUnit.ID);
                         if (isOffline)
                         { 
-                            OfflineMessageContract contract = new OfflineMessageContract(App.ResourceCenter, this.ChatUnit.ID, (int)this.ChatUnit.UnitType, this.ChatUnit.Name);
+                            OfflineMessageContract contract = new OfflineMessageContract(this.ChatUnit.ID, (int)this.ChatUnit.UnitType, this.ChatUnit.Name);
                             var task = App.ResourceCenter?.Requester.RequestAsync(GetOfflineMessageContract.CONTRACT_ID, contract, null);
                             OfflineMessageManager.Instance.OnGetOfflineMessageTaskComplete(this.ChatUnit.ID, task);                    
                         }

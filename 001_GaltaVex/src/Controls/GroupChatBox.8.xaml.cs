@@ -89,7 +89,7 @@ namespace GaltaVex.Controls
 
         #endregion 
     
-        bool IsCurrentUserBan(GroupBan x) => x.UserID == this.UserID;
+        bool IsCurrentUserBan(GroupBan x) => x.MemberID == this.UserID;
 
         private void FocusInputBox()
         {

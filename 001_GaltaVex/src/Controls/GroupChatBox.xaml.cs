@@ -145,8 +145,8 @@ namespace GaltaVex.Controls
                     // isBanned ends false and isGlobalBanned keeps its default of false.
                     if (App.ResourceCenter.NetType == 1)
                     {
-                        this.isGlobalBanned = (App.ResourceCenter.CurrentUser as ZaltaVexClient).IsUserGlobalBanned(groupID);
-                        bans = (App.ResourceCenter.CurrentUser as ZaltaVexClient).GetGroupBans4Group(groupID);
+                        this.isGlobalBanned = ((TalkBase.Client.IClientOutter)App.ResourceCenter.ClientOutter).ExistAllGroupBan(groupID);
+                        bans = ((TalkBase.Client.IClientOutter)App.ResourceCenter.ClientOutter).GetGroupBans4Group(groupID);
                         //更新群成员被禁言时的按钮状态 by 2017.03.216
                         this.UpdateButton_GlobalBanned(this.isGlobalBanned);
                         this.chatPanel2.UpdateButton(this.isGlobalBanned, this.UnitID);

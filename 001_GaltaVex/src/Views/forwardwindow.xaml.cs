@@ -500,7 +500,7 @@ namespace GaltaVex.Views
                 CommonHelper.ShowToolTip(orayGroup.DisplayName + "\n\n发送消息被拒绝。\r\n可能被群管理员开启了禁言模式。\r\n\r\n请详细询问本群管理员！");
                 return false;
             }
-            EvteMex.GroupBan groupBan = ((IClientOutter)App.ResourceCenter.ClientOutter).GetGroupBans4Group(id).Find((EvteMex.GroupBan x) => x.UserID == myID);
+            EvteMex.GroupBan groupBan = ((IClientOutter)App.ResourceCenter.ClientOutter).GetGroupBans4Group(id).Find((EvteMex.GroupBan x) => x.MemberID == myID);
             if (groupBan != null)
             {
                 CommonHelper.ShowToolTip("给\r\n" + orayGroup.DisplayName + "\n\n发送消息被拒绝。\r\n可能群安全系统检测到不安全因素。\r\n\r\n请详细询问本群管理员！");
