@@ -179,7 +179,7 @@ namespace GaltaVex.Controls
         {
             bool flag = false;
             string myID = App.MainWindow.MyID;
-            // Creator status compares CreatorUserName with the current ID; admins come from the
+            // Creator status compares CreatorID with the current ID; admins come from the
             // group's administrator list.
             if (this.currentGroup.CreatorID == myID || this.currentGroup.GetAdministratorIDList().Contains(myID))
             {
