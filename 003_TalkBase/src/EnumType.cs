@@ -167,7 +167,8 @@ namespace TalkBase
 
     public enum ChangePasswordResult
     {
-        Success
+        Success,
+        OldPasswordWrong
     }
 
     public enum ChangePhoneResult

@@ -25,7 +25,7 @@ namespace TalkServer
     /// </summary>
     public delegate void InformationHandler(string sourceUserID, ClientType clientType, byte[] info);
 
-    public class Server
+    public partial class Server
     {
         private const string RegisterUserID = "register";
 
@@ -69,6 +69,7 @@ namespace TalkServer
             // 2536 refuses to send a registration code to a phone that an account already has.
             this.RegisterQueryBeforeLogin(2052, message => this.FindUserByPhone(message) != null ? "2536" : "0");
             this.RegisterQuery(22, this.GetUserPhone);
+            this.RegisterTalkHandlers();
         }
 
         public void RegisterQuery(int informationType, QueryHandler handler)
@@ -337,13 +338,19 @@ namespace TalkServer
         private void EndSession(Session session)
         {
             session.Close();
+            bool wentOffline = false;
             lock (this.deliveryLocker)
             {
                 Session online;
                 if (session.UserID != null && this.onlineSessions.TryGetValue(session.UserID, out online) && online == session)
                 {
                     this.onlineSessions.Remove(session.UserID);
+                    wentOffline = true;
                 }
+            }
+            if (wentOffline)
+            {
+                this.OnUserOffline(session.UserID);
             }
             lock (this.sessions)
             {

@@ -1,4 +1,5 @@
 // The stand-in IM server's store (in memory), loaded from its data file.
+using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
@@ -26,6 +27,82 @@ namespace TalkServer
         /// A disabled account is refused at logon with LogonResult 2.
         /// </summary>
         public bool Disabled { get; set; }
+
+        public string Signature { get; set; } = string.Empty;
+
+        public int HeadImageIndex { get; set; }
+
+        public byte[] HeadImageData { get; set; }
+
+        public string OrgID { get; set; } = string.Empty;
+
+        public string Position { get; set; } = string.Empty;
+
+        /// <summary>
+        /// Friends by catalog, as EvteMex.ZaltaVex.Friends keeps them: "catalog:id,id;catalog:id".
+        /// </summary>
+        public string Friends { get; set; } = string.Empty;
+
+        /// <summary>
+        /// The user's comment names for other users: ID -> comment name.
+        /// </summary>
+        public Dictionary<string, string> CommentNames { get; set; } = new Dictionary<string, string>();
+
+        /// <summary>
+        /// Comma-separated unit IDs (as in EvteMex.ZaltaVex).
+        /// </summary>
+        public string NotDisturbs { get; set; } = string.Empty;
+
+        public string TopChats { get; set; } = string.Empty;
+
+        public string BlackList { get; set; } = string.Empty;
+
+        public int Version { get; set; }
+    }
+
+    public class GroupData
+    {
+        public string GroupID { get; set; }
+
+        public string Name { get; set; }
+
+        public string CreatorID { get; set; }
+
+        public string Announce { get; set; } = string.Empty;
+
+        public List<string> Members { get; set; } = new List<string>();
+
+        public List<string> Admins { get; set; } = new List<string>();
+    }
+
+    /// <summary>
+    /// A department; its ID is its path ("Head/Research"), as EvteMex.OrayOrganization reads it.
+    /// </summary>
+    public class OrgData
+    {
+        public string ID { get; set; }
+
+        public string Name { get; set; }
+    }
+
+    /// <summary>
+    /// A friend request, kept in memory. State: 0 waiting, 1 agreed, 2 rejected (TalkBase.RequsetType).
+    /// </summary>
+    public class FriendRequestData
+    {
+        public string RequesterID { get; set; }
+
+        public string AccepterID { get; set; }
+
+        public string Comment { get; set; }
+
+        public string RequesterCatalogName { get; set; }
+
+        public string AccepterCatalogName { get; set; }
+
+        public int State { get; set; }
+
+        public DateTime CreateTime { get; set; }
     }
 
     public class ServerData
@@ -46,6 +123,21 @@ namespace TalkServer
         public JObject Options { get; set; } = new JObject();
 
         public List<UserData> Users { get; set; } = new List<UserData>();
+
+        public List<GroupData> Groups { get; set; } = new List<GroupData>();
+
+        public List<OrgData> Orgs { get; set; } = new List<OrgData>();
+
+        /// <summary>
+        /// Answered to the client's query for the sensitive words (TalkBaseInfoTypes.GetSensitiveWords).
+        /// </summary>
+        public List<string> SensitiveWords { get; set; } = new List<string>();
+
+        /// <summary>
+        /// Friend requests, in the order they were made (not in the data file).
+        /// </summary>
+        [JsonIgnore]
+        public List<FriendRequestData> FriendRequests { get; } = new List<FriendRequestData>();
 
         public static ServerData Load(string path)
         {

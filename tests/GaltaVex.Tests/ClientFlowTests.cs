@@ -1,0 +1,301 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using ESBasic.Security;
+using ESFramework;
+using ESPlus.Application.Basic;
+using ESPlus.Application.CustomizeInfo;
+using ESPlus.Rapid;
+using EvteMex;
+using TalkBase;
+using TalkBase.Client;
+using Xunit;
+using Center = TalkBase.Client.ResourceCenter<EvteMex.ZaltaVex, EvteMex.OrayGroup, EvteMex.OrayOrganization>;
+
+namespace GaltaVex.Tests
+{
+    /// <summary>
+    /// TalkBase.Client 的流程：客户端经 ResourceCenter 登录到进程内的 TalkServer，彼此收发。
+    /// 10001 与 10002 互为好友，10004 不是任何人的好友（且把 10002 拉黑了）。
+    /// </summary>
+    public class ClientFlowTests : IDisposable
+    {
+        private static readonly Dictionary<string, string> passwords = new Dictionary<string, string> { { "10001", "111111" }, { "10002", "222222" }, { "10004", "444444" } };
+        private readonly TalkServer.Server server = new TalkServer.Server(0, "users.json");
+        private readonly string root = Path.Combine(Path.GetTempPath(), "clientflow-" + Guid.NewGuid().ToString("N"));
+        private readonly List<IRapidPassiveEngine> engines = new List<IRapidPassiveEngine>();
+
+        public ClientFlowTests()
+        {
+            this.server.Start();
+        }
+
+        public void Dispose()
+        {
+            this.engines.ForEach(e => e.Close());
+            this.server.Stop();
+        }
+
+        /// <summary>
+        /// 像应用那样：构造资源中心，把 TalkBaseHandler 交给引擎登录，加载（BatchLoadCompleted），再取离线消息。
+        /// </summary>
+        private Center Login(string userID, Action<Center> beforeLoad = null)
+        {
+            Center center = new Center();
+            IRapidPassiveEngine engine = RapidEngineFactory.CreatePassiveEngine();
+            ComplexCustomizeHandler handler = new ComplexCustomizeHandler(new IIntegratedCustomizeHandler[] { center.TalkBaseHandler });
+            LogonResponse response = engine.Initialize(userID, SecurityHelper.MD5String2(passwords[userID]), "127.0.0.1", this.server.Port, handler);
+            Assert.Equal(LogonResult.Succeed, response.LogonResult);
+            this.engines.Add(engine);
+            bool loaded = false;
+            center.ClientGlobalCache.BatchLoadCompleted += () => loaded = true;
+            beforeLoad?.Invoke(center);
+            center.Initialize(engine, Path.Combine(this.root, userID));
+            Assert.True(loaded);
+            center.ClientOutter.RequestOfflineMessages();
+            return center;
+        }
+
+        private static T Next<T>(BlockingCollection<T> received)
+        {
+            T item;
+            Assert.True(received.TryTake(out item, 5000), "nothing arrived");
+            return item;
+        }
+
+        private static void Eventually(Func<bool> condition)
+        {
+            for (int i = 0; i < 100 && !condition(); i++)
+            {
+                Thread.Sleep(50);
+            }
+            Assert.True(condition());
+        }
+
+        private static BlockingCollection<ChatMessageRecord> Messages(Center center)
+        {
+            BlockingCollection<ChatMessageRecord> received = new BlockingCollection<ChatMessageRecord>();
+            center.TalkBaseHandler.ChatMessageReceived += (source, type, record) => received.Add(record);
+            return received;
+        }
+
+        private class Quote : IQuoteMessage
+        {
+            public string GUID { get; set; }
+
+            public override string ToString()
+            {
+                return this.GUID + "&quoteSpeakerID=10002&quoteInfo=hi";
+            }
+        }
+
+        [Fact]
+        public void Login_LoadsMyselfFriendsByCatalogGroupsAndOrganisation_AndSeesFriendsPresence()
+        {
+            Center b = this.Login("10002");
+            Center a = this.Login("10001");
+            BaseGlobalCache<ZaltaVex, OrayGroup, OrayOrganization> cache = a.ClientGlobalCache;
+            Assert.Equal(new[] { "我的好友", "同事" }, cache.CurrentUser.GetFriendCatalogList());
+            Assert.Equal("同事", cache.CurrentUser.GetFriendCatalog("admin"));
+            Assert.Equal("李四", cache.GetUser("10002").Name);
+            Assert.Equal(UserStatus.Online, cache.GetUser("10002").UserStatus);
+            Assert.Equal(UserStatus.OffLine, cache.GetUser("admin").UserStatus);
+            Assert.Equal(string.Empty, cache.GetUser("10002").Friends);
+            OrayGroup group = cache.GetGroup("G1001");
+            Assert.Equal(new[] { "10001", "10002", "admin" }, group.MemberList);
+            Assert.Equal(new[] { "10002" }, group.GetAdministratorIDList());
+            Assert.Equal("总部/研发部", cache.OrganizationManager.GetOrgFullName(cache.CurrentUser.OrgID));
+            Assert.Null(cache.GetUser("10004"));
+
+            // 状态变化与下线都告知在线的好友
+            b.ClientOutter.ChangeMyStatus(UserStatus.Busy);
+            Eventually(() => cache.GetUser("10002").UserStatus == UserStatus.Busy);
+            this.engines[0].Close();
+            Eventually(() => cache.GetUser("10002").UserStatus == UserStatus.OffLine);
+        }
+
+        [Fact]
+        public void TextWithQuote_ImageAndCard_ReachTheFriend_AndAreKeptOnBothSides()
+        {
+            Center a = this.Login("10001");
+            Center b = this.Login("10002");
+            BlockingCollection<ChatMessageRecord> received = Messages(b);
+
+            ChatMessageRecord sent = a.ClientOutter.SendChatMessage("10002", new ChatBoxContent2("你好", new Dictionary<uint, uint> { { 2, 5 } }), false, new Quote { GUID = "q1" }, false);
+            ChatMessageRecord got = Next(received);
+            Assert.Equal(sent.GUID, got.GUID);
+            Assert.Equal("你好", got.ContentString);
+            Assert.Equal(5u, got.GetEmotionDic()[2]);
+            Assert.Equal("q1&quoteSpeakerID=10002&quoteInfo=hi", got.QuoteMessage);
+            Assert.Equal("10001", got.SpeakerID);
+
+            string image = Path.Combine(this.root, "pic.png");
+            File.WriteAllBytes(image, new byte[] { 1, 2, 3, 4 });
+            ChatMessageRecord sentImage = a.ClientOutter.SendImageMessage("10002", image, false, null);
+            ChatMessageRecord gotImage = Next(received);
+            Assert.Equal(1, gotImage.ChatMessageType);
+            Assert.Equal(new byte[] { 1, 2, 3, 4 }, File.ReadAllBytes(gotImage.SourceFileUrl));
+
+            a.ClientOutter.SendPersonCardMessage("10002", "admin");
+            ChatMessageRecord card = Next(received);
+            Assert.Equal(4, card.ChatMessageType);
+            Assert.Equal("admin", card.ContentString);
+
+            foreach (Center side in new[] { a, b })
+            {
+                Assert.Equal("你好", side.LocalChatRecordPersister.GetChatMessageRecord4GUID(sent.GUID).ContentString);
+                Assert.NotNull(side.LocalChatRecordPersister.GetChatMessageRecord4GUID(sentImage.GUID));
+                Assert.Equal(3, side.ChatRecordGetter.GetChatRecordPage(ChatRecordTimeScope.All, "10001", "10002", 10, 0).Content.Count);
+            }
+        }
+
+        [Fact]
+        public void Recall_RemovesTheMessageOnBothSides()
+        {
+            Center a = this.Login("10001");
+            Center b = this.Login("10002");
+            BlockingCollection<ChatMessageRecord> received = Messages(b);
+            BlockingCollection<string> recalled = new BlockingCollection<string>();
+            b.TalkBaseHandler.MessageRecalled += (source, guid) => recalled.Add(source + ":" + guid);
+
+            ChatMessageRecord sent = a.ClientOutter.SendChatMessage("10002", new ChatBoxContent2("oops", null), false, null, false);
+            Next(received);
+            a.ClientOutter.RecallMessage("10002", sent.GUID);
+            Assert.Equal("10001:" + sent.GUID, Next(recalled));
+            Assert.Null(a.LocalChatRecordPersister.GetChatMessageRecord4GUID(sent.GUID));
+            Assert.Null(b.LocalChatRecordPersister.GetChatMessageRecord4GUID(sent.GUID));
+        }
+
+        [Fact]
+        public void CallSignalling_ReachesTheFriend_AndAMissedCallIsRecordedOnBothSides()
+        {
+            Center a = this.Login("10001");
+            Center b = this.Login("10002");
+            BlockingCollection<ChatMessageRecord> received = Messages(b);
+            BlockingCollection<string> signals = new BlockingCollection<string>();
+            b.TalkBaseHandler.MediaCommunicateReceived += (source, type, media, communicate, tag) => signals.Add(source + ":" + media + ":" + communicate + ":" + tag);
+
+            a.ClientOutter.SendMediaCommunicate("10002", CommunicateMediaType.Video, CommunicateType.DEFAULT, "call-1");
+            Assert.Equal("10001:Video:DEFAULT:call-1", Next(signals));
+
+            a.ClientOutter.SendMissMediaCall("10002", CommunicateMediaType.Video, false);
+            ChatMessageRecord missed = Next(received);
+            Assert.Equal(6, missed.ChatMessageType);
+            Assert.Equal("10001", missed.SpeakerID);
+            foreach (Center side in new[] { a, b })
+            {
+                Assert.Equal(6, side.ChatRecordGetter.GetChatRecordPage(ChatRecordTimeScope.All, "10001", "10002", 10, 0).Content.Single().ChatMessageType);
+            }
+        }
+
+        [Fact]
+        public void AMessageToAnOfflineFriend_IsDeliveredAtHisNextLogin()
+        {
+            Center a = this.Login("10001");
+            ChatMessageRecord sent = a.ClientOutter.SendChatMessage("10002", new ChatBoxContent2("在吗", null), false, null, false);
+            Thread.Sleep(200);
+
+            BlockingCollection<ChatMessageRecord> received = null;
+            bool offlineDone = false;
+            Center b = this.Login("10002", center =>
+            {
+                received = Messages(center);
+                center.ClientGlobalCache.OfflineChatMessageSendCompleted += () => offlineDone = true;
+            });
+            Assert.Equal(sent.GUID, Next(received).GUID);
+            Assert.True(offlineDone);
+            Assert.Equal("在吗", b.LocalChatRecordPersister.GetChatMessageRecord4GUID(sent.GUID).ContentString);
+        }
+
+        [Fact]
+        public void FriendRequest_Agreed_MakesBothFriends_AndItsErrorPathsAnswer()
+        {
+            Center a = this.Login("10001");
+            Center c = this.Login("10004");
+            BlockingCollection<string> requests = new BlockingCollection<string>();
+            c.TalkBaseHandler.AddFriendRequestReceived += (requester, comment) => requests.Add(requester + ":" + comment);
+            BlockingCollection<string> answers = new BlockingCollection<string>();
+            a.TalkBaseHandler.AddFriendRequestHandled += (friend, isRequester, agreed) => answers.Add(friend + ":" + isRequester + ":" + agreed);
+
+            Assert.Equal(RequestAddFriendResult.Succeed, a.ClientOutter.RequestAddFriend("10004", "hi", "同事"));
+            Assert.Equal("10001:hi", Next(requests));
+            Assert.Equal("张三", c.ClientGlobalCache.GetUser("10001").Name);
+            c.ClientOutter.HandleAddFriendRequest("10001", true, "");
+            Assert.Equal("10004:True:True", Next(answers));
+            Assert.Equal("我的好友", c.ClientGlobalCache.CurrentUser.GetFriendCatalog("10001"));
+            Assert.True(c.ResourceManager.IsMyFriends("10001"));
+            Assert.Equal("同事", a.ClientGlobalCache.CurrentUser.GetFriendCatalog("10004"));
+            Assert.Equal("赵六", a.ClientGlobalCache.GetUser("10004").Name);
+
+            Assert.Equal(RequestAddFriendResult.UserNotExist, a.ClientOutter.RequestAddFriend("nobody", "", ""));
+            Assert.Equal(RequestAddFriendResult.IsFriend, a.ClientOutter.RequestAddFriend("10002", "", ""));
+            Center b = this.Login("10002");
+            Assert.True(b.ClientOutter.IsInHisBlackList("10004"));
+            Assert.Equal(RequestAddFriendResult.InHisBlackList, b.ClientOutter.RequestAddFriend("10004", "", ""));
+        }
+
+        [Fact]
+        public void CatalogsCommentNameTopChatAndDoNotDisturb_AreKept_AndRemovingAFriendEndsItOnBothSides()
+        {
+            Center a = this.Login("10001");
+            Center b = this.Login("10002");
+            BlockingCollection<string> removed = new BlockingCollection<string>();
+            b.ClientGlobalCache.FriendRemoved += id => removed.Add(id);
+            ClientOutter<ZaltaVex, OrayGroup, OrayOrganization> outter = a.ClientOutter;
+
+            outter.AddFriendCatalog("家人");
+            outter.MoveFriendCatalog("10002", "我的好友", "家人");
+            outter.ChangeFriendCatalogName("家人", "亲人", false);
+            Assert.Equal("亲人", a.ClientGlobalCache.CurrentUser.GetFriendCatalog("10002"));
+            outter.ChangeUnitCommentName("10002", "老李");
+            Assert.Equal("老李", a.ClientGlobalCache.GetUser("10002").DisplayName);
+            outter.AddTopChat("10002");
+            outter.AddNotDisturb("G1001");
+            Assert.Equal(new[] { "10002" }, a.CurrentUser.GetTopChatList());
+            Assert.Equal(new[] { "G1001" }, a.CurrentUser.GetNotDisurbList());
+            outter.DeleteSelfTopChat("10002");
+            Assert.Empty(a.CurrentUser.GetTopChatList());
+
+            outter.RemoveFriend("10002");
+            Assert.False(a.ResourceManager.IsMyFriends("10002"));
+            Assert.Equal("10001", Next(removed));
+            Assert.False(b.ClientGlobalCache.CurrentUser.IsFriend("10001"));
+        }
+
+        [Fact]
+        public void MyProfile_ChangesReachFriends_AndTheSensitiveWordCheckAndSearchAnswer()
+        {
+            Center a = this.Login("10001");
+            Center b = this.Login("10002");
+            BlockingCollection<ZaltaVex> changed = new BlockingCollection<ZaltaVex>();
+            b.ClientGlobalCache.UserInfoChanged += user => changed.Add(user);
+
+            Assert.True(a.ClientOutter.IsRegisteSensitiveWord("有敏感词的名字"));
+            Assert.False(a.ClientOutter.IsRegisteSensitiveWord("张三丰"));
+            a.ClientOutter.ChangeMyBaseInfo("张三丰", "签名", "总部", "经理");
+            Assert.Equal("张三丰", a.CurrentUser.Name);
+            ZaltaVex seen = Next(changed);
+            Assert.Same(b.ClientGlobalCache.GetUser("10001"), seen);
+            Assert.Equal("签名", seen.Signature);
+            a.ClientOutter.ChangeMyHeadImage(-1, new byte[] { 9, 8 });
+            Assert.Equal(new byte[] { 9, 8 }, Next(changed).HeadImageData);
+
+            UserPage<ZaltaVex> page = a.ClientOutter.SearchUserPage("100", 0, 2);
+            Assert.Equal(4, page.TotalEntityCount);
+            Assert.Equal(new[] { "10001", "10002" }, page.UserList.Select(u => u.UserID));
+            Assert.Equal("10002", a.ClientGlobalCache.SearchUser("李").Single().UserID);
+        }
+
+        [Fact]
+        public void ChangeMyPassword_RefusesAWrongOldPassword()
+        {
+            Center a = this.Login("10001");
+            Assert.Equal(ChangePasswordResult.OldPasswordWrong, a.ClientOutter.ChangeMyPassword(SecurityHelper.MD5String2("wrong"), SecurityHelper.MD5String2("123456")));
+            Assert.Equal(ChangePasswordResult.Success, a.ClientOutter.ChangeMyPassword(SecurityHelper.MD5String2("111111"), SecurityHelper.MD5String2("123456")));
+            Assert.Equal(SecurityHelper.MD5String2("123456"), this.server.Users["10001"].PasswordMD5);
+        }
+    }
+}
