@@ -173,7 +173,8 @@ namespace TalkBase
 
     public enum ChangePhoneResult
     {
-        SUCCESS
+        SUCCESS,
+        SmsCodeError
     }
 
     public enum RegisterMode

@@ -52,7 +52,6 @@ namespace TalkBase
         public List<string> MemberList
         {
             get { return this.memberList; }
-            private set { this.memberList = value; }
         }
 
         public int MemberCount
@@ -63,15 +62,6 @@ namespace TalkBase
         public List<string> GetAdministratorIDList()
         {
             return this.administratorList;
-        }
-
-        /// <summary>
-        /// 管理员ID，即 GetAdministratorIDList()；以属性出现，群组在客户端与服务器之间序列化时带上它。
-        /// </summary>
-        public List<string> AdministratorList
-        {
-            get { return this.administratorList; }
-            private set { this.administratorList = value; }
         }
 
         public void AddMember(string userID)
@@ -132,7 +122,6 @@ namespace TalkBase
         public Dictionary<string, string> NickNameDicationary
         {
             get { return this.nickNameDicationary; }
-            private set { this.nickNameDicationary = value; }
         }
 
         public void UpdateMemberNickname(string memberID, string nickname)

@@ -40,7 +40,10 @@ namespace TalkServer
             this.RegisterQuery(T.IsInHisBlackList, (src, type, info) => Serialize(this.IsInBlackList(Utf8(info), src)));
             this.RegisterQuery(T.RequestAddFriend, this.RequestAddFriend);
             this.RegisterQuery(T.HandleAddFriendRequest, this.HandleAddFriendRequest);
+            this.RegisterQuery(T.GetAddFriendPage, (src, type, info) => Serialize(this.GetAddFriendPage(src, Deserialize<bool>(info))));
             this.RegisterQuery(T.RemoveFriend, this.RemoveFriend);
+            this.RegisterQuery(BusinessInfoTypes.SendSmsCode, this.SendSmsCode);
+            this.RegisterQuery(BusinessInfoTypes.ChangeMyPhone, this.ChangeMyPhone);
             this.RegisterInformation(T.ChangeMyStatus, (src, type, info) => this.ChangeStatus(src, Deserialize<UserStatus>(info)));
         }
 
@@ -245,6 +248,43 @@ namespace TalkServer
             return BitConverter.GetBytes((int)result);
         }
 
+        /// <summary>
+        /// Query 10: "sends" a six-digit code to the phone; this server has no SMS gateway, so the code is kept in SentSmsCodes
+        /// (and written to the console). The reply's first byte is true.
+        /// </summary>
+        private byte[] SendSmsCode(string src, ClientType clientType, byte[] info)
+        {
+            SendSmsCodeContract contract = Deserialize<SendSmsCodeContract>(info);
+            string code = new Random().Next(100000, 1000000).ToString();
+            this.SentSmsCodes[contract.Phone] = code;
+            Console.WriteLine("SMS code for " + contract.Phone + ": " + code);
+            return BitConverter.GetBytes(true);
+        }
+
+        /// <summary>
+        /// The codes sent by query 10: phone -> code.
+        /// </summary>
+        public System.Collections.Concurrent.ConcurrentDictionary<string, string> SentSmsCodes { get; } = new System.Collections.Concurrent.ConcurrentDictionary<string, string>();
+
+        /// <summary>
+        /// Query 23: Int32 ChangePhoneResult; the phone changes only with the code sent to the new phone, which is then used up.
+        /// </summary>
+        private byte[] ChangeMyPhone(string src, ClientType clientType, byte[] info)
+        {
+            ChangePhoneContract contract = Deserialize<ChangePhoneContract>(info);
+            string code;
+            if (!this.SentSmsCodes.TryGetValue(contract.NewPhone ?? string.Empty, out code) || code != contract.SmsCode)
+            {
+                return BitConverter.GetBytes((int)ChangePhoneResult.SmsCodeError);
+            }
+            this.SentSmsCodes.TryRemove(contract.NewPhone, out code);
+            lock (this.storeLocker)
+            {
+                this.Users[src].Phone = contract.NewPhone;
+            }
+            return BitConverter.GetBytes((int)ChangePhoneResult.SUCCESS);
+        }
+
         private byte[] ChangeUnitCommentName(string src, ClientType clientType, byte[] info)
         {
             CommentNameContract contract = Deserialize<CommentNameContract>(info);
@@ -329,7 +369,7 @@ namespace TalkServer
                 lock (this.storeLocker)
                 {
                     this.Data.FriendRequests.RemoveAll(r => r.RequesterID == src && r.AccepterID == c.AccepterID && r.State == (int)RequsetType.Request);
-                    this.Data.FriendRequests.Add(new FriendRequestData { RequesterID = src, AccepterID = c.AccepterID, Comment = c.Comment, RequesterCatalogName = c.CatalogName, CreateTime = DateTime.Now });
+                    this.Data.FriendRequests.Add(new AddFriendRequest { RequesterID = src, AccepterID = c.AccepterID, Comment2 = c.Comment ?? string.Empty, RequesterCatalogName = c.CatalogName ?? string.Empty, CreateTime = DateTime.Now });
                 }
                 c.RequesterID = src;
                 this.Send(c.AccepterID, T.FriendRequestReceived, Serialize(c));
@@ -344,7 +384,7 @@ namespace TalkServer
         private byte[] HandleAddFriendRequest(string src, ClientType clientType, byte[] info)
         {
             FriendRequestContract c = Deserialize<FriendRequestContract>(info);
-            FriendRequestData request;
+            AddFriendRequest request;
             lock (this.storeLocker)
             {
                 request = this.Data.FriendRequests.Find(r => r.RequesterID == c.RequesterID && r.AccepterID == src && r.State == (int)RequsetType.Request);
@@ -353,7 +393,7 @@ namespace TalkServer
                     throw new InvalidOperationException("No friend request from " + c.RequesterID + " is waiting.");
                 }
                 request.State = (int)(c.Agree ? RequsetType.Agree : RequsetType.Reject);
-                request.AccepterCatalogName = c.CatalogName;
+                request.AccepterCatalogName = c.CatalogName ?? string.Empty;
             }
             if (c.Agree)
             {
@@ -363,6 +403,17 @@ namespace TalkServer
             c.AccepterID = src;
             this.Send(request.RequesterID, T.FriendRequestHandled, Serialize(c));
             return this.Myself(src);
+        }
+
+        /// <summary>
+        /// The requests the user received (or, when received is false, made), oldest first.
+        /// </summary>
+        private AddFriendRequestPage GetAddFriendPage(string src, bool received)
+        {
+            lock (this.storeLocker)
+            {
+                return new AddFriendRequestPage(this.Data.FriendRequests.Where(r => (received ? r.AccepterID : r.RequesterID) == src).ToList());
+            }
         }
 
         /// <summary>

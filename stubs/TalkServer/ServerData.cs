@@ -1,5 +1,4 @@
 // The stand-in IM server's store (in memory), loaded from its data file.
-using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
@@ -85,26 +84,6 @@ namespace TalkServer
         public string Name { get; set; }
     }
 
-    /// <summary>
-    /// A friend request, kept in memory. State: 0 waiting, 1 agreed, 2 rejected (TalkBase.RequsetType).
-    /// </summary>
-    public class FriendRequestData
-    {
-        public string RequesterID { get; set; }
-
-        public string AccepterID { get; set; }
-
-        public string Comment { get; set; }
-
-        public string RequesterCatalogName { get; set; }
-
-        public string AccepterCatalogName { get; set; }
-
-        public int State { get; set; }
-
-        public DateTime CreateTime { get; set; }
-    }
-
     public class ServerData
     {
         /// <summary>
@@ -137,7 +116,7 @@ namespace TalkServer
         /// Friend requests, in the order they were made (not in the data file).
         /// </summary>
         [JsonIgnore]
-        public List<FriendRequestData> FriendRequests { get; } = new List<FriendRequestData>();
+        public List<EvteMex.AddFriendRequest> FriendRequests { get; } = new List<EvteMex.AddFriendRequest>();
 
         public static ServerData Load(string path)
         {

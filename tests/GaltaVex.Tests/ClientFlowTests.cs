@@ -170,6 +170,23 @@ namespace GaltaVex.Tests
         }
 
         [Fact]
+        public void BurnAfterReading_TheReadReceiptReachesTheSender_AndBothSidesDropTheMessage()
+        {
+            Center a = this.Login("10001");
+            Center b = this.Login("10002");
+            BlockingCollection<ChatMessageRecord> received = Messages(b);
+            BlockingCollection<string> read = new BlockingCollection<string>();
+            a.TalkBaseHandler.SnapchatRead += (reader, guid) => read.Add(reader + ":" + guid);
+
+            ChatMessageRecord sent = a.ClientOutter.SendChatMessage("10002", new ChatBoxContent2("secret", null), true, null, false);
+            Assert.True(Next(received).IsSnapchat2);
+            b.ClientOutter.SendSnapchatReadMessage(new SnapchatMessageRead { GUID = sent.GUID, SourceCreatorID = "10001" });
+            Assert.Equal("10002:" + sent.GUID, Next(read));
+            Assert.Null(a.LocalChatRecordPersister.GetChatMessageRecord4GUID(sent.GUID));
+            Assert.Null(b.LocalChatRecordPersister.GetChatMessageRecord4GUID(sent.GUID));
+        }
+
+        [Fact]
         public void CallSignalling_ReachesTheFriend_AndAMissedCallIsRecordedOnBothSides()
         {
             Center a = this.Login("10001");
@@ -222,6 +239,7 @@ namespace GaltaVex.Tests
 
             Assert.Equal(RequestAddFriendResult.Succeed, a.ClientOutter.RequestAddFriend("10004", "hi", "同事"));
             Assert.Equal("10001:hi", Next(requests));
+            Assert.Equal("hi", c.ClientOutter.GetAddFriendPage(true).AddFriendRequestList.Single(r => r.RequesterID == "10001").Comment2);
             Assert.Equal("张三", c.ClientGlobalCache.GetUser("10001").Name);
             c.ClientOutter.HandleAddFriendRequest("10001", true, "");
             Assert.Equal("10004:True:True", Next(answers));
@@ -229,6 +247,7 @@ namespace GaltaVex.Tests
             Assert.True(c.ResourceManager.IsMyFriends("10001"));
             Assert.Equal("同事", a.ClientGlobalCache.CurrentUser.GetFriendCatalog("10004"));
             Assert.Equal("赵六", a.ClientGlobalCache.GetUser("10004").Name);
+            Assert.Equal((int)RequsetType.Agree, a.ClientOutter.GetAddFriendPage(false).AddFriendRequestList.Single().State);
 
             Assert.Equal(RequestAddFriendResult.UserNotExist, a.ClientOutter.RequestAddFriend("nobody", "", ""));
             Assert.Equal(RequestAddFriendResult.IsFriend, a.ClientOutter.RequestAddFriend("10002", "", ""));

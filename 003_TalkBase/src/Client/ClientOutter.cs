@@ -114,6 +114,15 @@ namespace TalkBase.Client
             return record;
         }
 
+        /// <summary>
+        /// 通知发送者我已读，并删除本地的这条记录。
+        /// </summary>
+        public void SendSnapchatReadMessage(SnapchatMessageRead read)
+        {
+            this.link.SendTo(read.SourceCreatorID, TalkBaseInfoTypes.SnapchatRead, ServerLink.Serialize(read));
+            this.resourceCenter.LocalChatRecordPersister.DeleteChatRecord4GUID(read.GUID);
+        }
+
         public void RecallMessage(string destUserID, string msgID)
         {
             this.link.SendTo(destUserID, TalkBaseInfoTypes.Recall, ServerLink.Utf8(msgID));
@@ -166,6 +175,11 @@ namespace TalkBase.Client
             {
                 this.Cache.OnFriendAdded(requesterID, myself);
             }
+        }
+
+        public EvteMex.AddFriendRequestPage GetAddFriendPage(bool received)
+        {
+            return ServerLink.Deserialize<EvteMex.AddFriendRequestPage>(this.link.Query(TalkBaseInfoTypes.GetAddFriendPage, ServerLink.Serialize(received)));
         }
 
         public void RemoveFriend(string friendID)

@@ -31,7 +31,7 @@ namespace TalkBase.Client
         /// <summary>
         /// 阅后即焚消息已读：通知发送者，双方都删除该记录。
         /// </summary>
-        //MODELS void SendSnapchatReadMessage(SnapchatMessageRead read);
+        void SendSnapchatReadMessage(SnapchatMessageRead read);
 
         /// <summary>
         /// 撤回发给好友的消息：双方都删除该记录。
@@ -70,7 +70,7 @@ namespace TalkBase.Client
         /// <summary>
         /// 加好友的请求：received 为 true 时是我收到的，否则是我发出的。
         /// </summary>
-        //MODELS EvteMex.AddFriendRequestPage GetAddFriendPage(bool received);
+        EvteMex.AddFriendRequestPage GetAddFriendPage(bool received);
 
         void RemoveFriend(string friendID);
 

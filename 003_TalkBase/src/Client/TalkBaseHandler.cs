@@ -152,7 +152,11 @@ namespace TalkBase.Client
                     missRecord.OccureTime = miss.OccurrenceTime;
                     this.Receive(sourceUserID, clientType, missRecord);
                     break;
-                //MODELS-SNAP
+                case TalkBaseInfoTypes.SnapchatRead:
+                    SnapchatMessageRead read = ServerLink.Deserialize<SnapchatMessageRead>(info);
+                    this.resourceCenter.LocalChatRecordPersister.DeleteChatRecord4GUID(read.GUID);
+                    this.Raise(this.SnapchatRead, sourceUserID, read.GUID);
+                    break;
                 case TalkBaseInfoTypes.Recall:
                     string guid = ServerLink.Utf8(info);
                     this.resourceCenter.LocalChatRecordPersister.DeleteChatRecord4GUID(guid);
