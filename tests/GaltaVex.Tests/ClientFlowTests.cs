@@ -92,6 +92,16 @@ namespace GaltaVex.Tests
             }
         }
 
+        /// <summary>
+        /// 语音消息的数据（应用中为 OMCS 的 AudioMessage）。
+        /// </summary>
+        private class Voice
+        {
+            public int SpanInMSecs { get; set; }
+
+            public List<byte[]> Frames { get; set; }
+        }
+
         [Fact]
         public void Login_LoadsMyselfFriendsByCatalogGroupsAndOrganisation_AndSeesFriendsPresence()
         {
@@ -118,7 +128,7 @@ namespace GaltaVex.Tests
         }
 
         [Fact]
-        public void TextWithQuote_ImageAndCard_ReachTheFriend_AndAreKeptOnBothSides()
+        public void TextWithQuote_ImageVoiceAndCard_ReachTheFriend_AndAreKeptOnBothSides()
         {
             Center a = this.Login("10001");
             Center b = this.Login("10002");
@@ -139,6 +149,13 @@ namespace GaltaVex.Tests
             Assert.Equal(1, gotImage.ChatMessageType);
             Assert.Equal(new byte[] { 1, 2, 3, 4 }, File.ReadAllBytes(gotImage.SourceFileUrl));
 
+            Voice voice = new Voice { SpanInMSecs = 1200, Frames = new List<byte[]> { new byte[] { 7, 7 } } };
+            a.ClientOutter.SendAudioMessage("10002", voice, "voice-1");
+            ChatMessageRecord gotVoice = Next(received);
+            Assert.Equal(3, gotVoice.ChatMessageType);
+            Voice heard = ESPlus.Serialization.CompactPropertySerializer.Default.Deserialize<Voice>(File.ReadAllBytes(gotVoice.SourceFileUrl), 0);
+            Assert.Equal(new byte[] { 7, 7 }, heard.Frames.Single());
+
             a.ClientOutter.SendPersonCardMessage("10002", "admin");
             ChatMessageRecord card = Next(received);
             Assert.Equal(4, card.ChatMessageType);
@@ -148,7 +165,7 @@ namespace GaltaVex.Tests
             {
                 Assert.Equal("你好", side.LocalChatRecordPersister.GetChatMessageRecord4GUID(sent.GUID).ContentString);
                 Assert.NotNull(side.LocalChatRecordPersister.GetChatMessageRecord4GUID(sentImage.GUID));
-                Assert.Equal(3, side.ChatRecordGetter.GetChatRecordPage(ChatRecordTimeScope.All, "10001", "10002", 10, 0).Content.Count);
+                Assert.Equal(4, side.ChatRecordGetter.GetChatRecordPage(ChatRecordTimeScope.All, "10001", "10002", 10, 0).Content.Count);
             }
         }
 

@@ -280,11 +280,11 @@ namespace GaltaVex.Controls
             // IsUser selects a one-to-one send; otherwise the key is sent to as a group.
             if (this.ChatUnit.IsUser)
             {
-                message = ((IClientOutter)App.ResourceCenter).SendAudioMessage((string)this.ChatUnit.ID, audioMessage, guid);
+                message = App.ResourceCenter.ClientOutter.SendAudioMessage((string)this.ChatUnit.ID, audioMessage, guid);
             }
             else
             {
-                message = ((IClientOutter)App.ResourceCenter).SendGroupAudioMessage((string)this.ChatUnit.ID, audioMessage, guid);
+                message = App.ResourceCenter.ClientOutter.SendGroupAudioMessage((string)this.ChatUnit.ID, audioMessage, guid);
             }
 
             if (message == null)

@@ -67,6 +67,21 @@ namespace TalkBase.Client
             return this.SendImageMessage(destUserID, path, isSnapchat, quote);
         }
 
+        /// <summary>
+        /// 语音数据存为用户目录下 Audio 中的文件（名为 guid）后发出。
+        /// </summary>
+        public ChatMessageRecord SendAudioMessage<TAudio>(string destUserID, TAudio audioMessage, string guid)
+        {
+            byte[] data = ServerLink.Serialize(audioMessage);
+            string folder = Path.Combine(this.resourceCenter.UserFolder, "Audio");
+            Directory.CreateDirectory(folder);
+            string path = Path.Combine(folder, guid + ".dat");
+            File.WriteAllBytes(path, data);
+            ChatMessageRecord record = new ChatMessageRecord(this.resourceCenter.CurrentUserID, destUserID, false, 3, path);
+            record.GUID = guid;
+            return this.Send(record, false, null, TalkBaseInfoTypes.AudioMessage, data);
+        }
+
         public ChatMessageRecord SendPersonCardMessage(string destUserID, string cardUserID)
         {
             ChatMessageRecord record = new ChatMessageRecord(this.resourceCenter.CurrentUserID, destUserID, false, 4, string.Empty);

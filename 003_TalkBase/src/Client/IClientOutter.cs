@@ -19,6 +19,11 @@ namespace TalkBase.Client
         ChatMessageRecord SendImageMessage(string destUserID, Bitmap image, bool isSnapchat, IQuoteMessage quote);
 
         /// <summary>
+        /// 发送语音消息（OMCS 的 AudioMessage）：其序列化数据存为文件，记录的 SourceFileUrl 指向它；guid 为记录的GUID。
+        /// </summary>
+        ChatMessageRecord SendAudioMessage<TAudio>(string destUserID, TAudio audioMessage, string guid);
+
+        /// <summary>
         /// 发送个人名片（cardUserID 为名片上的用户）。
         /// </summary>
         ChatMessageRecord SendPersonCardMessage(string destUserID, string cardUserID);
