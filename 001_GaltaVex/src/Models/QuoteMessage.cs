@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace GaltaVex.Models
 {
-    class QuoteMessage
+    class QuoteMessage : TalkBase.Client.IQuoteMessage
     {
         #region 变量
         private object quoteSpeakerID = string.Empty;       //引用消息发送者ID

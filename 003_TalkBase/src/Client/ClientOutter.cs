@@ -90,7 +90,7 @@ namespace TalkBase.Client
         }
 
         /// <summary>
-        /// 以新的GUID把消息发给每个好友；图片、语音连同其文件一起发出。
+        /// 以新的GUID把消息发给每个用户；图片、语音连同其文件一起发出。
         /// </summary>
         public void TransferMultMessage(List<string> destIDs, string msgID)
         {
@@ -101,6 +101,11 @@ namespace TalkBase.Client
             }
             foreach (string destID in destIDs)
             {
+                if (this.Cache.GetGroup(destID) != null)
+                {
+                    // 转发到群，随群聊一起实现（此处只转发给用户）
+                    continue;
+                }
                 ChatMessageRecord record = ServerLink.Deserialize<ChatMessageRecord>(ServerLink.Serialize(source));
                 record.GUID = Guid.NewGuid().ToString();
                 record.SpeakerID = this.resourceCenter.CurrentUserID;
