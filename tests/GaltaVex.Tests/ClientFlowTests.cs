@@ -37,6 +37,10 @@ namespace GaltaVex.Tests
         {
             this.engines.ForEach(e => e.Close());
             this.server.Stop();
+            if (Directory.Exists(this.root))
+            {
+                Directory.Delete(this.root, true);
+            }
         }
 
         /// <summary>
