@@ -1,0 +1,107 @@
+using System;
+using ESFramework;
+using GaltaVex.Controls;
+using TalkBase;
+using TalkBase.Client;
+using TalkBase.NetCore.Client;
+
+namespace GaltaVex.Controller
+{
+    /// <summary>
+    /// 把收到的消息与缓存的变化反映到主窗体的列表（最近联系人、好友、群、组织）上（在界面线程上）。
+    /// </summary>
+    internal class Event2ChatListBridge<TUser, TGroup, TOrg>
+        where TUser : class, IUser, new()
+        where TGroup : IGroup, new()
+        where TOrg : IOrgItem, new()
+    {
+        private ResourceCenter<TUser, TGroup, TOrg> resourceCenter;
+        private TwinkleNotifyIcon twinkleNotifyIcon;
+        private FriendListBox friendListBox;
+        private GroupListBox groupListBox;
+        private RecentListBox recentListBox;
+        private OrgView orgView;
+        private ILastWordsComputer lastWordsComputer;
+
+        public Event2ChatListBridge(ResourceCenter<TUser, TGroup, TOrg> center, TwinkleNotifyIcon notifyIcon, FriendListBox friendList, GroupListBox groupList, RecentListBox recentList, OrgView org)
+        {
+            this.resourceCenter = center;
+            this.twinkleNotifyIcon = notifyIcon;
+            this.friendListBox = friendList;
+            this.groupListBox = groupList;
+            this.recentListBox = recentList;
+            this.orgView = org;
+            this.lastWordsComputer = new DefaultLastWordsComputer<TUser, TGroup, TOrg>(center);
+
+            this.resourceCenter.TalkBaseHandler.ChatMessageReceived += new ESBasic.CbGeneric<string, ClientType, ChatMessageRecord>(this.TalkBaseHandler_ChatMessageReceived);
+            this.resourceCenter.ClientGlobalCache.UserStatusChanged += new ESBasic.CbGeneric<string, UserStatus>(this.globalUserCache_UserStatusChanged);
+            this.resourceCenter.ClientGlobalCache.UserInfoChanged += new ESBasic.CbGeneric<TUser>(this.globalUserCache_UserInfoChanged);
+            this.resourceCenter.ClientGlobalCache.FriendAdded += new ESBasic.CbGeneric<TUser>(this.globalUserCache_FriendAdded);
+            this.resourceCenter.ClientGlobalCache.FriendRemoved += new ESBasic.CbGeneric<string>(this.globalUserCache_FriendRemoved);
+            this.resourceCenter.ClientGlobalCache.UnitCommentNameChanged += new ESBasic.CbGeneric<IUnit>(this.globalUserCache_UnitCommentNameChanged);
+        }
+
+        /// <summary>
+        /// 最近联系人列表中最后一句话的预览。
+        /// </summary>
+        public ILastWordsComputer LastWordsComputer
+        {
+            get { return this.lastWordsComputer; }
+        }
+
+        private void OnUI(Action action)
+        {
+            App.MainWindow.Dispatcher.BeginInvoke(action);
+        }
+
+        private void TalkBaseHandler_ChatMessageReceived(string sourceUserID, ClientType clientType, ChatMessageRecord record)
+        {
+            IUnit unit = this.resourceCenter.ClientGlobalCache.GetUnit(sourceUserID);
+            if (unit == null)
+            {
+                return;
+            }
+            unit.LastWordsRecord = new LastWordsRecord(record);
+            this.OnUI(() => this.recentListBox.LastWordChanged(unit, this.lastWordsComputer.GetLastWords(unit), true));
+        }
+
+        private void globalUserCache_UserStatusChanged(string userID, UserStatus status)
+        {
+            IUnit unit = this.resourceCenter.ClientGlobalCache.GetUnit(userID);
+            if (unit != null)
+            {
+                this.OnUI(() => this.friendListBox.UserStatusChanged(unit));
+            }
+        }
+
+        private void globalUserCache_UserInfoChanged(TUser user)
+        {
+            this.OnUI(() => this.friendListBox.UnitInfoChanged(user));
+        }
+
+        private void globalUserCache_FriendAdded(TUser user)
+        {
+            this.OnUI(() => this.friendListBox.AddUser(user.ID));
+        }
+
+        private void globalUserCache_FriendRemoved(string friendID)
+        {
+            this.OnUI(() => this.friendListBox.DeleteUser(friendID));
+        }
+
+        private void globalUserCache_UnitCommentNameChanged(IUnit unit)
+        {
+            this.OnUI(() =>
+            {
+                if (unit.IsUser)
+                {
+                    this.friendListBox.UnitCommentNameChanged(unit);
+                }
+                else
+                {
+                    this.groupListBox.GroupCommentNameChanged(unit);
+                }
+            });
+        }
+    }
+}

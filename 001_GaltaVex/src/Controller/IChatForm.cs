@@ -1,0 +1,22 @@
+using TalkBase;
+
+namespace GaltaVex.Controller
+{
+    /// <summary>
+    /// 好友与群聊天窗体共有的：用户信息、状态与备注名的变化。
+    /// </summary>
+    public interface IChatForm<TUser> where TUser : IUser
+    {
+        string UnitID { get; }
+
+        void FriendInfoChanged(TUser user);
+
+        void FriendStateChanged(string friendID, UserStatus newStatus);
+
+        void MyInfoChanged(TUser my);
+
+        void MyselfOffline();
+
+        void UnitCommentNameChanged(IUnit unit);
+    }
+}
