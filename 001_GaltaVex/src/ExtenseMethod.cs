@@ -1,4 +1,4 @@
-using GlobalResourceManager;
+using static GaltaVex.GlobalResourceManager;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

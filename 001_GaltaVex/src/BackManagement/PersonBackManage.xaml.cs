@@ -609,26 +609,26 @@ namespace GaltaVex.BackManagement
 
                 if (userid == App.MainWindow.MyID)
                 {
-                    CommonHelper.ShowToolTip(EvteMex.GlobalResourceManager.UiResourceDict["BackStage_PersonnelManagement_F_Exception"] as string);
+                    CommonHelper.ShowToolTip(GaltaVex.GlobalResourceManager.UiResourceDict["BackStage_PersonnelManagement_F_Exception"] as string);
                     return;
                 }
                 string state = currButton.Content.ToString();
                 // The action is chosen by comparing the button's displayed text with the localized
                 // "unfreeze" resource. OperationFreeze must match that string exactly in the
                 // current language; any other text leads to a freeze.
-                if (state == (string)EvteMex.GlobalResourceManager.UiResourceDict["BackStage_PersonnelManagement_F_Unfreeze"])
+                if (state == (string)GaltaVex.GlobalResourceManager.UiResourceDict["BackStage_PersonnelManagement_F_Unfreeze"])
                 {
                     App.ResourceCenter.ClientOutter.ChangeUserState4Admin(userid, TalkBase.UserState.Unfreeze);
                     AgainLoadUserData(new List<string> { userid });
                     backMain.orgBack.AgainLoadData(new List<string> { userid });
-                    CommonHelper.ShowToolTip(userid + (string)EvteMex.GlobalResourceManager.UiResourceDict["BackStage_PersonnelManagement_Multiple_ShowMessage_U"]);
+                    CommonHelper.ShowToolTip(userid + (string)GaltaVex.GlobalResourceManager.UiResourceDict["BackStage_PersonnelManagement_Multiple_ShowMessage_U"]);
                 }
                 else
                 {
                     App.ResourceCenter.ClientOutter.ChangeUserState4Admin(userid, TalkBase.UserState.Frozen);
                     AgainLoadUserData(new List<string> { userid });
                     backMain.orgBack.AgainLoadData(new List<string> { userid });
-                    CommonHelper.ShowToolTip(userid + (string)EvteMex.GlobalResourceManager.UiResourceDict["BackStage_PersonnelManagement_Multiple_ShowMessage_F"]);
+                    CommonHelper.ShowToolTip(userid + (string)GaltaVex.GlobalResourceManager.UiResourceDict["BackStage_PersonnelManagement_Multiple_ShowMessage_F"]);
                 }
             }
             catch (Exception ex)

@@ -12,6 +12,7 @@ using System.Windows.Media;
 using TalkBase;
 using TalkBase.Client;
 using TalkBase.Client.Application;
+using static GaltaVex.GlobalResourceManager;
 
 namespace GaltaVex.Views
 {
