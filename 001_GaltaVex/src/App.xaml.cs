@@ -15,7 +15,6 @@ using System.Runtime.InteropServices;
 using EvteMex;
 using ESFramework.Boost.NetworkDisk;
 using ESFramework.Boost.DynamicGroup.Passive;
-using TalkBase.SyncUserProperties;
 using ESFramework.Boost.NetworkDisk.Passive;
 using System.Diagnostics;
 using ESPlus.Rapid;

@@ -2,7 +2,6 @@ using ESPlus.Application.CustomizeInfo;
 using ESPlus.Application.CustomizeInfo.Passive;
 using ESPlus.Rapid;
 using ESFramework;
-using ESFramework.Misc;
 using System;
 using ESPlus.Serialization;
 using TalkBase.Client;

@@ -18,13 +18,9 @@ using System.Windows.Threading;
 using System.Xml;
 using Lsj.Util.Win32;
 using Lsj.Util.Win32.BaseTypes;
-using Lsj.Util.Win32.Enums;
-using MLib;
-using MLib.Interfaces;
 using OMCS.Passive;
 using EvteMex;
 using GaltaVex.ViewModels;
-using GaltaVexLib;
 
 namespace GaltaVex
 {

@@ -9,7 +9,6 @@ using GaltaVex.Views;
 using Newtonsoft.Json;
 using OMCS;
 using System.ComponentModel;
-using OMCS.Update;
 using System.IO.Compression;
 using System.Windows.Interop;
 using Lsj.Util.Win32;

@@ -1,6 +1,5 @@
 using ESBasic.ObjectManagement.Managers;
 using EvteMex;
-using GaltaVex.MainWindowModel;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

@@ -1,8 +1,4 @@
-using Lsj.Util.WPF;
 using EvteMex;
-using EvteMex.Pages;
-using EvteMex.Utils;
-using GaltaVex.Common;
 using GaltaVex.Views;
 using System;
 using System.Collections;

@@ -5,8 +5,6 @@ using LibVLCSharp.WPF;
 using Newtonsoft.Json;
 using GaltaVex.BackManagement;
 using TalkBase;
-using GaltaVex.TalkDesktop;
-using GaltaVex.AdminTerminalPlug;
 /********************************************************************
 	界面功能:   用户管理界面
 *********************************************************************/

@@ -8,17 +8,11 @@ using System.Windows.Documents;
 using System.Windows.Ink;
 using System.Windows.Forms;
 using TalkBase;
-using GaltaVex.Appearance;
 using TalkBase.Client.Application;
-using DataAccess;
-using GaltaVex.VideoCall;
 using ESFramework;
 using ESPlus.Rapid;
-using GaltaVex.Plus;
 using ESFramework.Boost;
 using System.Collections.Concurrent;
-using RongYun;
-using CydebexScreenVideo;
 
 namespace GaltaVex.Controller
 {

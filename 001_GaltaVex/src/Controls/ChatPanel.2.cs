@@ -1,6 +1,5 @@
 namespace GaltaVex.Controls
 {
-    using CCWin;
     using ESBasic.Loggers;
     using ESPlus.Rapid;
     using Microsoft.Win32;

@@ -6,18 +6,13 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
-using OMCS.WPF.Skin.Controls;
 using Telrorix.ChatRendering;
-using EvteMex.Core.Business;
 using TalkBase;
 using ESFramework;
 using System.Drawing;
 using OMCS.Passive.ShortMessages;
-using EvteMex.Core.Cache;
-using ESBasicWPF;
 using Newtonsoft.Json;
 using System.Threading;
-using GaltaVex.Utils;
 using System.Timers;
 using System.Windows.Input;
 using GaltaVex.Models;
@@ -25,12 +20,9 @@ using ESBasic.Loggers;
 using OMCS.Passive;
 using GaltaVex.Views;
 using TalkBase.Client;
-using EvteMex.Core.Controllers;
 using ESBasic.ObjectManagement.Managers;
-using GaltaVex.Untils;
 using System.Diagnostics.CodeAnalysis;
 using System.CodeDom;
-using GaltaVex.Cropper;
 
 namespace GaltaVex.Controls
 {

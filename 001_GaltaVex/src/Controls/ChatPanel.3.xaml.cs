@@ -15,12 +15,9 @@ namespace GaltaVex.Controls
     using Models;
     using ESFramework;
     using System.Collections.Generic;
-    using Helper;
     using ScreenCapturears;
     using System.Windows;
     using System.Windows.Documents;
-    using FontSet;
-    using Replies;
     using System.Linq;
     using Clipboard = System.Windows.Clipboard;
     using DataFormats = System.Windows.DataFormats;

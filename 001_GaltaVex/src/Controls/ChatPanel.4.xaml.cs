@@ -1,8 +1,6 @@
 #region using
 
 using ESBasic.Loggers;
-using GaltaVex.Util;
-using GaltaVex.Util.Dialogs;
 using GaltaVex.Views;
 using System;
 using System.Collections.Generic;

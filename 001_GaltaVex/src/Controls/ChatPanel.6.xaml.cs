@@ -1,14 +1,8 @@
 using LibVLCSharp.Shared;
 using OMCS.Passive;
 using EvteMex;
-using GaltaVex.AdapterModel;
-using GaltaVex.Controls.ChatPanelViews;
-using GaltaVex.Controls.ChatPanelViews.ChatAt;
-using GaltaVex.Controls.ChatPanelViews.EmotionPanelViews;
 using GaltaVex.Helpers;
-using GaltaVex.Windows;
 using Telrorix.ChatRendering;
-using Prag;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,9 +10,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using TalkBase;
-using TalkBase.Additional;
 using TalkBase.Client.Application;
-using TalkBase.Client.Common;
 
 namespace GaltaVex.Controls
 {

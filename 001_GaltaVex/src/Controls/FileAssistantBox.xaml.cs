@@ -6,7 +6,6 @@ using TalkBase.Client;
 using TalkBase;
 using ESFramework;
 using ESFramework.Boost;
-using CSkin;
 using ESFramework.Boost.NetworkDisk;
 using ESPlus.FileTransceiver;
 using TalkBase.Client.Application;
@@ -17,7 +16,6 @@ using GaltaVex.ViewModels;
 using System.Windows;
 using ESPlus.Application.FileTransfering;
 using System.IO;
-using EvteMex.Format;
 using ESBasic.Helpers;
 
 namespace GaltaVex.Controls

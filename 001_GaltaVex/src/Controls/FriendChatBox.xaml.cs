@@ -18,33 +18,22 @@ using ESPlus.Application.FileTransfering;
 using ESPlus.FileTransceiver;
 using ESBasic.Loggers;
 using TalkBase.Client.Application;
-using ESFramework.Boost.Config;
 
 
-using ESPlus.Localization;
 using EvteMex;
 using TalkBase;
 using TalkBase.Client;
 using EvteMex.Resource;
-using EvteMex.Login.Domain;
-using EvteMex.Message.Domain;
 using System.Linq.Expressions;
 using GaltaVex.ViewModels;
 using GaltaVex.Models;
 using GaltaVex.Views;
-using OMCS.Boost.Forms;
 using System.Windows.Ink;
-using ESFramework.Boost.NetworkFramework;
-using TalkBase.Message;
 using Lsj.Util.Win32;
 using ESBasic.Security;
 using System.Timers;
-using GaltaVex.Misc;
 using GaltaVex.Controller;
-using CSkin;
 using GaltaVex.Views.Boost;
-using GaltaVex.Controls.OfflineFiles;
-using GaltaVex.Media;
 
 namespace GaltaVex.Controls
 {

@@ -5,7 +5,6 @@ namespace GaltaVex.Controls
     using System.Linq;
     using System.Windows;
     using System.Windows.Controls;
-    using CSkin;/*渲染引擎*/
     using System.Windows.Input;
     using System.Collections.ObjectModel;
     using TalkBase.Client;

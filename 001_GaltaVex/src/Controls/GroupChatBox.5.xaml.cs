@@ -1,7 +1,6 @@
 using ESBasic.Loggers;
 using ESPlus.FileTransceiver;
 using EvteMex;
-using GaltaVex.ApplicationCall;
 using GaltaVex.BackManagement;
 using GaltaVex.Controller;
 using GaltaVex.Models;

@@ -11,7 +11,6 @@ using System.Windows.Media;
 using TalkBase;
 using TalkBase.Client;
 using TalkBase.Client.Application;
-using TalkBase.Config;
 
 namespace GaltaVex.Controls
 {

@@ -6,14 +6,11 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Text;
-using ESFramework.Boost.Queue;
 using EvteMex;
-using TalkBase.Message;
 using GaltaVex.Views;
 using GaltaVex.Controller;
 using System.Windows.Interop;
 using GaltaVex.Models;
-using GaltaVex.DataBase;
 using ThreadState = System.Threading.ThreadState;
 
 namespace GaltaVex.Controls

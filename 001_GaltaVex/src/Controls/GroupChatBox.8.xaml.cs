@@ -4,13 +4,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using EvteMex;
-using GaltaVex.Model;
 using GaltaVex.Views;
-using GaltaVex.Views.User;
 using TalkBase.Client;
 using TalkBase.Client.Application;
 using ESBasic.Loggers;
-using CSkin;
 using GaltaVex.Controller;
 
 namespace GaltaVex.Controls

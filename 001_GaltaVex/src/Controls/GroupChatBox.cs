@@ -12,17 +12,13 @@ using System.Threading;
 using System.Windows.Threading;
 
 using OMCS.Passive;
-using ESFramework.Boost.Event;
 using TalkBase;
 using TalkBase.Client.Application;
-using TalkBase.Util;
-using TalkBase.VideoResource;
 using ESFramework;
 using ESBasic.ObjectManagement.Managers;
 
 using EvteMex;
 
-using EvteMex.Content;
 using GaltaVex;
 using GaltaVex.Controller;
 using GaltaVex.Models;

@@ -1,6 +1,5 @@
 using ESPlus.FileTransceiver;
 using ESFramework.Boost.NetworkDisk;
-using EvteMex.Core.AppCore.Models;
 using System.Windows.Controls;
 using System.Windows.Input;
 using LibVLCSharp.Shared;
@@ -10,21 +9,12 @@ namespace GaltaVex.Controls
     using ESBasic;
     using ESBasic.ObjectManagement;
     using ESBasic.ObjectManagement.Managers;
-    using ESPlus.Application.HyperText;
     using EvteMex;
-    using EvteMex.Core.AppCore.Models;
     using GaltaVex;
     using GaltaVex.Controller;
-    using GaltaVex.Controls.Item;
-    using GaltaVex.Controls.Item.Message;
-    using GaltaVex.Controls.Item.Operation;
-    using GaltaVex.Managers;
     using GaltaVex.Models;
-    using GaltaVex.Models.ExchangeModel;
-    using GaltaVex.Models.ExchangeModel.Grouping;
     using GaltaVex.Properties;
     using GaltaVex.Views;
-    using GaltaVex.Views.GroupManage;
     using System;
     using System.Collections.Generic;
     using System.Drawing.Imaging;
@@ -39,14 +29,11 @@ namespace GaltaVex.Controls
     using System.Linq;
     using System.Windows.Controls;
     using System.Windows.Controls.Primitives;
-    using TalkBase.Client.Application.Advance;
-    using FileTransceiver;
     using System.Windows.Input;
     using System.Windows.Media.Animation;
     using System.Collections.Generic;
     using System.Windows.Ink;
     using ESBasic.Loggers;
-    using GaltaVex.Views.GroupManage.GroupDetail;
 
     public partial class GroupChatBox : UserControl, IGroupChatForm<ZaltaVex>
     {

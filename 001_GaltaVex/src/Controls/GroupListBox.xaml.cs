@@ -1,9 +1,7 @@
 using EvteMex;
-using EvteMex.Utility;
 using GaltaVex.BackManagement;
 using GaltaVex.Controller;
 using GaltaVex.Models;
-using GaltaVex.Utility;
 using GaltaVex.ViewModels;
 using GaltaVex.Views;
 using System;

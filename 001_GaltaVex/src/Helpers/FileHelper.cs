@@ -1,4 +1,3 @@
-using Telrorix.Framework.ClientFileService;
 using System;
 using System.Drawing;
 using System.Runtime.CompilerServices;

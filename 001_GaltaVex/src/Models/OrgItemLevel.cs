@@ -1,5 +1,4 @@
 using System.Windows;
-using OMCS.Packets;
 
 namespace GaltaVex.Models
 {

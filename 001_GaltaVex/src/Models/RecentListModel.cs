@@ -1,4 +1,3 @@
-using OMCS.Boost.Data;
 using OMCS.Passive;
 
 namespace GaltaVex.Models

@@ -1,5 +1,3 @@
-using OMCS.Boost.Data;
-using OMCS.Boost.Data.Dynamic;
 using OMCS.Passive;
 
 namespace GaltaVex.Models

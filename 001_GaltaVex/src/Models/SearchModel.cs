@@ -4,7 +4,6 @@ using TalkBase.Client;
 using System.Windows.Media;
 using EvteMex;
 using System.Windows;
-using GaltaVex.Common;
 using GaltaVex.Properties;
 
 namespace GaltaVex.Models

@@ -2,13 +2,11 @@
 using System;
 using EvteMex;
 using System.ComponentModel;
-using OrayPalmTalk.Common;
 using System.Windows.Media;
 using System.Windows;
 using TalkBase;
 using System.Drawing.Imaging;
 using System.Drawing;
-using OrayPalmTalk.Common.Globale;
 #endregion
 
 

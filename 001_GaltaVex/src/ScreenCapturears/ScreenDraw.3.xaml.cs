@@ -5,9 +5,7 @@ namespace GaltaVex.ScreenCapturears
     using GaltaVex.Properties;
     using GaltaVex.ScreenCapturers.Internals;
     using GaltaVex.Views;
-    using GaltaVex.Views.Controls;
     using Microsoft.Win32;
-    using PageBase;
     using System;
     using System.Collections.Generic;
     using System.Drawing;

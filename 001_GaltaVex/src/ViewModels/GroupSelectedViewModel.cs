@@ -1,8 +1,5 @@
 using OMCS.Passive;
-using OMCS.SDK;
-using GaltaVex.Common;
 using GaltaVex.Models;
-using GaltaVex.Windows;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Security.Policy;

@@ -1,7 +1,4 @@
-using ESFramework.Boost.VoiceRecord;
-using ESFramework.MSide;
 using OMCS.Passive;
-using OMCS.WPF.Control.Presenter;
 using System;
 using System.Windows;
 

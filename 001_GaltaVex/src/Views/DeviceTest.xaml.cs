@@ -1,4 +1,3 @@
-using CSkin;
 using OMCS.Passive;
 using OMCS.Passive.Video;
 using System.Windows;

@@ -2,7 +2,6 @@ using ESBasic.Loggers;
 using OMCS.Passive;
 using EvteMex;
 using EvteMex.Controls;
-using EvteMex.Services;
 using GaltaVex.Controls;
 using System;
 using System.Collections.Generic;

@@ -7,7 +7,6 @@ using System.Windows.Media;
 using TalkBase;
 using TalkBase.Client.Application;
 using System.Windows;
-using Controls.ChatRendering;
 using ESBasic.Loggers;
 using ESFramework;
 using ESFramework.Boost.Helpers;

@@ -1,17 +1,12 @@
 using LibVLCSharp.Shared;
 using OMCS.Passive;
 using EvteMex;
-using EvteMex.ViewModels;
 using GaltaVex.Controller;
 using GaltaVex.Helpers;
 using GaltaVex.Models;
-using GaltaVex.Notification;
-using GaltaVex.Service;
-using GaltaVex.Vctries;
 
 namespace GaltaVex.Views;
 
-using TalkBase.Model;
 using TalkBase;
 using GaltaVex.ViewModels;
 using System.Windows;

@@ -1,5 +1,4 @@
 using ESFramework;
-using ESFramework.Boost.MSide;
 using ESPlus.Application.Basic;
 using ESPlus.Application.CustomizeInfo;
 using ESPlus.Rapid;

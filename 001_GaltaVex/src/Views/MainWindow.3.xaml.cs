@@ -7,20 +7,14 @@ using System.Windows.Threading;
 using TalkBase;
 using TalkBase.Client;
 using TalkBase.Client.Application;
-using TalkBase.Client.Utils;
-using TalkBase.DesktopGUI;
 
 using EvteMex;
-using EvteMex.Log;
-using EvteMex.Utils;
-using EvteMex.Utils.CustomConfig;
 using GaltaVex.Controller;
 using GaltaVex.Controls;
 using GaltaVex.Helpers;
 using GaltaVex.Models;
 using GaltaVex.ViewModels;
 
-using ESFramework.Client.MVVM;
 
 using static GaltaVex.Views.MessageBoxWindow;
 

@@ -2,7 +2,6 @@ using ESBasic;
 using ESBasic.Loggers;
 using EvteMex;
 using GaltaVex.Controls;
-using GaltaVex.Tools;
 using GaltaVex.ViewModels;
 using System;
 using System.Threading;

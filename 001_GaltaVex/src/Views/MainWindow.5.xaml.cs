@@ -6,17 +6,13 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using ESFramework.Boost.Services;
 using TalkBase.Client;
-using ESFramework.Boost.Services.ClientBase;
 using ESPlus.Serialization;
 using TalkBase;
 using GaltaVex.ViewModels;
 using GaltaVex.Controls;
-using ESFramework.Boost.GlobalCache.SNAction;
 using GaltaVex.Models;
 using EvteMex;
-using ESFramework.Boost.GlobalCache;
 
 
 namespace GaltaVex.Views

@@ -17,24 +17,11 @@ using EvteMex;
 using TalkBase;
 using TalkBase.Client;
 using TalkBase.Client.Application;
-using TalkBase.Client.BasicHelper;
-using TalkBase.Client.FileTransfer;
-using TalkBase.Common;
-using TalkBase.Message;
-using TalkBase.Message.GroupModify;
-using GaltaVex.Controllers;
-using GaltaVex.ESPlus;
-using GaltaVex.Modules.Notifys;
-using GaltaVex.Dialog;
-using GaltaVex.Services;
 using GaltaVex.Controls;
 using GaltaVex.Helpers;
-using GaltaVex.Core;
-using GaltaVex.Controls.ModuleControl;
 using GaltaVex.Controller;
 using GaltaVex.ViewModels;
 using Newtonsoft.Json;
-using GaltaVex.DataModels;
 
 namespace GaltaVex.Views {
 	/// <summary>

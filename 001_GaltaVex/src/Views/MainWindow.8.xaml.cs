@@ -5,21 +5,13 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Windows.Threading;
-using ESBasic.Threading;
 using LibVLCSharp.Shared;
 using OMCS.Passive;
-using GaltaVex.ImageX;
-using GaltaVex.Interface;
 using GaltaVex.Views;
-using GaltaVex.WindowX;
 using TalkBase;
 using TalkBase.Client;
 using TalkBase.Client.Application;
-using TalkBase.Tools;
-using TalkBase.Video;
-using TalkCommandEnum;
 using UnityToolX = TalkBase.UnityTool;
-using TalkBase.AppConfig;
 
 namespace GaltaVex.Views
 {

@@ -1,4 +1,3 @@
-using OMCS.SDK.Outter;
 using EvteMex;
 using GaltaVex.BackManagement;
 using GaltaVex.Controller;

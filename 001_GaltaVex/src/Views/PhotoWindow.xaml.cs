@@ -7,7 +7,6 @@ using System.Windows.Media.Imaging;
 using OMCS.Passive;
 using OMCS.Passive.Video;
 using System.Threading;
-using OMCS.Passive.Device;
 using System.Runtime.CompilerServices;
 using EvteMex;
 

@@ -9,7 +9,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using ESFramework.Boost;
-using ESFramework.Boost.EventBus;
 using TalkBase;
 
 namespace GaltaVex.Views

@@ -1,6 +1,5 @@
 namespace GaltaVex.Views
 {
-    using CSkin;
     using ESBasic;
     using ESBasic.Helpers;
     using ESBasic.Loggers;
@@ -9,12 +8,10 @@ namespace GaltaVex.Views
     using ESBasic.Widget;
     using OMCS;
     using OMCS.Boost;
-    using OMCS.Boost.Forms;
     using OMCS.Passive;
     using OMCS.Passive.Audio;
     using OMCS.Passive.Video;
     using EvteMex;
-    using EvteMex.Properties;
     using System;
     using System.ComponentModel;
     using System.Diagnostics;

@@ -1,5 +1,4 @@
 using System.Windows;
-using talk_session.Core;
 
 namespace GaltaVex.Controls.Disk
 {

@@ -17,7 +17,6 @@ using ESFramework.Boost.NetworkDisk;
 using ESFramework.Boost.NetworkDisk.Passive;
 using ESBasic.Loggers;
 using ESPlus.FileTransceiver;
-using ESPlus.FileTransceiver.Passive;
 
 namespace GaltaVex.Controls.Disk
 {

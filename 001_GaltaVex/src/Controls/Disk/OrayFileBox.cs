@@ -8,21 +8,14 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 
-using TalkWpf.Controls.Chat.Messages;
 using ESBasic;
 using ESBasic.Helpers;
 using EvteMex;
-using TalkWpf.Controls.YesOrNo;
 using ESPlus.FileTransceiver;
 
-using ESPlus.Application.FileTransceiver;
-using ESFramework.Boost.Windows;
 using ESFramework.Boost.Helpers;
 using Telrorix.ChatRendering;
-using TalkWpf.Controls.ToolTipHelper;
 using System.Windows.Threading;
-using Common;
-using SupportUnlimitFileSize;
 
 namespace GaltaVex.Controls.Disk
 {

@@ -1,4 +1,3 @@
-using OMCS.Packet.Message;
 using System;
 using System.IO;
 using System.Windows;
@@ -6,7 +5,6 @@ using System.Windows.Media;
 using GaltaVex;
 using GaltaVex.Controls;
 using GaltaVex.Helpers;
-using GaltaVex.Libraries;
 
 namespace EvteMex.Controls
 {

@@ -1,10 +1,8 @@
 using OMCS.Passive;
-using OranKit;
 using System.Windows.Media;
 using System.Collections.Generic;
 using System.Windows;
 using TalkBase;
-using EvteMex.Controls.Animation;
 using GaltaVex;
 using System.Windows.Controls;
 using GaltaVex.Controls;

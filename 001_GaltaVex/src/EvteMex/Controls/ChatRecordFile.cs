@@ -9,7 +9,6 @@ using GaltaVex.Controls;
 using GaltaVex.Helpers;
 using TalkBase;
 using ESBasic.Helpers;
-using ESBoost.Helpers;
 
 namespace EvteMex.Controls
 {

@@ -1,19 +1,13 @@
 using OMCS.Passive;
-using GaltaVex.Responders;
 using System;
 using System.Linq;
 using System.Windows.Media;
-using ESFramework.Boost.Passive;
 using System.ComponentModel;
 using System.Windows;
 using OMCS.WPF;
-using EvteMex.Message;
 using GaltaVex.Controls;
 using GaltaVex.Properties;
-using EvteMex.Utility;
 using GaltaVex.Views;
-using EvteMex.Res;
-using EvteMex.Addins.ResouceCenter;
 using TalkBase;
 
 namespace EvteMex.Controls

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Collections.Generic;
 using LibVLCSharp.Shared;
-using Telrorix.BaseWpfControls;
 using System.Runtime.CompilerServices;
 
 namespace EvteMex.Controls

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using ESBasic.Widget;
 using ESBasic;
 using System.Windows.Media;
-using Telrorix.Talk;
 using System.ComponentModel;
 using System.Windows.Input;
 
