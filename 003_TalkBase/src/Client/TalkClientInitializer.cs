@@ -15,9 +15,9 @@ namespace TalkBase.Client
         /// <summary>
         /// 表情序号 -> 表情图片。
         /// </summary>
-        public static Dictionary<uint, Image> EmotionDictionary { get; private set; }
+        public static Dictionary<int, Image> EmotionDictionary { get; private set; }
 
-        public static void Initialize(Icon icon64, Image mainBackImage, Dictionary<uint, Image> emotionDictionary)
+        public static void Initialize(Icon icon64, Image mainBackImage, Dictionary<int, Image> emotionDictionary)
         {
             TalkClientInitializer.Icon64 = icon64;
             TalkClientInitializer.MainBackImage = mainBackImage;
