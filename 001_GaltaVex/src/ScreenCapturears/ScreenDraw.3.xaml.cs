@@ -5,9 +5,8 @@ namespace GaltaVex.ScreenCapturears
     using GaltaVex.Properties;
     using GaltaVex.ScreenCapturers.Internals;
     using GaltaVex.Views;
-    using GaltaVex.Views.Controls;
+    using GaltaVex.Controls;
     using Microsoft.Win32;
-    using PageBase;
     using System;
     using System.Collections.Generic;
     using System.Drawing;

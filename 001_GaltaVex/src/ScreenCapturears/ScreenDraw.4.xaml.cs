@@ -1,3 +1,4 @@
+using GaltaVex.Controls;
 using GaltaVex.ScreenCapturers.Internals;
 using GaltaVex.Views;
 using System.Drawing;
@@ -17,8 +18,8 @@ namespace GaltaVex.ScreenCapturears
         private void DownLoadImage()
         {
             //要转化为图片的左边
-            int left = (SelectImageRect.X + 5) * PrimaryScreen.DpiX / defaultDPI;
-            int top = (SelectImageRect.Y + 5) * PrimaryScreen.DpiY / defaultDPI;
+            int left = (SelectImageRect.X + 5) * PrimaryScreen.GetDpiX() / defaultDPI;
+            int top = (SelectImageRect.Y + 5) * PrimaryScreen.GetDpiY() / defaultDPI;
             // Scales the selection from WPF units to device pixels and moves 5 units inward.
             // Multiplying before dividing keeps integer truncation to the last step; with DpiX
             // 144, defaultDPI 96 and X 100, left is 105 * 144 / 96 = 157.
@@ -72,7 +73,7 @@ namespace GaltaVex.ScreenCapturears
             System.Windows.Point location = drawToolsControl.PointToScreen(new System.Windows.Point(0, 0));
             // Maps the toolbar's screen position from device pixels back to WPF units, the inverse
             // of the scaling in DownLoadImage.
-            System.Drawing.Point p = new System.Drawing.Point((int)location.X * defaultDPI / PrimaryScreen.DpiX, (int)location.Y * defaultDPI / PrimaryScreen.DpiX);
+            System.Drawing.Point p = new System.Drawing.Point((int)location.X * defaultDPI / PrimaryScreen.GetDpiX(), (int)location.Y * defaultDPI / PrimaryScreen.GetDpiX());
             System.Drawing.Size size = new System.Drawing.Size((int)drawToolsControl.ActualWidth, (int)drawToolsControl.ActualHeight);
             System.Drawing.Rectangle r = new System.Drawing.Rectangle(p, size);
 

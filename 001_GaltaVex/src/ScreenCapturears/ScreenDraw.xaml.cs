@@ -32,7 +32,7 @@ namespace GaltaVex.ScreenCapturears
             var isMouseOutOfRect = !selectRect.Contains(point);
             if (isMouseOutOfRect)
                 return;
-            System.Drawing.Color SelectBrush = CommonHelper.ConvertColorFormMeidaColor(selBrush);
+            System.Drawing.Color SelectBrush = CommonHelper.ConvertDBrushForW(selBrush);
             var drawSytle = DrawStyle;
             Pen pen;
             switch (drawSytle)
@@ -138,9 +138,9 @@ namespace GaltaVex.ScreenCapturears
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void DrawImageSizeInfo(DrawingContext g, System.Drawing.Rectangle rect)
         {
-            string size = string.Format("宽:%3d - 高:%3d", rect.Width, rect.Height);
+            string size = string.Format("宽:{0,3} - 高:{1,3}", rect.Width, rect.Height);
             System.Drawing.Size szSizeText = MeasureString(size, new System.Drawing.Font(CommonHelper.DefaultFont, 12f));
-            System.Drawing.Size screenSize = screen.ScreenSize;
+            System.Drawing.Size screenSize = screen.rectangle.Size;
             // Every draw keeps the control at least as large as the screen.
             MinWidth = screenSize.Width;
             MinHeight = screenSize.Height;

@@ -59,7 +59,7 @@ public partial class ScreenCapturerWindow : System.Windows.Window, IDisposable
         // Sized in WPF units to match the window, so the physical-pixel bitmap fills it.
         this.backImg.Width = SystemParameters.PrimaryScreenWidth;
         this.backImg.Height = SystemParameters.PrimaryScreenHeight;
-        this.backImg.Source = (bit as System.Drawing.Image).GetImageSource(null);
+        this.backImg.Source = (bit as System.Drawing.Image).GetImageSource();
     }
 	[MethodImpl(MethodImplOptions.NoInlining)]
     internal System.Drawing.Size GetPrimaryScreenBounds()
