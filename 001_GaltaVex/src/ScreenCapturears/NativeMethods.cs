@@ -27,5 +27,12 @@ namespace GaltaVex.ScreenCapturears
         [DllImport("user32.dll")]
         [return: MarshalAs(UnmanagedType.Bool)]
         public static extern bool ClipCursor(ref RECT lpRect);
+
+        /// <summary>
+        /// 传入 IntPtr.Zero 时取消限制
+        /// </summary>
+        [DllImport("user32.dll")]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public static extern bool ClipCursor(System.IntPtr lpRect);
     }
 }

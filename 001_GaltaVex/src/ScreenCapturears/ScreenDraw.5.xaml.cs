@@ -82,7 +82,8 @@ namespace GaltaVex.ScreenCapturears
             this.scaleX = (double)this.defaultDPI / PrimaryScreen.GetDpiX();
             this.scaleY = (double)this.defaultDPI / PrimaryScreen.GetDpiY();
             this.Cursor = Cursors.Cross;
-            this.Unloaded += delegate { this.ClipCursor(true); };
+            // 关闭时取消对鼠标的限制
+            this.Unloaded += delegate { NativeMethods.ClipCursor(IntPtr.Zero); };
         }
 
         #region 属性
@@ -161,6 +162,11 @@ namespace GaltaVex.ScreenCapturears
         protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
         {
             base.OnMouseLeftButtonDown(e);
+            // 工具栏和颜色栏空白处的点击不算
+            if (this.drawToolsControl.IsMouseOver || this.colorSelector.IsMouseOver)
+            {
+                return;
+            }
             Point point = ToPoint(e.GetPosition(this));
             this._mouseMovePoint = point;
 
