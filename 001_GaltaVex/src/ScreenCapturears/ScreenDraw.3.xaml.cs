@@ -5,6 +5,7 @@ namespace GaltaVex.ScreenCapturears
     using GaltaVex.Properties;
     using GaltaVex.ScreenCapturers.Internals;
     using GaltaVex.Views;
+    using GaltaVex.Controls;
     using Microsoft.Win32;
     using System;
     using System.Collections.Generic;
