@@ -32,13 +32,13 @@ namespace GaltaVex.Controls
             ChatMessageRecord lastRecord = this.GetLastRecord();
             // Null is passed first. The second call runs only when a record exists, so with no
             // record the unit is left holding null.
-            ChatPanel.rPUb0a4W4SvXCyLlORk8(this.ChatUnit, null);
+            this.ChatUnit.LastWordsRecord = null;
             if (lastRecord != null)
             {
-                ChatPanel.rPUb0a4W4SvXCyLlORk8(this.ChatUnit, new LastWordsRecord(lastRecord));
+                this.ChatUnit.LastWordsRecord = new LastWordsRecord(lastRecord);
             }
-            string userName = (string)ChatPanel.vmjIHS4WUOjAewpr3jPu(ChatPanel.WYW0tv4Wo1EbLYwDeh4r(App.MainWindow.Event2ChatListBridge), this.ChatUnit);
-            ((RecentListBox)ChatPanel.T0UQa34WIRP41ABfYSSN(App.MainWindow)).LastWordChanged(this.ChatUnit, userName, false);
+            string userName = App.MainWindow.Event2ChatListBridge.LastWordsComputer.GetLastWords(this.ChatUnit);
+            App.MainWindow.recentListBox.LastWordChanged(this.ChatUnit, userName, false);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -363,7 +363,7 @@ namespace GaltaVex.Controls
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void ShowToolTip(object a)
         {
-            CommonHelper.ShowToolTip(a);
+            CommonHelper.ShowToolTip((string)a);
         }
     }
 }

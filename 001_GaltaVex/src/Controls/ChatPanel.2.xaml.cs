@@ -118,8 +118,8 @@ namespace GaltaVex.Controls
         #region 表情面板
         private void emotionButton_Click(object sender, RoutedEventArgs e)
         {
-            // When abv is set and returns false, the click does nothing.
-            if (this.abv != null && !this.abv.Invoke())
+            // When SendingCondition is set and returns false, the click does nothing.
+            if (this.SendingCondition != null && !this.SendingCondition.Invoke())
             {
                 return;
             }
@@ -139,7 +139,7 @@ namespace GaltaVex.Controls
 
         private void captureScreenButton_Click(object sender, RoutedEventArgs e)
         {
-            if (this.abv != null && !this.abv.Invoke())
+            if (this.SendingCondition != null && !this.SendingCondition.Invoke())
             {
                 return;
             }
@@ -188,7 +188,7 @@ namespace GaltaVex.Controls
         {
             if (this.CheckAudioMessageController())
             {
-                if ((this.abv == null || this.abv.Invoke()))
+                if ((this.SendingCondition == null || this.SendingCondition.Invoke()))
                 {
                     try
                     {
@@ -321,7 +321,7 @@ namespace GaltaVex.Controls
 
 		private void ImageButton_Click(object sender, RoutedEventArgs e)
 		{
-			if (this.abv != null && !this.abv.Invoke())
+			if (this.SendingCondition != null && !this.SendingCondition.Invoke())
 			{
 				return;
 			}

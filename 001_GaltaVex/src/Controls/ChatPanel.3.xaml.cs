@@ -47,7 +47,7 @@ namespace GaltaVex.Controls
                 // Every toggle, on or off, resets the count and starts ContinuousSend on a
                 // background task.
                 sendCount = 0;
-                Task.Factory.StartNew(ContinuousSend);
+                Task.Factory.StartNew(KeepSendingWhileContinuous);
                 return;
             }
 

@@ -187,7 +187,7 @@ namespace GaltaVex.Controls
         private void FocusInputBox()
         {
             // Focus is deferred through the dispatcher rather than set during the current handler.
-            this.Dispatcher.BeginInvoke(DispatcherPriority.Render, new Action(this.FocusInputBoxCallback));
+            this.Dispatcher.BeginInvoke(DispatcherPriority.Render, new Action(this.FocusInputbox));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

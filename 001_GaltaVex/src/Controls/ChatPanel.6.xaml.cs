@@ -251,8 +251,8 @@ namespace GaltaVex.Controls
 
         private void GroupFile_Click(object sender, RoutedEventArgs e)
         {
-            // A null abv lets the action through. Only a false result cancels it.
-            if (abv != null && !abv())
+            // A null SendingCondition lets the action through. Only a false result cancels it.
+            if (SendingCondition != null && !SendingCondition())
             {
                 return;
             }

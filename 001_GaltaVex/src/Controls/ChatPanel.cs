@@ -20,9 +20,9 @@ namespace GaltaVex.Controls
     {
         private void snpBtn_Click(object sender, RoutedEventArgs e)
         {
-            // When abv is set and returns false, the mode is left unchanged and the icon is not
+            // When SendingCondition is set and returns false, the mode is left unchanged and the icon is not
             // swapped.
-            if (abv != null && !abv())
+            if (SendingCondition != null && !SendingCondition())
             {
                 return;
             }
@@ -179,7 +179,7 @@ namespace GaltaVex.Controls
             }
         }
 
-        internal void HandleChatMessage(ChatMessageRecord record, bool isOthetClient = false)
+        internal void HandleChatMessage(ChatMessageRecord record, bool isOthetClient)
         {
             // Messages that arrive before the panel is loaded are dropped here rather than
             // rendered.
@@ -328,7 +328,7 @@ namespace GaltaVex.Controls
                 return;
             }
 
-            if (abv != null && !abv())
+            if (SendingCondition != null && !SendingCondition())
             {
                 sendMessage.IsEnabled = true;
                 return;

@@ -18,33 +18,6 @@ namespace GaltaVex.Controls
 {
     public partial class ChatPanel : UserControl
     {
-        #region 界面控件
-        internal ScrollViewer contentScrollViewer;
-        internal ChatContentBoxNew chatBox;
-        internal Grid atGrid;
-        internal TextBlock atTextBlock;
-        internal Border TalkRecordPanel;
-        internal Button audioMessageCancelButton;
-        internal Button audioMessageComfirmButton;
-        internal EmotionPanel emotionPanel;
-        internal Button emotionButton;
-        internal Button captureScreenButton;
-        internal Button ImageButton;
-        internal Button groupFile;
-        internal Button audioMessageButton;
-        internal ButtonEx snpBtn;
-        internal Button messageRecord;
-        internal RichTextBox inputbox;
-        internal TextBlock bannedLabel;
-        internal Border screenShotSetBorder;
-        internal System.Windows.Shapes.Ellipse screenShotEllipse;
-        internal Grid quoteGd;
-        internal ChatContentBox quoteChatBox;
-        internal Button tst;
-        internal Button sendMessage;
-        internal GroupChatUserListPanel groupChatUserListPanel;
-        #endregion
-
         private double oldHeight;
         private bool loadRecord4Server;
         private bool allHistoryLoaded;
@@ -161,7 +134,7 @@ namespace GaltaVex.Controls
             // Passing true for handledEventsToo makes these handlers run even when the RichTextBox
             // has already marked the drag events handled.
             this.inputbox.AddHandler(RichTextBox.DragOverEvent, new System.Windows.DragEventHandler(RichTextBox_DragOver), true);
-            this.inputbox.AddHandler(RichTextBox.DropEvent, new System.Windows.DragEventHandler(RichTextBox_Drop), true);
+            this.inputbox.AddHandler(RichTextBox.DropEvent, new System.Windows.DragEventHandler(inputbox_Drop), true);
 
             sendCount = 0;
         }
