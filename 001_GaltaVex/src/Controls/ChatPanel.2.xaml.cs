@@ -100,7 +100,7 @@ namespace GaltaVex.Controls
             }
             catch (Exception ex)
             {
-                LogPool.Instance.Exception(ex, "聊天室Id【ReCallMsg】{msgID}", ErrorLevel.Standard);
+                GlobalResourceManager.Logger.Log(ex, "聊天室Id【ReCallMsg】{msgID}", ErrorLevel.Standard);
             }
         }
 
@@ -176,7 +176,7 @@ namespace GaltaVex.Controls
             }
             catch (Exception ex)
             {
-                LogPool.Instance.Exception(ex, "SendImageMessage", ErrorLevel.Standard);
+                GlobalResourceManager.Logger.Log(ex, "SendImageMessage", ErrorLevel.Standard);
             }
         }
         #endregion

@@ -122,18 +122,18 @@ namespace GaltaVex.Controls
                     // text for text messages, a placeholder otherwise.
                     if (reference != null)
                     {
-                        if (reference.MessageType == 0)
+                        if (reference.Types == 0)
                         {
-                            ChatMessageRecord quoted = App.ResourceCenter.ChatMessageRecordPersister.GetChatMessageRecord4GUID(reference.MessageID);
-                            reference.Content = quoted.GetTextWithPicPlaceholder("[message]");
+                            ChatMessageRecord quoted = App.ResourceCenter.ChatMessageRecordPersister.GetChatMessageRecord4GUID(reference.GUID);
+                            reference.QuoteInfo = quoted.GetTextWithPicPlaceholder("[message]");
                         }
-                        else if (reference.MessageType == 1)
+                        else if (reference.Types == 1)
                         {
-                            reference.Content = "[image]";
+                            reference.QuoteInfo = "[image]";
                         }
                         else
                         {
-                            reference.Content = "[message]";
+                            reference.QuoteInfo = "[message]";
                         }
                     }
 
@@ -202,7 +202,7 @@ namespace GaltaVex.Controls
                 // A null record means nothing is shown in the chat box.
                 if (record == null)
                 {
-                    Logger.Warn("发送失败！");
+                    GlobalResourceManager.Logger.LogWithTime("发送失败！");
                     return;
                 }
 
@@ -217,7 +217,7 @@ namespace GaltaVex.Controls
             {
                 // Exceptions are logged and shown in the chat as a system message; none reach the
                 // caller.
-                App.Logger.Log(e, "发送消息异常", ErrorLevel.Standard);
+                GlobalResourceManager.Logger.Log(e, "发送消息异常", ErrorLevel.Standard);
                 this.AppendSysMessage("发送失败！" + e.Message);
             }
         }
@@ -318,7 +318,7 @@ namespace GaltaVex.Controls
 
             if (audioMessageControllerIniDone)
             {
-                Logger.Warn("audio player unavailable");
+                GlobalResourceManager.Logger.LogWithTime("audio player unavailable");
                 return false;
             }
 
@@ -331,7 +331,7 @@ namespace GaltaVex.Controls
             }
             catch (Exception)
             {
-                Logger.Warn("播放坏音！");
+                GlobalResourceManager.Logger.LogWithTime("播放坏音！");
                 return false;
             }
 

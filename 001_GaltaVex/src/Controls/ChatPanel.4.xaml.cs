@@ -77,7 +77,7 @@ namespace GaltaVex.Controls
             }
             catch (Exception ex)
             {
-                _logger.Log(ex, "截屏失败", ErrorLevel.Standard);
+                GlobalResourceManager.Logger.Log(ex, "截屏失败", ErrorLevel.Standard);
             }
         }
 
@@ -259,7 +259,7 @@ namespace GaltaVex.Controls
             {
                 // Any exception is logged and swallowed. The key stays unhandled unless a branch
                 // already set Handled.
-                _logger.LogWithTime("检测当前键盘输入LHL");
+                GlobalResourceManager.Logger.LogWithTime("检测当前键盘输入LHL");
             }
 
         }
@@ -308,7 +308,7 @@ namespace GaltaVex.Controls
                 }
 
                 // Only the first dropped file is considered. Other files are ignored.
-                var c = IOUtil.IsImg(v[0]);
+                var c = EvteMex.CommonHelper.IsRealImage(v[0]);
                 if (c)
                 {
                     SendImg4ClipBoard(v[0]);//发送图片
@@ -340,7 +340,7 @@ namespace GaltaVex.Controls
 
             string path = (string)iData.GetData(DataFormats.Text);
             // Text that IsImg accepts is sent as an image instead of being inserted.
-            if (IOUtil.IsImg(path))
+            if (EvteMex.CommonHelper.IsRealImage(path))
             {
                 SendImg4ClipBoard(path);
                 return;

@@ -226,7 +226,7 @@ namespace GaltaVex.Controls
             // The picture is sent only when the dialog closes with true. Cancel or closing the
             // window sends nothing.
             if (nullable.GetValueOrDefault() && fileSelWindows.DialogResult.GetValueOrDefault())
-                this.chatRoom.SendPicMessage(path);
+                this.chatRoom.DropSendFiles(path);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -256,7 +256,7 @@ namespace GaltaVex.Controls
             {
                 return;
             }
-            chatRoom.thumbButtonInfoMinimize(false);
+            ((GroupChatBox)chatRoom).MenuItem_Click(sender, e);
         }
 
         private void contentScrollViewer_PreviewMouseDown(object sender, MouseButtonEventArgs e)

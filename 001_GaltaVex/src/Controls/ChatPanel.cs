@@ -257,7 +257,7 @@ namespace GaltaVex.Controls
                 return null;
             }
 
-            ChatMessageRecord quoted = (ChatMessageRecord)App.ResourceCenter.LocalChatRecordPersister.GetChatMessageRecord4GUID(quote.MessageGuid);
+            ChatMessageRecord quoted = (ChatMessageRecord)App.ResourceCenter.LocalChatRecordPersister.GetChatMessageRecord4GUID(quote.GUID);
             // A quote whose record is not in the local store shows no quote at all.
             if (quoted == null)
             {
@@ -268,19 +268,19 @@ namespace GaltaVex.Controls
             {
                 // The quoted text is rebuilt from the stored record, not taken from the quote
                 // string.
-                quote.Content = App.MainWindow.GetChatRecordText(quoted);
-                return new ReferencedChatMessage(quote.MessageGuid, quoted.SpeakerID, quote.Content, record.OccureTime);
+                quote.QuoteInfo = App.MainWindow.GetChatRecordText(quoted);
+                return new ReferencedChatMessage(quote.GUID, quoted.SpeakerID, quote.QuoteInfo, record.OccureTime);
             }
             if (quoted.ChatMessageType == 1)
             {
                 ImageSource image = ExtenseMethod.GetImageSource(quoted.ThumbnailUrl);
-                return new ReferencedChatMessage(quote.MessageGuid, quoted.SpeakerID, quoted.OccureTime, image, new System.Drawing.Size((int)image.Width, (int)image.Height));
+                return new ReferencedChatMessage(quote.GUID, quoted.SpeakerID, quoted.OccureTime, image, new System.Drawing.Size((int)image.Width, (int)image.Height));
             }
             if (quoted.ChatMessageType == 2)
             {
-                return new ReferencedChatMessage(quote.MessageGuid, quoted.SpeakerID, quoted.OccureTime, quoted.ContentString, (ulong)quoted.SourceFileSize);
+                return new ReferencedChatMessage(quote.GUID, quoted.SpeakerID, quoted.OccureTime, quoted.ContentString, (ulong)quoted.SourceFileSize);
             }
-            return new ReferencedChatMessage(quote.MessageGuid, quoted.SpeakerID, quoted.OccureTime, quoted.ContentString);
+            return new ReferencedChatMessage(quote.GUID, quoted.SpeakerID, quoted.OccureTime, quoted.ContentString);
         }
 
         private bool IsMeSendMsg(ChatMessageRecord record)

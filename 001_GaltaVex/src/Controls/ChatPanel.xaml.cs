@@ -275,7 +275,7 @@ namespace GaltaVex.Controls
             GroupChatBox box = this.chatRoom as GroupChatBox;
             if (box != null && box.groupFileShare != null)
             {
-                box.groupFileShare.Update();
+                box.groupFileShare.RefreshFiles();
             }
         }
         #endregion

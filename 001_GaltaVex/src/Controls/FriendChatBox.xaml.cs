@@ -556,6 +556,7 @@ namespace GaltaVex.Controls
         /// <param name="messageID"></param>
         public void HandleSnapchatRead(string messageID)
         {
+            chatPanel2.SnpChatClick(messageID, false);
         }
      
         public void HandleVibration()

@@ -146,7 +146,7 @@ namespace GaltaVex.Controls
                 MessageBox.Show(string.Concat("已被移出群", currentGroup.DisplayName, "已被移出群"));
                 this.Visibility = Visibility.Collapsed;
                 App.MainWindow.RemoveGroup(currentGroup.ID);
-                ChatFormController.Instance.CloseForm(UnitID);
+                MainWindow.ChatFormController.CloseForm(UnitID);
                 if (groupFileShare != null)
                 {
                     groupFileShare.Close();

@@ -198,11 +198,11 @@ namespace GaltaVex.Controls
             bool isDeletingGroup = (App.ResourceCenter.UserID == this.currentGroup.CreatorID);
             if (isDeletingGroup)
             {
-                this.aep?.Invoke(this.currentGroup);
+                this.DeleteGroupClicked?.Invoke(this.currentGroup);
             }
             else
             {
-                this.aeq?.Invoke(this.currentGroup.ID);
+                this.ExitGroupClicked?.Invoke(this.currentGroup.ID);
             }
         }
         #endregion

@@ -20,7 +20,7 @@ namespace GaltaVex.Controls
     /// </summary>
     public partial class GroupChatBox : UserControl, IGroupChatForm<ZaltaVex>, IOwnerChatForm
     {
-        private void MenuItem_Click(object sender, RoutedEventArgs e)
+        internal void MenuItem_Click(object sender, RoutedEventArgs e)
         {
             // The file dialog opens only when sending is currently allowed.
             if (!ChatPanel2_SendingCondition())

@@ -228,8 +228,8 @@ namespace GaltaVex.Controls
 						CustomMessageBoxWindow.ShowDialog(string.Format(TalkBase.StringResource.TalkString2(14972), this.currentGroup.Name));
 						App.MainWindow.RecentContactList.RemoveRecentContactItem(this.currentGroup.GroupID);
 						App.MainWindow.GroupListBox.RemoveGroup(this.currentGroup.GroupID);
-						App.ChatFormController.CloseChatForm(this.currentGroup.GroupID);
-						App.ChatFormController.ClearGroupMessage(this.currentGroup.GroupID);
+						MainWindow.ChatFormController.CloseForm(this.currentGroup.GroupID);
+						MainWindow.ChatFormController.DeleteForm(this.currentGroup.GroupID);
 					}
 				}
 				// Runs after either branch, even when the user answers No. A hidden user returns
