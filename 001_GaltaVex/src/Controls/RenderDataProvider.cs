@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using EvteMex;
-using EvteMex.Client;
 using Telrorix.ChatRendering;
 using TalkBase;
 using System.ComponentModel;

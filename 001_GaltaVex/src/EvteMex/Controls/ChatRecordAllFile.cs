@@ -1,4 +1,3 @@
-using OMCS.Packet.Message;
 using System;
 using System.IO;
 using System.Windows;
@@ -6,7 +5,7 @@ using System.Windows.Media;
 using GaltaVex;
 using GaltaVex.Controls;
 using GaltaVex.Helpers;
-using GaltaVex.Libraries;
+using GaltaVex.Controls.Disk;
 
 namespace EvteMex.Controls
 {
@@ -17,7 +16,7 @@ namespace EvteMex.Controls
     {
 
         public static Brush RedBrush = new SolidColorBrush(Color.FromRgb(240, 98, 28));
-        public Brush sizeBrush = ChatRecordFile.GrayBrush;
+        public Brush sizeBrush = (Brush)ChatRecordFile.GrayBrush;
         private int offsetY;
         private IChatControl parent;
         private Point fileTypePos;
@@ -108,11 +107,11 @@ namespace EvteMex.Controls
                 else
                 {
                     fileSize = "已删除";
-                    sizeBrush = ChatRecordFile.RedBrush;
+                    sizeBrush = (Brush)ChatRecordFile.RedBrush;
                 }
             }
             fileSavePath = record.SourceFileUrl;
-            fileImage = ExtenseMethod.GetImageSource(FileHelper.GetFileIconBitmap(fileName), null);
+            fileImage = ExtenseMethod.GetImageSource(FileHelper.GetFileIconBitmap(fileName), (string)null);
             sendTime = date;
             isme = _Isme;
         }

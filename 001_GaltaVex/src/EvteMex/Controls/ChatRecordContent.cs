@@ -1,13 +1,12 @@
 using OMCS.Passive;
-using OranKit;
 using System.Windows.Media;
 using System.Collections.Generic;
 using System.Windows;
 using TalkBase;
-using EvteMex.Controls.Animation;
 using GaltaVex;
 using System.Windows.Controls;
 using GaltaVex.Controls;
+using GaltaVex.Controls.Disk;
 namespace EvteMex.Controls
 {
 	internal class ChatRecordContent : IMivaViaControl

@@ -9,7 +9,7 @@ using GaltaVex.Controls;
 using GaltaVex.Helpers;
 using TalkBase;
 using ESBasic.Helpers;
-using ESBoost.Helpers;
+using GaltaVex.Controls.Disk;
 
 namespace EvteMex.Controls
 {
@@ -82,7 +82,7 @@ namespace EvteMex.Controls
                     sizeBrush = RedBrush;
                 }
             }
-            fileImage = GaltaVex.Helpers.FileHelper.GetFileIconBitmap((string)fileName).GetImageSource(null);
+            fileImage = GaltaVex.Helpers.FileHelper.GetFileIconBitmap((string)fileName).GetImageSource((string)null);
             sendTime = date;
         }
     

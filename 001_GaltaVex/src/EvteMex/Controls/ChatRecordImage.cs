@@ -2,6 +2,7 @@ using GaltaVex;
 using System;
 using System.Windows;
 using System.Windows.Media;
+using GaltaVex.Controls.Disk;
 
 namespace EvteMex.Controls
 {

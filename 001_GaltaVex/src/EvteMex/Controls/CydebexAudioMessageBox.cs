@@ -7,6 +7,7 @@ using OMCS.Passive.ShortMessages;
 using GaltaVex;
 using GaltaVex.Controls;
 using GaltaVex.Views;
+using GaltaVex.Controls.Disk;
 
 namespace EvteMex.Controls
 {

@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Media;
 using GaltaVex.Controls;
+using GaltaVex.Controls.Disk;
 
 
 namespace EvteMex.Controls

@@ -6,6 +6,7 @@ using System.Windows;
 using GaltaVex.Views;
 using GaltaVex.Controls;
 using GaltaVex;
+using GaltaVex.Controls.Disk;
 
 namespace EvteMex.Controls
 {

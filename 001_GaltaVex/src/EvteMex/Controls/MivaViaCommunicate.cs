@@ -1,5 +1,4 @@
 using OMCS.Passive;
-using GaltaVex.Responders;
 using System;
 using System.Linq;
 using System.Windows.Media;
@@ -7,14 +6,11 @@ using ESFramework.Boost.Passive;
 using System.ComponentModel;
 using System.Windows;
 using OMCS.WPF;
-using EvteMex.Message;
 using GaltaVex.Controls;
 using GaltaVex.Properties;
-using EvteMex.Utility;
 using GaltaVex.Views;
-using EvteMex.Res;
-using EvteMex.Addins.ResouceCenter;
 using TalkBase;
+using GaltaVex.Controls.Disk;
 
 namespace EvteMex.Controls
 {
@@ -187,7 +183,7 @@ namespace EvteMex.Controls
             msgID = string.Empty;
             radius = 0.5f;
             imageIndex = 0;
-            SetHandler(this);
+            MivaViaContextMenu.SetHandler(this);
             msgID = senderInfo.MsgID;
             ChatMessageRecord intoChatRecord
                 = (ChatMessageRecord)GaltaVex.App.ResourceCenter.LocalChatRecordPersister.GetChatMessageRecord4GUID((string)msgID);

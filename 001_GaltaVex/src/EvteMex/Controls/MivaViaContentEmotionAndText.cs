@@ -6,8 +6,8 @@ using System.Windows;
 using System.Windows.Media;
 using System.Collections.Generic;
 using LibVLCSharp.Shared;
-using Telrorix.BaseWpfControls;
 using System.Runtime.CompilerServices;
+using GaltaVex.Controls.Disk;
 
 namespace EvteMex.Controls
 {
@@ -255,7 +255,7 @@ namespace EvteMex.Controls
             GaltaVex.Models.QuoteMessage quote = new GaltaVex.Models.QuoteMessage(msgID as string, r.SpeakerID, "");
 
             // The quote gets this list itself rather than a copy.
-            quote.ListIOrayContent = AllTestAndEmotion;
+            quote.ListICydebexContent = AllTestAndEmotion;
 
 
             ((GaltaVex.Controls.ChatPanel)chatPanel).quoteChatBox.ChatBoxCore.AppendQuote(quote,false);

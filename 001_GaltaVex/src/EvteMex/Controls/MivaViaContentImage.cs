@@ -10,6 +10,7 @@ using ESFramework.Boost.Helpers;
 using GaltaVex;
 using GaltaVex.Views;
 using GaltaVex.Models;
+using GaltaVex.Controls.Disk;
 
 namespace EvteMex.Controls
 {
@@ -321,7 +322,7 @@ namespace EvteMex.Controls
 
             if (disNameIf)
             {
-                (g).DrawString((string)GaltaVex.UserDisplayNameManager.GetDisplayNameSource((string)speakerID), 12, MivaViaContentEmotionAndText.DisplayNameBrush, namePos);
+                (g).DrawString((string)GaltaVex.UserDisplayNameManager.GetDisplayNameSource((string)speakerID), 12, (Brush)MivaViaContentEmotionAndText.DisplayNameBrush, namePos);
             }
 
             DrawImage(g, (ImageSource)GaltaVex.HeadImageSourceManager.GetUserHeadImageSource((string)speakerID), headPos, MivaViaContentEmotionAndText.HeadSize);

@@ -3,7 +3,6 @@
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
-using EvteMex.Basic;
 
 #endregion
 

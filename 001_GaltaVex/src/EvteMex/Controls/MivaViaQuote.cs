@@ -7,6 +7,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using TalkBase;
+using GaltaVex.Controls.Disk;
 
 namespace EvteMex.Controls
 {

@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using System.Windows.Media;
 using TalkBase;
 using TalkBase.Client;
+using GaltaVex.Controls.Disk;
 
 namespace EvteMex.Controls
 {
@@ -497,7 +498,7 @@ namespace EvteMex.Controls
 
             if (this.disNameIf)
             {
-                g.DrawString((string)GaltaVex.UserDisplayNameManager.GetDisplayNameSource((string)this.speakerID), 12, MivaViaContentEmotionAndText.DisplayNameBrush, this.namePos);
+                g.DrawString((string)GaltaVex.UserDisplayNameManager.GetDisplayNameSource((string)this.speakerID), 12, (Brush)MivaViaContentEmotionAndText.DisplayNameBrush, this.namePos);
             }
             this.fileSizePoint = new System.Windows.Point(this.rect.X, this.rect.Y);
             this.fileSizeBackGroundPoint = new System.Windows.Point(this.rect.X, this.rect.Y);
@@ -831,7 +832,7 @@ namespace EvteMex.Controls
                         this.skinLabel_received = VideoChatResource.received_timeout;
                         return;
                     }
-                    var fullName = (string)CommonHelper.GetFilePath(this.filename);
+                    var fullName = (string)CommonHelper.GetFilePath((string)this.filename);
                     this.localFileName = this.filename; //初始化filename
                     if (this.isSaveCopyAs == true)
                     {
@@ -970,7 +971,7 @@ namespace EvteMex.Controls
                             CommonHelper.ShowToolTip(Messages.Msg_FileNotExists);
                             return;
                         }
-                        CommonHelper.OpenFileOrUrl(this.fileSavePath);
+                        CommonHelper.OpenFileOrUrl((string)this.fileSavePath);
                     }
                     catch (Exception e)
                     {
