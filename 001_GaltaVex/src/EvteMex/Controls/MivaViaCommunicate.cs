@@ -2,7 +2,6 @@ using OMCS.Passive;
 using System;
 using System.Linq;
 using System.Windows.Media;
-using ESFramework.Boost.Passive;
 using System.ComponentModel;
 using System.Windows;
 using OMCS.WPF;
