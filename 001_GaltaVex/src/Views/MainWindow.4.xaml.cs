@@ -2,7 +2,6 @@ using ESBasic;
 using ESBasic.Loggers;
 using EvteMex;
 using GaltaVex.Controls;
-using GaltaVex.Tools;
 using GaltaVex.ViewModels;
 using System;
 using System.Threading;
@@ -12,6 +11,7 @@ using System.Windows.Media;
 using TalkBase;
 using TalkBase.Client;
 using TalkBase.Client.Application;
+using static GaltaVex.GlobalResourceManager;
 
 namespace GaltaVex.Views
 {
