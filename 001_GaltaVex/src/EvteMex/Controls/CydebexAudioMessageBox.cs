@@ -187,12 +187,12 @@ namespace EvteMex.Controls
             if (senderInfo.IsMe)
             {
                 recordImage = rightVoiceBitmaps[0];
-                triAngelBP = GaltaVex.Properties.Resources.RTriAngle.GetImageSource(null);
+                triAngelBP = GaltaVex.Properties.Resources.RTriAngle.GetImageSource((string)null);
             }
             else
             {
                 recordImage = leftVoiceBitmaps[0];
-                triAngelBP = GaltaVex.Properties.Resources.LTriAngle.GetImageSource(null);
+                triAngelBP = GaltaVex.Properties.Resources.LTriAngle.GetImageSource((string)null);
             }
             #endregion
 
