@@ -62,10 +62,33 @@ namespace ESPlus.Application.FileTransfering
 
 namespace ESPlus.Application.FileTransfering.Passive
 {
+    using ESBasic;
+    using ESPlus.FileTransceiver;
+
     /// <summary>
     /// 客户端的文件收发器。
     /// </summary>
     public interface IFileOutter : IFileController4Render
     {
+        /// <summary>
+        /// 接收方对文件请求的回复（同意或拒绝）。
+        /// </summary>
+        event CbGeneric<ITransferingProject, bool> FileResponseReceived;
+
+        /// <summary>
+        /// 发送文件；accepterID 为 null 时文件交给服务器（离线文件）。
+        /// </summary>
+        void BeginSendFile(string accepterID, string filePath, string comment, SendingFileParas paras, out string projectID);
+
+        void BeginSendFile(string accepterID, string filePath, string comment, SendingFileParas paras, string projectID);
+
+        void BeginSendFile2(string accepterID, string filePath, string comment, SendingFileParas paras, string projectID);
+
+        /// <summary>
+        /// 取消传送，cause 随 FileTransDisruptted 事件带回。
+        /// </summary>
+        void CancelTransfering(string projectID, string cause);
+
+        ITransferingProject GetTransferingProject(string projectID);
     }
 }

@@ -23,12 +23,38 @@ namespace ESPlus.FileTransceiver
         public string OriginPath { get; set; }
 
         /// <summary>
+        /// 传送的目的地：接收者；交给服务器的文件（离线文件）为服务器的用户ID（NetServer.IsServerUser），网盘传送为网盘的所有者。
+        /// </summary>
+        public string DestUserID { get; set; }
+
+        /// <summary>
+        /// 对方的用户ID。
+        /// </summary>
+        public string RemoteClientID { get; set; }
+
+        /// <summary>
         /// 发送者，即 SenderID。
         /// </summary>
         public string Sender
         {
             get { return this.SenderID; }
         }
+    }
+
+    /// <summary>
+    /// 发送文件的参数：每个数据块的字节数和两块之间的间隔（毫秒）。
+    /// </summary>
+    public class SendingFileParas
+    {
+        public SendingFileParas(int sendingPacketSize, int sendingIntervalInMSecs)
+        {
+            this.SendingPacketSize = sendingPacketSize;
+            this.SendingIntervalInMSecs = sendingIntervalInMSecs;
+        }
+
+        public int SendingPacketSize { get; private set; }
+
+        public int SendingIntervalInMSecs { get; private set; }
     }
 
     /// <summary>

@@ -8,7 +8,7 @@ using ESPlus.Application.CustomizeInfo.Passive;
 
 namespace ESPlus.Rapid
 {
-    public interface IRapidPassiveEngine
+    public partial interface IRapidPassiveEngine
     {
         string SystemToken { get; set; }
 

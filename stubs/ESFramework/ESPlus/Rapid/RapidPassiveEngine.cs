@@ -13,7 +13,7 @@ using ESPlus.Application.CustomizeInfo.Passive;
 
 namespace ESPlus.Rapid
 {
-    internal class RapidPassiveEngine : IRapidPassiveEngine, ICustomizeOutter, IBasicOutter
+    internal partial class RapidPassiveEngine : IRapidPassiveEngine, ICustomizeOutter, IBasicOutter
     {
         private const int ReplyTimeoutMs = 30000;
         private const int ReconnectIntervalMs = 2000;
@@ -204,6 +204,10 @@ namespace ESPlus.Rapid
             switch (packet.Kind)
             {
                 case PacketKind.Information:
+                    if (this.HandleFilePacket(packet))
+                    {
+                        break;
+                    }
                     ICustomizeHandler handler = this.customizeHandler;
                     if (handler != null)
                     {
