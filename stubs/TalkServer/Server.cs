@@ -25,7 +25,7 @@ namespace TalkServer
     /// </summary>
     public delegate void InformationHandler(string sourceUserID, ClientType clientType, byte[] info);
 
-    public class Server
+    public partial class Server
     {
         private const string RegisterUserID = "register";
 
@@ -47,6 +47,7 @@ namespace TalkServer
                 this.Users[user.UserID] = user;
             }
             this.RegisterBuiltInHandlers();
+            this.Files = new FileService(this);
         }
 
         /// <summary>
