@@ -11,11 +11,11 @@ namespace ESFramework.Boost.DynamicGroup.Passive
 
         public IRapidPassiveEngine RapidPassiveEngine { get; set; }
 
-        public string CurrentUserID { get; private set; }
+        private string currentUserID;
 
         public void Initialize(string currentUserID)
         {
-            this.CurrentUserID = currentUserID;
+            this.currentUserID = currentUserID;
         }
     }
 

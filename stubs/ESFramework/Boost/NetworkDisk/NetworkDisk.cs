@@ -115,19 +115,17 @@ namespace ESFramework.Boost.NetworkDisk
     /// </summary>
     public class FileOrDirectoryTag
     {
+        private readonly string name;
+        private readonly int size;
+        private readonly DateTime createTime;
+
         public FileOrDirectoryTag(string name, int size, DateTime createTime, bool isFile)
         {
-            this.Name = name;
-            this.Size = size;
-            this.CreateTime = createTime;
+            this.name = name;
+            this.size = size;
+            this.createTime = createTime;
             this.IsFile = isFile;
         }
-
-        public string Name { get; private set; }
-
-        public int Size { get; private set; }
-
-        public DateTime CreateTime { get; private set; }
 
         public bool IsFile { get; private set; }
     }
