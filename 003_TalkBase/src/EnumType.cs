@@ -167,12 +167,14 @@ namespace TalkBase
 
     public enum ChangePasswordResult
     {
-        Success
+        Success,
+        OldPasswordWrong
     }
 
     public enum ChangePhoneResult
     {
-        SUCCESS
+        SUCCESS,
+        SmsCodeError
     }
 
     public enum RegisterMode

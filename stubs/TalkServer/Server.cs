@@ -70,6 +70,7 @@ namespace TalkServer
             // 2536 refuses to send a registration code to a phone that an account already has.
             this.RegisterQueryBeforeLogin(2052, message => this.FindUserByPhone(message) != null ? "2536" : "0");
             this.RegisterQuery(22, this.GetUserPhone);
+            this.RegisterTalkHandlers();
         }
 
         public void RegisterQuery(int informationType, QueryHandler handler)
@@ -338,13 +339,19 @@ namespace TalkServer
         private void EndSession(Session session)
         {
             session.Close();
+            bool wentOffline = false;
             lock (this.deliveryLocker)
             {
                 Session online;
                 if (session.UserID != null && this.onlineSessions.TryGetValue(session.UserID, out online) && online == session)
                 {
                     this.onlineSessions.Remove(session.UserID);
+                    wentOffline = true;
                 }
+            }
+            if (wentOffline)
+            {
+                this.OnUserOffline(session.UserID);
             }
             lock (this.sessions)
             {

@@ -4,7 +4,6 @@ using TalkBase.Client;
 using System.Windows.Media;
 using EvteMex;
 using System.Windows;
-using GaltaVex.Common;
 using GaltaVex.Properties;
 
 namespace GaltaVex.Models
@@ -116,7 +115,7 @@ namespace GaltaVex.Models
         {
             // A new image is fetched from the resource manager on every read. Index and data
             // changes raise no notification.
-            get { return GaltaVex.Common.GlobalResourceManager.GetHeadImageOnline(HeadImageIndex, HeadImageData); }
+            get { return GaltaVex.GlobalResourceManager.GetHeadImageOnline(HeadImageIndex, HeadImageData); }
 
         }
 
