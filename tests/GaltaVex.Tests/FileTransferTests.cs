@@ -11,11 +11,12 @@ using ESPlus.FileTransceiver;
 using ESPlus.Rapid;
 using TalkBase;
 using Xunit;
+using Center = TalkBase.Client.ResourceCenter<EvteMex.ZaltaVex, EvteMex.OrayGroup, EvteMex.OrayOrganization>;
 
 namespace GaltaVex.Tests
 {
     /// <summary>
-    /// 文件经由服务器传送（离线文件）、网盘、被拒绝和被取消的传送。两个引擎登录到进程内的 TalkServer。
+    /// 文件经由服务器传送（离线文件，经资源中心登录并发送）、网盘、被拒绝和被取消的传送。两个引擎登录到进程内的 TalkServer。
     /// </summary>
     public class FileTransferTests : IDisposable
     {
@@ -44,6 +45,20 @@ namespace GaltaVex.Tests
         {
             LogonResponse response = engine.Initialize(userID, SecurityHelper.MD5String2(password), "127.0.0.1", this.server.Port, new ComplexCustomizeHandler(new IIntegratedCustomizeHandler[0]));
             Assert.Equal(LogonResult.Succeed, response.LogonResult);
+        }
+
+        /// <summary>
+        /// 像应用那样登录：TalkBaseHandler 与 NDiskPassiveHandler 交给引擎，再初始化资源中心。
+        /// </summary>
+        private Center LogonCenter(IRapidPassiveEngine engine, string userID, string password)
+        {
+            Center center = new Center();
+            NDiskPassiveHandler nDiskPassiveHandler = new NDiskPassiveHandler();
+            LogonResponse response = engine.Initialize(userID, SecurityHelper.MD5String2(password), "127.0.0.1", this.server.Port, new ComplexCustomizeHandler(new IIntegratedCustomizeHandler[] { center.TalkBaseHandler, nDiskPassiveHandler }));
+            Assert.Equal(LogonResult.Succeed, response.LogonResult);
+            center.Initialize(engine, Path.Combine(this.folder, userID));
+            nDiskPassiveHandler.Initialize(engine.FileOutter, null, null);
+            return center;
         }
 
         private string NewFile(string name, int size)
@@ -77,14 +92,14 @@ namespace GaltaVex.Tests
                 this.li.FileOutter.BeginReceiveFile(projectID, savePath);
             };
             this.li.FileOutter.FileTransferingEvents.FileTransCompleted += p => received.TrySetResult(p);
-            this.Logon(this.zhang, "10001", "111111");
+            Center center = this.LogonCenter(this.zhang, "10001", "111111");
 
-            // 李四尚未登录：文件先交给服务器。
-            this.zhang.FileOutter.BeginSendFile2(null, path, Comment4OfflineFile.BuildComment("10002", ClientType.PC, guid), new SendingFileParas(20480, 0), guid);
+            // 李四尚未登录：文件先交给服务器（FriendChatBox 的发送方式）。
+            center.RapidPassiveEngine.FileOutter.BeginSendFile2(null, path, Comment4OfflineFile.BuildComment("10002", center.CurrentClientType, guid), new SendingFileParas(20480, 0), guid);
             TransferingProject sent = (TransferingProject)Await(uploaded);
             Assert.True(NetServer.IsServerUser(sent.DestUserID));
 
-            this.Logon(this.li, "10002", "222222");
+            this.LogonCenter(this.li, "10002", "222222");
             Assert.Equal("10001|report.bin|70000|" + guid, Await(request));
             TransferingProject got = (TransferingProject)Await(received);
             Assert.False(got.IsSender);
