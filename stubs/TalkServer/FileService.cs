@@ -35,8 +35,6 @@ namespace TalkServer
             this.Folder = Path.Combine(Path.GetTempPath(), "TalkServer-" + Guid.NewGuid().ToString("N"));
             this.transferFolder = Path.Combine(this.Folder, "transfer");
             this.diskFolder = Path.Combine(this.Folder, "disk");
-            Directory.CreateDirectory(this.transferFolder);
-            Directory.CreateDirectory(this.diskFolder);
             this.DiskQuota = 1024UL * 1024 * 1024;
             server.RegisterQuery(FileInformationTypes.UploadBegin, this.UploadBegin);
             server.RegisterQuery(FileInformationTypes.UploadChunk, this.UploadChunk);
@@ -53,7 +51,7 @@ namespace TalkServer
         }
 
         /// <summary>
-        /// The server's own folder (a new one under the system's temp folder for each server).
+        /// The server's own folder (a new one under the system's temp folder for each server, made when a file first comes).
         /// </summary>
         public string Folder { get; private set; }
 
@@ -77,6 +75,7 @@ namespace TalkServer
                 {
                     throw new InvalidOperationException("A transfer with the ID " + m.ProjectID + " already exists.");
                 }
+                Directory.CreateDirectory(this.transferFolder);
                 File.Create(file.Path).Close();
                 this.files[m.ProjectID] = file;
             }

@@ -38,7 +38,10 @@ namespace GaltaVex.Tests
             this.li.Close();
             this.server.Stop();
             Directory.Delete(this.folder, true);
-            Directory.Delete(this.server.Files.Folder, true);
+            if (Directory.Exists(this.server.Files.Folder))
+            {
+                Directory.Delete(this.server.Files.Folder, true);
+            }
         }
 
         private void Logon(IRapidPassiveEngine engine, string userID, string password)
