@@ -6,6 +6,7 @@ using TalkBase;
 using GaltaVex;
 using System.Windows.Controls;
 using GaltaVex.Controls;
+using GaltaVex.Controls.Disk;
 namespace EvteMex.Controls
 {
 	internal class ChatRecordContent : IMivaViaControl
