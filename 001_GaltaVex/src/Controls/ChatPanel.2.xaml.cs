@@ -46,7 +46,7 @@ namespace GaltaVex.Controls
             // the method returns false.
             if (this.ChatUnit.UnitType == TalkBase.UnitType.Group)
             {
-                page = (ChatRecordPage)CurrentChatRecordGetter.GetLeast(ChatRecordTimeScope.All, this.ChatUnit.ID, int.MaxValue, 0);
+                page = (ChatRecordPage)CurrentChatRecordGetter.GetGroupChatRecordPage(ChatRecordTimeScope.All, this.ChatUnit.ID, int.MaxValue, 0);
             }
 
             if (page == null || page.Content.Count < 1)
@@ -233,7 +233,7 @@ namespace GaltaVex.Controls
         /// <param name="e"></param>
         private void audioMessageComfirmButton_Click(object sender, RoutedEventArgs e)
         {
-            App.MainWindow.Invoke((Action)UiSafeAudioMessageComfirmButton_Click);
+            App.MainWindow.Dispatcher.Invoke((Action)UiSafeAudioMessageComfirmButton_Click);
         }
 
         /// <summary>
@@ -287,8 +287,8 @@ namespace GaltaVex.Controls
 
             AppendSendTime(DateTime.Now);
             // Tag holds the sent msgID, linking the audio object to its chat item.
-            audioMessage.Tag = message.msgID;
-            ((Telrorix.ChatRendering.IChatRender)this.chatBox).AddChatItemAudio(message.msgID, message.MsgBody, audioMessage.LengthMS / 1000 + 1, audioMessage, null);
+            audioMessage.Tag = message.GUID;
+            ((Telrorix.ChatRendering.IChatRender)this.chatBox).AddChatItemAudio(message.GUID, message.SpeakerID, audioMessage.LengthMS / 1000 + 1, audioMessage, null);
             // The layout is updated first so the new item is measured before scrolling to the end.
             this.chatBox.UpdateLayout();
             this.ScrollToEnd();
@@ -326,7 +326,7 @@ namespace GaltaVex.Controls
 				return;
 			}
 			// An empty or null path makes SendImage4Path return without showing a preview.
-			string imagePath = IO.OpenFile("选择要发送的图片", Environment.GetFolderPath(Environment.SpecialFolder.CommonPictures), EvteMex.GlobalConsts.ImageExtensions);
+			string imagePath = ESBasic.Helpers.FileHelper.GetFileToOpen2("选择要发送的图片", Environment.GetFolderPath(Environment.SpecialFolder.CommonPictures), EvteMex.GlobalConsts.ImageExtensions);
 			this.SendImage4Path(imagePath, null);
 		}
 

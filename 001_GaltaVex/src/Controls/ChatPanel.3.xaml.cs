@@ -95,13 +95,13 @@ namespace GaltaVex.Controls
 
         /// <summary>
         /// messageType 0 sends text and 1 sends an image; any other value sends nothing and ends at
-        /// the warning below. Nothing is sent while OrayFtoMainWindow.IsWindowMinSizeIn is false.
+        /// the warning below. Nothing is sent while the client is not connected.
         /// </summary>
         void DoSendMessage(long messageType, string content, string filePath, Bitmap bit = null)
         {
             try
             {
-                bool isLostMes = !OrayFtoMainWindow.IsWindowMinSizeIn;
+                bool isLostMes = !App.ResourceCenter.Connected;
                 if (isLostMes)
                 {
                     return;
@@ -210,7 +210,7 @@ namespace GaltaVex.Controls
 
                 HandleChatMessage(record);
 
-                chatBox.Items.Refresh();
+                chatBox.RefreshUI();
                 ScrollToEnd();
             }
             catch (Exception e)

@@ -133,7 +133,7 @@ namespace GaltaVex.Controls
                         if (e.Key != Key.Left && e.Key != Key.Right && e.Key != Key.Delete && e.Key != Key.Back && e.Key != Key.Down && e.Key != Key.Up)
                         {
                             e.Handled = true;
-                            MessageBoxX.Show("输入文字超过最大范围");//输入文字超过最大范围
+                            MessageBoxWindow.Show("输入文字超过最大范围");//输入文字超过最大范围
                         }
                     }
                     else if (Keyboard.Modifiers == ModifierKeys.Control && e.Key == Key.V)//Ctril+v
@@ -289,7 +289,7 @@ namespace GaltaVex.Controls
                 var ret = imageSource != null;
                 if (ret)
                 {
-                    var bitmap = BitmapFromSource(imageSource);
+                    var bitmap = EvteMex.CommonHelper.ChangeImageSourceToBitmap(imageSource);
                     SendImage4Path("", bitmap);
                 }
             }
@@ -321,7 +321,7 @@ namespace GaltaVex.Controls
             else if (isCFImage && Clipboard.ContainsImage())
             {
                 BitmapSource imageSource = (BitmapSource)Clipboard.GetImage();
-                var bitmap = BitmapFromSource(imageSource);
+                var bitmap = EvteMex.CommonHelper.ChangeImageSourceToBitmap(imageSource);
                 var ret = imageSource != null;
                 if (ret)
                 {
@@ -349,7 +349,7 @@ namespace GaltaVex.Controls
             var textStr = Clipboard.GetText();
             if (textStr.Length > 999)
             {
-                MessageBoxX.Show("输入文字超过最大范围");
+                MessageBoxWindow.Show("输入文字超过最大范围");
             }
             PasteToInputBox(textStr);
             #endregion

@@ -3,7 +3,6 @@ using Newtonsoft.Json.Linq;
 using OMCS.Passive;
 using EvteMex;
 using EvteMex.Controls;
-using EvteMex.Resource;
 using GaltaVex.Models;
 using GaltaVex.Views;
 using System;
@@ -214,13 +213,13 @@ namespace GaltaVex.Controls
             {
                 return;
             }
-            string unitDisplayName = AppHelp.GetUnitDisplayName(this.ChatUnit);
-            string _imagePath = AppHelper.ToUrlFormat(path);
+            string unitDisplayName = this.ChatUnit.DisplayName;
+            string _imagePath = path;
             ImageSource _image;
             if (this.ChatUnit.IsUser)
-                _image = ClientParams.GetUnitPicture(this.ChatUnit);
+                _image = GlobalResourceManager.GetHeadImage(this.ChatUnit);
             else
-                _image = ExtenseMethod.GetImageSource(ResourceUtil.GroupImage, null);
+                _image = ExtenseMethod.GetImageSource(Properties.Resources.Group, null);
             DragFileSelWindows fileSelWindows = new DragFileSelWindows(unitDisplayName, _image, _imagePath);
             bool? nullable = fileSelWindows.ShowDialog();
             // The picture is sent only when the dialog closes with true. Cancel or closing the

@@ -47,12 +47,12 @@ namespace GaltaVex.Controls
                     }
                     else
                     {
-                        bool isOffline = OfflineMessageManager.Instance.DestIDs.Contains(this.ChatUnit.ID);
+                        bool isOffline = OfflineMessageManager.Singleton.DestIDs.Contains(this.ChatUnit.ID);
                         if (isOffline)
                         { 
                             OfflineMessageContract contract = new OfflineMessageContract(this.ChatUnit.ID, (int)this.ChatUnit.UnitType, this.ChatUnit.Name);
-                            var task = App.ResourceCenter?.Requester.RequestAsync(GetOfflineMessageContract.CONTRACT_ID, contract, null);
-                            OfflineMessageManager.Instance.OnGetOfflineMessageTaskComplete(this.ChatUnit.ID, task);                    
+                            // 离线消息由客户端统一补取，收到后经聊天窗口的消息处理显示。
+                            App.ResourceCenter?.ClientOutter.RequestOfflineMessages();
                         }
                     }
 
@@ -100,7 +100,7 @@ namespace GaltaVex.Controls
             else
             {
                 // Marshals to the main window's thread when called from another thread.
-                bool res = StaticMethod.InvokeRequired(App.MainWindow);
+                bool res = !App.MainWindow.Dispatcher.CheckAccess();
                 if (res)
                 {
                     App.MainWindow.Dispatcher.Invoke(new Action(() =>
@@ -140,7 +140,7 @@ namespace GaltaVex.Controls
         private void ScrollToEnd()
         {
             if (!this.isLoadHistory) return;
-            TalkBase.Ex.DispatcherEx.Invoke(this.Dispatcher, this.DoScrollToLatest);
+            GlobalResourceManager.UiSafeInvoker.ActionOnUI(this.DoScrollToLatest);
         }
         private void ScrollToLatest()
         {
@@ -189,7 +189,7 @@ namespace GaltaVex.Controls
             if (e.Text == "@") return;
 
             AtFilter += e.Text;
-            groupChatUserListPanel.Search(AtFilter);
+            groupChatUserListPanel.initializeData(AtFilter);
         }
 
         private void ScreenShotSetBorder_MouseDown(object sender, MouseButtonEventArgs e)
@@ -302,7 +302,7 @@ namespace GaltaVex.Controls
             {
                 return;
             }
-            ChatFormHelper.OpenChatForm(user);
+            FormRoomManager.JumpChatRoom(user);
         }
 
         public void ClearAllRender()

@@ -61,6 +61,38 @@ namespace GaltaVex.Controls
             chatBox.ChatRender.AddChatItemSystemMessage(msg, null);
         }
 
+        /// <summary>
+        /// 点击阅后即焚消息：先由查看窗口读出内容，再发已读回执（回执会删除本地记录）。
+        /// </summary>
+        private void ChatRender_SnapClicked(string msgID)
+        {
+            ChatMessageRecord record = App.ResourceCenter.LocalChatRecordPersister.GetChatMessageRecord4GUID(msgID);
+            GaltaVex.Views.SecretTalkWIndow window = new GaltaVex.Views.SecretTalkWIndow(msgID, this.ChatUnit.ID);
+            if (record.SpeakerID != App.PassiveEngine.CurrentUserID)
+            {
+                SnapchatMessageRead read = new SnapchatMessageRead();
+                read.GUID = msgID;
+                read.SourceCreatorID = record.SpeakerID;
+                App.ResourceCenter.ClientOutter.SendSnapchatReadMessage(read);
+            }
+            window.ShowDialog();
+        }
+
+        /// <summary>
+        /// 把服务器上的原图下载到本地图片目录，成功后记录的原图地址改为本地文件。
+        /// </summary>
+        private void DownloadSourceImage(ChatMessageRecord record)
+        {
+            string localPath = Path.Combine(SystemSettings.PersonalImageStoragePath, record.GUID + Path.GetExtension(new Uri(record.SourceFileUrl).AbsolutePath));
+            ESFramework.Boost.Helpers.HttpDownloader downloader = new ESFramework.Boost.Helpers.HttpDownloader(record.SourceFileUrl, localPath, null);
+            downloader.DownLoad();
+            if (downloader.State == ESFramework.Boost.Helpers.HttpDownloaderState.Completed)
+            {
+                App.ResourceCenter.LocalChatRecordPersister.UpdateRecordSourceFileUrl(record.GUID, localPath);
+                record.SourceFileUrl = localPath;
+            }
+        }
+
         private void CheckAppendSystemTime(ChatMessageRecord record, int? index)
         {
             // Image records whose thumbnail file is missing get no time line.
@@ -268,12 +300,12 @@ namespace GaltaVex.Controls
             {
                 // The quoted text is rebuilt from the stored record, not taken from the quote
                 // string.
-                quote.QuoteInfo = App.MainWindow.GetChatRecordText(quoted);
+                quote.QuoteInfo = quoted.GetTextWithPicPlaceholder();
                 return new ReferencedChatMessage(quote.GUID, quoted.SpeakerID, quote.QuoteInfo, record.OccureTime);
             }
             if (quoted.ChatMessageType == 1)
             {
-                ImageSource image = ExtenseMethod.GetImageSource(quoted.ThumbnailUrl);
+                ImageSource image = EvteMex.CommonHelper.GetImage4Show(quoted.ThumbnailUrl);
                 return new ReferencedChatMessage(quote.GUID, quoted.SpeakerID, quoted.OccureTime, image, new System.Drawing.Size((int)image.Width, (int)image.Height));
             }
             if (quoted.ChatMessageType == 2)
@@ -305,12 +337,12 @@ namespace GaltaVex.Controls
         internal void OnFileEvent(string showText, string originPath)
         {
             // This may be called off the UI thread, so the text is shown through the dispatcher.
-            this.Dispatcher.BeginInvoke(new Action(() => ShowFileEventText(showText)));
+            this.Dispatcher.BeginInvoke(new Action(() => AppendSysMessage(showText)));
         }
 
         private void SendMessageTapped(bool isTest = false)
         {
-            string text = ExtenseMethod.GetText(inputbox);
+            string text = ExtenseMethod.GetInputBoxContent(inputbox);
             text = text.Trim();
 
             // In test mode, an empty input sends a running counter (1, 2, 3...) instead of showing

@@ -146,6 +146,8 @@ namespace GaltaVex.Controls
             // Both the member list and the chat box send user clicks to the same handler.
             this.FocusInputBox();
             this.chatBox.UserClicked += new CbGeneric<ZaltaVexPlus, string>(this.GroupChatUserListPanel_UserClicked1);
+            this.chatBox.ChatRender.AudioMessageClicked += this.ChatBoxCore_AudioMessageClicked;
+            this.chatBox.ChatRender.SnapClicked += this.ChatRender_SnapClicked;
         }
 
         private int pageSize = 20;
@@ -202,9 +204,9 @@ namespace GaltaVex.Controls
                     list.Reverse();
                     foreach (ChatMessageRecord r in list)
                     {
-                        // Records with SourceDeleteFlag 1 and group-type records are skipped. If
-                        // none remain, the method returns null.
-                        if (r.SourceDeleteFlag == 1 || r.MessageType == ChatRecordType.Group)
+                        // Records no longer displayed and group records are skipped. If none
+                        // remain, the method returns null.
+                        if (!r.NeedDisplay || r.IsGroupChat2)
                         {
                             continue;
                         }
@@ -310,14 +312,14 @@ namespace GaltaVex.Controls
         {
             ImageChatContract contract = null;
             // Returns null when the file no longer exists, so the caller gets no contract.
-            if (File.Exists(record.FileObject))
+            if (File.Exists(record.ThumbnailUrl))
             {
                 // Image.FromFile keeps the file locked until the image is disposed, which the
                 // finally block does even if conversion fails.
-                System.Drawing.Image image = System.Drawing.Image.FromFile(record.FileObject);
+                System.Drawing.Image image = System.Drawing.Image.FromFile(record.ThumbnailUrl);
                 try
                 {
-                    ImageSource source = EvteMex.CommonHelper.ConvertToImageSource((System.Drawing.Bitmap)image);
+                    ImageSource source = EvteMex.CommonHelper.ChangeBitmapToImageSource((System.Drawing.Bitmap)image);
                     contract = new ImageChatContract(record, source);
                 }
                 finally

@@ -674,6 +674,7 @@ namespace EvteMex.Controls
                 if (!r.IsSnapchat2)
                     return;
 
+                var ds = new GaltaVex.Views.SecretTalkWIndow((string)msgID, chatterID);
                 // A read receipt is sent only for other users' burn-after-reading messages.
                 // Opening your own does not send one.
                 if (r.SpeakerID != GaltaVex.App.PassiveEngine.CurrentUserID)
@@ -686,7 +687,6 @@ namespace EvteMex.Controls
                     GaltaVex.App.ResourceCenter.ClientOutter.SendSnapchatReadMessage(m);
                 }
 
-                var ds = new GaltaVex.Views.SecretTalkWIndow((string)msgID, chatterID);
                 ds.ShowDialog();
             }
             else if (rectangle.Contains(p)) //在范围内
