@@ -100,7 +100,7 @@ namespace GaltaVex.Controls
 
             ZaltaVex zaltaVex = App.ResourceCenter.ClientGlobalCache.GetUser(operatorUserID);
             string operatePortrait = zaltaVex.Name + " 拉了" + currentGroup.DisplayName + "群";
-            this.chatPanel2.AddMessage(operatePortrait);
+            this.chatPanel2.AppendSysMessage(operatePortrait);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -214,7 +214,7 @@ namespace GaltaVex.Controls
             // When active is true the message reads as the operator adding the user; otherwise it
             // reads as the user joining.
             string text2 = active ? string.Format("将\"{0}\"加入了群", zaltaVex2.DisplayName) : string.Format("\"{0}\"已加入\"{1}\"", memberName, operatorName);
-            this.chatPanel2.AddMessage(text2);
+            this.chatPanel2.AppendSysMessage(text2);
 
             // Rebuilds the bound group from the cache after the membership change, then reapplies
             // the announcement placeholder.
@@ -238,7 +238,7 @@ namespace GaltaVex.Controls
             this.groupBannedUserID.Remove(userID);
 
             string text = active ? string.Format("\"{0}\"已被移出", zaltaVex2.DisplayName) : string.Format("\"{0}\"【已退出】", memberName, operatorName);
-            this.chatPanel2.AddMessage(text);
+            this.chatPanel2.AppendSysMessage(text);
 
             // Rebuilds the bound group from the cache after the membership change, then reapplies
             // the announcement placeholder.
@@ -257,7 +257,7 @@ namespace GaltaVex.Controls
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void HandleGroupFileUploadedNotify(string sourceUserID, string groupID, string fileName)
         {
-            this.chatPanel2.AddMessage(App.ResourceCenter.ClientGlobalCache.GetUserDisplayName(sourceUserID) + " 上传了文件： " + fileName);
+            this.chatPanel2.AppendSysMessage(App.ResourceCenter.ClientGlobalCache.GetUserDisplayName(sourceUserID) + " 上传了文件： " + fileName);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -51,7 +51,7 @@ namespace GaltaVex.Controls
             this.UpdateButton_GlobalBanned(true);
             this.isGlobalBanned = true;
             // The scanner receives the flag just set, so the field and the scanner agree.
-            this.chatPanel2.CtgBanScanner(this.isGlobalBanned, this.UnitID);
+            this.chatPanel2.SetGlobalBannedLabel(this.isGlobalBanned, this.UnitID);
             this.chatPanel2.AppendSysMessage("群主开启了群全体禁言模式。");
         }
 
@@ -63,7 +63,7 @@ namespace GaltaVex.Controls
         {
             this.UpdateButton_GlobalBanned(false);
             this.isGlobalBanned = false;
-            this.chatPanel2.CtgBanScanner(this.isGlobalBanned, this.UnitID);
+            this.chatPanel2.SetGlobalBannedLabel(this.isGlobalBanned, this.UnitID);
             this.chatPanel2.AppendSysMessage("群主解除了群全体禁言模式。");
         }
 

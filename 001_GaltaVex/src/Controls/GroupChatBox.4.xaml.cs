@@ -59,7 +59,7 @@ namespace GaltaVex.Controls
             // Members are loaded only the first time the list is shown.
             if (!groupMembersLoaded)
             {
-                AddGroupMembers();
+                this.Initialize(this.currentGroup, false);
                 groupMembersLoaded = true;
             }
 
@@ -179,18 +179,18 @@ namespace GaltaVex.Controls
 
                 // The nickname is applied only when nickName is set and the dictionary holds this
                 // member.
-                if (nickName != null && nickNameDicationary != null && nickNameDicationary.ContainsKey(user.user.UnitID))
+                if (nickName != null && nickNameDicationary != null && nickNameDicationary.ContainsKey(user.ID))
                 {
-                    var nick = nickNameDicationary[user.user.UnitID];
+                    var nick = nickNameDicationary[user.ID];
 
-                    // An empty DisplayName falls back to UnitID, so UnitID u1 with nick n1 shows
-                    // as u1(n1).
-                    user.user.DisplayName = $"{(string.IsNullOrWhiteSpace(user.user.DisplayName) ? user.user.UnitID : user.user.DisplayName)}({nick})";
+                    // An empty DisplayName falls back to the ID, so ID u1 with nick n1 shows as
+                    // u1(n1).
+                    user.CommentName = $"{(string.IsNullOrWhiteSpace(user.DisplayName) ? user.ID : user.DisplayName)}({nick})";
                 }
 
                 var users = memberManager.Get(catalogName).UserList;
 
-                ZaltaVexPlus orderUser = users.Find(item => item.user.UnitID == user.user.UnitID);
+                ZaltaVexPlus orderUser = users.Find(item => item.ID == user.ID);
 
                 if (orderUser == null)
                 {
@@ -199,14 +199,14 @@ namespace GaltaVex.Controls
                     // Ordering rule: the creator goes to index 0 and admins to index 1, right
                     // after the first entry. Ordinary members go in front of the first existing
                     // ordinary member, or at the end if there is none.
-                    if (currentGroup.GetAdministratorIDList().Contains(user.user.UnitID))
+                    if (currentGroup.GetAdministratorIDList().Contains(user.ID))
                     {
                         if (users.Count > 0)
                         {
                             index = 1;
                         }
                     }
-                    else if (user.user.UnitID != currentGroup.CreatorID)
+                    else if (user.ID != currentGroup.CreatorID)
                     {
                         List<string> administrators = currentGroup.GetAdministratorIDList();
 
@@ -216,7 +216,7 @@ namespace GaltaVex.Controls
 
                         for (int i = 0; i < users.Count; i++)
                         {
-                            if (users[i].user.UnitID != currentGroup.CreatorID && !administrators.Contains(users[i].user.UnitID))
+                            if (users[i].ID != currentGroup.CreatorID && !administrators.Contains(users[i].ID))
                             {
                                 index = i;
                                 break;
@@ -235,9 +235,9 @@ namespace GaltaVex.Controls
                     users.Insert(index, user);
                 }
 
-                if (!currentGroup.MemberList.Contains(user.user.UnitID))
+                if (!currentGroup.MemberList.Contains(user.ID))
                 {
-                    currentGroup.MemberList.Add(user.user.UnitID);
+                    currentGroup.MemberList.Add(user.ID);
                 }
 
                 FriendListModel record = memberManager.Get(catalogName);
@@ -269,7 +269,7 @@ namespace GaltaVex.Controls
 
                 foreach (ZaltaVexPlus orderUser in record.UserList)
                 {
-                    if (orderUser.user.UnitID != userID)
+                    if (orderUser.ID != userID)
                     {
                         continue;
                     }

@@ -93,6 +93,23 @@ namespace GaltaVex.Controls
 			MouseSelect(e, true);
 		}
 
+		/// <summary>
+		/// 把鼠标下的成员行设为选中（或取消选中）。
+		/// </summary>
+		private void MouseSelect(MouseButtonEventArgs e, bool isSelected)
+		{
+			DependencyObject source = e.OriginalSource as DependencyObject;
+			while (source != null && !(source is TreeViewItem))
+			{
+				source = source is System.Windows.Media.Visual ? System.Windows.Media.VisualTreeHelper.GetParent(source) : null;
+			}
+			TreeViewItem item = source as TreeViewItem;
+			if (item != null)
+			{
+				item.IsSelected = isSelected;
+			}
+		}
+
 		public void DropSendFiles(string filePath)
 		{
 			// When not connected, a dropped file is ignored without any message.

@@ -24,7 +24,7 @@ namespace GaltaVex.Controls
         {
             try
             {
-                if (!AssertGetPermissions()) return;
+                if (!IsCreatorOrAdmin()) return;
                 MenuItem item = (MenuItem)sender;
                 string btnstatus = item.Header.ToString();
                 if (btnstatus == "群内禁言")
@@ -102,7 +102,7 @@ namespace GaltaVex.Controls
             try
             {
 
-                if (!AssertGetPermissions()) return;
+                if (!IsCreatorOrAdmin()) return;
                 MenuItem item = (MenuItem)sender;
                 // Any header other than "添加管理" (i.e. "删除管理") revokes admin.
                 bool isAddAdmin = item.Header.ToString() == "添加管理";
@@ -144,8 +144,8 @@ namespace GaltaVex.Controls
                         isShowNickName = true;
                     }
                 }
-                banned.Visibility = (canManageUser && UserID != user.ID).ToVisible();
-                blacklist.Visibility = (canManageUser && UserID != user.ID).ToVisible();
+                banned.Visibility = (canManageUser && UserID != user.ID).GetVisibility();
+                blacklist.Visibility = (canManageUser && UserID != user.ID).GetVisibility();
                 if (banned.Visibility == Visibility.Visible)
                 {
                     if (groupBannedUserID.Contains(user.ID))
@@ -168,7 +168,7 @@ namespace GaltaVex.Controls
                     }
                 }
                 // Only the creator can grant or revoke admin, and never on themselves.
-                groupManger.Visibility = (isCreator && UserID != user.ID).ToVisible();
+                groupManger.Visibility = (isCreator && UserID != user.ID).GetVisibility();
                 if (groupManger.Visibility == Visibility.Visible)
                 {
                     if (currentGroup.GetAdministratorIDList().Contains(user.ID))
@@ -178,10 +178,10 @@ namespace GaltaVex.Controls
                     else
                         groupManger.Header = "添加管理";
                 }
-                nickName.Visibility = isShowNickName.ToVisible();
-                privateChatMenu.Visibility = isShowNickName.ToVisible();
-                report.Visibility = (UserID != user.ID).ToVisible();
-                AtUser.Visibility = (UserID != user.ID).ToVisible();
+                nickName.Visibility = isShowNickName.GetVisibility();
+                privateChatMenu.Visibility = isShowNickName.GetVisibility();
+                report.Visibility = (UserID != user.ID).GetVisibility();
+                AtUser.Visibility = (UserID != user.ID).GetVisibility();
             }
             catch (Exception ex)
             {
@@ -253,14 +253,14 @@ namespace GaltaVex.Controls
                             //显示或隐藏自己好友列表中开启禁言按钮
                             App.MainWindow.ShowGroupManageBtn(id);
                             //显示或隐藏聊天界面中喇叭按钮
-                            chatPanel2.updateHornButton(isGlobalBanned, UnitID);
+                            chatPanel2.SetGlobalBannedLabel(isGlobalBanned, UnitID);
                         }
                         SetPrivateChatShow();
                         // The player's auth is refreshed only while the main window shows this
                         // same group with the player visible.
                         if (App.MainWindow.GroupBase.ID == UnitID && App.MainWindow.player.Visibility == System.Windows.Visibility.Visible)
                         {
-                            var isauth = chatPanel2.AdminLists.Contains(currentID).ToVisible();
+                            var isauth = chatPanel2.AdminLists.Contains(currentID).GetVisibility();
                             App.MainWindow.SetAuth(isauth);
                         }
                     }
@@ -281,7 +281,7 @@ namespace GaltaVex.Controls
             try
             {
                 this.Cursor = (Cursors.Arrow);
-                if (!AssertGetPermissions()) return;
+                if (!IsCreatorOrAdmin()) return;
                 // currentGroup is not reloaded here, so this check uses the admin list as of the
                 // last cache read.
                 if (!(currentGroup.GetAdministratorIDList().Contains(UserID) || isCreator))
@@ -317,10 +317,10 @@ namespace GaltaVex.Controls
         {
             App.MainWindow.Dispatcher.Invoke(() =>
             {
-                // GlobalBanned is set locally at once so AuthPower sees the new state before any
-                // server update arrives.
+                // GlobalBanned is set locally at once so the cached group holds the new state before
+                // any server update arrives.
                 currentGroup.IsBanWords = isSetAllGroupBan ? 1 : 0;//临时更新再做一次内存数据更新
-                chatPanel2.AuthPower(true, currentGroup.ID);
+                chatPanel2.SetGlobalBannedLabel(isSetAllGroupBan, currentGroup.ID);
                 App.MainWindow.groupBanned.Header = isSetAllGroupBan ? "全员发言" : "禁止该群员发言";
                 // The header is saved to settings so the button shows the same state after a
                 // restart.

@@ -62,9 +62,9 @@ namespace GaltaVex.Controls
             try
             {
                 this.Cursor = Cursors.Wait;
-                // Continues only when IsBusy() returns true. The finally block still restores the
-                // cursor on this early return.
-                if (!this.IsBusy())
+                // Continues only while connected. The finally block still restores the cursor on
+                // this early return.
+                if (!App.ResourceCenter.Connected)
                     return;
                 ReportWindow report = new ReportWindow(selUser.ID, this.UnitID);
                 report.ShowDialog();
@@ -255,7 +255,7 @@ namespace GaltaVex.Controls
 
         private void NickName_PreviewMouseUp(object sender, MouseButtonEventArgs e)//群昵称
         {
-            if (!this.IsBusy())
+            if (!App.ResourceCenter.Connected)
                 return;
 
             MenuItem mitem = (MenuItem)sender;
@@ -269,7 +269,7 @@ namespace GaltaVex.Controls
         {
             try
             {
-                if (!this.IsBusy())
+                if (!App.ResourceCenter.Connected)
                     return;
                 MenuItem item = (MenuItem)sender;
                 string c = item.Header.ToString();

@@ -136,7 +136,7 @@ namespace GaltaVex.Controls
                         bans = ((TalkBase.Client.IClientOutter)App.ResourceCenter.ClientOutter).GetGroupBans4Group(groupID);
                         //更新群成员被禁言时的按钮状态 by 2017.03.216
                         this.UpdateButton_GlobalBanned(this.isGlobalBanned);
-                        this.chatPanel2.UpdateButton(this.isGlobalBanned, this.UnitID);
+                        this.chatPanel2.SetGlobalBannedLabel(this.isGlobalBanned, this.UnitID);
                     }
                     foreach (GroupBan ban in bans)
                     {
@@ -261,7 +261,7 @@ namespace GaltaVex.Controls
 
         internal void AppendSysMessage(string msg)
         {
-            this.chatPanel2.AppendNoticeMsg(msg);
+            this.chatPanel2.AppendSysMessage(msg);
         }
 
         private void MemberListBorder_SizeChanged(object sender, System.Windows.SizeChangedEventArgs e)
