@@ -198,7 +198,7 @@ namespace GaltaVex.Controls
             }
             else
             {
-                this.chatPanel2.groupChatUserListPanel.RemoveUserPlus(userID);
+                this.chatPanel2.groupChatUserListPanel.DeleteUser(userID);
             }
         }
 

@@ -53,7 +53,7 @@ namespace GaltaVex.Controls
 					bool flag2 = App.ResourceCenter.ResourceManager.IsMyFriends(zaltaVex.UserID);
 					if (flag2)
 					{
-						CustomMessageBoxWindow.ShowDialog(TalkBase.StringResource.TalkString2(7158));
+						MessageBoxWindow.Show(TalkBase.StringResource.TalkString2(7158));
 					}
 					else
 					{
@@ -68,7 +68,7 @@ namespace GaltaVex.Controls
 						bool flag4 = addFriendWindow.ShowDialog().GetValueOrDefault() && addFriendWindow.DialogResult.GetValueOrDefault();
 						if (flag4)
 						{
-							CustomMessageBoxWindow.ShowDialog(TalkBase.StringResource.TalkString2(32420));
+							MessageBoxWindow.Show(TalkBase.StringResource.TalkString2(32420));
 						}
 						else
 						{
@@ -82,8 +82,8 @@ namespace GaltaVex.Controls
 				}
 				catch (Exception ex)
 				{
-					FileLogger.Instance.Error(ex, TalkBase.StringResource.TalkString2(32432), ErrorLevel.Fatal);
-					CustomMessageBoxWindow.ShowDialog(ex.Message);
+					GlobalResourceManager.Logger.Log(ex, TalkBase.StringResource.TalkString2(32432), ErrorLevel.Fatal);
+					MessageBoxWindow.Show(ex.Message);
 				}
 			}
 		}
@@ -123,7 +123,7 @@ namespace GaltaVex.Controls
 					bool flag2 = FileHelper.IsSpecialFileType(filePath);
 					if (flag2)
 					{
-						CustomMessageBoxWindow.ShowDialog(TalkBase.StringResource.TalkString2(29812));
+						MessageBoxWindow.Show(TalkBase.StringResource.TalkString2(29812));
 					}
 					else
 					{
@@ -145,8 +145,8 @@ namespace GaltaVex.Controls
 				}
 				catch (Exception ex)
 				{
-					FileLogger.Instance.Error(ex, TalkBase.StringResource.TalkString2(32492), ErrorLevel.Fatal);
-					CustomMessageBoxWindow.ShowDialog(ex.Message);
+					GlobalResourceManager.Logger.Log(ex, TalkBase.StringResource.TalkString2(32492), ErrorLevel.Fatal);
+					MessageBoxWindow.Show(ex.Message);
 				}
 			}
 		}
@@ -224,7 +224,7 @@ namespace GaltaVex.Controls
 						List<string> list = new List<string>();
 						list.Add(this.currentGroup.GroupID);
 						CommonHelper.UpdateGroup(list);
-						CustomMessageBoxWindow.ShowDialog(string.Format(TalkBase.StringResource.TalkString2(14872), this.currentGroup.Name));
+						MessageBoxWindow.Show(string.Format(TalkBase.StringResource.TalkString2(14872), this.currentGroup.Name));
 					}
 				}
 				else
@@ -242,7 +242,7 @@ namespace GaltaVex.Controls
 						// After leaving, the group is removed from the recent list and the group
 						// list, and its chat form and messages are cleared.
 						App.ResourceCenter.ResourceManager.QuitGroup(this.currentGroup.GroupID);
-						CustomMessageBoxWindow.ShowDialog(string.Format(TalkBase.StringResource.TalkString2(14972), this.currentGroup.Name));
+						MessageBoxWindow.Show(string.Format(TalkBase.StringResource.TalkString2(14972), this.currentGroup.Name));
 						App.MainWindow.RecentContactList.RemoveRecentContactItem(this.currentGroup.GroupID);
 						App.MainWindow.GroupListBox.RemoveGroup(this.currentGroup.GroupID);
 						MainWindow.ChatFormController.CloseForm(this.currentGroup.GroupID);
@@ -255,7 +255,7 @@ namespace GaltaVex.Controls
 			}
 			catch (Exception ex)
 			{
-				CustomMessageBoxWindow.ShowDialog(TalkBase.StringResource.TalkString2(14898) + ex.Message);
+				MessageBoxWindow.Show(TalkBase.StringResource.TalkString2(14898) + ex.Message);
 			}
 		}
 
@@ -273,7 +273,7 @@ namespace GaltaVex.Controls
 					bool flag3 = CommonHelper.GroupOwner(orayGroupPlus) != App.ResourceCenter.CurrentUserID;
 					if (flag3)
 					{
-						CustomMessageBoxWindow.ShowDialog(TalkBase.StringResource.TalkString2(32614));
+						MessageBoxWindow.Show(TalkBase.StringResource.TalkString2(32614));
 					}
 					else
 					{

@@ -39,7 +39,7 @@ namespace GaltaVex.Controls
             catch (Exception ex)
             {
                 Console.WriteLine(ex.ToString());
-                App.smartLoger.Error(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, ex);
+                GlobalResourceManager.Logger.Log(ex, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, ESBasic.Loggers.ErrorLevel.Standard);
                 return false;
             }
             return false;
@@ -72,7 +72,7 @@ namespace GaltaVex.Controls
             catch (Exception ex)
             {
                 Console.WriteLine(ex.ToString());
-                App.smartLoger.Error(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, ex);
+                GlobalResourceManager.Logger.Log(ex, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, ESBasic.Loggers.ErrorLevel.Standard);
             }
             finally
             {
@@ -103,7 +103,7 @@ namespace GaltaVex.Controls
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
-                App.smartLoger.Error(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, ex);
+                GlobalResourceManager.Logger.Log(ex, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, ESBasic.Loggers.ErrorLevel.Standard);
             }
         }
         #endregion
@@ -229,7 +229,7 @@ namespace GaltaVex.Controls
             }
             catch (Exception ex)
             {
-                App.smartLoger.Error(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, ex);
+                GlobalResourceManager.Logger.Log(ex, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, ESBasic.Loggers.ErrorLevel.Standard);
             }
         }
 
@@ -318,7 +318,7 @@ namespace GaltaVex.Controls
             }
             catch (Exception ex)
             {
-                App.smartLoger.Error(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, ex);
+                GlobalResourceManager.Logger.Log(ex, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, ESBasic.Loggers.ErrorLevel.Standard);
             }
         }
         #endregion

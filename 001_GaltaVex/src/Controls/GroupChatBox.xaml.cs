@@ -150,10 +150,10 @@ namespace GaltaVex.Controls
             }
             catch (Exception ep)
             {
-                App.WriteLog(App.MainWindow.CurrentUser.ClientLogger, ep, EvteMexResource.Ray_WriteFileLog_UpdateGroupChatBox, ErrorLevel.High);
+                GlobalResourceManager.Logger.Log(ep, EvteMexResource.Ray_WriteFileLog_UpdateGroupChatBox, ErrorLevel.High);
             }
             this.GroupInfoChanged(this.currentGroup);
-            this.chatPanel2.groupChatUserListPanel.GroupChatBoxInit(this.currentGroup, this);
+            this.chatPanel2.groupChatUserListPanel.Initialize(this.currentGroup, this);
             // The null check keeps isCreator false when the group is not in the cache.
             this.isCreator = this.currentGroup != null && this.UserID == this.currentGroup.CreatorID;
             this.Initialize(this.currentGroup, false);
