@@ -45,6 +45,7 @@ namespace TalkServer
             this.RegisterQuery(BusinessInfoTypes.SendSmsCode, this.SendSmsCode);
             this.RegisterQuery(BusinessInfoTypes.ChangeMyPhone, this.ChangeMyPhone);
             this.RegisterInformation(T.ChangeMyStatus, (src, type, info) => this.ChangeStatus(src, Deserialize<UserStatus>(info)));
+            this.RegisterGroupHandlers();
         }
 
         #region Model
@@ -75,7 +76,7 @@ namespace TalkServer
                 UserID = u.UserID, Name = u.Name, Signature = u.Signature, HeadImageIndex = u.HeadImageIndex, HeadImageData = u.HeadImageData,
                 OrgID = u.OrgID, Position = u.Position, Phone = u.Phone, Friends = u.Friends, CommentNames = new Dictionary<string, string>(u.CommentNames),
                 NotDisturbs = u.NotDisturbs, TopChats = u.TopChats, BlackList = u.BlackList, Version = u.Version,
-                UserState = u.Disabled ? UserState.StopUsing : UserState.Normal
+                UserState = u.Frozen ? UserState.Frozen : (u.Disabled ? UserState.StopUsing : UserState.Normal)
             };
         }
 
@@ -148,6 +149,7 @@ namespace TalkServer
             lock (this.storeLocker)
             {
                 contacts.GroupIDs = this.Data.Groups.Where(g => g.Members.Contains(userID)).Select(g => g.GroupID).ToList();
+                contacts.OrgUserIDs = this.OrgEnabled ? this.Users.Values.Where(u => !string.IsNullOrEmpty(u.OrgID)).Select(u => u.UserID).ToList() : new List<string>();
             }
             return contacts;
         }
@@ -173,10 +175,7 @@ namespace TalkServer
             {
                 foreach (GroupData g in this.Data.Groups.Where(x => ids.Contains(x.GroupID)))
                 {
-                    OrayGroup group = new OrayGroup { GroupID = g.GroupID, Name = g.Name, CreatorID = g.CreatorID, Announce = g.Announce };
-                    g.Members.ForEach(group.AddMember);
-                    g.Admins.ForEach(id => group.SetAdmin(id, true));
-                    list.Add(group);
+                    list.Add(ToGroup(g));
                 }
             }
             return list;

@@ -7,7 +7,7 @@ using Newtonsoft.Json.Linq;
 
 namespace TalkServer
 {
-    public class UserData
+    public partial class UserData
     {
         public string UserID { get; set; }
 
@@ -59,7 +59,7 @@ namespace TalkServer
         public int Version { get; set; }
     }
 
-    public class GroupData
+    public partial class GroupData
     {
         public string GroupID { get; set; }
 

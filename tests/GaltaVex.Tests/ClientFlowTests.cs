@@ -21,71 +21,8 @@ namespace GaltaVex.Tests
     /// TalkBase.Client 的流程：客户端经 ResourceCenter 登录到进程内的 TalkServer，彼此收发。
     /// 10001 与 10002 互为好友，10004 不是任何人的好友（且把 10002 拉黑了）。
     /// </summary>
-    public class ClientFlowTests : IDisposable
+    public class ClientFlowTests : ClientTestBase
     {
-        private static readonly Dictionary<string, string> passwords = new Dictionary<string, string> { { "10001", "111111" }, { "10002", "222222" }, { "10004", "444444" } };
-        private readonly TalkServer.Server server = new TalkServer.Server(0, "users.json");
-        private readonly string root = Path.Combine(Path.GetTempPath(), "clientflow-" + Guid.NewGuid().ToString("N"));
-        private readonly List<IRapidPassiveEngine> engines = new List<IRapidPassiveEngine>();
-
-        public ClientFlowTests()
-        {
-            this.server.Start();
-        }
-
-        public void Dispose()
-        {
-            this.engines.ForEach(e => e.Close());
-            this.server.Stop();
-            if (Directory.Exists(this.root))
-            {
-                Directory.Delete(this.root, true);
-            }
-        }
-
-        /// <summary>
-        /// 像应用那样：构造资源中心，把 TalkBaseHandler 交给引擎登录，加载（BatchLoadCompleted），再取离线消息。
-        /// </summary>
-        private Center Login(string userID, Action<Center> beforeLoad = null)
-        {
-            Center center = new Center();
-            IRapidPassiveEngine engine = RapidEngineFactory.CreatePassiveEngine();
-            ComplexCustomizeHandler handler = new ComplexCustomizeHandler(new IIntegratedCustomizeHandler[] { center.TalkBaseHandler });
-            LogonResponse response = engine.Initialize(userID, SecurityHelper.MD5String2(passwords[userID]), "127.0.0.1", this.server.Port, handler);
-            Assert.Equal(LogonResult.Succeed, response.LogonResult);
-            this.engines.Add(engine);
-            bool loaded = false;
-            center.ClientGlobalCache.BatchLoadCompleted += () => loaded = true;
-            beforeLoad?.Invoke(center);
-            center.Initialize(engine, Path.Combine(this.root, userID));
-            Assert.True(loaded);
-            center.ClientOutter.RequestOfflineMessages();
-            return center;
-        }
-
-        private static T Next<T>(BlockingCollection<T> received)
-        {
-            T item;
-            Assert.True(received.TryTake(out item, 5000), "nothing arrived");
-            return item;
-        }
-
-        private static void Eventually(Func<bool> condition)
-        {
-            for (int i = 0; i < 100 && !condition(); i++)
-            {
-                Thread.Sleep(50);
-            }
-            Assert.True(condition());
-        }
-
-        private static BlockingCollection<ChatMessageRecord> Messages(Center center)
-        {
-            BlockingCollection<ChatMessageRecord> received = new BlockingCollection<ChatMessageRecord>();
-            center.TalkBaseHandler.ChatMessageReceived += (source, type, record) => received.Add(record);
-            return received;
-        }
-
         private class Quote : IQuoteMessage
         {
             public string GUID { get; set; }
@@ -122,7 +59,7 @@ namespace GaltaVex.Tests
             Assert.Equal(new[] { "10001", "10002", "admin" }, group.MemberList);
             Assert.Equal(new[] { "10002" }, group.GetAdministratorIDList());
             Assert.Equal("总部/研发部", cache.OrganizationManager.GetOrgFullName(cache.CurrentUser.OrgID));
-            Assert.Null(cache.GetUser("10004"));
+            Assert.Null(cache.GetUser("10003"));
 
             // 状态变化与下线都告知在线的好友
             b.ClientOutter.ChangeMyStatus(UserStatus.Busy);

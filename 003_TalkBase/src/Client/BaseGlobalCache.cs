@@ -61,6 +61,11 @@ namespace TalkBase.Client
         public event CbGeneric<string> FriendRemoved;
 
         public event CbGeneric<IUnit> UnitCommentNameChanged;
+
+        /// <summary>
+        /// 我所在（或刚离开）的群变了：群、变化、操作者、被操作的成员（可为空）。群已解散或我已不在群中时，群已移出缓存。
+        /// </summary>
+        public event CbGeneric<TGroup, GroupChangedType, string, string> GroupChanged;
         #endregion
 
         internal BaseGlobalCache(ServerLink link)
@@ -104,6 +109,7 @@ namespace TalkBase.Client
             ContactsContract contacts = ServerLink.Deserialize<ContactsContract>(this.link.Query(TalkBaseInfoTypes.GetContacts, null));
             List<TGroup> groupList = this.link.Query<List<string>, List<TGroup>>(TalkBaseInfoTypes.GetGroups, contacts.GroupIDs) ?? new List<TGroup>();
             List<string> ids = new List<string>(contacts.FriendIDs);
+            ids.AddRange(contacts.OrgUserIDs.FindAll(id => !ids.Contains(id) && id != me.ID));
             foreach (TGroup group in groupList)
             {
                 foreach (string member in group.MemberList)
@@ -125,7 +131,7 @@ namespace TalkBase.Client
                 }
                 foreach (TGroup group in groupList)
                 {
-                    this.groups[group.ID] = group;
+                    this.PutGroup(group);
                 }
                 this.friendIDs = contacts.FriendIDs;
             }
@@ -143,14 +149,34 @@ namespace TalkBase.Client
                 this.users[fresh.ID] = fresh;
                 return fresh;
             }
-            foreach (PropertyInfo p in typeof(TUser).GetProperties(BindingFlags.Public | BindingFlags.Instance))
+            CopyInto(fresh, cached);
+            return cached;
+        }
+
+        /// <summary>
+        /// 同 Put，用于群（备注名也是本地的，不覆盖）。
+        /// </summary>
+        private TGroup PutGroup(TGroup fresh)
+        {
+            TGroup cached;
+            if (!this.groups.TryGetValue(fresh.ID, out cached))
             {
-                if (p.CanRead && p.GetSetMethod(true) != null && p.GetIndexParameters().Length == 0 && p.Name != "LastWordsRecord")
+                this.groups[fresh.ID] = fresh;
+                return fresh;
+            }
+            CopyInto(fresh, cached);
+            return cached;
+        }
+
+        private static void CopyInto<T>(T fresh, T cached)
+        {
+            foreach (PropertyInfo p in typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance))
+            {
+                if (p.CanRead && p.GetSetMethod(true) != null && p.GetIndexParameters().Length == 0 && p.Name != "LastWordsRecord" && (p.Name != "CommentName" || !(cached is IGroup)))
                 {
                     p.SetValue(cached, p.GetValue(fresh, null), null);
                 }
             }
-            return cached;
         }
 
         /// <summary>
@@ -224,7 +250,7 @@ namespace TalkBase.Client
                 {
                     lock (this.locker)
                     {
-                        this.groups[groupID] = list[0];
+                        this.PutGroup(list[0]);
                     }
                 }
             }
@@ -301,6 +327,15 @@ namespace TalkBase.Client
             {
                 return this.friendIDs.Contains(userID);
             }
+        }
+
+        /// <summary>
+        /// 是否有用户直属于该部门。
+        /// </summary>
+        public bool HasUserInOrg(string orgID)
+        {
+            PropertyInfo property = typeof(TUser).GetProperty("OrgID");
+            return property != null && this.GetAllUser().Exists(u => (string)property.GetValue(u, null) == orgID);
         }
 
         public bool GetItemExsit(TUser user)
@@ -434,6 +469,71 @@ namespace TalkBase.Client
             {
                 handler(unit);
             }
+        }
+
+        /// <summary>
+        /// 更新创建的群的本地缓存。
+        /// </summary>
+        public void OnCreateGroup(TGroup group)
+        {
+            lock (this.locker)
+            {
+                this.PutGroup(group);
+            }
+        }
+
+        /// <summary>
+        /// 群变了：fresh 为服务器上该群的现状（已解散时为空）；我不在其中时移出缓存。然后触发 GroupChanged。
+        /// </summary>
+        internal void OnGroupChanged(string groupID, TGroup fresh, GroupChangedType type, string operatorID, string targetUserID)
+        {
+            TGroup group;
+            lock (this.locker)
+            {
+                if (fresh != null && fresh.MemberList.Contains(this.currentUser.ID))
+                {
+                    group = this.PutGroup(fresh);
+                }
+                else if (this.groups.TryGetValue(groupID, out group))
+                {
+                    this.groups.Remove(groupID);
+                }
+                else
+                {
+                    group = fresh;
+                }
+            }
+            List<string> missing = fresh == null ? new List<string>() : fresh.MemberList.FindAll(id => this.GetUser(id) == null);
+            if (missing.Count > 0)
+            {
+                List<TUser> members = this.link.Query<List<string>, List<TUser>>(TalkBaseInfoTypes.GetUsers, missing) ?? new List<TUser>();
+                lock (this.locker)
+                {
+                    members.ForEach(u => this.Put(u));
+                }
+            }
+            CbGeneric<TGroup, GroupChangedType, string, string> handler = this.GroupChanged;
+            if (group != null && handler != null)
+            {
+                handler(group, type, operatorID, targetUserID);
+            }
+        }
+
+        /// <summary>
+        /// 服务器通知群变了：取该群的现状后同上。
+        /// </summary>
+        internal void OnGroupChanged(GroupChangedContract change)
+        {
+            List<TGroup> list = this.link.Query<List<string>, List<TGroup>>(TalkBaseInfoTypes.GetGroups, new List<string> { change.GroupID });
+            this.OnGroupChanged(change.GroupID, list != null && list.Count > 0 ? list[0] : default(TGroup), change.Type, change.OperatorID, change.TargetUserID);
+        }
+
+        /// <summary>
+        /// 组织架构中的一项变了：重新加载组织架构。
+        /// </summary>
+        internal void OnOrgItemChanged(string itemID)
+        {
+            this.organizationManager.Reload(ServerLink.Deserialize<List<TOrg>>(this.link.Query(TalkBaseInfoTypes.GetOrgItems, null)) ?? new List<TOrg>(), itemID);
         }
 
         internal void OnOfflineMessagesDone()

@@ -11,7 +11,7 @@ namespace TalkBase.Client
     /// IClientOutter 的实现：每个操作通过引擎的 CustomizeOutter 发出一种 TalkBaseInfoTypes 信息。
     /// 发出的聊天消息存入本地聊天记录；改变“我自己”的请求，服务器回复我自己的最新资料，据此更新缓存。
     /// </summary>
-    public class ClientOutter<TUser, TGroup, TOrg> : IClientOutter
+    public partial class ClientOutter<TUser, TGroup, TOrg> : IClientOutter
         where TUser : class, IUser, new()
         where TGroup : IGroup, new()
         where TOrg : IOrgItem, new()
@@ -90,7 +90,7 @@ namespace TalkBase.Client
         }
 
         /// <summary>
-        /// 以新的GUID把消息发给每个用户；图片、语音连同其文件一起发出。
+        /// 以新的GUID把消息发给每个用户或群；图片、语音连同其文件一起发出。
         /// </summary>
         public void TransferMultMessage(List<string> destIDs, string msgID)
         {
@@ -101,16 +101,18 @@ namespace TalkBase.Client
             }
             foreach (string destID in destIDs)
             {
-                if (this.Cache.GetGroup(destID) != null)
-                {
-                    // 转发到群，随群聊一起实现（此处只转发给用户）
-                    continue;
-                }
                 ChatMessageRecord record = ServerLink.Deserialize<ChatMessageRecord>(ServerLink.Serialize(source));
                 record.GUID = Guid.NewGuid().ToString();
                 record.SpeakerID = this.resourceCenter.CurrentUserID;
                 record.AudienceID = destID;
                 record.OccureTime = DateTime.Now;
+                if (this.Cache.GetGroup(destID) != null)
+                {
+                    record.IsGroupChat = 1;
+                    record.IsSnapchat = 0;
+                    this.SendGroup(record, null, record.ChatMessageType == 1 || record.ChatMessageType == 3 ? File.ReadAllBytes(record.SourceFileUrl) : null);
+                    continue;
+                }
                 int mediaType = record.ChatMessageType == 1 ? TalkBaseInfoTypes.ImageMessage : (record.ChatMessageType == 3 ? TalkBaseInfoTypes.AudioMessage : 0);
                 this.Send(record, record.IsSnapchat2, null, mediaType, mediaType == 0 ? null : File.ReadAllBytes(record.SourceFileUrl));
             }

@@ -3,13 +3,18 @@ using System.Collections.Generic;
 namespace TalkBase.Client
 {
     /// <summary>
-    /// 我的好友ID（各分组的全部）与我所在的群ID。
+    /// 我的好友ID（各分组的全部）、我所在的群ID与组织架构中的用户。
     /// </summary>
     public class ContactsContract
     {
         public List<string> FriendIDs { get; set; } = new List<string>();
 
         public List<string> GroupIDs { get; set; } = new List<string>();
+
+        /// <summary>
+        /// 启用组织架构时，组织架构中的全部用户。
+        /// </summary>
+        public List<string> OrgUserIDs { get; set; } = new List<string>();
     }
 
     public class ChangeBaseInfoContract

@@ -4,7 +4,7 @@ using System.Drawing;
 namespace TalkBase.Client
 {
     /// <summary>
-    /// 客户端向服务器与其他用户发出的 TalkBase 操作：一对一聊天、好友、我的资料与状态。
+    /// 客户端向服务器与其他用户发出的 TalkBase 操作：一对一聊天、好友、我的资料与状态、群组、组织架构、举报与管理。
     /// </summary>
     public interface IClientOutter
     {
@@ -29,7 +29,7 @@ namespace TalkBase.Client
         ChatMessageRecord SendPersonCardMessage(string destUserID, string cardUserID);
 
         /// <summary>
-        /// 把本地的一条消息转发给多个好友。
+        /// 把本地的一条消息转发给多个好友或群。
         /// </summary>
         void TransferMultMessage(List<string> destIDs, string msgID);
 
@@ -120,6 +120,189 @@ namespace TalkBase.Client
         void ChangeMyStatus(UserStatus status);
 
         bool IsRegisteSensitiveWord(string text);
+        #endregion
+
+        #region 群组
+        /// <summary>
+        /// 创建群（我为创建者），members 为其他成员；创建后放入缓存。
+        /// </summary>
+        void CreateGroup(string groupID, string name, string announce, List<string> members, bool isPrivate);
+
+        /// <summary>
+        /// 从服务器查找群；没有该群时返回 null。
+        /// </summary>
+        IGroup SearchGroup(string groupID);
+
+        /// <summary>
+        /// ID或名称包含 text 的群。
+        /// </summary>
+        List<IGroup> SearchGroupList(string text);
+
+        /// <summary>
+        /// 申请加入群，由群主与群管理员处理。
+        /// </summary>
+        JoinGroupResult RequestAddGroup(string groupID, string comment);
+
+        /// <summary>
+        /// 处理加群申请（我为群主或群管理员）；同意时申请者成为成员。
+        /// </summary>
+        void HandleAddGroupRequest(string requesterID, string groupID, bool agree);
+
+        /// <summary>
+        /// 加群的申请：received 为 true 时是我（群主或群管理员）收到的，否则是我发出的。
+        /// </summary>
+        EvteMex.AddGroupRequestPage GetAddGroupPage(bool received);
+
+        /// <summary>
+        /// 邀请用户入群，由被邀请者处理。
+        /// </summary>
+        JoinGroupResult InviteToGroup(string groupID, string userID, string comment);
+
+        /// <summary>
+        /// 处理收到的入群邀请；同意时我成为成员。
+        /// </summary>
+        void HandleGroupInvitation(string invitorID, string groupID, bool agree);
+
+        void QuitGroup(string groupID);
+
+        /// <summary>
+        /// 解散群（群主或系统管理员）。
+        /// </summary>
+        void DeleteGroup(string groupID);
+
+        /// <summary>
+        /// 以新的全部成员替换群成员。
+        /// </summary>
+        void ChangeGroupMembers(string groupID, List<string> newMemberList);
+
+        /// <summary>
+        /// 群名称与群公告。
+        /// </summary>
+        void ChangeGroupInfo(string groupID, string name, string announce);
+
+        void ChangeGroupHeadImage(string groupID, byte[] image);
+
+        /// <summary>
+        /// 同 ChangeGroupHeadImage。
+        /// </summary>
+        void GetBitMap(string groupID, byte[] image);
+
+        /// <summary>
+        /// 群的直播地址（GroupBusinessInfo.StreamUrl）。
+        /// </summary>
+        void ChangeGroupLiveUrl(string groupID, string url);
+
+        void ChangeIsPrivate(string groupID, bool isPrivate);
+
+        /// <summary>
+        /// 是否允许群成员之间私聊（GroupBusinessInfo.PersonalChatEnabled）。
+        /// </summary>
+        void NoticeGroupPrivateChat(string groupID, bool enabled);
+
+        void SetGroupAdmin(string groupID, string targetID, bool isAdd);
+
+        void ManegeGroupAdmin(string groupID, string targetID, bool isAdd);
+
+        /// <summary>
+        /// 禁言群成员 minutes 分钟。
+        /// </summary>
+        void SetGroupBan4User(string groupID, string userID, string comment, double minutes);
+
+        /// <summary>
+        /// minutes 大于 0 时禁言，否则解除禁言。
+        /// </summary>
+        void ManegeGroupBanned(string groupID, string userID, string comment = "", double minutes = 0);
+
+        void RemoveGroupBan4User(string groupID, string userID);
+
+        /// <summary>
+        /// 全员禁言。
+        /// </summary>
+        void SetAllGroupBan(string groupID);
+
+        void RemoveAllGroupBan(string groupID);
+
+        /// <summary>
+        /// 同 SetAllGroupBan。
+        /// </summary>
+        void ContinueBanned(string groupID);
+
+        /// <summary>
+        /// 同 RemoveAllGroupBan。
+        /// </summary>
+        void StopBanned(string groupID);
+
+        /// <summary>
+        /// 该群是否全员禁言（从服务器重新取该群）。
+        /// </summary>
+        bool ExistAllGroupBan(string groupID);
+
+        /// <summary>
+        /// 该群中未到期的禁言。
+        /// </summary>
+        List<EvteMex.GroupBan> GetGroupBans4Group(string groupID);
+
+        /// <summary>
+        /// 我所在的群的黑名单，以及我被列入的黑名单。
+        /// </summary>
+        List<EvteMex.OrayGroupBlacklist> GetAllGroupBlacklist();
+
+        /// <summary>
+        /// 列入群黑名单；服务器分配的 AutoID 写回 blacklist。
+        /// </summary>
+        void AddGroupBlacklist(EvteMex.OrayGroupBlacklist blacklist);
+
+        void DeleteGroupBlacklist(int autoID);
+
+        /// <summary>
+        /// 同 DeleteGroupBlacklist。
+        /// </summary>
+        void RemoveBanSomebody(int autoID);
+
+        void UpdateMemberNickname(string groupID, string memberID, string nickname);
+
+        /// <summary>
+        /// 群聊文字消息（atMemberIDs 为被@的成员，逗号分隔）；经服务器发给每个成员，并存入本地聊天记录。
+        /// </summary>
+        ChatMessageRecord SendGroupChatMessage(string groupID, ChatBoxContent2 content, string atMemberIDs, IQuoteMessage quote, bool isTransfered);
+
+        ChatMessageRecord SendGroupImageMessage(string groupID, string imagePath);
+
+        ChatMessageRecord SendGroupImageMessage(string groupID, Bitmap image);
+
+        ChatMessageRecord SendGroupAudioMessage<TAudio>(string groupID, TAudio audioMessage, string guid);
+
+        /// <summary>
+        /// 加载完成后调用：上次退出时未完成的文件传送标为中断，使其可以重试。
+        /// </summary>
+        void AllowRetryDownloads();
+        #endregion
+
+        #region 组织架构、举报与管理
+        /// <summary>
+        /// 删除部门（管理员）。
+        /// </summary>
+        void DeleteOrgItem(string orgID);
+
+        /// <summary>
+        /// 管理员改变用户的状态（冻结、停用、恢复正常）；冻结或停用的用户被迫下线且不能登录。
+        /// </summary>
+        void ChangeUserState4Admin(string userID, UserState state);
+
+        /// <summary>
+        /// 举报；服务器分配的 AutoID 写回 report。
+        /// </summary>
+        void AddReport(EvteMex.Report report);
+
+        /// <summary>
+        /// 全部举报：未处理的在前（管理员）。
+        /// </summary>
+        List<EvteMex.Report> GetAllReports();
+
+        /// <summary>
+        /// 处理举报（管理员），handleResult 为处理结果。
+        /// </summary>
+        void HandleReport(int autoID, string handleResult);
         #endregion
     }
 }

@@ -31,6 +31,29 @@ namespace TalkBase.Client
             }
         }
 
+        /// <summary>
+        /// 以新的列表替换，并按 itemID 在新旧列表中的有无触发 OrgItemAdded、OrgItemChanged 或 OrgItemDeleted。
+        /// </summary>
+        internal void Reload(List<TOrg> list, string itemID)
+        {
+            bool existed = this.Get(itemID) != null;
+            this.Load(list);
+            TOrg item = this.Get(itemID);
+            CbGeneric<TOrg> handler = existed ? this.OrgItemChanged : this.OrgItemAdded;
+            if (item == null)
+            {
+                CbGeneric<string> deleted = this.OrgItemDeleted;
+                if (existed && deleted != null)
+                {
+                    deleted(itemID);
+                }
+            }
+            else if (handler != null)
+            {
+                handler(item);
+            }
+        }
+
         public TOrg Get(string itemID)
         {
             lock (this.locker)

@@ -21,6 +21,7 @@ namespace TalkBase.Client
         private const string ChatRecordFileName = "ChatRecord.db";
 
         private static readonly LanguageResourceTable languageResource = new LanguageResourceTable();
+        private static readonly NoticeTypes noticeTypes = new NoticeTypes();
 
         private readonly ServerLink link = new ServerLink();
         private readonly BaseGlobalCache<TUser, TGroup, TOrg> clientGlobalCache;
@@ -48,7 +49,7 @@ namespace TalkBase.Client
             this.currentUserID = engine.CurrentUserID;
             this.userFolder = userFolder;
             Directory.CreateDirectory(userFolder);
-            this.localChatRecordPersister = new SqliteChatRecordPersister2(Path.Combine(userFolder, ChatRecordFileName));
+            this.localChatRecordPersister = new SqliteChatRecordPersister2(this.ChatRecordFile);
             this.clientOutter.LoadSensitiveWords();
             this.clientGlobalCache.Initialize(userFolder);
         }
@@ -101,6 +102,14 @@ namespace TalkBase.Client
             get { return this.userFolder; }
         }
 
+        /// <summary>
+        /// 本地聊天记录的文件。
+        /// </summary>
+        internal string ChatRecordFile
+        {
+            get { return Path.Combine(this.userFolder, ChatRecordFileName); }
+        }
+
         public string CurrentUserID
         {
             get { return this.currentUserID; }
@@ -139,6 +148,22 @@ namespace TalkBase.Client
         public IAgileLogger Logger
         {
             get { return this.link.Engine == null ? null : this.link.Engine.Logger; }
+        }
+
+        /// <summary>
+        /// 各种通知对应的信息类型。
+        /// </summary>
+        public NoticeTypes NoticeType
+        {
+            get { return noticeTypes; }
+        }
+
+        /// <summary>
+        /// 1 为已连接到服务器（可以向服务器查询），0 为未连接。
+        /// </summary>
+        public int NetType
+        {
+            get { return this.Connected ? 1 : 0; }
         }
 
         public static LanguageResourceTable LanguageResource

@@ -1,7 +1,7 @@
 namespace TalkBase.Client
 {
     /// <summary>
-    /// 聊天窗口中对好友、置顶与免打扰的操作。
+    /// 聊天窗口中对好友、置顶与免打扰、群的操作。
     /// </summary>
     public class ResourceManager<TUser, TGroup, TOrg>
         where TUser : class, IUser, new()
@@ -38,6 +38,16 @@ namespace TalkBase.Client
         public void RemoveTopChatList(string unitID)
         {
             this.resourceCenter.ClientOutter.RemoveTopChat(unitID);
+        }
+
+        public void DeleteGroup(string groupID)
+        {
+            this.resourceCenter.ClientOutter.DeleteGroup(groupID);
+        }
+
+        public void QuitGroup(string groupID)
+        {
+            this.resourceCenter.ClientOutter.QuitGroup(groupID);
         }
     }
 }

@@ -16,7 +16,7 @@ namespace TalkBase.Client
     /// <summary>
     /// 处理服务器发来的（或经服务器转发的）TalkBase 信息，并以事件告知应用。
     /// 在应用调用 IClientOutter.RequestOfflineMessages 之前收到的信息（含登录时服务器补发的离线消息）先保留，届时按顺序处理。
-    /// 收到的聊天记录存入本地聊天记录。
+    /// 收到的聊天记录（一对一与群聊）存入本地聊天记录。
     /// </summary>
     public class TalkBaseHandler<TUser, TGroup, TOrg> : IIntegratedCustomizeHandler
         where TUser : class, IUser, new()
@@ -61,6 +61,31 @@ namespace TalkBase.Client
         /// 加好友的请求被处理了（对方ID，我是否请求者，是否同意）。
         /// </summary>
         public event CbGeneric<string, bool, bool> AddFriendRequestHandled;
+
+        /// <summary>
+        /// 收到群聊消息（发言者ID，群ID，记录），已存入本地聊天记录。
+        /// </summary>
+        public event CbGeneric<string, string, ChatMessageRecord> GroupChatMessageReceived;
+
+        /// <summary>
+        /// 有人申请加入我管理的群（申请者ID，群ID，附言）。
+        /// </summary>
+        public event CbGeneric<string, string, string> AddGroupRequestReceived;
+
+        /// <summary>
+        /// 我的加群申请被处理了（我的ID，群ID，是否同意）。
+        /// </summary>
+        public event CbGeneric<string, string, bool> AddGroupRequestHandled;
+
+        /// <summary>
+        /// 有人邀请我入群（邀请者ID，群ID，附言）。
+        /// </summary>
+        public event CbGeneric<string, string, string> GroupInvitationReceived;
+
+        /// <summary>
+        /// 我发出的入群邀请被处理了（被邀请者ID，群ID，是否同意）。
+        /// </summary>
+        public event CbGeneric<string, string, bool> GroupInvitationHandled;
         #endregion
 
         internal TalkBaseHandler(ResourceCenter<TUser, TGroup, TOrg> center)
@@ -128,6 +153,7 @@ namespace TalkBase.Client
             switch (informationType)
             {
                 case TalkBaseInfoTypes.ChatMessage:
+                case TalkBaseInfoTypes.GroupChatMessage:
                     ChatMessageRecord record = ServerLink.Deserialize<ChatMessageRecord>(info);
                     string file;
                     lock (this.mediaFiles)
@@ -137,6 +163,17 @@ namespace TalkBase.Client
                             this.mediaFiles.Remove(record.GUID);
                             record.SourceFileUrl = file;
                         }
+                    }
+                    if (informationType == TalkBaseInfoTypes.GroupChatMessage)
+                    {
+                        cache.CheckCacheExistUser(sourceUserID);
+                        this.resourceCenter.LocalChatRecordPersister.InsertChatMessageRecord(record);
+                        CbGeneric<string, string, ChatMessageRecord> groupHandler = this.GroupChatMessageReceived;
+                        if (groupHandler != null)
+                        {
+                            groupHandler(sourceUserID, record.AudienceID, record);
+                        }
+                        break;
                     }
                     this.Receive(sourceUserID, clientType, record);
                     break;
@@ -196,6 +233,32 @@ namespace TalkBase.Client
                     break;
                 case TalkBaseInfoTypes.FriendRemoved:
                     cache.OnFriendRemoved(ServerLink.Utf8(info), this.resourceCenter.ClientOutter.QueryMyself());
+                    break;
+                case TalkBaseInfoTypes.GroupChanged:
+                    cache.OnGroupChanged(ServerLink.Deserialize<GroupChangedContract>(info));
+                    break;
+                case TalkBaseInfoTypes.OrgItemChanged:
+                    cache.OnOrgItemChanged(ServerLink.Utf8(info));
+                    break;
+                case TalkBaseInfoTypes.AddGroupRequestReceived:
+                case TalkBaseInfoTypes.GroupInvitationReceived:
+                    GroupRequestContract groupRequest = ServerLink.Deserialize<GroupRequestContract>(info);
+                    cache.CheckCacheExistUser(groupRequest.RequesterID);
+                    CbGeneric<string, string, string> requestHandler = informationType == TalkBaseInfoTypes.AddGroupRequestReceived ? this.AddGroupRequestReceived : this.GroupInvitationReceived;
+                    if (requestHandler != null)
+                    {
+                        requestHandler(groupRequest.RequesterID, groupRequest.GroupID, groupRequest.Comment);
+                    }
+                    break;
+                case TalkBaseInfoTypes.AddGroupRequestHandled:
+                case TalkBaseInfoTypes.GroupInvitationHandled:
+                    GroupRequestContract groupAnswer = ServerLink.Deserialize<GroupRequestContract>(info);
+                    bool isRequest = informationType == TalkBaseInfoTypes.AddGroupRequestHandled;
+                    CbGeneric<string, string, bool> answerHandler = isRequest ? this.AddGroupRequestHandled : this.GroupInvitationHandled;
+                    if (answerHandler != null)
+                    {
+                        answerHandler(isRequest ? groupAnswer.RequesterID : groupAnswer.AccepterID, groupAnswer.GroupID, groupAnswer.Agree);
+                    }
                     break;
             }
         }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace TalkBase.Client
 {
     /// <summary>
-    /// TalkBase 客户端与服务器之间的信息类型（1000 至 1099）。
+    /// TalkBase 客户端与服务器之间的信息类型（1000 至 1109）。
     /// Q = 向服务器的请求（Query），S = 发给服务器的单向通知，R = 经服务器转发给另一个用户的消息，N = 服务器发给客户端的通知。
     /// </summary>
     public static class TalkBaseInfoTypes
@@ -47,6 +47,59 @@ namespace TalkBase.Client
         public const int SetTopChat = 1020;
         /// <summary>Q：用户ID（UTF-8） -> bool：我是否在他的黑名单中。</summary>
         public const int IsInHisBlackList = 1021;
+
+        /// <summary>Q：CreateGroupContract -> TGroup。</summary>
+        public const int CreateGroup = 1070;
+        /// <summary>Q：群ID（UTF-8） -> TGroup（没有该群时为空）。</summary>
+        public const int SearchGroup = 1071;
+        /// <summary>Q：文字（UTF-8） -> List&lt;TGroup&gt;：ID或名称包含它的群。</summary>
+        public const int SearchGroupList = 1072;
+        /// <summary>Q：GetGroupPageContract -> GroupPage&lt;TGroup&gt;。</summary>
+        public const int SearchGroupPage = 1073;
+        /// <summary>Q：GroupRequestContract -> Int32（JoinGroupResult）。</summary>
+        public const int RequestAddGroup = 1074;
+        /// <summary>Q：GroupRequestContract（Agree 为处理结果） -> TGroup。</summary>
+        public const int HandleAddGroupRequest = 1075;
+        /// <summary>Q：bool（true 为我处理的，false 为我发出的） -> AddGroupRequestPage。</summary>
+        public const int GetAddGroupPage = 1076;
+        /// <summary>Q：GroupRequestContract（AccepterID 为被邀请者） -> Int32（JoinGroupResult）。</summary>
+        public const int InviteToGroup = 1077;
+        /// <summary>Q：GroupRequestContract（Agree 为处理结果） -> TGroup（拒绝时为空）。</summary>
+        public const int HandleGroupInvitation = 1078;
+        /// <summary>Q：群ID（UTF-8） -> 无。</summary>
+        public const int QuitGroup = 1079;
+        /// <summary>Q：群ID（UTF-8） -> 无。</summary>
+        public const int DeleteGroup = 1080;
+        /// <summary>Q：GroupContract -> TGroup。</summary>
+        public const int ChangeGroup = 1081;
+        /// <summary>Q：SetGroupAdminContract -> TGroup。</summary>
+        public const int SetGroupAdmin = 1082;
+        /// <summary>Q：SetGroupIsPrivateContract -> TGroup。</summary>
+        public const int SetGroupIsPrivate = 1083;
+        /// <summary>Q：UpdateMemberNicknameContract -> TGroup。</summary>
+        public const int UpdateMemberNickname = 1084;
+        /// <summary>Q：群ID（UTF-8） -> List&lt;GroupBan&gt;（未到期的）。</summary>
+        public const int GetGroupBans4Group = 1085;
+        /// <summary>Q：-> List&lt;OrayGroupBlacklist&gt;（我所在的群的，以及我被列入的）。</summary>
+        public const int GetAllGroupBlacklist = 1086;
+        /// <summary>Q：OrayGroupBlacklist -> Int32（AutoID）。</summary>
+        public const int AddGroupBlacklist = 1087;
+        /// <summary>Q：Int32（AutoID） -> 无。</summary>
+        public const int DeleteGroupBlacklist = 1088;
+        /// <summary>Q（管理员）：TOrg -> 无。</summary>
+        public const int AddOrgItem = 1089;
+        /// <summary>Q（管理员）：TOrg -> 无。</summary>
+        public const int UpdateOrgItem = 1090;
+        /// <summary>Q（管理员）：部门ID（UTF-8） -> 无。</summary>
+        public const int DeleteOrgItem = 1091;
+        /// <summary>Q（管理员）：UserStateContract -> 无。</summary>
+        public const int ChangeUserState4Admin = 1092;
+        /// <summary>Q：Report -> Int32（AutoID）。</summary>
+        public const int AddReport = 1093;
+        /// <summary>Q（管理员）：GetReportPageContract -> List&lt;Report&gt;。</summary>
+        public const int GetReportPage = 1094;
+        /// <summary>Q（管理员）：HandleReportContract -> 无。</summary>
+        public const int HandleReport = 1095;
         #endregion
 
         #region 单向通知（S）
@@ -69,6 +122,12 @@ namespace TalkBase.Client
         public const int MediaCommunicate = 1045;
         /// <summary>R：MissMediaCallContract（未接通话）。</summary>
         public const int MissMediaCall = 1046;
+        /// <summary>S：ChatMessageRecord（AudienceID 为群ID），服务器以同一类型转给每个成员（离线的在其下次登录时）。</summary>
+        public const int GroupChatMessage = 1096;
+        /// <summary>S：MultiMediaChatMessageContract（Accepter 为群ID），服务器以 ImageMessage 转给每个成员。</summary>
+        public const int GroupImageMessage = 1097;
+        /// <summary>S：MultiMediaChatMessageContract（Accepter 为群ID），服务器以 AudioMessage 转给每个成员。</summary>
+        public const int GroupAudioMessage = 1098;
         #endregion
 
         #region 服务器的通知（N）
@@ -82,6 +141,18 @@ namespace TalkBase.Client
         public const int FriendRequestHandled = 1063;
         /// <summary>N：好友ID（UTF-8），对方把我从好友中删除了。</summary>
         public const int FriendRemoved = 1064;
+        /// <summary>N：GroupChangedContract，我所在（或刚离开）的群变了。</summary>
+        public const int GroupChanged = 1099;
+        /// <summary>N：GroupRequestContract，有人申请加入我管理的群。</summary>
+        public const int AddGroupRequestReceived = 1100;
+        /// <summary>N：GroupRequestContract，我的加群申请被处理了。</summary>
+        public const int AddGroupRequestHandled = 1101;
+        /// <summary>N：GroupRequestContract，有人邀请我入群。</summary>
+        public const int GroupInvitationReceived = 1102;
+        /// <summary>N：GroupRequestContract，我发出的入群邀请被处理了。</summary>
+        public const int GroupInvitationHandled = 1103;
+        /// <summary>N：部门ID（UTF-8），组织架构中该项被增、改或删了。</summary>
+        public const int OrgItemChanged = 1104;
         #endregion
 
         private static readonly HashSet<int> all = new HashSet<int>
@@ -89,7 +160,12 @@ namespace TalkBase.Client
             GetMyself, GetContacts, GetUsers, GetGroups, GetOrgItems, SearchUserPage, GetSensitiveWords, ChangeMyBaseInfo, ChangeMyHeadImage,
             ChangeMyPassword, ChangeUnitCommentName, ChangeFriendCatalog, RemoveFriend, RequestAddFriend, HandleAddFriendRequest, GetAddFriendPage,
             SetNotDisturb, SetTopChat, IsInHisBlackList, ChangeMyStatus, ChatMessage, ImageMessage, AudioMessage, SnapchatRead, Recall,
-            MediaCommunicate, MissMediaCall, UserStatusChanged, UserInfoChanged, FriendRequestReceived, FriendRequestHandled, FriendRemoved
+            MediaCommunicate, MissMediaCall, UserStatusChanged, UserInfoChanged, FriendRequestReceived, FriendRequestHandled, FriendRemoved,
+            CreateGroup, SearchGroup, SearchGroupList, SearchGroupPage, RequestAddGroup, HandleAddGroupRequest, GetAddGroupPage, InviteToGroup,
+            HandleGroupInvitation, QuitGroup, DeleteGroup, ChangeGroup, SetGroupAdmin, SetGroupIsPrivate, UpdateMemberNickname, GetGroupBans4Group,
+            GetAllGroupBlacklist, AddGroupBlacklist, DeleteGroupBlacklist, AddOrgItem, UpdateOrgItem, DeleteOrgItem, ChangeUserState4Admin, AddReport,
+            GetReportPage, HandleReport, GroupChatMessage, GroupImageMessage, GroupAudioMessage, GroupChanged, AddGroupRequestReceived,
+            AddGroupRequestHandled, GroupInvitationReceived, GroupInvitationHandled, OrgItemChanged
         };
 
         public static bool Contains(int informationType)
