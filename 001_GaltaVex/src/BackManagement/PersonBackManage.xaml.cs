@@ -442,9 +442,9 @@ namespace GaltaVex.BackManagement
                     return;
                 }
                 TalkBase.UserState state = App.ResourceCenter.ClientGlobalCache.GetUser(userid).UserState;
-                // Freezed and Unfreeze both go to StopUse. Every other state, StopUse included,
-                // goes to Freezed, and the tip reports that as enabled.
-                if (state == TalkBase.UserState.Frozen || state == TalkBase.UserState.Unfreeze)
+                // Frozen and Normal both go to StopUsing. Every other state, StopUsing included,
+                // goes to Frozen, and the tip reports that as enabled.
+                if (state == TalkBase.UserState.Frozen || state == TalkBase.UserState.Normal)
                 {
                     App.ResourceCenter.ClientOutter.ChangeUserState4Admin(userid, TalkBase.UserState.StopUsing);
                     // The local pages and the organization view are refreshed together, so both
@@ -618,7 +618,7 @@ namespace GaltaVex.BackManagement
                 // current language; any other text leads to a freeze.
                 if (state == (string)EvteMex.GlobalResourceManager.UiResourceDict["BackStage_PersonnelManagement_F_Unfreeze"])
                 {
-                    App.ResourceCenter.ClientOutter.ChangeUserState4Admin(userid, TalkBase.UserState.Unfreeze);
+                    App.ResourceCenter.ClientOutter.ChangeUserState4Admin(userid, TalkBase.UserState.Normal);
                     AgainLoadUserData(new List<string> { userid });
                     backMain.orgBack.AgainLoadData(new List<string> { userid });
                     CommonHelper.ShowToolTip(userid + (string)EvteMex.GlobalResourceManager.UiResourceDict["BackStage_PersonnelManagement_Multiple_ShowMessage_U"]);
