@@ -153,7 +153,7 @@ namespace TalkServer
         {
             GroupData g = new GroupData { GroupID = c.GroupID, Name = c.Name, CreatorID = src, Announce = c.Announce ?? string.Empty, IsPrivate = c.IsPrivate ? 1 : 0 };
             g.Members.Add(src);
-            g.Members.AddRange(c.Members.Where(id => id != src && this.Users.ContainsKey(id)).Distinct());
+            g.Members.AddRange((c.Members ?? new List<string>()).Where(id => id != src && this.Users.ContainsKey(id)).Distinct());
             lock (this.storeLocker)
             {
                 if (string.IsNullOrEmpty(c.GroupID) || this.Data.Groups.Exists(x => x.GroupID == c.GroupID))
