@@ -20,35 +20,11 @@ using TalkBase.Client;
 
 namespace GaltaVex.BackManagement
 {
-	public class AddGroup : Window, IComponentConnector, IStyleConnector
+	public partial class AddGroup : Window
 	{
 		private string groupID;
 
 		private object locker = new object();
-
-		internal Border searchBorder;
-
-		internal TextBox SearchTextBox;
-
-		internal ScrollViewer myRecentGrid;
-
-		internal TreeView myRecentTreeView;
-
-		internal ScrollViewer searchGrid;
-
-		internal TreeView searchUserTreeView;
-
-		internal TextBlock selectCount;
-
-		internal TreeView SelTreeView;
-
-		internal TextBox groupName;
-
-		internal RadioButton isSecret;
-
-		internal Button surfaceSendBtn;
-
-		private bool _contentLoaded;
 
 		private List<string> SelID
 		{
@@ -366,107 +342,6 @@ namespace GaltaVex.BackManagement
 		private void Button_Click_1(object sender, RoutedEventArgs e)
 		{
 			this.Close();
-		}
-
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0"), DebuggerNonUserCode]
-		public void InitializeComponent()
-		{
-			if (this._contentLoaded)
-			{
-				return;
-			}
-			this._contentLoaded = true;
-			Uri resourceLocator = new Uri("/Ora66Talk;component/backmanagement/addgroup.xaml", UriKind.Relative);
-			Application.LoadComponent(this, resourceLocator);
-		}
-
-		[EditorBrowsable(EditorBrowsableState.Never), GeneratedCode("PresentationBuildTasks", "4.0.0.0"), DebuggerNonUserCode]
-		void IComponentConnector.Connect(int connectionId, object target)
-		{
-			switch (connectionId)
-			{
-			case 2:
-				((Grid)target).MouseDown += new MouseButtonEventHandler(this.Grid_MouseDown_1);
-				return;
-			case 3:
-				((Button)target).Click += new RoutedEventHandler(this.Button_Click_1);
-				return;
-			case 4:
-				this.searchBorder = (Border)target;
-				return;
-			case 5:
-				this.SearchTextBox = (TextBox)target;
-				this.SearchTextBox.TextChanged += new TextChangedEventHandler(this.SearchTextBox_TextChanged);
-				return;
-			case 6:
-				this.myRecentGrid = (ScrollViewer)target;
-				return;
-			case 7:
-				this.myRecentTreeView = (TreeView)target;
-				return;
-			case 10:
-				this.searchGrid = (ScrollViewer)target;
-				return;
-			case 11:
-				this.searchUserTreeView = (TreeView)target;
-				return;
-			case 14:
-				this.selectCount = (TextBlock)target;
-				return;
-			case 15:
-				this.SelTreeView = (TreeView)target;
-				return;
-			case 18:
-				this.groupName = (TextBox)target;
-				return;
-			case 19:
-				this.isSecret = (RadioButton)target;
-				return;
-			case 20:
-				((Button)target).PreviewMouseDown += new MouseButtonEventHandler(this.CancelBtn_MouseDown);
-				return;
-			case 21:
-				((Button)target).PreviewMouseDown += new MouseButtonEventHandler(this.SendBtn_MouseDown);
-				return;
-			case 22:
-				this.surfaceSendBtn = (Button)target;
-				return;
-			}
-			this._contentLoaded = true;
-		}
-
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0"), EditorBrowsable(EditorBrowsableState.Never), DebuggerNonUserCode]
-		void IStyleConnector.Connect(int connectionId, object target)
-		{
-			switch (connectionId)
-			{
-			case 1:
-				((TextBlock)target).PreviewMouseLeftButtonUp += new MouseButtonEventHandler(this.Button_PreviewMouseLeftButtonUp);
-				break;
-			case 8:
-				((TreeViewItem)target).PreviewMouseDown += new MouseButtonEventHandler(this.TreeViewItem_PreviewMouseDown_First);
-				((TreeViewItem)target).PreviewMouseLeftButtonDown += new MouseButtonEventHandler(this.TreeViewItem_PreviewMouseDown_Level1);
-				break;
-			case 9:
-				((TreeViewItem)target).PreviewMouseDown += new MouseButtonEventHandler(this.TreeViewItem_MouseDown);
-				((TreeViewItem)target).MouseEnter += new MouseEventHandler(this.TreeViewItem_MouseEnter);
-				break;
-			case 12:
-				((TreeViewItem)target).PreviewMouseDown += new MouseButtonEventHandler(this.TreeViewItem_PreviewMouseDown_First);
-				((TreeViewItem)target).PreviewMouseLeftButtonDown += new MouseButtonEventHandler(this.TreeViewItem_PreviewMouseDown_Level1);
-				break;
-			case 13:
-				((TreeViewItem)target).PreviewMouseDown += new MouseButtonEventHandler(this.TreeViewItem_MouseDown);
-				((TreeViewItem)target).MouseEnter += new MouseEventHandler(this.TreeViewItem_MouseEnter);
-				break;
-			case 16:
-				((TreeViewItem)target).PreviewMouseDown += new MouseButtonEventHandler(this.TreeViewItem_PreviewMouseDown_First);
-				((TreeViewItem)target).PreviewMouseLeftButtonDown += new MouseButtonEventHandler(this.TreeViewItem_PreviewMouseDown_Level1);
-				break;
-			case 17:
-				((TreeViewItem)target).MouseEnter += new MouseEventHandler(this.TreeViewItem_MouseEnter);
-				break;
-			}
 		}
 	}
 }
