@@ -99,12 +99,12 @@ namespace GaltaVex.BackManagement
                 TalkBase.RegisterResult lResult = (TalkBase.RegisterResult)System.BitConverter.ToInt32(bytes, 0);
                 switch (lResult)
                 {
-                    case TalkBase.RegisterResult.EMailExist:
+                    case TalkBase.RegisterResult.Existed:
                         EvteMex.CommonHelper.ShowToolTip("账号已使用,请重新输入");
                         id.ScrollToEnd();//账号过长时涉总想看到结尾
                         id.Focus();
                         break;
-                    case TalkBase.RegisterResult.NickNameExist:
+                    case TalkBase.RegisterResult.PhoneExisted:
                         EvteMex.CommonHelper.ShowToolTip("手机号已使用,请重新输入");
                         phone.ScrollToEnd();
                         phone.Focus();
@@ -141,7 +141,7 @@ namespace GaltaVex.BackManagement
         private void StackPanel_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
             StackPanel panel = (StackPanel)sender;
-             BasicOrgModel basicOrg = panel.DataContext as BasicOrgModel;
+             OrayOrganization basicOrg = panel.DataContext as OrayOrganization;
             this.orgID = basicOrg.ID;
             selOrgName.Text = basicOrg.Name;
         }

@@ -747,13 +747,13 @@ namespace GaltaVex.BackManagement {
                 var state = App.ResourceCenter.ClientGlobalCache.GetUser(id).UserState;
                 var listID = new List<string> { id };
                 //当前员工启用转停用
-                if (state == UserState.Welcome || state == UserState.Initial) {
+                if (state == UserState.Normal) {
                     App.ResourceCenter.ClientOutter.ChangeUserState4Admin(id, UserState.StopUsing);
                     CommonHelper.ShowToolTip(id + "已停用!");
                     this.AgainLoadData(listID);
                     this.backMain.personBack.AgainLoadUserData(listID);
                 } else {
-                    App.ResourceCenter.ClientOutter.ChangeUserState4Admin(id, UserState.Welcome);
+                    App.ResourceCenter.ClientOutter.ChangeUserState4Admin(id, UserState.Normal);
                     this.AgainLoadData(listID);
                     CommonHelper.ShowToolTip(id + "已启用!");
                     this.backMain.personBack.AgainLoadUserData(listID);

@@ -444,7 +444,7 @@ namespace GaltaVex.BackManagement
                 TalkBase.UserState state = App.ResourceCenter.ClientGlobalCache.GetUser(userid).UserState;
                 // Freezed and Unfreeze both go to StopUse. Every other state, StopUse included,
                 // goes to Freezed, and the tip reports that as enabled.
-                if (state == TalkBase.UserState.Frozen || state == TalkBase.UserState.Unfreeze)
+                if (state == TalkBase.UserState.Frozen || state == TalkBase.UserState.Normal)
                 {
                     App.ResourceCenter.ClientOutter.ChangeUserState4Admin(userid, TalkBase.UserState.StopUsing);
                     // The local pages and the organization view are refreshed together, so both
@@ -618,7 +618,7 @@ namespace GaltaVex.BackManagement
                 // current language; any other text leads to a freeze.
                 if (state == (string)GaltaVex.GlobalResourceManager.UiResourceDict["BackStage_PersonnelManagement_F_Unfreeze"])
                 {
-                    App.ResourceCenter.ClientOutter.ChangeUserState4Admin(userid, TalkBase.UserState.Unfreeze);
+                    App.ResourceCenter.ClientOutter.ChangeUserState4Admin(userid, TalkBase.UserState.Normal);
                     AgainLoadUserData(new List<string> { userid });
                     backMain.orgBack.AgainLoadData(new List<string> { userid });
                     CommonHelper.ShowToolTip(userid + (string)GaltaVex.GlobalResourceManager.UiResourceDict["BackStage_PersonnelManagement_Multiple_ShowMessage_U"]);

@@ -137,7 +137,7 @@ namespace GaltaVex.BackManagement
             this.OperationStop = string.Empty;
             this.OperationFreeze = string.Empty;
             this.CreateTime = string.Empty;
-            this.State = ESBasic.EnumDescription.GetFieldText(UserState.Offline);
+            this.State = ESBasic.EnumDescription.GetFieldText(UserStatus.OffLine);
         }
 
         public Member(ZaltaVex oray, int count)
