@@ -68,7 +68,8 @@ namespace TalkBase
         SmsCodeExpired,//注册失败，vcode过期了
         PhoneExisted,//注册失败，这个号码已经被注册了
         PhoneBindExceedMaxNumber,//注册失败，这个手机已经绑定账号超过最大数量
-        ContainsSensitiveWords//注册失败，该账户包含敏感词
+        ContainsSensitiveWords,//注册失败，该账户包含敏感词
+        AddingOverRange//注册失败，用户数量已达上限
     }
     /// <summary>
     /// Unlike RegisterResult, Error comes first here, so the default value 0 means Error, not
