@@ -307,20 +307,20 @@ namespace GaltaVex
 
             // Users are matched by exact string comparison. An existing entry is updated in place
             // and keeps its Orderby, so a user is never added twice.
-            LoginUserInfo loginUserInfo = loginUserInfoList.FirstOrDefault(p => p.LoginUserID == loginUserID);
+            LoginUserInfo loginUserInfo = loginUserInfoList.FirstOrDefault(p => p.loginUserID == loginUserID);
             if (loginUserInfo != null)
             {
-                loginUserInfo.LoginUserID = loginUserID;
-                loginUserInfo.RememberPwd = rememberPwd;
-                loginUserInfo.LoginPwdMD5 = loginPwdMD5;
+                loginUserInfo.loginUserID = loginUserID;
+                loginUserInfo.rememberPwd = rememberPwd;
+                loginUserInfo.loginPwdMD5 = loginPwdMD5;
                 return;
             }
             else
             {
                 loginUserInfo = new LoginUserInfo();
-                loginUserInfo.LoginUserID = loginUserID;
-                loginUserInfo.RememberPwd = rememberPwd;
-                loginUserInfo.LoginPwdMD5 = loginPwdMD5;
+                loginUserInfo.loginUserID = loginUserID;
+                loginUserInfo.rememberPwd = rememberPwd;
+                loginUserInfo.loginPwdMD5 = loginPwdMD5;
             }
             
             // A new user gets the current maximum Orderby plus one, counting from 1. For example,

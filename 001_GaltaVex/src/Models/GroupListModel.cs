@@ -48,7 +48,7 @@ namespace GaltaVex.Models
             }
         }
 
-        public ObservableCollection<CydebexGroupPlus> GroupList
+        public ObservableCollection<OrayGroupPlus> GroupList
         {
             get
             {
@@ -78,7 +78,7 @@ namespace GaltaVex.Models
             {
                 // Recomputed on each read; false when GroupList is null, empty, or has no Visible
                 // entry.
-                return ExtenseMethod.GetVisibility(this.GroupList != null && this.GroupList.Where<CydebexGroupPlus>((CydebexGroupPlus p) => p.ShowVisibility == Visibility.Visible).Any<CydebexGroupPlus>());
+                return ExtenseMethod.GetVisibility(this.GroupList != null && this.GroupList.Where<OrayGroupPlus>((OrayGroupPlus p) => p.ShowVisibility == Visibility.Visible).Any<OrayGroupPlus>());
             }
         }
 
@@ -116,7 +116,7 @@ namespace GaltaVex.Models
 
         private Visibility showGroupBlack;
 
-        private ObservableCollection<CydebexGroupPlus> groupList;
+        private ObservableCollection<OrayGroupPlus> groupList;
 
         private bool isExpanded;
     }

@@ -17,6 +17,19 @@ namespace GaltaVex.Models
         private Visibility showVisibility;
         #endregion
 
+        public OrgItemLevel()
+        {
+            this.orgItemLevelList = new ObservableObject<OrgItemLevel>();
+        }
+
+        /// <summary>
+        /// 组织或用户的节点，下级列表为空。
+        /// </summary>
+        public OrgItemLevel(TalkBase.IUnit unit) : base(unit)
+        {
+            this.orgItemLevelList = new ObservableObject<OrgItemLevel>();
+        }
+
         #region UI显示变化事件
         private void OnPropertyChangeed(System.ComponentModel.PropertyChangedEventArgs e)
         {

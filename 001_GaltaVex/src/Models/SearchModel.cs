@@ -242,7 +242,7 @@ namespace GaltaVex.Models
             HeadImageData = user.HeadImageData;
 
 
-            unitType = TalkBase.UnitType.CustomUser;
+            unitType = TalkBase.UnitType.User;
             isSelected = false;
             // For users, this default is replaced below through the property setter. For groups it
             // stays collapsed.

@@ -44,6 +44,11 @@ namespace ESBasic.ObjectManagement.Managers
             lock (this.locker) { return this.dic.ContainsKey(key); }
         }
 
+        public bool ExistsByKey(TKey key)
+        {
+            return this.Contains(key);
+        }
+
         public void Remove(TKey key)
         {
             lock (this.locker)

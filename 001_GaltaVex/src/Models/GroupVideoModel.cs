@@ -1,0 +1,10 @@
+namespace GaltaVex.Models
+{
+    /// <summary>
+    /// 群视频中的一个成员
+    /// </summary>
+    public class GroupVideoModel
+    {
+        public string Name { get; set; }
+    }
+}
