@@ -102,8 +102,8 @@ namespace GaltaVex
         }
         private void Application_Exit(object sender, ExitEventArgs e)
         {
-            // ResourceCenter is created during Startup, and this closes its engine.
-            App.ResourceCenter.RapidPassiveEngine.Close();
+            // The engine is created during Startup; ResourceCenter holds it only once initialze has run.
+            App.PassiveEngine.Close();
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void Application_Startup(object sender, StartupEventArgs e)
@@ -192,8 +192,12 @@ namespace GaltaVex
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal void initialze()
         {
+            SystemSettings.Singleton.CreatePersonDirectory(PassiveEngine.CurrentUserID);
             MainWindow = new MainWindow();
             MainWindow.Initialize();
+            // Loads the current user's cache and local chat records; ClientGlobalCache.BatchLoadCompleted,
+            // which MainWindow.Initialize subscribes to, is raised before this returns.
+            ResourceCenter.Initialize(PassiveEngine, System.IO.Path.Combine(SystemSettings.SystemSettingsDir, PassiveEngine.CurrentUserID));
             nDiskPassiveHandler.Initialize(PassiveEngine.FileOutter, null, GlobalResourceManager.Logger);
             // This uses CurrentUserID, so it needs a logged-in engine.
             this.dynamicGroupOutter.Initialize(PassiveEngine.CurrentUserID);  

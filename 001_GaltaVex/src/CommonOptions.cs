@@ -26,7 +26,7 @@ namespace GaltaVex
 
         public static object CallingID4VideoOrVoice = null;
 
-        public static object InitialOptions = null;
+        public static TalkBase.InitialOptions InitialOptions = null;
 
 
     }

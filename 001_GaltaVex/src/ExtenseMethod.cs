@@ -230,7 +230,7 @@ namespace GaltaVex
         /// <param name="control"></param>
         public static void HideRightNav(this UserControl control)
         {
-            UiSafeInvoker.ActionOnUI(() =>
+            GlobalResourceManager.UiSafeInvoker.ActionOnUI(() =>
             {
                 // The panel content and CurChatID are cleared together, so the closed panel leaves
                 // no current chat.
@@ -239,7 +239,7 @@ namespace GaltaVex
             });
         }
 
-        public static System.Windows.Media.ImageSource GetImageSource(this System.Drawing.Image image, String DefaultImg = null)
+        public static System.Windows.Media.ImageSource GetImageSource(this System.Drawing.Image image, object DefaultImg = null)
         {
             Bitmap bitmap;
             System.Windows.Media.ImageSource imageSource;
@@ -295,6 +295,22 @@ namespace GaltaVex
         public static ImageSource GetImageSource(System.Drawing.Bitmap DefaultImg)
         {
             return Bitmap2ImageSource(DefaultImg);
+        }
+
+        /// <summary>
+        /// 用户的头像（与 GlobalResourceManager.GetUserHeadImage 相同）
+        /// </summary>
+        public static ImageSource GetHeadImageSource(this ZaltaVex user)
+        {
+            return (ImageSource)GlobalResourceManager.GetUserHeadImage(user);
+        }
+
+        /// <summary>
+        /// 即 GetHeadImageSource
+        /// </summary>
+        public static object GetHeadImg(this ZaltaVex user)
+        {
+            return user.GetHeadImageSource();
         }
 
         public static System.Drawing.Bitmap ImageSource2Bitmap(this ImageSource _imagesource)

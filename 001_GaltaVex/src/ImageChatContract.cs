@@ -16,10 +16,28 @@ namespace GaltaVex
         public System.Drawing.Size ImgSize { get; set; }
 
 
+        public ImageChatContract()
+        {
+        }
+
+        /// <summary>
+        /// 历史记录中的一张图片，imageSource 是从记录的文件读出的图片
+        /// </summary>
+        public ImageChatContract(TalkBase.ChatMessageRecord record, System.Windows.Media.ImageSource imageSource)
+        {
+            this.Guid = record.GUID;
+            this.SpeakerID = record.SpeakerID;
+            this.ListenerID = record.AudienceID;
+            this.MessageTime = record.OccureTime;
+            this.ChatMessageType = ChatMessageType.Img;
+            this.ImageSource = imageSource;
+            this.ImgSize = new System.Drawing.Size((int)imageSource.Width, (int)imageSource.Height);
+        }
+
         /// <summary>
         /// 用ChatMessageRecord来构建的聊天收据
         /// </summary>
-        public static ImageChatContract Build4Record(TalkBase.ChatMessageRecord record)
+        public static ImageChatContract Build4Record(TalkBase.ChatMessageRecord record, System.Windows.Media.ImageSource imageSource)
         {
             ImageChatContract result = new ImageChatContract();
             result.Guid = record.GUID;
@@ -29,10 +47,10 @@ namespace GaltaVex
             // Image records are always tagged Img, whatever their type code.
             result.ChatMessageType = ChatMessageType.Img;
 
-            result.ImageSource = record.MessageObj as System.Windows.Media.ImageSource;
+            result.ImageSource = imageSource;
             // Width and Height are doubles; the int cast truncates, so 120.7 by 80.4 becomes 120
             // by 80.
-            result.ImgSize = new System.Drawing.Size(((int)(record.MessageObj as System.Windows.Media.ImageSource).Width), ((int)(record.MessageObj as System.Windows.Media.ImageSource).Height));
+            result.ImgSize = new System.Drawing.Size(((int)(imageSource).Width), ((int)(imageSource).Height));
             return result;
         }
     }

@@ -15,6 +15,34 @@ namespace GaltaVex
         /// </summary>
         public String ContentStr { get; set; }
 
+        public TextChatContract()
+        {
+        }
+
+        /// <summary>
+        /// 历史记录中的一条文本（showTime：界面是否显示它的时间，契约只保存记录的时间）
+        /// </summary>
+        public TextChatContract(TalkBase.ChatMessageRecord record, bool showTime)
+        {
+            this.Guid = record.GUID;
+            this.SpeakerID = record.SpeakerID;
+            this.ListenerID = record.AudienceID;
+            this.MessageTime = record.OccureTime;
+            this.ChatMessageType = ChatMessageType.Text;
+            this.ContentStr = record.ContentString;
+        }
+
+        /// <summary>
+        /// 刚发出的一条文本
+        /// </summary>
+        public TextChatContract(string speakerID, string listenerID, string content)
+        {
+            this.SpeakerID = speakerID;
+            this.ListenerID = listenerID;
+            this.ChatMessageType = ChatMessageType.Text;
+            this.ContentStr = content;
+        }
+
         /// <summary>
         /// 用ChatMessageRecord来构建的聊天收据
         /// </summary>
@@ -29,14 +57,14 @@ namespace GaltaVex
             result.MessageTime = record.OccureTime;
             // Business info types carry the text as UTF-8 bytes and render as Text; any other type
             // code is shown through ToString as PlainText.
-            if (EvteMex.BusinessInfoTypes.Contains(record.TypeCode))
+            if (EvteMex.BusinessInfoTypes.Contains(record.ChatMessageType))
             {
                 result.ChatMessageType = ChatMessageType.Text;
-                result.ContentStr = System.Text.Encoding.UTF8.GetString((byte[])record.MessageObj);
+                result.ContentStr = record.ContentString;
             }
             else
             {
-                result.ContentStr = record.MessageObj.ToString();
+                result.ContentStr = record.ContentString;
                 result.ChatMessageType = ChatMessageType.PlainText;
             }
             return result;

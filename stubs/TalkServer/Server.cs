@@ -70,6 +70,7 @@ namespace TalkServer
             this.RegisterQueryBeforeLogin(2052, message => this.FindUserByPhone(message) != null ? "2536" : "0");
             this.RegisterQuery(22, this.GetUserPhone);
             this.RegisterTalkHandlers();
+            this.RegisterBusinessHandlers();
         }
 
         public void RegisterQuery(int informationType, QueryHandler handler)

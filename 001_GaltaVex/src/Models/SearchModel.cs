@@ -116,7 +116,7 @@ namespace GaltaVex.Models
         {
             // A new image is fetched from the resource manager on every read. Index and data
             // changes raise no notification.
-            get { return GaltaVex.Common.GlobalResourceManager.GetHeadImageOnline(HeadImageIndex, HeadImageData); }
+            get { return GlobalResourceManager.GetHeadImageOnline(HeadImageIndex, HeadImageData); }
 
         }
 

@@ -90,7 +90,7 @@ namespace GaltaVex.Models
             {
                 // Fetched from the resource centre on every read. Nothing is cached in this
                 // object.
-                return GlobalResourceManager.GetUserHeadImage(this);
+                return (ImageSource)GlobalResourceManager.GetUserHeadImage(this);
             }
         }
         //根据是不是文件助手头像显示不同的头像
@@ -107,7 +107,7 @@ namespace GaltaVex.Models
                 }
                 else
                 {
-                    imgSource = GlobalResourceManager.GetUserHeadImage(this);
+                    imgSource = (ImageSource)GlobalResourceManager.GetUserHeadImage(this);
                 }
 
                 return imgSource;

@@ -8,6 +8,11 @@ namespace GaltaVex.ViewModels
     {
         public ObservableObject<ZaltaVexPlus> BackUserModels { get; set; }
 
+        /// <summary>
+        /// 填充成员的部分方法：没有实现时调用被略去，列表由 GroupInfo 填充。
+        /// </summary>
+        partial void PaintUserModels();
+
         private void OnPropertyChangeed(PropertyChangedEventArgs e)
         {
             // With no handler attached the notification is dropped.
