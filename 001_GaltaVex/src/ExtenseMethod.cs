@@ -1,4 +1,4 @@
-using GlobalResourceManager;
+using static GaltaVex.GlobalResourceManager;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -18,13 +18,9 @@ using System.Windows.Threading;
 using System.Xml;
 using Lsj.Util.Win32;
 using Lsj.Util.Win32.BaseTypes;
-using Lsj.Util.Win32.Enums;
-using MLib;
-using MLib.Interfaces;
 using OMCS.Passive;
 using EvteMex;
 using GaltaVex.ViewModels;
-using GaltaVexLib;
 
 namespace GaltaVex
 {

@@ -47,6 +47,7 @@ namespace TalkServer
                 this.Users[user.UserID] = user;
             }
             this.RegisterBuiltInHandlers();
+            this.Files = new FileService(this);
         }
 
         /// <summary>

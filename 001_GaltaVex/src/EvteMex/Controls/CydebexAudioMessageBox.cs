@@ -7,6 +7,7 @@ using OMCS.Passive.ShortMessages;
 using GaltaVex;
 using GaltaVex.Controls;
 using GaltaVex.Views;
+using GaltaVex.Controls.Disk;
 
 namespace EvteMex.Controls
 {
@@ -186,12 +187,12 @@ namespace EvteMex.Controls
             if (senderInfo.IsMe)
             {
                 recordImage = rightVoiceBitmaps[0];
-                triAngelBP = GaltaVex.Properties.Resources.RTriAngle.GetImageSource(null);
+                triAngelBP = GaltaVex.Properties.Resources.RTriAngle.GetImageSource((string)null);
             }
             else
             {
                 recordImage = leftVoiceBitmaps[0];
-                triAngelBP = GaltaVex.Properties.Resources.LTriAngle.GetImageSource(null);
+                triAngelBP = GaltaVex.Properties.Resources.LTriAngle.GetImageSource((string)null);
             }
             #endregion
 
