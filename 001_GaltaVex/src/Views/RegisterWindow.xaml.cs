@@ -72,7 +72,7 @@ namespace GaltaVex.Views
                     CommonHelper.ShowToolTip("请输入账号");
                     return;
                 }
-                if (!Regex.IsMatch(account, "[\u0391-\uFFE5]"))
+                if (Regex.IsMatch(account, "[\u0391-\uFFE5]"))
                 {
                     CommonHelper.ShowToolTip("账号中不能包含汉字");
                     this.account.SelectAll();
