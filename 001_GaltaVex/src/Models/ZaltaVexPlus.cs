@@ -333,6 +333,40 @@ namespace GaltaVex.Models
                 bannedTokenImg = value;
             }
         }
+        private ImageSource userIconCompose;
+        private ImageSource bannedIconCompose;
+
+        /// <summary>
+        /// 群成员列表中的角色图标（群主、管理员）
+        /// </summary>
+        public ImageSource UserIconCompose
+        {
+            get
+            {
+                return userIconCompose;
+            }
+            set
+            {
+                userIconCompose = value;
+                this.OnPropertyChangeed(new System.ComponentModel.PropertyChangedEventArgs("UserIconCompose"));
+            }
+        }
+
+        /// <summary>
+        /// 群成员列表中的禁言图标
+        /// </summary>
+        public ImageSource BannedIconCompose
+        {
+            get
+            {
+                return bannedIconCompose;
+            }
+            set
+            {
+                bannedIconCompose = value;
+                this.OnPropertyChangeed(new System.ComponentModel.PropertyChangedEventArgs("BannedIconCompose"));
+            }
+        }
         /// <summary>
         /// Lets bindings re-read DisplayName after the comment name or name changes.
         /// </summary>
