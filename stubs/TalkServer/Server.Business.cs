@@ -22,7 +22,6 @@ namespace TalkServer
         private void RegisterBusinessHandlers()
         {
             this.RegisterQuery(BusinessInfoTypes.RegisterUser, this.RegisterUser4Admin);
-            this.RegisterQuery(BusinessInfoTypes.ChangeUserInfo4Admin, this.ChangeUserInfo4Admin);
             this.RegisterQueryBeforeLogin(SendResetPasswordCode, this.SendResetPasswordSmsCode);
             this.RegisterQueryBeforeLogin(ResetPassword, this.ResetPasswordBySmsCode);
         }
@@ -36,7 +35,7 @@ namespace TalkServer
             RegisterResult result;
             lock (this.storeLocker)
             {
-                if (string.IsNullOrEmpty(contract.UserID) || contract.UserID == RegisterUserID)
+                if (!this.Users[src].IsAdmin || string.IsNullOrEmpty(contract.UserID) || contract.UserID == RegisterUserID)
                 {
                     result = RegisterResult.Error;
                 }
@@ -55,39 +54,6 @@ namespace TalkServer
                 }
             }
             return BitConverter.GetBytes((int)result);
-        }
-
-        /// <summary>
-        /// Query 2031: an administrator changes a user; the reply is a serialized ReturnResultContract (ErrorCode 0 on success).
-        /// An empty PasswordMD5 leaves the password as it is.
-        /// </summary>
-        private byte[] ChangeUserInfo4Admin(string src, ClientType clientType, byte[] info)
-        {
-            ChangeUserInfo4Admin contract = Deserialize<ChangeUserInfo4Admin>(info);
-            lock (this.storeLocker)
-            {
-                UserData user;
-                if (!this.Users.TryGetValue(contract.UserID ?? string.Empty, out user))
-                {
-                    return Serialize(new ReturnResultContract(1, "用户不存在"));
-                }
-                UserData other = this.FindUserByPhone(contract.Phone);
-                if (other != null && other != user)
-                {
-                    return Serialize(new ReturnResultContract(2, "手机号已使用"));
-                }
-                user.Name = contract.UserName;
-                user.Signature = contract.Signature ?? string.Empty;
-                user.OrgID = contract.OrgID ?? string.Empty;
-                user.Position = contract.Position ?? string.Empty;
-                user.Phone = contract.Phone;
-                if (!string.IsNullOrEmpty(contract.PasswordMD5))
-                {
-                    user.PasswordMD5 = contract.PasswordMD5;
-                }
-                user.Version++;
-            }
-            return Serialize(new ReturnResultContract(0, null));
         }
 
         private string SendResetPasswordSmsCode(string phone)
