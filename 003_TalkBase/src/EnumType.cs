@@ -141,7 +141,11 @@ namespace TalkBase
 
     public enum CommunicateType
     {
-        DEFAULT
+        DEFAULT,
+        Request,
+        Agree,
+        Reject,
+        Terminate
     }
 
     public enum GroupChangedType
