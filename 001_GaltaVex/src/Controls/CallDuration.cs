@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using EvteMex.Core;
 
 
 namespace GaltaVex.Controls

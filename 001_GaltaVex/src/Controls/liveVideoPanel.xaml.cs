@@ -18,7 +18,13 @@ namespace GaltaVex.Controls
         }
         #endregion
 
-
+        /// <summary>
+        /// 面板的播放器，即 VideoView 上设置的 MediaPlayer
+        /// </summary>
+        public LibVLCSharp.Shared.MediaPlayer mediaPlayer
+        {
+            get { return this.VideoView.MediaPlayer; }
+        }
 
         /// <summary>
         /// 恢复会议界面

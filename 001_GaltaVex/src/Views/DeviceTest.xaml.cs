@@ -23,8 +23,8 @@ namespace GaltaVex.Views
             // be missed.
             this.cameraConnector.ConnectEnded += this.CameraConnector_ConnectEnded;
             this.microphoneConnector.ConnectEnded += MicrophoneConnector_ConnectEnded;
-            string loginName = EvteMex.Core.App.PassiveEngine.CurrentUserID;
-            var clientType =  EvteMex.Core.App.PassiveEngine.CurrentClientType;
+            string loginName = App.PassiveEngine.CurrentUserID;
+            var clientType =  App.PassiveEngine.CurrentClientType;
             // Both connectors use this combined ID, so the test connects to the current user's own
             // devices.
             loginName = ESFramework.MSideHelper.ConstructLoginID(loginName, clientType);
@@ -50,7 +50,7 @@ namespace GaltaVex.Views
         {
             Application.Current.Dispatcher.Invoke(() =>
             {
-                this.videoResult.Text = obj == ConnectResult.Success ? "远程视频正常." : "远程视频设备异常.:" + obj.GetFieldText();
+                this.videoResult.Text = obj == ConnectResult.Success ? "远程视频正常." : "远程视频设备异常.:" + ESBasic.EnumDescription.GetFieldText(obj);
             });
         }
 
@@ -58,7 +58,7 @@ namespace GaltaVex.Views
         {
             Application.Current.Dispatcher.Invoke(() =>
             {
-                this.audioResult.Text = obj == ConnectResult.Success ? "麦克风正常." : "麦克风异常.:" + obj.GetFieldText();
+                this.audioResult.Text = obj == ConnectResult.Success ? "麦克风正常." : "麦克风异常.:" + ESBasic.EnumDescription.GetFieldText(obj);
             });
         }
 

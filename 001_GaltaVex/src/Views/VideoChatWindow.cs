@@ -3,7 +3,6 @@ namespace GaltaVex.Views
     using ESBasic;
     using ESBasic.Helpers;
     using ESBasic.Loggers;
-    using ESBasic.Threading.Engines;
     using ESBasic.Threading.Timers;
     using ESBasic.Widget;
     using OMCS;
@@ -130,9 +129,9 @@ namespace GaltaVex.Views
             // the real state.
             this.skinCheckBox_camera_Checked = this.multimediaManager.OutputVideo;
             this.skinCheckBox_mic_Checked = this.multimediaManager.OutputAudio;
-            // The waiting side connects at once. This is the only place OnAgree is called from the
-            // window itself.
-            if (this.isWaitingAnswer)
+            // The side that has already agreed (not waiting) connects at once; the waiting side
+            // connects when its request is agreed and OnAgree is called.
+            if (!this.isWaitingAnswer)
             {
                 this.OnAgree(this.friendLoginID);
             }
@@ -247,7 +246,7 @@ namespace GaltaVex.Views
                     // Rotate180FlipX equals a vertical flip of the built bitmap.
                     img.RotateFlip(System.Drawing.RotateFlipType.Rotate180FlipX);
                     Action action1 = delegate {
-                        this.image_camera_myself.Source = ExtenseMethod.GetImageSource(img, null);
+                        this.image_camera_myself.Source = ExtenseMethod.GetImageSource(img, (string)null);
                     };
                     // The bitmap is built on the connector's thread, and only the assignment goes
                     // to the UI asynchronously, so frame delivery does not wait for the UI.
@@ -502,7 +501,7 @@ namespace GaltaVex.Views
             if (res != ConnectResult.Success)
             {
                 // This text is shown when the speaker level display is clicked.
-                this.microphoneConnectorConnectError = EnumDescriptor.GetDescription(res);
+                this.microphoneConnectorConnectError = EnumDescription.GetFieldText(res);
             }
             bool flag = this.multimediaManager.IsP2PChannelExist(this.friendLoginID);
             // The P2P label shows only while a direct channel to the friend exists at the time of
