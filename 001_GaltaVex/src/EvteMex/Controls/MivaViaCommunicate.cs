@@ -9,6 +9,7 @@ using GaltaVex.Controls;
 using GaltaVex.Properties;
 using GaltaVex.Views;
 using TalkBase;
+using GaltaVex.Controls.Disk;
 
 namespace EvteMex.Controls
 {
@@ -181,7 +182,7 @@ namespace EvteMex.Controls
             msgID = string.Empty;
             radius = 0.5f;
             imageIndex = 0;
-            SetHandler(this);
+            MivaViaContextMenu.SetHandler(this);
             msgID = senderInfo.MsgID;
             ChatMessageRecord intoChatRecord
                 = (ChatMessageRecord)GaltaVex.App.ResourceCenter.LocalChatRecordPersister.GetChatMessageRecord4GUID((string)msgID);
