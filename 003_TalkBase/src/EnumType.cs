@@ -142,7 +142,11 @@ namespace TalkBase
 
     public enum CommunicateType
     {
-        DEFAULT
+        DEFAULT,
+        Request,
+        Agree,
+        Reject,
+        Terminate
     }
 
     public enum GroupChangedType
