@@ -18,12 +18,5 @@ namespace GaltaVex.ViewModels
             this.PaintGroupUserModel();
         }
 
-        /// <summary>
-        /// 绘制成员列表：视图模型不带群成员，列表由群视频窗体填入（GroupVideoChatWindow.DataBind 随即换上自己的列表），
-        /// 此处无可绘制的成员。
-        /// </summary>
-        private void PaintGroupUserModel()
-        {
-        }
     }
 }
