@@ -17,6 +17,5 @@ namespace GaltaVex.ViewModels
             this.GroupVideoList = new ObservableObject<GroupVideoModel>();
             this.PaintGroupUserModel();
         }
-
     }
 }
