@@ -49,9 +49,9 @@ namespace GaltaVex.Controls
         {
             GlobalResourceManager.UiSafeInvoker.ActionOnUI(() =>
             {
-                // Friend requests are shown only in a Friend or NoResult list. Any other list
+                // Friend requests are shown only in a User or MySelfRequstFriend list. Any other list
                 // ignores them.
-                if ((this.notifyType != TalkBase.NotifyType.NoResult) && (this.notifyType != TalkBase.NotifyType.User)) return;
+                if ((this.notifyType != TalkBase.NotifyType.MySelfRequstFriend) && (this.notifyType != TalkBase.NotifyType.User)) return;
                 NotifyItemPanel panel = new NotifyItemPanel();
                 panel.Initialize(addFriendRequest);
                 this.AddItemPanel(panel);

@@ -57,11 +57,11 @@ namespace GaltaVex.Views
 				LockWndProcTimer.Interval = new TimeSpan(0, 0, 5);
 				LockWndProcTimer.Start();
 
-				var form = (IOwnerChatForm)chatFormController.GetOrCreateChatForm(PageDataContext.FriendCurrentSelectID, true);
+				var form = (IOwnerChatForm)chatFormController.GetForm(PageDataContext.FriendCurrentSelectID, true);
 				var c = (UserControl) (object) form;//这样才成
-				// Sends the current input of the selected friend's chat box. The box is created
+				// Captures the screen for the selected friend's chat box. The box is created
 				// first if it is not open yet.
-				form_Inputed((IOwnerChatForm) (object) c, false);
+				((IOwnerChatForm) (object) c).CaptureScreen(false);
 			}
 			return Ret_Value;
 		}
@@ -131,7 +131,7 @@ namespace GaltaVex.Views
 				bool notManager = group.CreatorID != this.MyID;
 				if (notManager)
 				{
-					GalrilixLog.Info("只有群创建者才能解散群");
+					GlobalResourceManager.Logger.LogWithTime("只有群创建者才能解散群");
 					return;
 				}
 
@@ -149,13 +149,13 @@ namespace GaltaVex.Views
 				// The server delete comes first. The lists and the chat window are cleaned up only
 				// if it did not throw.
 				this.resourceCenter.ClientOutter.DeleteGroup(group.ID);
-				groupListBox.RemoveUnitExceptRecentPage(group.ID); recentListBox.RemoveUnitFromRecentPage(group.ID);
+				groupListBox.RemoveUnitExceptRecentPage(group.ID); recentListBox.RemoveUnit(group.ID);
 				chatFormController.DestructWindow(group.ID);
-				GalrilixLog.Info(string.Format("已解散群：{0}", group.Name));
+				GlobalResourceManager.Logger.LogWithTime(string.Format("已解散群：{0}", group.Name));
 			}
 			catch (Exception e)
 			{
-				GalrilixLog.Info("DeleteSaleGroup:\r\n" + e.ToString());
+				GlobalResourceManager.Logger.LogWithTime("DeleteSaleGroup:\r\n" + e.ToString());
 			}
 		}
 
@@ -175,7 +175,7 @@ namespace GaltaVex.Views
 				bool notMember = group == null || group.MemberList.Count == 0 || !group.MemberList.Contains(this.MyID);
 				if (notMember)
 				{
-					groupListBox.RemoveUnitExceptRecentPage(groupID); recentListBox.RemoveUnitFromRecentPage(groupID);
+					groupListBox.RemoveUnitExceptRecentPage(groupID); recentListBox.RemoveUnit(groupID);
 				}
 				else
 				{
@@ -183,7 +183,7 @@ namespace GaltaVex.Views
 					// The creator cannot leave the group, only delete it.
 					if (isManager)
 					{
-						GalrilixLog.Info("群创建者不能退出群");
+						GlobalResourceManager.Logger.LogWithTime("群创建者不能退出群");
 						return;
 					}
 
@@ -198,14 +198,14 @@ namespace GaltaVex.Views
 
 					this.resourceCenter.ClientOutter.QuitGroup(group.ID);
 					groupListBox.RemoveUnitExceptRecentPage(group.ID);
-					recentListBox.RemoveUnitFromRecentPage(group.ID);
+					recentListBox.RemoveUnit(group.ID);
 					chatFormController.DestructWindow(group.ID);
-					GalrilixLog.Info(string.Format("已退出群：{0}", group.Name));
+					GlobalResourceManager.Logger.LogWithTime(string.Format("已退出群：{0}", group.Name));
 				}
 			}
 			catch (Exception e)
 			{
-				GalrilixLog.Info("DeleteSaleGroup:\r\n" + e.ToString());
+				GlobalResourceManager.Logger.LogWithTime("DeleteSaleGroup:\r\n" + e.ToString());
 			}
 		}
 
@@ -225,13 +225,13 @@ namespace GaltaVex.Views
 			}
 			else
 			{
-				if (GlobalPara.CloseExtClick)
+				if (SystemSettings.Singleton.ExitWhenCloseMainForm)
 				{
-					GalrilixSystem.MinimizeWindow(this);
+					this.WindowState = WindowState.Minimized;
 				}
 				else
 				{
-					GalrilixSystem.HideWindow(this);
+					this.Hide();
 				}
 			}
 		}
@@ -240,7 +240,7 @@ namespace GaltaVex.Views
 		{
 			event2ChatListBridge = new Event2ChatListBridge<ZaltaVex, OrayGroup, OrayOrganization>(this.resourceCenter, this.twinkleNotifyIcon1, this.friendListBox,
 				this.groupListBox, this.recentListBox,this.orgViewBox);
-			ESWPFSystemHelper.Current.ExecuteOnDispatcher(new Action(() =>
+			GlobalResourceManager.UiSafeInvoker.ActionOnUI(new Action(() =>
 			{
 				this.Topmost = false;
 			}));
@@ -280,19 +280,19 @@ namespace GaltaVex.Views
 			{
 				MessageBoxWindow info = new MessageBoxWindow("账号被挤掉，请重新登录");
 				info.ShowDialog();
-				this.m_clientManager.SwitchUser();
+				this.ReloadLogin();
 			}));
 		}
 
 		void BasicOutter_BeingKickedOut()
 		{
 			this.reconnecting = false;
-			GalrilixLog.Info("账号被踢下线");
+			GlobalResourceManager.Logger.LogWithTime("账号被踢下线");
 			this.Dispatcher.Invoke(new Action(delegate
 			{
 				MessageBoxWindow info = new MessageBoxWindow("账号无效");
 				info.ShowDialog();
-				this.m_clientManager.SwitchUser();
+				this.ReloadLogin();
 			}));
 		}
 

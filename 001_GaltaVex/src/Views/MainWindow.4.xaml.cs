@@ -60,7 +60,7 @@ namespace GaltaVex.Views
 			}
 			catch (Exception ex)
 			{
-				OrayLogger.LogException(LoginTool.LoginUC, ex, "MainWindow.InitView", ErrorLevel.Standard);
+				GlobalResourceManager.Logger.Log(ex, "MainWindow.InitView", ErrorLevel.Standard);
 				MessageBox.Show(ex.Message);
 			}
 		}
@@ -151,7 +151,7 @@ namespace GaltaVex.Views
 		{
 			// Called for profile changes made on another device, so the UI refresh is marshalled
 			// onto the UI thread.
-			UiSafeInvoker.ActionOnUI(new Action(MyInfoChange_NotifyWindowUiSafe));
+			GlobalResourceManager.UiSafeInvoker.ActionOnUI(new Action(MyInfoChange_NotifyWindowUiSafe));
 		}
 
 		private void MyInfoChange_NotifyWindowUiSafe()
@@ -212,7 +212,7 @@ namespace GaltaVex.Views
 			if (isChecked.Value)
 			{
 				UpdateUserInfoBox updateUserInfoBox = new UpdateUserInfoBox();
-				ShowRightContent(updateUserInfoBox);
+				updateUserInfoBox.ShowRightNav();
 				return;
 			}
 			isChecked = settingControl.notyRadioBtn.IsChecked;
@@ -225,14 +225,14 @@ namespace GaltaVex.Views
 			if (isChecked.Value)
 			{
 				SystemSettingBox systemSettingBox = new SystemSettingBox();
-				ShowRightContent(systemSettingBox);
+				systemSettingBox.ShowRightNav();
 				return;
 			}
 			isChecked = settingControl.searchBtn.IsChecked;
 			if (isChecked.Value)
 			{
 				GlobalSearch globalSearch = new GlobalSearch();
-				ShowRightContent(globalSearch);
+				globalSearch.ShowRightNav();
 				return;
 			}
 			isChecked = settingControl.diskBtn.IsChecked;
@@ -251,7 +251,7 @@ namespace GaltaVex.Views
 			if (isChecked.Value)
 			{
 				UpdatePasswordBox updatePasswordBox = new UpdatePasswordBox();
-				ShowRightContent(updatePasswordBox);
+				updatePasswordBox.ShowRightNav();
 			}
 		}
 

@@ -125,9 +125,9 @@ namespace GaltaVex.Views
             string userName = resourceCenter.ClientGlobalCache.GetUserName(userID);
 
             //好友申请
-            if (notifyType == (int)resourceCenter.NoticeType.RequestAddFriend)
+            if (notifyType == TalkBaseInfoTypes.RequestAddFriend)
             {
-                HandleAddFriendRequestContract para = CompactFormatter.GetInstance().Deserialize<TalkBase.HandleAddFriendRequestContract>(info);
+                HandleAddFriendRequestContract para = CompactPropertySerializer.Default.Deserialize<TalkBase.HandleAddFriendRequestContract>(info, 0);
                 if (para.PassOrRefuse)
                     describe = "通过"+userName + "的好友申请";
                 else
@@ -135,26 +135,26 @@ namespace GaltaVex.Views
                 return describe;
             }
             //群组申请
-            if (notifyType == (int)resourceCenter.NoticeType.RequestAddGroup)
+            if (notifyType == TalkBaseInfoTypes.RequestAddGroup)
             {
-                RequestAddGroupContract para = CompactFormatter.GetInstance().Deserialize<TalkBase.RequestAddGroupContract>(info);
+                RequestAddGroupContract para = CompactPropertySerializer.Default.Deserialize<TalkBase.RequestAddGroupContract>(info, 0);
                 EvteMex.OrayGroup group = resourceCenter.ClientGlobalCache.GetGroup((string)para.GroupId, false);
                 describe = "请管理员处理" + userName + "加入" + group.Name + "群组的申请";
                 return describe;
             }
 
             //群组邀请
-            if (notifyType == (int)resourceCenter.NoticeType.RequestGorupInvitor)
+            if (notifyType == TalkBaseInfoTypes.RequestGorupInvitor)
             {
-                RequestGroupInvitorContract para = CompactFormatter.GetInstance().Deserialize<TalkBase.RequestGroupInvitorContract>(info);
+                RequestGroupInvitorContract para = CompactPropertySerializer.Default.Deserialize<TalkBase.RequestGroupInvitorContract>(info, 0);
                 EvteMex.OrayGroup group = resourceCenter.ClientGlobalCache.GetGroup((string)para.GroupId, false);
                 describe = userName + "邀请你加入" + group.Name + "群组";
                 return describe;
             }
             //处理群组邀请
-            if (notifyType == (int)resourceCenter.NoticeType.HandleGorupInvitor)
+            if (notifyType == TalkBaseInfoTypes.HandleGorupInvitor)
             {
-                HandleGroupInvitorContract para = CompactFormatter.GetInstance().Deserialize<TalkBase.HandleGroupInvitorContract>(info);
+                HandleGroupInvitorContract para = CompactPropertySerializer.Default.Deserialize<TalkBase.HandleGroupInvitorContract>(info, 0);
                 EvteMex.OrayGroup group = resourceCenter.ClientGlobalCache.GetGroup((string)para.GroupId, false);
                 if (para.agree)
                     describe = "同意了" + userName + "加入" + group.Name + "群组的邀请";
@@ -163,9 +163,9 @@ namespace GaltaVex.Views
                 return describe;
             }
             //处理群组申请
-            if (notifyType == (int)resourceCenter.NoticeType.HandleAddGroupRequest)
+            if (notifyType == TalkBaseInfoTypes.HandleAddGroupRequest)
             {
-                HandleAddGroupRequestContract para = CompactFormatter.GetInstance().Deserialize<TalkBase.HandleAddGroupRequestContract>(info);
+                HandleAddGroupRequestContract para = CompactPropertySerializer.Default.Deserialize<TalkBase.HandleAddGroupRequestContract>(info, 0);
                 EvteMex.OrayGroup group = resourceCenter.ClientGlobalCache.GetGroup((string)para.GroupId, false);
                 if (para.PassOrRefuse)
                     describe = "通过"+userName + "加入群组" + group.Name + "的申请";
@@ -283,9 +283,9 @@ namespace GaltaVex.Views
             if (!PageDataContext.OwnerFriendManager.ExistsByKey(groupID))
                 return true;
 
-            // Otherwise it flashes only when there is no chat view manager or no view open for
+            // Otherwise it flashes only when there is no chat form controller or no form open for
             // this group.
-            return ChatViewManager.Current == null || ChatViewManager.Current.GetByID(groupID) == null;
+            return chatFormController == null || chatFormController.GetExistedForm(groupID) == null;
         }
         public string GetOrgName(string orgID)
         {
@@ -295,7 +295,7 @@ namespace GaltaVex.Views
         #region 组织闪烁
         public bool NeedTwinkle4Org(string orgID)
         {
-            return ChatViewManager.Current == null || ChatViewManager.Current.GetByID(orgID) == null;
+            return chatFormController == null || chatFormController.GetExistedForm(orgID) == null;
         }
 
         public bool NeedTwinkle4AddFriendNotify()
@@ -304,10 +304,8 @@ namespace GaltaVex.Views
             if (!PageDataContext.OwnerFriendManager.ExistsByKey(this.MyID))
                 return true;
 
-            // Unlike the group and organisation checks, this returns false when there is no
-            // current chat view manager. It flashes only when a manager exists and it has no
-            // notice view open.
-            return ChatViewManager.Current != null && !ChatViewManager.Current.HasNotifyView();
+            // It flashes only when the notice panel is not the one shown on the right.
+            return !this.RightIsNoty();
         }
         #endregion
 

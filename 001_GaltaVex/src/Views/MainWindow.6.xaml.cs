@@ -77,7 +77,7 @@ namespace GaltaVex.Views {
 				string destName = destUnit.Name;
 				ImageSource imageSource;
 				if (destUnit.IsUser) {
-					imageSource = IconIndex.GetHeadImage(destUnit);
+					imageSource = (ImageSource)GlobalResourceManager.GetHeadImage(destUnit);
 				} else {
 					imageSource = ExtenseMethod.GetImageSource(Properties.Resources.Group, null);
 				}
@@ -132,13 +132,13 @@ namespace GaltaVex.Views {
 			// muting and unmuting both land here.
 			dontDisTurbList = App.ResourceCenter.ClientGlobalCache.CurrentUser.GetNotDisurbList();
 			if (recentListBox.IsAnyItemSelected(destID)) {
-				recentListBox.ItemNotDisturb(destID, true);
+				recentListBox.FillColorBack(destID);
 			}
 			unit = App.ResourceCenter.ClientGlobalCache.GetUnit(destID);
 			// Only group chats that are already open are refreshed; user chats have no such view.
 			if (!unit.IsUser && ChatFormController.OpenedIDList.Contains(destID)) {
 				GroupChatBox temp = chatFormController.GetChatForm(destID, false) as GroupChatBox;
-				temp.RefreshTopAndDisturb();
+				temp.UpdateTopAndDonDisturb();
 			}
 		}
 		internal void SynchTopChat(string destID) {
@@ -147,12 +147,12 @@ namespace GaltaVex.Views {
 			if (recentListBox.IsAnyItemSelected(destID)) {
 				// The pinned state is read from the reloaded list, so this handles both pinning
 				// and unpinning.
-				recentListBox.SetItemTop(destID, this.TopChatList.Contains(destID));
+				recentListBox.FillColor(destID, this.TopChatList.Contains(destID));
 			}
 			unit = App.ResourceCenter.ClientGlobalCache.GetUnit(destID);
 			if (!unit.IsUser && ChatFormController.OpenedIDList.Contains(destID)) {
 				GroupChatBox temp = chatFormController.GetChatForm(destID, false) as GroupChatBox;
-				temp.RefreshTopAndDisturb();
+				temp.UpdateTopAndDonDisturb();
 			}
 		}
 
@@ -165,9 +165,9 @@ namespace GaltaVex.Views {
 					try
 					{
 						// Playback is stopped only while the panel is shown.
-						if (videoPanal.VideoPanelGrid.Visibility == Visibility.Visible)
+						if (liveViewGrid.Visibility == Visibility.Visible)
 						{
-							videoPanal.VideoView.MediaPlayer.Stop();
+							liveViewGrid.VideoView.MediaPlayer.Stop();
 						}
 						LiveUiSet(Visibility.Visible);
 						UpdateRtspUrl(rtspUrl);
@@ -208,7 +208,7 @@ namespace GaltaVex.Views {
 					return;
 				}
 				// Without a connection, nothing is sent and no message is shown.
-				if (!CoreChannelHelper.IsConnected())
+				if (!App.ResourceCenter.Connected)
 				{
 					return;
 				}
@@ -226,7 +226,7 @@ namespace GaltaVex.Views {
 			}
 			catch (Exception ex)
 			{
-				App.Logger.Log(ex, "PushStream_PreviewMouseDown-->", ErrorLevel.Standard);
+				GlobalResourceManager.Logger.Log(ex, "PushStream_PreviewMouseDown-->", ErrorLevel.Standard);
 			}
 		}
 
@@ -281,7 +281,7 @@ namespace GaltaVex.Views {
 
 		private void MediaPlayer_EncounteredError(object sender, EventArgs e)
 		{
-			App.Logger.LogWithTime("播放报错");
+			GlobalResourceManager.Logger.LogWithTime("播放报错");
 		}
 		/// <summary>
 		/// 更新播放流的地址

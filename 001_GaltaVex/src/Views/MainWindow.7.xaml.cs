@@ -30,36 +30,36 @@ namespace GaltaVex.Views
         {
             GlobalResourceManager.UiSafeInvoker.BeginActionOnUI(() =>
              {
-                 if (liveViewGrid.mediaPlayer == null)
+                 if (liveViewGrid.VideoView.MediaPlayer == null)
                      return;
 
                  // Once ten ticks pass without a reset, Stop is called on every tick until the
                  // counter is reset.
                  if (stopedSec >= 10)
                  {
-                     liveViewGrid.mediaPlayer.Stop();
+                     liveViewGrid.VideoView.MediaPlayer.Stop();
                      return;
                  }
 
 
-                 if (liveViewGrid.mediaPlayer.IsPlaying)
+                 if (liveViewGrid.VideoView.MediaPlayer.IsPlaying)
                  {
-                     if (liveViewGrid.mediaPlayer.Media.Duration == 0)
+                     if (liveViewGrid.VideoView.MediaPlayer.Media.Duration == 0)
                      {
                          if (stopedSec >= 15)
                          {
-                             liveViewGrid.mediaPlayer.Stop();
+                             liveViewGrid.VideoView.MediaPlayer.Stop();
                          }
                          stopedSec++;
                          return;
                      }
                      else
                      {
-                         if (liveViewGrid.mediaPlayer.Time == 0)
+                         if (liveViewGrid.VideoView.MediaPlayer.Time == 0)
                          {
                              if (stopedSec >= 15)
                              {
-                                 liveViewGrid.mediaPlayer.Stop();
+                                 liveViewGrid.VideoView.MediaPlayer.Stop();
                              }
                              stopedSec++;
                              return;
@@ -79,7 +79,7 @@ namespace GaltaVex.Views
         /// <param name="e"></param>
         private void MediaPlayer_Opening(object sender, EventArgs e)
         {
-            App.ESLoger.LogWithTime("MediaPlayer_Opening");
+            GlobalResourceManager.Logger.LogWithTime("MediaPlayer_Opening");
         }
 
         private void MediaPlayer_PositionChanged(object sender, MediaPlayerPositionChangedEventArgs e)
@@ -107,7 +107,7 @@ namespace GaltaVex.Views
         {
             try
             {
-                this.RunInGUIThread(() =>
+                GlobalResourceManager.UiSafeInvoker.ActionOnUI(() =>
                 {
                     if (App.ResourceCenter.ClientGlobalCache.GetGroup(PageDataContext.CurChatID, false).GetAdministratorIDList().Contains(MyID)
                     && !(App.ResourceCenter.ClientGlobalCache.GetGroup(PageDataContext.CurChatID, false).GetAdministratorIDList().Contains(MyID)))
@@ -120,7 +120,7 @@ namespace GaltaVex.Views
                     }
                 });
             }
-            catch (Exception ex) { App.ESLoger.Log(ex, "MainWindow.player_IsVisibleChanged", ErrorLevel.Standard); }
+            catch (Exception ex) { GlobalResourceManager.Logger.Log(ex, "MainWindow.player_IsVisibleChanged", ErrorLevel.Standard); }
         }
 
         /// <summary>
@@ -166,7 +166,7 @@ namespace GaltaVex.Views
 
         internal void IsShowRstpUrl(string groupID)
         {
-            this.RunInGUIThread(() =>
+            GlobalResourceManager.UiSafeInvoker.ActionOnUI(() =>
             {
                 RtspUrl.Text = "";
             });
@@ -313,7 +313,7 @@ namespace GaltaVex.Views
                 // The full exception text is shown to the user before it is logged.
                 MessageBoxWindow.Show(ex.ToString());
 
-                App.ESLoger.Log(ex, "新消息。。", ErrorLevel.Standard);
+                GlobalResourceManager.Logger.Log(ex, "新消息。。", ErrorLevel.Standard);
             }
             return;
         }

@@ -5,21 +5,12 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Windows.Threading;
-using ESBasic.Threading;
 using LibVLCSharp.Shared;
 using OMCS.Passive;
-using GaltaVex.ImageX;
-using GaltaVex.Interface;
 using GaltaVex.Views;
-using GaltaVex.WindowX;
 using TalkBase;
 using TalkBase.Client;
 using TalkBase.Client.Application;
-using TalkBase.Tools;
-using TalkBase.Video;
-using TalkCommandEnum;
-using UnityToolX = TalkBase.UnityTool;
-using TalkBase.AppConfig;
 
 namespace GaltaVex.Views
 {
@@ -187,47 +178,6 @@ namespace GaltaVex.Views
             // The result is true only when the right pane already shows the chat for this ID.
             return !isLoad;
         }
-
-        internal void MainForm_LoadForm(object sender, HandleRequestEventArgs e)
-        {
-            IUnit unit = null;
-            if (e.Request.Sender.Type == TalkCommandEnum.CollType.Colleague)
-            {
-                unit = PClient.Platform.GetUnitByUserID(e.Request.Sender.CollID);
-            }
-            else if (e.Request.Sender.Type == TalkCommandEnum.CollType.Group)
-            {
-                unit = PClient.Platform.GetGroupByID(e.Request.Sender.CollID);
-            }
-            string lastWords = e.Request.Data;
-
-            //如果是开启状态，则跳过
-            bool isLoad = true;
-            // The open chat is checked first and then the recent list, and a new record is added
-            // only when neither already holds this sender.
-            if (IsExistChildFormLink(e.Request.Sender.CollID))
-            {
-                isLoad = false;
-            }
-
-
-            //最近外链窗口里面的聊天是否已经打开
-            if (isLoad)
-            { 
-                if (ExistRecentListForm(e.Request.Sender.CollID))
-                {
-                    isLoad = false;
-                }
-            }
-
-            if (isLoad)//打开窗口
-            {
-                // This switches to the recent pane before the record is added, so the new entry is
-                // shown.
-                recentButton_Click(recentButton, null);
-                Dispatcher.Invoke(() => recentListBox.AddRecentRecord(unit, lastWords, true));
-            }
-        }
     }
 
     partial class MainWindow
@@ -240,33 +190,21 @@ namespace GaltaVex.Views
         /// <returns></returns>
         bool IUnitInfoProvider.CheckUnitIsCurrentChatForm(IUnit unit)
         {
-            if (unit as ICollectGUnit == null)
+            if (unit == null)
             {
                 return false;
             }
-            if ((unit is ICollectGUnit) == false)
-            {
-                return false;
-            }
-            var teamUnit = unit as ICollectGUnit;
             object content = null;
             Dispatcher.Invoke(() =>
             {
                 content = TalkCoumRight.Content;
             });
-            var loading = content as LoadingUC;
-            // A loading placeholder is matched on the raw ID, while a chat form is matched on the
-            // suffix ID below.
-            if (teamUnit.CollID == loading?.CollId)
-            {
-                return true;
-            }
             if (!(content is IOwnerChatForm))
             {
                 return false;
             }
             IOwnerChatForm chatForm = content as IOwnerChatForm;
-            return GeneralChatHelper.GetSuffixId(teamUnit.CollID) == chatForm.ChatFormId();
+            return unit.ID == chatForm.ChatFormId();
         }
         #endregion
     }

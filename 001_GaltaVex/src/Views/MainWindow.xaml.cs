@@ -152,7 +152,7 @@ namespace GaltaVex.Views
         [DllImportAttribute("user32.dll", EntryPoint = "UnregisterHotKey")]
         public static extern bool UnregisterHotKey(IntPtr hWnd, int id);
         internal ObjectManager<string, FlatChatRecordWindow> chatRecordManager;
-        private System.Timers.Timer time4SaveRecentList = null;
+        private System.Timers.Timer time4SaveRecentList = new System.Timers.Timer();
 
         private LibVLCSharp.Shared.LibVLC _libvlc;
         private bool coreInitize;
