@@ -14,7 +14,7 @@ namespace GaltaVex.Controls
     /// <summary>
     /// Interaction logic for GlobalSearch.xaml
     /// </summary>
-    public class GlobalSearch : UserControl, System.Windows.Markup.IComponentConnector
+    public partial class GlobalSearch : UserControl
     {
         int pageSize;
         int pageIndex;
@@ -207,78 +207,6 @@ namespace GaltaVex.Controls
         private void Border_SizeChanged(object sender, SizeChangedEventArgs e)
         {
 
-        }
-        internal System.Windows.Controls.Border searchBorder;
-
-        internal System.Windows.Controls.TextBox searchElTextBox;
-
-        internal System.Windows.Controls.TextBlock searchColseBtn;
-
-        internal System.Windows.Controls.TextBlock allTB;
-
-        internal System.Windows.Controls.Border allBorder;
-
-        internal System.Windows.Controls.ScrollViewer allScrollViewer;
-
-        internal ChatContentBox allChatBox;
-
-        private bool _contentLoaded;
-
-        /// <summary>
-        /// InitializeComponent
-        /// </summary>
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-            {
-                return;
-            }
-            _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/66Talk;component/controls/globalsearch.xaml", System.UriKind.Relative);
-
-            System.Windows.Application.LoadComponent(this, resourceLocater);
-        }
-
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        internal System.Delegate _CreateDelegate(System.Type delegateType, string handler)
-        {
-            return System.Delegate.CreateDelegate(delegateType, this, handler);
-        }
-
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
-        {
-            switch (connectionId)
-            {
-                case 1:
-                    this.searchBorder = ((System.Windows.Controls.Border)(target));
-                    return;
-                case 2:
-                    this.searchElTextBox = ((System.Windows.Controls.TextBox)(target));
-                    return;
-                case 3:
-                    this.searchColseBtn = ((System.Windows.Controls.TextBlock)(target));
-                    this.searchColseBtn.MouseDown += new System.Windows.Input.MouseButtonEventHandler(this.searchColseBtn_MouseDown);
-                    return;
-                case 4:
-                    this.allTB = ((System.Windows.Controls.TextBlock)(target));
-                    return;
-                case 5:
-                    this.allBorder = ((System.Windows.Controls.Border)(target));
-                    return;
-                case 6:
-                    this.allScrollViewer = ((System.Windows.Controls.ScrollViewer)(target));
-                    return;
-                case 7:
-                    this.allChatBox = ((ChatContentBox)(target));
-                    return;
-            }
-            this._contentLoaded = true;
         }
     }
 }

@@ -1,9 +1,7 @@
 using EvteMex;
-using EvteMex.Utility;
 using GaltaVex.BackManagement;
 using GaltaVex.Controller;
 using GaltaVex.Models;
-using GaltaVex.Utility;
 using GaltaVex.ViewModels;
 using GaltaVex.Views;
 using System;
@@ -489,7 +487,7 @@ namespace GaltaVex.Controls
             try
             {
                 //判断权限
-                var isAdmin = App.ResourceCenter.ClientGlobalCache.CurrentUser.UserStatus == TalkBase.UserStatus.Admin;
+                var isAdmin = CommonOptions.InitialOptions.IsAdmin;
                 // Users whose status is Admin get no action from this menu item and no message.
                 if (isAdmin)
                 {
@@ -538,7 +536,7 @@ namespace GaltaVex.Controls
             try
             {
                 //判断权限
-                var isAdmin = App.ResourceCenter.ClientGlobalCache.CurrentUser.UserStatus == TalkBase.UserStatus.Admin;
+                var isAdmin = CommonOptions.InitialOptions.IsAdmin;
                 if (isAdmin)
                 {
                     return;
@@ -585,7 +583,7 @@ namespace GaltaVex.Controls
                 // so this string must match the text in the catalog header template exactly.
                 if (textBlock != null && textBlock.Text != null && textBlock.Text == "创建群组")
                 {
-                    var current = App.ResourceCenter.ClientGlobalCache.CurrentUser.UserStatus == TalkBase.UserStatus.Admin;
+                    var current = CommonOptions.InitialOptions.IsAdmin;
 
                     if (current == false)
                     {
@@ -852,7 +850,7 @@ namespace GaltaVex.Controls
         #region 创建群窗口
         private void CreateGroup_Click(object sender, RoutedEventArgs e)
         {
-            var current = App.ResourceCenter.ClientGlobalCache.CurrentUser.UserStatus == TalkBase.UserStatus.Admin;
+            var current = CommonOptions.InitialOptions.IsAdmin;
             if (current == false)
             {
                 this.OpenCreateGroupWin();
@@ -984,7 +982,7 @@ namespace GaltaVex.Controls
 
         private void ModifyGroup_Click(object sender, RoutedEventArgs e)
         {
-            var info = App.ResourceCenter.ClientGlobalCache.CurrentUser.UserStatus == TalkBase.UserStatus.Admin;
+            var info = CommonOptions.InitialOptions.IsAdmin;
             if (info == true)
             {
                 return;

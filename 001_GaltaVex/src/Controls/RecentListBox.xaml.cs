@@ -88,6 +88,17 @@ namespace GaltaVex.Controls
                 this.ClearUnRead(model);
             }
         }
+        /// <summary>
+        /// 改变已在最近会话中的某项的最后一句话（不改变顺序与未读数）。
+        /// </summary>
+        internal void UpdateRecent4ID(string unitID, string lastWords)
+        {
+            RecentContactModel model = this.Items.Find(p => p.ID == unitID);
+            if (model != null)
+            {
+                model.LastWords = lastWords;
+            }
+        }
         #endregion
 
         #region 移除与刷新

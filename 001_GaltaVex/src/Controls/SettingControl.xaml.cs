@@ -3,8 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using ESFramework.Boost.NetworkDisk.Passive;
-using ESBasic.Network;
 using GaltaVex.Controls.Disk;
 using GaltaVex.Controls;
 using EvteMex;

@@ -97,7 +97,7 @@ namespace GaltaVex.Controls
             {
                 int imgWidth = win.CurrentImage.Width;
                 int imgHeight = win.CurrentImage.Height;
-                headImg.ImageSource = ExtenseMethod.GetImageSource(win.headBmp,null);
+                headImg.ImageSource = ExtenseMethod.GetImageSource(win.headBmp, (string)null);
                 selfPhoto = true;
             }
         }
@@ -112,7 +112,7 @@ namespace GaltaVex.Controls
             bool? inputTextResult = inputText.ShowDialog();
             if (inputTextResult  == true)
             {
-                headImg.ImageSource = ExtenseMethod.GetImageSource( inputText.CurrentImage,null);
+                headImg.ImageSource = ExtenseMethod.GetImageSource( inputText.CurrentImage, (string)null);
                 selfPhoto = true;
             }
         }

@@ -101,14 +101,14 @@ namespace GaltaVex.Views
                     this.newPhone = (string)this.phone.Text.Trim();
                     if (string.IsNullOrEmpty(this.newPhone))
                     {
-                        EvteMex.CommonHelper.ShowToolTip((object)CydebexLanResourceHelper.TipContent_PLZ_IP_2);
+                        EvteMex.CommonHelper.ShowToolTip(CydebexLanResourceHelper.TipContent_PLZ_IP_2);
                         this.phone.SelectAll();
                         this.phone.Focus();
                         return;
                     }
                     if (!EvteMex.CommonHelper.IsPhoneNumber((string)this.newPhone))
                     {
-                        EvteMex.CommonHelper.ShowToolTip((object)CydebexLanResourceHelper.TipContent_PLZ_RE);
+                        EvteMex.CommonHelper.ShowToolTip(CydebexLanResourceHelper.TipContent_PLZ_RE);
                         this.phone.SelectAll();
                         this.phone.Focus();
                         return;
@@ -117,7 +117,7 @@ namespace GaltaVex.Views
 
                 if (string.IsNullOrEmpty(smsCode))
                 {
-                    EvteMex.CommonHelper.ShowToolTip((object)CydebexLanResourceHelper.Common_PLZ_Input_TB8);
+                    EvteMex.CommonHelper.ShowToolTip(CydebexLanResourceHelper.Common_PLZ_Input_TB8);
                     this.smsCode.SelectAll();
                     this.smsCode.Focus();
                     return;
@@ -135,14 +135,14 @@ namespace GaltaVex.Views
 
                 // Every result, success or not, is shown before closing; only SUCCESS sets
                 // DialogResult to true.
-                EvteMex.CommonHelper.ShowToolTip((object)EnumDescription.GetFieldText((object)result));
+                EvteMex.CommonHelper.ShowToolTip(EnumDescription.GetFieldText((object)result));
                 this.Close();
             }
             catch (Exception ox)
             {
                 // On an exception the dialog stays open and shows the message.
                 GlobalResourceManager.Logger.Log(ox, "CS_ChangeMyPhone", ErrorLevel.Standard);
-                EvteMex.CommonHelper.ShowToolTip((object)ox.Message);
+                EvteMex.CommonHelper.ShowToolTip(ox.Message);
             }
         }
     }

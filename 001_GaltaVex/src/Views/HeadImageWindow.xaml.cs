@@ -130,7 +130,7 @@ namespace GaltaVex.Views
                         graphics.DrawImage(image, new System.Drawing.Rectangle(0, 0, headBmp.Width, headBmp.Height), new System.Drawing.Rectangle(x, y, CutWidth, CutHeight), GraphicsUnit.Pixel);
                         // The OK button reads CurBitMap, so it stays null until a picture has
                         // loaded.
-                        CurBitMap = headBmp.GetImageSource();
+                        CurBitMap = (BitmapSource)headBmp.GetImageSource();
                     }
                     this.headImg.Source = headBmp.GetImageSource();
                 }

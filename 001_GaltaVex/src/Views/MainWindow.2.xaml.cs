@@ -9,14 +9,10 @@ using ESBasic.ObjectManagement.Managers;
 using OMCS.Passive;
 using TalkBase;
 using TalkBase.Client;
-using TalkBase.Common;
 using EvteMex.Core;
 using GaltaVex;
 using GaltaVex.ViewModels;
 using GaltaVex.Controls;
-using GaltaVex.Controls.Window;
-using GaltaVex.Tools;
-using GaltaVex.Resources;
 
 namespace GaltaVex.Views
 {

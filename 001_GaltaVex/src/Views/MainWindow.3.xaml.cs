@@ -6,21 +6,14 @@ using System.Windows.Threading;
 
 using TalkBase;
 using TalkBase.Client;
-using TalkBase.Client.Application;
-using TalkBase.Client.Utils;
-using TalkBase.DesktopGUI;
 
 using EvteMex;
-using EvteMex.Log;
-using EvteMex.Utils;
-using EvteMex.Utils.CustomConfig;
 using GaltaVex.Controller;
 using GaltaVex.Controls;
 using GaltaVex.Helpers;
 using GaltaVex.Models;
 using GaltaVex.ViewModels;
 
-using ESFramework.Client.MVVM;
 
 using static GaltaVex.Views.MessageBoxWindow;
 
@@ -135,8 +128,8 @@ namespace GaltaVex.Views
 					return;
 				}
 
-				MessageBoxWindow msgBoxWnd = new MessageBoxWindow(string.Format(GlobalPara.Lang.Confirm_Delete_GroupName_GroupChat, group.Name),
-					"", ButtonEnum.YesNo);
+				MessageBoxWindow msgBoxWnd = new MessageBoxWindow("解散群", string.Format("你确定要解散群{0}吗？", group.Name),
+					ButtonEnum.YesNo);
 				bool? dialogResult = msgBoxWnd.ShowDialog();
 				// A dialog result of false cancels. So does any outcome where the Yes button was
 				// not the one pressed, even a null result.
@@ -149,8 +142,8 @@ namespace GaltaVex.Views
 				// The server delete comes first. The lists and the chat window are cleaned up only
 				// if it did not throw.
 				this.resourceCenter.ClientOutter.DeleteGroup(group.ID);
-				groupListBox.RemoveUnitExceptRecentPage(group.ID); recentListBox.RemoveUnit(group.ID);
-				chatFormController.DestructWindow(group.ID);
+				groupListBox.RemoveGroup(group.ID); recentListBox.RemoveUnit(group.ID);
+				chatFormController.CloseForm(group.ID); chatFormController.DeleteForm(group.ID);
 				GlobalResourceManager.Logger.LogWithTime(string.Format("已解散群：{0}", group.Name));
 			}
 			catch (Exception e)
@@ -175,7 +168,7 @@ namespace GaltaVex.Views
 				bool notMember = group == null || group.MemberList.Count == 0 || !group.MemberList.Contains(this.MyID);
 				if (notMember)
 				{
-					groupListBox.RemoveUnitExceptRecentPage(groupID); recentListBox.RemoveUnit(groupID);
+					groupListBox.RemoveGroup(groupID); recentListBox.RemoveUnit(groupID);
 				}
 				else
 				{
@@ -187,7 +180,7 @@ namespace GaltaVex.Views
 						return;
 					}
 
-					MessageBoxWindow msgBoxWnd = new MessageBoxWindow(GlobalPara.Lang.ConfirmQuitGroup, string.Format(GlobalPara.Lang.ConfirmQuitGroupDetail, group.Name), ButtonEnum.YesNo);
+					MessageBoxWindow msgBoxWnd = new MessageBoxWindow("退出群", string.Format("你确定要退出群{0}吗？", group.Name), ButtonEnum.YesNo);
 					bool? dialogResult = msgBoxWnd.ShowDialog();
 					// Same rule as for deleting: anything but an explicit Yes cancels.
 					bool canceled = (dialogResult.GetValueOrDefault() == false && dialogResult.HasValue) || msgBoxWnd.ButtonResult != ButtonResult.Yes;
@@ -197,9 +190,9 @@ namespace GaltaVex.Views
 					}
 
 					this.resourceCenter.ClientOutter.QuitGroup(group.ID);
-					groupListBox.RemoveUnitExceptRecentPage(group.ID);
+					groupListBox.RemoveGroup(group.ID);
 					recentListBox.RemoveUnit(group.ID);
-					chatFormController.DestructWindow(group.ID);
+					chatFormController.CloseForm(group.ID); chatFormController.DeleteForm(group.ID);
 					GlobalResourceManager.Logger.LogWithTime(string.Format("已退出群：{0}", group.Name));
 				}
 			}
@@ -221,7 +214,7 @@ namespace GaltaVex.Views
 			bool isShowPlay = false || this.IsShowPlayerVideo;
 			if (isShowPlay)
 			{
-				this.SwitchPalyer(GlobalPara.ChatBroader_Key);
+				this.SwitchPalyer("");
 			}
 			else
 			{
@@ -238,6 +231,8 @@ namespace GaltaVex.Views
 
 		private void ClientGlobalCache_BatchLoadCompleted()
 		{
+			this.topChatList = this.resourceCenter.ClientGlobalCache.CurrentUser.GetTopChatList();
+			this.dontDisTurbList = this.resourceCenter.ClientGlobalCache.CurrentUser.GetNotDisurbList();
 			event2ChatListBridge = new Event2ChatListBridge<ZaltaVex, OrayGroup, OrayOrganization>(this.resourceCenter, this.twinkleNotifyIcon1, this.friendListBox,
 				this.groupListBox, this.recentListBox,this.orgViewBox);
 			GlobalResourceManager.UiSafeInvoker.ActionOnUI(new Action(() =>
@@ -302,7 +297,7 @@ namespace GaltaVex.Views
 		/// <param name="clientType"></param>
 		private void BasicOutter_MyDeviceOffline(ESFramework.ClientType clientType)
 		{
-			ZaltaVexPlus user = (ZaltaVexPlus)this.friendListBox.GetUnitExceptRecentPage(MyID);
+			ZaltaVexPlus user = this.friendListBox.FindUser4Cache(MyID);
 			if (user == null)
 				return;
 			user.IsWebClientOnline = CustomConfigController.GetCustomService().IsWebClientOnline();
@@ -314,7 +309,7 @@ namespace GaltaVex.Views
 		/// <param name="clientType"></param>
 		private void BasicOutter_MyDeviceOnline(ESFramework.ClientType clientType)
 		{
-			ZaltaVexPlus userplus = (ZaltaVexPlus)this.friendListBox.GetUnitExceptRecentPage(MyID);
+			ZaltaVexPlus userplus = this.friendListBox.FindUser4Cache(MyID);
 			if (userplus == null)
 				return;
 			userplus.IsWebClientOnline = CustomConfigController.GetCustomService().IsWebClientOnline();

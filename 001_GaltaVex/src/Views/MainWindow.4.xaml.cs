@@ -2,7 +2,6 @@ using ESBasic;
 using ESBasic.Loggers;
 using EvteMex;
 using GaltaVex.Controls;
-using GaltaVex.Tools;
 using GaltaVex.ViewModels;
 using System;
 using System.Threading;
@@ -11,7 +10,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using TalkBase;
 using TalkBase.Client;
-using TalkBase.Client.Application;
 
 namespace GaltaVex.Views
 {
@@ -32,9 +30,9 @@ namespace GaltaVex.Views
 				base.Cursor = Cursors.Wait;
 				Thread.Sleep(100);
 				toolTip1 = new System.Windows.Forms.ToolTip();
-				friendListBox.Initialize_AfterInitComplete();
-				orgViewBox.Initialize(resourceCenter, this, onlyShowEnterpriseZone: true);
-				groupListBox.Initialize_AfterInitComplete();
+				friendListBox.Initialize();
+				orgViewBox.Initialize(resourceCenter, this, initUser: true);
+				groupListBox.Initialize();
 				LeftListControl = recentListBox;
 				ShowLatestStatus();
 				BindSource();
@@ -68,7 +66,7 @@ namespace GaltaVex.Views
 		private void BindSource()
 		{
 			ZaltaVex currentUser = resourceCenter.ClientGlobalCache.CurrentUser;
-			ImageSource headImageSource = (ImageSource)currentUser.GetHeadImageSource();
+			ImageSource headImageSource = (ImageSource)GlobalResourceManager.GetHeadImageSource(currentUser);
 			MainViewModel mainViewModel = new MainViewModel();
 			mainViewModel.HeadImage = headImageSource;
 			mainViewModel.UnreadMessageCount = 0;
@@ -156,7 +154,7 @@ namespace GaltaVex.Views
 
 		private void MyInfoChange_NotifyWindowUiSafe()
 		{
-			ImageSource headImageSource = (ImageSource)App.ResourceCenter.ClientGlobalCache.CurrentUser.GetHeadImageSource();
+			ImageSource headImageSource = (ImageSource)GlobalResourceManager.GetHeadImageSource(App.ResourceCenter.ClientGlobalCache.CurrentUser);
 			MainViewModel mainViewModel = base.DataContext as MainViewModel;
 			mainViewModel.HeadImage = headImageSource;
 			head_Border.ToolTip = "ID: " + MyID + "\nName: " + App.ResourceCenter.ClientGlobalCache.CurrentUser.Name;
@@ -166,7 +164,7 @@ namespace GaltaVex.Views
 				UpdateUserInfoBox updateUserInfoBox = TalkCoumRight.Content as UpdateUserInfoBox;
 				if (updateUserInfoBox != null)
 				{
-					updateUserInfoBox.EmergeCalled();
+					updateUserInfoBox.Initialize();
 				}
 			}
 		}
@@ -218,7 +216,7 @@ namespace GaltaVex.Views
 			isChecked = settingControl.notyRadioBtn.IsChecked;
 			if (isChecked.Value)
 			{
-				settingControl.Click_Open_Noty(null, null);
+				settingControl.notyRadioBtn_PreviewMouseDown(null, null);
 				return;
 			}
 			isChecked = settingControl.systemBtn.IsChecked;
@@ -238,13 +236,13 @@ namespace GaltaVex.Views
 			isChecked = settingControl.diskBtn.IsChecked;
 			if (isChecked.Value)
 			{
-				settingControl.Click_Open_Disk(null, null);
+				settingControl.diskBtn_Checked(null, null);
 				return;
 			}
 			isChecked = settingControl.CommondiskBtn.IsChecked;
 			if (isChecked.Value)
 			{
-				settingControl.Click_Open_CommonDisk(null, null);
+				settingControl.CommondiskBtn_Checked(null, null);
 				return;
 			}
 			isChecked = settingControl.updatePassBtn.IsChecked;

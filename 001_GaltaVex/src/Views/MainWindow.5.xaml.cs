@@ -6,17 +6,13 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using ESFramework.Boost.Services;
 using TalkBase.Client;
-using ESFramework.Boost.Services.ClientBase;
 using ESPlus.Serialization;
 using TalkBase;
 using GaltaVex.ViewModels;
 using GaltaVex.Controls;
-using ESFramework.Boost.GlobalCache.SNAction;
 using GaltaVex.Models;
 using EvteMex;
-using ESFramework.Boost.GlobalCache;
 
 
 namespace GaltaVex.Views
@@ -64,7 +60,7 @@ namespace GaltaVex.Views
             {
                 return;
             }
-            groupListBox.RefreshList();
+            groupListBox.BindSource();
             if (LeftListControl != null)
             {
                 LeftListControl.Visibility = Visibility.Collapsed;
@@ -99,7 +95,7 @@ namespace GaltaVex.Views
             if (friendListBox == null)
                 return;
 
-            friendListBox.RefreshList();
+            friendListBox.RefDataBind_CatelogList();
             //关闭其他窗体
             if (LeftListControl != null)
             {

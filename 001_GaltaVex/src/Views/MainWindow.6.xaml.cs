@@ -1,6 +1,5 @@
 using ESBasic.Loggers;
 using ESFramework;
-using ESFramework.Boost;
 using LibVLCSharp.Shared;
 using System;
 using System.Collections.Generic;
@@ -16,25 +15,11 @@ using System.Windows.Threading;
 using EvteMex;
 using TalkBase;
 using TalkBase.Client;
-using TalkBase.Client.Application;
-using TalkBase.Client.BasicHelper;
-using TalkBase.Client.FileTransfer;
-using TalkBase.Common;
-using TalkBase.Message;
-using TalkBase.Message.GroupModify;
-using GaltaVex.Controllers;
-using GaltaVex.ESPlus;
-using GaltaVex.Modules.Notifys;
-using GaltaVex.Dialog;
-using GaltaVex.Services;
 using GaltaVex.Controls;
 using GaltaVex.Helpers;
-using GaltaVex.Core;
-using GaltaVex.Controls.ModuleControl;
 using GaltaVex.Controller;
 using GaltaVex.ViewModels;
 using Newtonsoft.Json;
-using GaltaVex.DataModels;
 
 namespace GaltaVex.Views {
 	/// <summary>
@@ -136,8 +121,8 @@ namespace GaltaVex.Views {
 			}
 			unit = App.ResourceCenter.ClientGlobalCache.GetUnit(destID);
 			// Only group chats that are already open are refreshed; user chats have no such view.
-			if (!unit.IsUser && ChatFormController.OpenedIDList.Contains(destID)) {
-				GroupChatBox temp = chatFormController.GetChatForm(destID, false) as GroupChatBox;
+			if (!unit.IsUser && ChatFormController.isExistForm(destID)) {
+				GroupChatBox temp = chatFormController.GetGroupForms4ID(destID);
 				temp.UpdateTopAndDonDisturb();
 			}
 		}
@@ -150,8 +135,8 @@ namespace GaltaVex.Views {
 				recentListBox.FillColor(destID, this.TopChatList.Contains(destID));
 			}
 			unit = App.ResourceCenter.ClientGlobalCache.GetUnit(destID);
-			if (!unit.IsUser && ChatFormController.OpenedIDList.Contains(destID)) {
-				GroupChatBox temp = chatFormController.GetChatForm(destID, false) as GroupChatBox;
+			if (!unit.IsUser && ChatFormController.isExistForm(destID)) {
+				GroupChatBox temp = chatFormController.GetGroupForms4ID(destID);
 				temp.UpdateTopAndDonDisturb();
 			}
 		}

@@ -282,7 +282,7 @@ namespace GaltaVex.Views
                         //引导窗体
                         List<GuideModel> staticDataResource
                             = new List<GuideModel>();
-                        staticDataResource.Add(new GuideModel { guideControl = groupListBox.SearchBorder, GuideHintContent = App.GetString("Created_An_Groups") });
+                        staticDataResource.Add(new GuideModel { Element = groupListBox.SearchBorder, Content = App.GetString("Created_An_Groups") });
 
                         GuideWindow guideWindow = new GuideWindow(this, staticDataResource);
 

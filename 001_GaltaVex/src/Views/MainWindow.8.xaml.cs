@@ -129,7 +129,7 @@ namespace GaltaVex.Views
                 if (media != null)
                     media.Dispose();
 
-                media = new Media(_libvlc, Video_url, Media.FromType.FromLocation);
+                media = new Media(_libvlc, Video_url, FromType.FromLocation);
                 media.AddOption(":sout-all");
                 media.AddOption(":sout-keep");
                 media.AddOption(":no-sout-rtp-sap");

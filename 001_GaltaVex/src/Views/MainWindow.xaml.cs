@@ -12,11 +12,8 @@ using System.Windows.Media.Animation;
 using System.Timers;
 using System.Threading;
 using System.Threading.Tasks;
-using ESFramework.Boost.MSide.ResourceManagement;
-using ESFramework.Boost.MSide.Business;
 using ESPlus.Application.Basic;
 using ESPlus.FileTransceiver;
-using ESFramework.MSide;
 using ESFramework;
 using EvteMex;
 using TalkBase;
@@ -27,8 +24,6 @@ using GaltaVex.Controls;
 using GaltaVex.ViewModels;
 using System.Windows.Media.Effects;
 using GaltaVex.Controls.Disk;
-using SYS.ESF.Lib;
-using GaltaVex.Controls.OrayToken;
 using System.Diagnostics.Contracts;
 
 namespace GaltaVex.Views
@@ -238,7 +233,7 @@ namespace GaltaVex.Views
                 this.twinkleNotifyIcon1.SetIconStatus(UserStatus.OffLine);
                 foreach (ZaltaVex  item in this.resourceCenter.ClientGlobalCache.GetAllUser())
                 {
-                    item.Status = UserStatus.OffLine;
+                    item.UserStatus = UserStatus.OffLine;
                 }
             }
             

@@ -1,4 +1,3 @@
-using Lib.Extentions;
 using EvteMex;
 using System;
 using System.CodeDom.Compiler;
@@ -11,15 +10,11 @@ using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Media;
 using TalkBase;
-using TalkBase.JTalkPlus;
-using CommonOptions = TalkBase.CommonOptions;
 
 using Ui = System.Windows.Controls;
 using GaltaVex.Models;
 using System.Diagnostics.Eventing.Reader;
 using GaltaVex.Controls;
-using Lib.Util;
-using CSkin;
 
 namespace GaltaVex.Views
 {

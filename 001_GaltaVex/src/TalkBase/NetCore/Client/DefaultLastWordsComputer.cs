@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TalkBase.Client;
-using Telrorix.DBTalk;
 
 namespace TalkBase.NetCore.Client
 {
