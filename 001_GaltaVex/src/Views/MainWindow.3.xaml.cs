@@ -300,7 +300,7 @@ namespace GaltaVex.Views
 			ZaltaVexPlus user = this.friendListBox.FindUser4Cache(MyID);
 			if (user == null)
 				return;
-			user.IsWebClientOnline = CustomConfigController.GetCustomService().IsWebClientOnline();
+			user.IsWebClientOnline = !string.IsNullOrEmpty(CommonHelper.GetTypes());
 		}
 
 		/// <summary>
@@ -312,7 +312,7 @@ namespace GaltaVex.Views
 			ZaltaVexPlus userplus = this.friendListBox.FindUser4Cache(MyID);
 			if (userplus == null)
 				return;
-			userplus.IsWebClientOnline = CustomConfigController.GetCustomService().IsWebClientOnline();
+			userplus.IsWebClientOnline = !string.IsNullOrEmpty(CommonHelper.GetTypes());
 		}
 		#endregion
 	}

@@ -339,7 +339,7 @@ namespace GaltaVex.Views
                         // reassigns the parameter.
                         senderID = projectID;
                     }
-                    _this = ChatFormController.PopChatForm(senderID, false) as FriendChatBox;
+                    _this = ChatFormController.GetForm(senderID, true) as FriendChatBox;
                 }
                 if(_this != null)
                 {
@@ -375,7 +375,7 @@ namespace GaltaVex.Views
         private void do_fileOutter_FileResponseReceived(TransferingProject project, bool agreeReceive)
         {
             //  对端表示response，表示拒绝接收文件。通知聊天界面.
-            FriendChatBox _this = (FriendChatBox)ChatFormController.PopChatForm(project.RemoteClientID, false);
+            FriendChatBox _this = (FriendChatBox)ChatFormController.GetForm(project.RemoteClientID, true);
             _this.SendRjcetFileFeedback();
         }
         #endregion
