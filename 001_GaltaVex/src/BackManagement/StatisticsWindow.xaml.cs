@@ -5,8 +5,6 @@ using LibVLCSharp.WPF;
 using Newtonsoft.Json;
 using GaltaVex.BackManagement;
 using TalkBase;
-using GaltaVex.TalkDesktop;
-using GaltaVex.AdminTerminalPlug;
 /********************************************************************
 	界面功能:   用户管理界面
 *********************************************************************/
@@ -139,7 +137,7 @@ namespace GaltaVex.BackManagement
             this.OperationStop = string.Empty;
             this.OperationFreeze = string.Empty;
             this.CreateTime = string.Empty;
-            this.State = ESBasic.EnumDescription.GetFieldText(UserState.Offline);
+            this.State = ESBasic.EnumDescription.GetFieldText(UserStatus.OffLine);
         }
 
         public Member(ZaltaVex oray, int count)

@@ -6,18 +6,13 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
-using OMCS.WPF.Skin.Controls;
 using Telrorix.ChatRendering;
-using EvteMex.Core.Business;
 using TalkBase;
 using ESFramework;
 using System.Drawing;
 using OMCS.Passive.ShortMessages;
-using EvteMex.Core.Cache;
-using ESBasicWPF;
 using Newtonsoft.Json;
 using System.Threading;
-using GaltaVex.Utils;
 using System.Timers;
 using System.Windows.Input;
 using GaltaVex.Models;
@@ -25,12 +20,9 @@ using ESBasic.Loggers;
 using OMCS.Passive;
 using GaltaVex.Views;
 using TalkBase.Client;
-using EvteMex.Core.Controllers;
 using ESBasic.ObjectManagement.Managers;
-using GaltaVex.Untils;
 using System.Diagnostics.CodeAnalysis;
 using System.CodeDom;
-using GaltaVex.Cropper;
 
 namespace GaltaVex.Controls
 {
@@ -108,7 +100,7 @@ namespace GaltaVex.Controls
             }
             catch (Exception ex)
             {
-                LogPool.Instance.Exception(ex, "聊天室Id【ReCallMsg】{msgID}", ErrorLevel.Standard);
+                GlobalResourceManager.Logger.Log(ex, "聊天室Id【ReCallMsg】{msgID}", ErrorLevel.Standard);
             }
         }
 
@@ -126,8 +118,8 @@ namespace GaltaVex.Controls
         #region 表情面板
         private void emotionButton_Click(object sender, RoutedEventArgs e)
         {
-            // When abv is set and returns false, the click does nothing.
-            if (this.abv != null && !this.abv.Invoke())
+            // When SendingCondition is set and returns false, the click does nothing.
+            if (this.SendingCondition != null && !this.SendingCondition.Invoke())
             {
                 return;
             }
@@ -147,7 +139,7 @@ namespace GaltaVex.Controls
 
         private void captureScreenButton_Click(object sender, RoutedEventArgs e)
         {
-            if (this.abv != null && !this.abv.Invoke())
+            if (this.SendingCondition != null && !this.SendingCondition.Invoke())
             {
                 return;
             }
@@ -184,7 +176,7 @@ namespace GaltaVex.Controls
             }
             catch (Exception ex)
             {
-                LogPool.Instance.Exception(ex, "SendImageMessage", ErrorLevel.Standard);
+                GlobalResourceManager.Logger.Log(ex, "SendImageMessage", ErrorLevel.Standard);
             }
         }
         #endregion
@@ -196,7 +188,7 @@ namespace GaltaVex.Controls
         {
             if (this.CheckAudioMessageController())
             {
-                if ((this.abv == null || this.abv.Invoke()))
+                if ((this.SendingCondition == null || this.SendingCondition.Invoke()))
                 {
                     try
                     {
@@ -329,7 +321,7 @@ namespace GaltaVex.Controls
 
 		private void ImageButton_Click(object sender, RoutedEventArgs e)
 		{
-			if (this.abv != null && !this.abv.Invoke())
+			if (this.SendingCondition != null && !this.SendingCondition.Invoke())
 			{
 				return;
 			}

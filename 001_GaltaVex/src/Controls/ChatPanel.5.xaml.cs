@@ -1,25 +1,11 @@
-using ESFramework.Boost.CollectionExtMethod;
-using ESFramework.Boost.EntityFramework.NH;
-using ESFramework.Boost.WindowForm;
 using Lsj.Util.Win32;
 using Newtonsoft.Json.Linq;
 using OMCS.Passive;
 using EvteMex;
 using EvteMex.Controls;
-using EvteMex.CustomCommand;
-using EvteMex.Entity;
-using EvteMex.FileTransfer;
-using EvteMex.Listeners;
-using EvteMex.NH;
 using EvteMex.Resource;
-using EvteMex.SocketProxy;
-using GaltaVex.Helps;
 using GaltaVex.Models;
 using GaltaVex.Views;
-using GaltaVex.Views.Chatting;
-using GaltaVex.Views.PhotoRemarks;
-using GaltaVex.Windows;
-using GaltaVex.Windows.Chatting;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -201,7 +187,7 @@ namespace GaltaVex.Controls
         private void FocusInputBox()
         {
             // Focus is deferred through the dispatcher rather than set during the current handler.
-            this.Dispatcher.BeginInvoke(DispatcherPriority.Render, new Action(this.FocusInputBoxCallback));
+            this.Dispatcher.BeginInvoke(DispatcherPriority.Render, new Action(this.FocusInputbox));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -240,7 +226,7 @@ namespace GaltaVex.Controls
             // The picture is sent only when the dialog closes with true. Cancel or closing the
             // window sends nothing.
             if (nullable.GetValueOrDefault() && fileSelWindows.DialogResult.GetValueOrDefault())
-                this.chatRoom.SendPicMessage(path);
+                this.chatRoom.DropSendFiles(path);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -4,8 +4,6 @@ using LibVLCSharp.Shared;
 using OMCS.Passive;
 using EvteMex;
 using GaltaVex.Views;
-using OrderFileSave;
-using Telrorix.Wpf.FileTransceiver.Panel;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,32 +16,20 @@ using ESBasic.Loggers;
 using ESPlus.FileTransceiver;
 using TalkBase;
 using System.Runtime.InteropServices;
-using GaltaVex.Utils;
 using GaltaVex.Controller;
-using OCSEscortProtocol;
-using ESFramework.Boost.Protocol;
 using ESFramework;
 using EvteMex.Core;
-using OMCS.WPF.Editor;
 using System.Timers;
-using Telrorix.AddIns.PreContactElement;
 using System.Windows.Threading;
 using ESPlus.Application;
-using GaltaVex.Interface;
-using GaltaVex.Common;
-using OMCS.Passive.Modules.GroupModule;
 using System.Security.Cryptography;
 using TalkBase.Client.Application;
-using Telrorix.AddIns;
-using EvteMex.Common;
 using System.Drawing.Imaging;
 using System.Text.RegularExpressions;
 using System.Windows.Documents;
 using System.Runtime.CompilerServices;
 using System.IO.Compression;
 using LibVLCSharp.WPF;
-using APWWS;
-using static APWWSPara;
 using System.Dynamic;
 #endregion
 
@@ -212,11 +198,11 @@ namespace GaltaVex.Controls
             bool isDeletingGroup = (App.ResourceCenter.UserID == this.currentGroup.CreatorID);
             if (isDeletingGroup)
             {
-                this.aep?.Invoke(this.currentGroup);
+                this.DeleteGroupClicked?.Invoke(this.currentGroup);
             }
             else
             {
-                this.aeq?.Invoke(this.currentGroup.ID);
+                this.ExitGroupClicked?.Invoke(this.currentGroup.ID);
             }
         }
         #endregion

@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
+using ESFramework.Boost.NetworkDisk.Passive;
 using GaltaVex.Controls.Disk;
 using GaltaVex.Controls;
 using EvteMex;

@@ -6,6 +6,7 @@ using System.Windows.Threading;
 
 using TalkBase;
 using TalkBase.Client;
+using TalkBase.Client.Application;
 
 using EvteMex;
 using GaltaVex.Controller;

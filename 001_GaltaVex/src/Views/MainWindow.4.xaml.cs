@@ -10,6 +10,8 @@ using System.Windows.Input;
 using System.Windows.Media;
 using TalkBase;
 using TalkBase.Client;
+using TalkBase.Client.Application;
+using static GaltaVex.GlobalResourceManager;
 
 namespace GaltaVex.Views
 {

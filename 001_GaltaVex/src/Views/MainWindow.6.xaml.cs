@@ -15,6 +15,7 @@ using System.Windows.Threading;
 using EvteMex;
 using TalkBase;
 using TalkBase.Client;
+using TalkBase.Client.Application;
 using GaltaVex.Controls;
 using GaltaVex.Helpers;
 using GaltaVex.Controller;

@@ -11,6 +11,7 @@ using GaltaVex.Views;
 using TalkBase;
 using TalkBase.Client;
 using TalkBase.Client.Application;
+using UnityToolX = TalkBase.UnityTool;
 
 namespace GaltaVex.Views
 {
