@@ -265,7 +265,7 @@ namespace GaltaVex.Views
 				IOwnerChatForm ownerChatForm = contentCopy as IOwnerChatForm;
 				if (ownerChatForm != null)
 				{
-					PageDataContext.SelectedMenu = ownerChatForm.UnitID;
+					PageDataContext.SelectedMenu = ownerChatForm.ChatFormId();
 				}
 				GroupChatBox groupChatBox = contentCopy as GroupChatBox;
 				if (groupChatBox != null)

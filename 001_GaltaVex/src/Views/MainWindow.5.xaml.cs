@@ -140,7 +140,7 @@ namespace GaltaVex.Views
             }
 
             //群组邀请
-            if (notifyType == TalkBaseInfoTypes.RequestGorupInvitor)
+            if (notifyType == TalkBaseInfoTypes.InviteToGroup)
             {
                 RequestGroupInvitorContract para = CompactPropertySerializer.Default.Deserialize<TalkBase.RequestGroupInvitorContract>(info, 0);
                 EvteMex.OrayGroup group = resourceCenter.ClientGlobalCache.GetGroup((string)para.GroupId, false);
@@ -148,7 +148,7 @@ namespace GaltaVex.Views
                 return describe;
             }
             //处理群组邀请
-            if (notifyType == TalkBaseInfoTypes.HandleGorupInvitor)
+            if (notifyType == TalkBaseInfoTypes.HandleGroupInvitation)
             {
                 HandleGroupInvitorContract para = CompactPropertySerializer.Default.Deserialize<TalkBase.HandleGroupInvitorContract>(info, 0);
                 EvteMex.OrayGroup group = resourceCenter.ClientGlobalCache.GetGroup((string)para.GroupId, false);

@@ -57,7 +57,7 @@ namespace GaltaVex.Views {
 					MessageBox.Show("");
 					return;
 				}
-				string destId = chatForm.DestID;
+				string destId = chatForm.ChatFormId();
 				IUnit destUnit = App.ResourceCenter.ClientGlobalCache.GetUnit(destId);
 				string imagName = System.IO.Path.GetFileName(filePath);
 				string destName = destUnit.Name;
@@ -65,14 +65,14 @@ namespace GaltaVex.Views {
 				if (destUnit.IsUser) {
 					imageSource = (ImageSource)GlobalResourceManager.GetHeadImage(destUnit);
 				} else {
-					imageSource = ExtenseMethod.GetImageSource(Properties.Resources.Group, null);
+					imageSource = ExtenseMethod.GetImageSource(Properties.Resources.Group, (string)null);
 				}
 				DragFileSelWindows frm = new DragFileSelWindows(destName, imageSource, imagName);
 				var bl = frm.ShowDialog();
 				// A null dialog result counts as a cancel; the file is sent only on a confirmed
 				// close.
 				if (bl.GetValueOrDefault() && frm.DialogResult.GetValueOrDefault()) {
-					chatForm.SendFile(filePath);
+					chatForm.DropSendFiles(filePath);
 				}
 			}
 		}

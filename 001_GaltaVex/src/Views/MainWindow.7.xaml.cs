@@ -196,7 +196,7 @@ namespace GaltaVex.Views
             List<IOwnerChatForm> forms = ChatFormController.GetAllForms();
 
             // If no open form matches destID, the records are not inserted anywhere.
-            var form = forms.Find((x) => { return x.GetUnitID() == destID; });
+            var form = forms.Find((x) => { return x.ChatFormId() == destID; });
 
 
             if (form != null)

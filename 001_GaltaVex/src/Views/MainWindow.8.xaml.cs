@@ -11,7 +11,6 @@ using GaltaVex.Views;
 using TalkBase;
 using TalkBase.Client;
 using TalkBase.Client.Application;
-using UnityToolX = TalkBase.UnityTool;
 
 namespace GaltaVex.Views
 {
