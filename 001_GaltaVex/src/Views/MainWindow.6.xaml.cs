@@ -1,6 +1,5 @@
 using ESBasic.Loggers;
 using ESFramework;
-using ESFramework.Boost;
 using LibVLCSharp.Shared;
 using System;
 using System.Collections.Generic;
@@ -58,22 +57,22 @@ namespace GaltaVex.Views {
 					MessageBox.Show("");
 					return;
 				}
-				string destId = chatForm.DestID;
+				string destId = chatForm.ChatFormId();
 				IUnit destUnit = App.ResourceCenter.ClientGlobalCache.GetUnit(destId);
 				string imagName = System.IO.Path.GetFileName(filePath);
 				string destName = destUnit.Name;
 				ImageSource imageSource;
 				if (destUnit.IsUser) {
-					imageSource = IconIndex.GetHeadImage(destUnit);
+					imageSource = (ImageSource)GlobalResourceManager.GetHeadImage(destUnit);
 				} else {
-					imageSource = ExtenseMethod.GetImageSource(Properties.Resources.Group, null);
+					imageSource = ExtenseMethod.GetImageSource(Properties.Resources.Group, (string)null);
 				}
 				DragFileSelWindows frm = new DragFileSelWindows(destName, imageSource, imagName);
 				var bl = frm.ShowDialog();
 				// A null dialog result counts as a cancel; the file is sent only on a confirmed
 				// close.
 				if (bl.GetValueOrDefault() && frm.DialogResult.GetValueOrDefault()) {
-					chatForm.SendFile(filePath);
+					chatForm.DropSendFiles(filePath);
 				}
 			}
 		}
@@ -119,13 +118,13 @@ namespace GaltaVex.Views {
 			// muting and unmuting both land here.
 			dontDisTurbList = App.ResourceCenter.ClientGlobalCache.CurrentUser.GetNotDisurbList();
 			if (recentListBox.IsAnyItemSelected(destID)) {
-				recentListBox.ItemNotDisturb(destID, true);
+				recentListBox.FillColorBack(destID);
 			}
 			unit = App.ResourceCenter.ClientGlobalCache.GetUnit(destID);
 			// Only group chats that are already open are refreshed; user chats have no such view.
-			if (!unit.IsUser && ChatFormController.OpenedIDList.Contains(destID)) {
-				GroupChatBox temp = chatFormController.GetChatForm(destID, false) as GroupChatBox;
-				temp.RefreshTopAndDisturb();
+			if (!unit.IsUser && ChatFormController.isExistForm(destID)) {
+				GroupChatBox temp = chatFormController.GetGroupForms4ID(destID);
+				temp.UpdateTopAndDonDisturb();
 			}
 		}
 		internal void SynchTopChat(string destID) {
@@ -134,12 +133,12 @@ namespace GaltaVex.Views {
 			if (recentListBox.IsAnyItemSelected(destID)) {
 				// The pinned state is read from the reloaded list, so this handles both pinning
 				// and unpinning.
-				recentListBox.SetItemTop(destID, this.TopChatList.Contains(destID));
+				recentListBox.FillColor(destID, this.TopChatList.Contains(destID));
 			}
 			unit = App.ResourceCenter.ClientGlobalCache.GetUnit(destID);
-			if (!unit.IsUser && ChatFormController.OpenedIDList.Contains(destID)) {
-				GroupChatBox temp = chatFormController.GetChatForm(destID, false) as GroupChatBox;
-				temp.RefreshTopAndDisturb();
+			if (!unit.IsUser && ChatFormController.isExistForm(destID)) {
+				GroupChatBox temp = chatFormController.GetGroupForms4ID(destID);
+				temp.UpdateTopAndDonDisturb();
 			}
 		}
 
@@ -152,9 +151,9 @@ namespace GaltaVex.Views {
 					try
 					{
 						// Playback is stopped only while the panel is shown.
-						if (videoPanal.VideoPanelGrid.Visibility == Visibility.Visible)
+						if (liveViewGrid.Visibility == Visibility.Visible)
 						{
-							videoPanal.VideoView.MediaPlayer.Stop();
+							liveViewGrid.VideoView.MediaPlayer.Stop();
 						}
 						LiveUiSet(Visibility.Visible);
 						UpdateRtspUrl(rtspUrl);
@@ -195,7 +194,7 @@ namespace GaltaVex.Views {
 					return;
 				}
 				// Without a connection, nothing is sent and no message is shown.
-				if (!CoreChannelHelper.IsConnected())
+				if (!App.ResourceCenter.Connected)
 				{
 					return;
 				}
@@ -213,7 +212,7 @@ namespace GaltaVex.Views {
 			}
 			catch (Exception ex)
 			{
-				App.Logger.Log(ex, "PushStream_PreviewMouseDown-->", ErrorLevel.Standard);
+				GlobalResourceManager.Logger.Log(ex, "PushStream_PreviewMouseDown-->", ErrorLevel.Standard);
 			}
 		}
 
@@ -268,7 +267,7 @@ namespace GaltaVex.Views {
 
 		private void MediaPlayer_EncounteredError(object sender, EventArgs e)
 		{
-			App.Logger.LogWithTime("播放报错");
+			GlobalResourceManager.Logger.LogWithTime("播放报错");
 		}
 		/// <summary>
 		/// 更新播放流的地址
