@@ -51,11 +51,11 @@ namespace GaltaVex.Views
 				LockWndProcTimer.Interval = new TimeSpan(0, 0, 5);
 				LockWndProcTimer.Start();
 
-				var form = (IOwnerChatForm)chatFormController.GetOrCreateChatForm(PageDataContext.FriendCurrentSelectID, true);
+				var form = (IOwnerChatForm)chatFormController.GetForm(PageDataContext.FriendCurrentSelectID, true);
 				var c = (UserControl) (object) form;//这样才成
-				// Sends the current input of the selected friend's chat box. The box is created
+				// Captures the screen for the selected friend's chat box. The box is created
 				// first if it is not open yet.
-				form_Inputed((IOwnerChatForm) (object) c, false);
+				((IOwnerChatForm) (object) c).CaptureScreen(false);
 			}
 			return Ret_Value;
 		}
@@ -125,12 +125,12 @@ namespace GaltaVex.Views
 				bool notManager = group.CreatorID != this.MyID;
 				if (notManager)
 				{
-					GalrilixLog.Info("只有群创建者才能解散群");
+					GlobalResourceManager.Logger.LogWithTime("只有群创建者才能解散群");
 					return;
 				}
 
-				MessageBoxWindow msgBoxWnd = new MessageBoxWindow(string.Format(GlobalPara.Lang.Confirm_Delete_GroupName_GroupChat, group.Name),
-					"", ButtonEnum.YesNo);
+				MessageBoxWindow msgBoxWnd = new MessageBoxWindow("解散群", string.Format("你确定要解散群{0}吗？", group.Name),
+					ButtonEnum.YesNo);
 				bool? dialogResult = msgBoxWnd.ShowDialog();
 				// A dialog result of false cancels. So does any outcome where the Yes button was
 				// not the one pressed, even a null result.
@@ -143,13 +143,13 @@ namespace GaltaVex.Views
 				// The server delete comes first. The lists and the chat window are cleaned up only
 				// if it did not throw.
 				this.resourceCenter.ClientOutter.DeleteGroup(group.ID);
-				groupListBox.RemoveUnitExceptRecentPage(group.ID); recentListBox.RemoveUnitFromRecentPage(group.ID);
-				chatFormController.DestructWindow(group.ID);
-				GalrilixLog.Info(string.Format("已解散群：{0}", group.Name));
+				groupListBox.RemoveGroup(group.ID); recentListBox.RemoveUnit(group.ID);
+				chatFormController.CloseForm(group.ID); chatFormController.DeleteForm(group.ID);
+				GlobalResourceManager.Logger.LogWithTime(string.Format("已解散群：{0}", group.Name));
 			}
 			catch (Exception e)
 			{
-				GalrilixLog.Info("DeleteSaleGroup:\r\n" + e.ToString());
+				GlobalResourceManager.Logger.LogWithTime("DeleteSaleGroup:\r\n" + e.ToString());
 			}
 		}
 
@@ -169,7 +169,7 @@ namespace GaltaVex.Views
 				bool notMember = group == null || group.MemberList.Count == 0 || !group.MemberList.Contains(this.MyID);
 				if (notMember)
 				{
-					groupListBox.RemoveUnitExceptRecentPage(groupID); recentListBox.RemoveUnitFromRecentPage(groupID);
+					groupListBox.RemoveGroup(groupID); recentListBox.RemoveUnit(groupID);
 				}
 				else
 				{
@@ -177,11 +177,11 @@ namespace GaltaVex.Views
 					// The creator cannot leave the group, only delete it.
 					if (isManager)
 					{
-						GalrilixLog.Info("群创建者不能退出群");
+						GlobalResourceManager.Logger.LogWithTime("群创建者不能退出群");
 						return;
 					}
 
-					MessageBoxWindow msgBoxWnd = new MessageBoxWindow(GlobalPara.Lang.ConfirmQuitGroup, string.Format(GlobalPara.Lang.ConfirmQuitGroupDetail, group.Name), ButtonEnum.YesNo);
+					MessageBoxWindow msgBoxWnd = new MessageBoxWindow("退出群", string.Format("你确定要退出群{0}吗？", group.Name), ButtonEnum.YesNo);
 					bool? dialogResult = msgBoxWnd.ShowDialog();
 					// Same rule as for deleting: anything but an explicit Yes cancels.
 					bool canceled = (dialogResult.GetValueOrDefault() == false && dialogResult.HasValue) || msgBoxWnd.ButtonResult != ButtonResult.Yes;
@@ -191,15 +191,15 @@ namespace GaltaVex.Views
 					}
 
 					this.resourceCenter.ClientOutter.QuitGroup(group.ID);
-					groupListBox.RemoveUnitExceptRecentPage(group.ID);
-					recentListBox.RemoveUnitFromRecentPage(group.ID);
-					chatFormController.DestructWindow(group.ID);
-					GalrilixLog.Info(string.Format("已退出群：{0}", group.Name));
+					groupListBox.RemoveGroup(group.ID);
+					recentListBox.RemoveUnit(group.ID);
+					chatFormController.CloseForm(group.ID); chatFormController.DeleteForm(group.ID);
+					GlobalResourceManager.Logger.LogWithTime(string.Format("已退出群：{0}", group.Name));
 				}
 			}
 			catch (Exception e)
 			{
-				GalrilixLog.Info("DeleteSaleGroup:\r\n" + e.ToString());
+				GlobalResourceManager.Logger.LogWithTime("DeleteSaleGroup:\r\n" + e.ToString());
 			}
 		}
 
@@ -215,26 +215,28 @@ namespace GaltaVex.Views
 			bool isShowPlay = false || this.IsShowPlayerVideo;
 			if (isShowPlay)
 			{
-				this.SwitchPalyer(GlobalPara.ChatBroader_Key);
+				this.SwitchPalyer("");
 			}
 			else
 			{
-				if (GlobalPara.CloseExtClick)
+				if (SystemSettings.Singleton.ExitWhenCloseMainForm)
 				{
-					GalrilixSystem.MinimizeWindow(this);
+					this.WindowState = WindowState.Minimized;
 				}
 				else
 				{
-					GalrilixSystem.HideWindow(this);
+					this.Hide();
 				}
 			}
 		}
 
 		private void ClientGlobalCache_BatchLoadCompleted()
 		{
+			this.topChatList = this.resourceCenter.ClientGlobalCache.CurrentUser.GetTopChatList();
+			this.dontDisTurbList = this.resourceCenter.ClientGlobalCache.CurrentUser.GetNotDisurbList();
 			event2ChatListBridge = new Event2ChatListBridge<ZaltaVex, OrayGroup, OrayOrganization>(this.resourceCenter, this.twinkleNotifyIcon1, this.friendListBox,
 				this.groupListBox, this.recentListBox,this.orgViewBox);
-			ESWPFSystemHelper.Current.ExecuteOnDispatcher(new Action(() =>
+			GlobalResourceManager.UiSafeInvoker.ActionOnUI(new Action(() =>
 			{
 				this.Topmost = false;
 			}));
@@ -274,19 +276,19 @@ namespace GaltaVex.Views
 			{
 				MessageBoxWindow info = new MessageBoxWindow("账号被挤掉，请重新登录");
 				info.ShowDialog();
-				this.m_clientManager.SwitchUser();
+				this.ReloadLogin();
 			}));
 		}
 
 		void BasicOutter_BeingKickedOut()
 		{
 			this.reconnecting = false;
-			GalrilixLog.Info("账号被踢下线");
+			GlobalResourceManager.Logger.LogWithTime("账号被踢下线");
 			this.Dispatcher.Invoke(new Action(delegate
 			{
 				MessageBoxWindow info = new MessageBoxWindow("账号无效");
 				info.ShowDialog();
-				this.m_clientManager.SwitchUser();
+				this.ReloadLogin();
 			}));
 		}
 
@@ -296,10 +298,10 @@ namespace GaltaVex.Views
 		/// <param name="clientType"></param>
 		private void BasicOutter_MyDeviceOffline(ESFramework.ClientType clientType)
 		{
-			ZaltaVexPlus user = (ZaltaVexPlus)this.friendListBox.GetUnitExceptRecentPage(MyID);
+			ZaltaVexPlus user = this.friendListBox.FindUser4Cache(MyID);
 			if (user == null)
 				return;
-			user.IsWebClientOnline = CustomConfigController.GetCustomService().IsWebClientOnline();
+			user.IsWebClientOnline = !string.IsNullOrEmpty(CommonHelper.GetTypes());
 		}
 
 		/// <summary>
@@ -308,10 +310,10 @@ namespace GaltaVex.Views
 		/// <param name="clientType"></param>
 		private void BasicOutter_MyDeviceOnline(ESFramework.ClientType clientType)
 		{
-			ZaltaVexPlus userplus = (ZaltaVexPlus)this.friendListBox.GetUnitExceptRecentPage(MyID);
+			ZaltaVexPlus userplus = this.friendListBox.FindUser4Cache(MyID);
 			if (userplus == null)
 				return;
-			userplus.IsWebClientOnline = CustomConfigController.GetCustomService().IsWebClientOnline();
+			userplus.IsWebClientOnline = !string.IsNullOrEmpty(CommonHelper.GetTypes());
 		}
 		#endregion
 	}

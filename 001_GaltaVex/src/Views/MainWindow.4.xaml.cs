@@ -32,9 +32,9 @@ namespace GaltaVex.Views
 				base.Cursor = Cursors.Wait;
 				Thread.Sleep(100);
 				toolTip1 = new System.Windows.Forms.ToolTip();
-				friendListBox.Initialize_AfterInitComplete();
-				orgViewBox.Initialize(resourceCenter, this, onlyShowEnterpriseZone: true);
-				groupListBox.Initialize_AfterInitComplete();
+				friendListBox.Initialize();
+				orgViewBox.Initialize(resourceCenter, this, initUser: true);
+				groupListBox.Initialize();
 				LeftListControl = recentListBox;
 				ShowLatestStatus();
 				BindSource();
@@ -60,7 +60,7 @@ namespace GaltaVex.Views
 			}
 			catch (Exception ex)
 			{
-				OrayLogger.LogException(LoginTool.LoginUC, ex, "MainWindow.InitView", ErrorLevel.Standard);
+				GlobalResourceManager.Logger.Log(ex, "MainWindow.InitView", ErrorLevel.Standard);
 				MessageBox.Show(ex.Message);
 			}
 		}
@@ -68,7 +68,7 @@ namespace GaltaVex.Views
 		private void BindSource()
 		{
 			ZaltaVex currentUser = resourceCenter.ClientGlobalCache.CurrentUser;
-			ImageSource headImageSource = (ImageSource)currentUser.GetHeadImageSource();
+			ImageSource headImageSource = (ImageSource)GlobalResourceManager.GetHeadImageSource(currentUser);
 			MainViewModel mainViewModel = new MainViewModel();
 			mainViewModel.HeadImage = headImageSource;
 			mainViewModel.UnreadMessageCount = 0;
@@ -151,12 +151,12 @@ namespace GaltaVex.Views
 		{
 			// Called for profile changes made on another device, so the UI refresh is marshalled
 			// onto the UI thread.
-			UiSafeInvoker.ActionOnUI(new Action(MyInfoChange_NotifyWindowUiSafe));
+			GlobalResourceManager.UiSafeInvoker.ActionOnUI(new Action(MyInfoChange_NotifyWindowUiSafe));
 		}
 
 		private void MyInfoChange_NotifyWindowUiSafe()
 		{
-			ImageSource headImageSource = (ImageSource)App.ResourceCenter.ClientGlobalCache.CurrentUser.GetHeadImageSource();
+			ImageSource headImageSource = (ImageSource)GlobalResourceManager.GetHeadImageSource(App.ResourceCenter.ClientGlobalCache.CurrentUser);
 			MainViewModel mainViewModel = base.DataContext as MainViewModel;
 			mainViewModel.HeadImage = headImageSource;
 			head_Border.ToolTip = "ID: " + MyID + "\nName: " + App.ResourceCenter.ClientGlobalCache.CurrentUser.Name;
@@ -166,7 +166,7 @@ namespace GaltaVex.Views
 				UpdateUserInfoBox updateUserInfoBox = TalkCoumRight.Content as UpdateUserInfoBox;
 				if (updateUserInfoBox != null)
 				{
-					updateUserInfoBox.EmergeCalled();
+					updateUserInfoBox.Initialize();
 				}
 			}
 		}
@@ -212,46 +212,46 @@ namespace GaltaVex.Views
 			if (isChecked.Value)
 			{
 				UpdateUserInfoBox updateUserInfoBox = new UpdateUserInfoBox();
-				ShowRightContent(updateUserInfoBox);
+				updateUserInfoBox.ShowRightNav();
 				return;
 			}
 			isChecked = settingControl.notyRadioBtn.IsChecked;
 			if (isChecked.Value)
 			{
-				settingControl.Click_Open_Noty(null, null);
+				settingControl.notyRadioBtn_PreviewMouseDown(null, null);
 				return;
 			}
 			isChecked = settingControl.systemBtn.IsChecked;
 			if (isChecked.Value)
 			{
 				SystemSettingBox systemSettingBox = new SystemSettingBox();
-				ShowRightContent(systemSettingBox);
+				systemSettingBox.ShowRightNav();
 				return;
 			}
 			isChecked = settingControl.searchBtn.IsChecked;
 			if (isChecked.Value)
 			{
 				GlobalSearch globalSearch = new GlobalSearch();
-				ShowRightContent(globalSearch);
+				globalSearch.ShowRightNav();
 				return;
 			}
 			isChecked = settingControl.diskBtn.IsChecked;
 			if (isChecked.Value)
 			{
-				settingControl.Click_Open_Disk(null, null);
+				settingControl.diskBtn_Checked(null, null);
 				return;
 			}
 			isChecked = settingControl.CommondiskBtn.IsChecked;
 			if (isChecked.Value)
 			{
-				settingControl.Click_Open_CommonDisk(null, null);
+				settingControl.CommondiskBtn_Checked(null, null);
 				return;
 			}
 			isChecked = settingControl.updatePassBtn.IsChecked;
 			if (isChecked.Value)
 			{
 				UpdatePasswordBox updatePasswordBox = new UpdatePasswordBox();
-				ShowRightContent(updatePasswordBox);
+				updatePasswordBox.ShowRightNav();
 			}
 		}
 
@@ -265,7 +265,7 @@ namespace GaltaVex.Views
 				IOwnerChatForm ownerChatForm = contentCopy as IOwnerChatForm;
 				if (ownerChatForm != null)
 				{
-					PageDataContext.SelectedMenu = ownerChatForm.UnitID;
+					PageDataContext.SelectedMenu = ownerChatForm.ChatFormId();
 				}
 				GroupChatBox groupChatBox = contentCopy as GroupChatBox;
 				if (groupChatBox != null)
