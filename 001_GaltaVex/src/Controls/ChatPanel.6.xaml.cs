@@ -289,11 +289,11 @@ namespace GaltaVex.Controls
         internal void PrivateChat(string destID)
         {
             // Opens a chat only for a listed friend with a cached user. Otherwise it does nothing.
-            if (!App.MainWindow.friendListBox.ContainsUser(destID))
+            if (!App.ResourceCenter.ClientGlobalCache.CurrentUser.IsFriend(destID))
             {
                 return;
             }
-            if (!App.MainWindow.friendListBox.IsFriend(destID))
+            if (!App.ResourceCenter.ClientGlobalCache.CurrentUser.IsFriend(destID))
             {
                 return;
             }

@@ -24,7 +24,7 @@ namespace GaltaVex.Controls
             }
 
             currentGroup = group;
-            CydebexGroupPlus cydebexGroupPlus = new CydebexGroupPlus(currentGroup);
+            OrayGroupPlus cydebexGroupPlus = new OrayGroupPlus(currentGroup);
             cydebexGroupPlus.Announce = this.ModifyGroupAnnounce(cydebexGroupPlus);
             this.DataContext = cydebexGroupPlus;
             this.PageDataContext = cydebexGroupPlus;
@@ -75,7 +75,7 @@ namespace GaltaVex.Controls
         /// Returns the announcement, or the placeholder text when it is null or empty.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private string ModifyGroupAnnounce(CydebexGroupPlus cydebexGroup)
+        private string ModifyGroupAnnounce(OrayGroupPlus cydebexGroup)
         {
             string text;
             if (string.IsNullOrEmpty(cydebexGroup.Announce))
@@ -219,7 +219,7 @@ namespace GaltaVex.Controls
             // Rebuilds the bound group from the cache after the membership change, then reapplies
             // the announcement placeholder.
             this.currentGroup = App.ResourceCenter.ClientGlobalCache.GetGroup(PageDataContext.ID, false);
-            this.PageDataContext = new CydebexGroupPlus(currentGroup);
+            this.PageDataContext = new OrayGroupPlus(currentGroup);
             this.PageDataContext.Announce = this.ModifyGroupAnnounce(PageDataContext);
             this.DataContext = PageDataContext;
         }
@@ -243,7 +243,7 @@ namespace GaltaVex.Controls
             // Rebuilds the bound group from the cache after the membership change, then reapplies
             // the announcement placeholder.
             this.currentGroup = App.ResourceCenter.ClientGlobalCache.GetGroup(PageDataContext.ID, false);
-            this.PageDataContext = new CydebexGroupPlus(currentGroup);
+            this.PageDataContext = new OrayGroupPlus(currentGroup);
             this.PageDataContext.Announce = this.ModifyGroupAnnounce(PageDataContext);
             this.DataContext = PageDataContext;
         }

@@ -139,11 +139,11 @@ namespace GaltaVex.Controls
                 return;
             }
 
-            memberManager.Add(catalogName, new FriendListModel() { ItemHeader = catalogName, UserList = new ObservableObject<ZaltaVexPlus>() });
+            memberManager.Add(catalogName, new FriendListModel() { CatalogName = catalogName, UserList = new ObservableObject<ZaltaVexPlus>() });
         }
 
         /// <summary>
-        /// Counts only group members that friendListBox treats as friends. With 5 members of whom 3
+        /// Counts only group members that are the current user's friends. With 5 members of whom 3
         /// are friends, the header reads token(3).
         /// </summary>
         private int MemberCount
@@ -156,7 +156,7 @@ namespace GaltaVex.Controls
                 {
                     var zaltaVex = App.ResourceCenter.ClientGlobalCache.GetUser(item);
 
-                    if (App.MainWindow.friendListBox.IsFriend(zaltaVex))
+                    if (App.ResourceCenter.ClientGlobalCache.CurrentUser.IsFriend(item))
                     {
                         count++;
                     }
@@ -251,7 +251,7 @@ namespace GaltaVex.Controls
 
                     catalogName = $"{listBoxToken}({MemberCount})";
 
-                    record.ItemHeader = catalogName;
+                    record.CatalogName = catalogName;
 
                     memberManager.Add(catalogName, record);
                 }
@@ -280,7 +280,7 @@ namespace GaltaVex.Controls
 
                     catalogName = $"{listBoxToken}({MemberCount})";
 
-                    record.ItemHeader = catalogName;
+                    record.CatalogName = catalogName;
 
                     memberManager.Add(catalogName, record);
 

@@ -50,7 +50,7 @@ namespace GaltaVex.Controls
                 var gbox = (IEnumerable)treeView.Items;
                 var unit = (e.Source as FrameworkElement).DataContext as ZaltaVex;
                 if (unit == null) return;
-                if (unit.State == UserState.Offline)
+                if (unit.UserStatus == UserStatus.OffLine)
                 {
                     MessageBox.Show("该用户已离线");
                     return;
