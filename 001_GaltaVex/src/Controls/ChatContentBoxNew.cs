@@ -290,8 +290,8 @@ namespace GaltaVex.Controls
         public event Action<string> RecalledMessageReEdit { add { this.chatRender.RecalledMessageReEdit += value; } remove { this.chatRender.RecalledMessageReEdit -= value; } }
 
         public void Initialize(ISysRender render, IRenderDataProvider provider, Telrorix.ChatRendering.IChatControl ctrl, string myID, string _destID, bool isGroup) { this.chatRender.Initialize(render, provider, ctrl, myID, _destID, isGroup); }
-        public void RegisterFileController(IFileController4Render fileController, Func<ITransferingProject, bool> filter, IFileOperator fileOperator) { this.chatRender.RegisterFileController(fileController, filter, fileOperator); }
-        public void RegisterFileController(IFileController4Render controller4Send, IFileController4Render controller4Receive, Func<ITransferingProject, bool> filter, IFileOperator fileOperator) { this.chatRender.RegisterFileController(controller4Send, controller4Receive, filter, fileOperator); }
+        public void RegisterFileController(IFileController4Render fileController, System.Func<ITransferingProject, bool> filter, IFileOperator fileOperator) { this.chatRender.RegisterFileController(fileController, filter, fileOperator); }
+        public void RegisterFileController(IFileController4Render controller4Send, IFileController4Render controller4Receive, System.Func<ITransferingProject, bool> filter, IFileOperator fileOperator) { this.chatRender.RegisterFileController(controller4Send, controller4Receive, filter, fileOperator); }
         public void SetComputeGraphics(object computeGraphics) { this.chatRender.SetComputeGraphics(computeGraphics); }
         public void Render(object drawingContext) { this.chatRender.Render(drawingContext); }
         public void AddChatItemImage(string msgID, string userID, object image, System.Drawing.Size imgSize, bool isRead, ESFramework.IProgressObserverable observerable = null, int? index = null) { this.chatRender.AddChatItemImage(msgID, userID, image, imgSize, isRead, observerable, index); }
