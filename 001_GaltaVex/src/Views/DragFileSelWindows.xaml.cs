@@ -34,7 +34,7 @@ namespace GaltaVex.Views
         }
         else
         {
-          string filename = Helpers.FileHelper.GetFileNameNoPath(filePath);
+          string filename = ESBasic.Helpers.FileHelper.GetFileNameNoPath(filePath);
           Run run = new Run(filename);
           Insert4Index(null, run);
           break;

@@ -19,25 +19,25 @@ namespace GaltaVex.Controls.Disk
 {
     public partial class FileTransfer : UserControl
     {
-        public List<CydebexFileBox> cydebexFileBoxes;
+        public List<OrayFileBox> cydebexFileBoxes;
         private IFileOutter fileOutter;
         internal IFileTransfer parent;
         private IAgileLogger logger;
         private ESBasic.Func<ITransferingProject, bool> projectFilter;
-        private CydebexFileBox lastOnEnterControl;
+        private OrayFileBox lastOnEnterControl;
         private object locker2;
         private int totalHeight;
         private int scrollOffsetY;
         private int offsetY;
 
-        internal List<CydebexFileBox> CydebexFileBoxes
+        internal List<OrayFileBox> CydebexFileBoxes
         {
             get { return this.cydebexFileBoxes; }
         }
 
         public FileTransfer()
         {
-            this.cydebexFileBoxes = new List<CydebexFileBox>();
+            this.cydebexFileBoxes = new List<OrayFileBox>();
             this.logger = null;
             this.lastOnEnterControl = null;
             this.scrollOffsetY = 0;
@@ -53,7 +53,7 @@ namespace GaltaVex.Controls.Disk
         protected override void OnRender(DrawingContext drawingContext)
         {
             base.OnRender(drawingContext);
-            foreach(CydebexFileBox item in this.cydebexFileBoxes) 
+            foreach(OrayFileBox item in this.cydebexFileBoxes) 
             {
                 item.Draw(drawingContext);
             }
@@ -75,7 +75,7 @@ namespace GaltaVex.Controls.Disk
             int i = 0;
             while (i < this.cydebexFileBoxes.Count)
             {
-                CydebexFileBox c = this.cydebexFileBoxes[i];
+                OrayFileBox c = this.cydebexFileBoxes[i];
                 if (c != null)
                 {
                     System.Windows.Rect allSize = c.AllSize;
@@ -100,7 +100,7 @@ namespace GaltaVex.Controls.Disk
             int i = 0;
             while (i < this.cydebexFileBoxes.Count)
             {
-                CydebexFileBox c = this.cydebexFileBoxes[i];
+                OrayFileBox c = this.cydebexFileBoxes[i];
                 Rect allSize = c.AllSize;
                 if (allSize.Contains(point))
                 {
@@ -159,7 +159,7 @@ namespace GaltaVex.Controls.Disk
             }
         }
 
-        private CydebexFileBox IsExistFileBox(string id)
+        private OrayFileBox IsExistFileBox(string id)
         {
             return this.cydebexFileBoxes.Find(x => x.MsgID == id);
         }
@@ -172,7 +172,7 @@ namespace GaltaVex.Controls.Disk
         {
             GlobalResourceManager.UiSafeInvoker.ActionOnUI((Action)delegate
             {
-                CydebexFileBox cydebexFileBox = this.cydebexFileBoxes.Find(x => x.MsgID == id);
+                OrayFileBox cydebexFileBox = this.cydebexFileBoxes.Find(x => x.MsgID == id);
                 if (cydebexFileBox != null)
                 {
                     this.cydebexFileBoxes.Remove(cydebexFileBox);
@@ -247,7 +247,7 @@ namespace GaltaVex.Controls.Disk
                 // With no boxes the height stays 0.
                 if (this.cydebexFileBoxes.Count > 0)
                 {
-                    CydebexFileBox last = this.cydebexFileBoxes[this.cydebexFileBoxes.Count - 1];
+                    OrayFileBox last = this.cydebexFileBoxes[this.cydebexFileBoxes.Count - 1];
                     // The total height is taken from the last box's OffsetY plus 112, so the last
                     // box decides the bottom edge.
                     height = last.OffsetY + 112;
@@ -276,7 +276,7 @@ namespace GaltaVex.Controls.Disk
                 text2 = (string)(project.ProjectName + "\n\n" +$"下载");
             }
             this.parent.FileTransferState(text2);
-            CydebexFileBox cydebexFileBox = new CydebexFileBox(project, this);
+            OrayFileBox cydebexFileBox = new OrayFileBox(project, this);
             string text = (string)(this.parent.helper.GetFileSuffix(project.ProjectName));
             ImageSource fileImg = (ImageSource)this.parent.helper.GetFileImg(text);
             cydebexFileBox.Initialize(fileImg);
@@ -293,7 +293,7 @@ namespace GaltaVex.Controls.Disk
         {
             string text2 = (string)(file.FileName + "\n\n" + $"下载");
             this.parent.FileTransferState(text2);
-            CydebexFileBox cydebexFileBox = new CydebexFileBox(file, this);
+            OrayFileBox cydebexFileBox = new OrayFileBox(file, this);
             string text = (string)(this.parent.helper.GetFileSuffix(file.FileName));
             ImageSource fileImg = (ImageSource)this.parent.helper.GetFileImg(text);
             cydebexFileBox.Initialize4HttpDownloader(fileImg, sourceUrl);
@@ -312,7 +312,7 @@ namespace GaltaVex.Controls.Disk
         {
             string text2 = (string)(file.FileName + "\n\n" + $"下载");
             this.parent.FileTransferState(text2);
-            CydebexFileBox cydebexFileBox = new CydebexFileBox(file, this);
+            OrayFileBox cydebexFileBox = new OrayFileBox(file, this);
             string text = (string)(this.parent.helper.GetFileSuffix(file.FileName));
             ImageSource fileImg = (ImageSource)this.parent.helper.GetFileImg(text);
             cydebexFileBox.Initialize4HttpDownloader(fileImg, sourceUrl, downloader);
@@ -336,7 +336,7 @@ namespace GaltaVex.Controls.Disk
         /// </summary>
         private void CydebexFileBox_FileDownloadCancle(string msgID)
         {
-            CydebexFileBox cydebexFileBox = this.cydebexFileBoxes.Find(x => x.MsgID == msgID);
+            OrayFileBox cydebexFileBox = this.cydebexFileBoxes.Find(x => x.MsgID == msgID);
             if (cydebexFileBox == null)
             {
                 return;
@@ -360,7 +360,7 @@ namespace GaltaVex.Controls.Disk
             {
                 ((GroupFilePanle)this.parent).FileDownloadComplete(arg1, arg2, arg3);
             }
-            CydebexFileBox cydebexFileBox = this.cydebexFileBoxes.Find(x=>x.MsgID == arg1);
+            OrayFileBox cydebexFileBox = this.cydebexFileBoxes.Find(x=>x.MsgID == arg1);
             if (cydebexFileBox == null)
             {
                 return;
@@ -396,7 +396,7 @@ namespace GaltaVex.Controls.Disk
         {
             GlobalResourceManager.UiSafeInvoker.ActionOnUI((Action)delegate
             {
-                CydebexFileBox cydebexFileBox = this.cydebexFileBoxes.Find(x => x.MsgID == proID);
+                OrayFileBox cydebexFileBox = this.cydebexFileBoxes.Find(x => x.MsgID == proID);
                 if (cydebexFileBox != null)
                 {
                     this.cydebexFileBoxes.Remove(cydebexFileBox);
@@ -453,7 +453,7 @@ namespace GaltaVex.Controls.Disk
         /// </summary>
         private void DofileTransProgress(string projectID, ulong total, ulong sended)
         {
-            CydebexFileBox cydebexFileBox = this.IsExistFileBox(projectID);
+            OrayFileBox cydebexFileBox = this.IsExistFileBox(projectID);
             if (cydebexFileBox != null)
             {
                 cydebexFileBox.SetProgress(total, sended);
@@ -471,7 +471,7 @@ namespace GaltaVex.Controls.Disk
             {
                 return;
             }
-            CydebexFileBox cydebexFileBox = this.IsExistFileBox(info.ProjectID);
+            OrayFileBox cydebexFileBox = this.IsExistFileBox(info.ProjectID);
             if (cydebexFileBox == null)
             {
                 return;
@@ -514,7 +514,7 @@ namespace GaltaVex.Controls.Disk
                 // The parent's file list is refreshed for every accepted project, even when no box
                 // exists for it.
                 this.parent.RefreshFiles();
-                CydebexFileBox info4 = this.IsExistFileBox(info.ProjectID);
+                OrayFileBox info4 = this.IsExistFileBox(info.ProjectID);
                 if (info4 != null)
                 {
                     // The box is marked complete before it is removed, so it can finish its own
@@ -538,7 +538,7 @@ namespace GaltaVex.Controls.Disk
             {
                 return;
             }
-            CydebexFileBox cydebexFileBox = this.IsExistFileBox(info.ProjectID);
+            OrayFileBox cydebexFileBox = this.IsExistFileBox(info.ProjectID);
             if (cydebexFileBox == null)
             {
                 return;
@@ -574,7 +574,7 @@ namespace GaltaVex.Controls.Disk
                 this.parent.uIElement.Visibility = Visibility.Visible;
             }
             this.AddFileTransItem((TransferingProject)info2);
-            CydebexFileBox info = this.IsExistFileBox(info2.ProjectID);
+            OrayFileBox info = this.IsExistFileBox(info2.ProjectID);
             if (info != null)
             {
                 info.Transmit_Running();

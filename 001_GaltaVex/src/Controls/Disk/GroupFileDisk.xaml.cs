@@ -233,7 +233,7 @@ namespace GaltaVex.Controls.Disk
         {
             // Matching is by file name alone, so any transfer box with the same name blocks a new
             // download and shows that box's state.
-            OrayFileBox box = fileTransfer.OrayFileBoxes.Find(x => x.filename == fileName);
+            OrayFileBox box = fileTransfer.CydebexFileBoxes.Find(x => x.filename == fileName);
             if (box != null)
             {
                 ESFrameworkCommonHelper.ShowToolTip(box.filename+"   "+box.FileTransferState);

@@ -45,7 +45,7 @@ namespace GaltaVex.Controls.Disk
         internal bool IiTranfering
         {
             // True while the transfer area holds at least one upload or download box.
-            get => this.fileTransfer.orayFileBoxes.Count > 0;
+            get => this.fileTransfer.cydebexFileBoxes.Count > 0;
         }
 
         internal string CurrentUserID { get => this.currentUserID; }
@@ -278,7 +278,7 @@ namespace GaltaVex.Controls.Disk
         {
             // Matching is by file name alone, so two different files with the same name block each
             // other.
-            var op = this.fileTransfer.OrayFileBoxes.Find(x => x.filename == fileName); // 当前有上传或下载的文件，列表中正在显示该文件
+            var op = this.fileTransfer.CydebexFileBoxes.Find(x => x.filename == fileName); // 当前有上传或下载的文件，列表中正在显示该文件
 
             if (op != null)
             {

@@ -368,7 +368,7 @@ namespace GaltaVex.Controls.Disk
         private bool IsExistSameFile(string fileName)
         {
             // Transfer boxes are matched by exact, case-sensitive file name.
-            OrayFileBox fileBox = this.fileTransfer.OrayFileBoxes.Find(box => box.filename == fileName);
+            OrayFileBox fileBox = this.fileTransfer.CydebexFileBoxes.Find(box => box.filename == fileName);
             if (fileBox != null)
             {
                 ESFrameworkCommonHelper.ShowToolTip(string.Concat(fileBox.filename, "：", fileBox.FileTransferState));
