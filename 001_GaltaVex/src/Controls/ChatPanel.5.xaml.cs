@@ -187,7 +187,7 @@ namespace GaltaVex.Controls
         private void FocusInputBox()
         {
             // Focus is deferred through the dispatcher rather than set during the current handler.
-            this.Dispatcher.BeginInvoke(DispatcherPriority.Render, new Action(this.FocusInputBoxCallback));
+            this.Dispatcher.BeginInvoke(DispatcherPriority.Render, new Action(this.FocusInputbox));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -226,7 +226,7 @@ namespace GaltaVex.Controls
             // The picture is sent only when the dialog closes with true. Cancel or closing the
             // window sends nothing.
             if (nullable.GetValueOrDefault() && fileSelWindows.DialogResult.GetValueOrDefault())
-                this.chatRoom.SendPicMessage(path);
+                this.chatRoom.DropSendFiles(path);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

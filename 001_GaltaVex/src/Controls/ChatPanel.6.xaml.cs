@@ -251,12 +251,12 @@ namespace GaltaVex.Controls
 
         private void GroupFile_Click(object sender, RoutedEventArgs e)
         {
-            // A null abv lets the action through. Only a false result cancels it.
-            if (abv != null && !abv())
+            // A null SendingCondition lets the action through. Only a false result cancels it.
+            if (SendingCondition != null && !SendingCondition())
             {
                 return;
             }
-            chatRoom.thumbButtonInfoMinimize(false);
+            ((GroupChatBox)chatRoom).MenuItem_Click(sender, e);
         }
 
         private void contentScrollViewer_PreviewMouseDown(object sender, MouseButtonEventArgs e)

@@ -1,49 +1,38 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 
 namespace EvteMex
 {
     /// <summary>
-    /// 文件按名称排序，名称中的数字按数值比较（如 2.jpg 在 10.jpg 之前）。
+    /// 按文件名排序，名字开头的数字按数值比较（2.jpg 排在 10.jpg 前面）。
     /// </summary>
     public class FileNameSort : IComparer<FileInfo>
     {
         public int Compare(FileInfo x, FileInfo y)
         {
-            string a = x.Name;
-            string b = y.Name;
-            int i = 0;
-            int j = 0;
-            while (i < a.Length && j < b.Length)
+            long nx, ny;
+            bool hasX = FileNameSort.LeadingNumber(x.Name, out nx);
+            bool hasY = FileNameSort.LeadingNumber(y.Name, out ny);
+            if (hasX && hasY && nx != ny)
             {
-                if (char.IsDigit(a[i]) && char.IsDigit(b[j]))
-                {
-                    int startA = i;
-                    int startB = j;
-                    while (i < a.Length && char.IsDigit(a[i])) i++;
-                    while (j < b.Length && char.IsDigit(b[j])) j++;
-                    string numA = a.Substring(startA, i - startA).TrimStart('0');
-                    string numB = b.Substring(startB, j - startB).TrimStart('0');
-                    // 位数多的数值大；位数相同时逐位比较
-                    int result = numA.Length != numB.Length ? numA.Length.CompareTo(numB.Length) : string.CompareOrdinal(numA, numB);
-                    if (result != 0)
-                    {
-                        return result;
-                    }
-                }
-                else
-                {
-                    int result = char.ToUpperInvariant(a[i]).CompareTo(char.ToUpperInvariant(b[j]));
-                    if (result != 0)
-                    {
-                        return result;
-                    }
-                    i++;
-                    j++;
-                }
+                return nx.CompareTo(ny);
             }
-            return (a.Length - i).CompareTo(b.Length - j);
+            if (hasX != hasY)
+            {
+                return hasX ? -1 : 1;
+            }
+            return string.Compare(x.Name, y.Name, System.StringComparison.OrdinalIgnoreCase);
+        }
+
+        private static bool LeadingNumber(string name, out long number)
+        {
+            int length = 0;
+            while (length < name.Length && length < 18 && char.IsDigit(name[length]))
+            {
+                length++;
+            }
+            number = length == 0 ? 0 : long.Parse(name.Substring(0, length));
+            return length > 0;
         }
     }
 }

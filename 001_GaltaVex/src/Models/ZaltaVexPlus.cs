@@ -88,7 +88,7 @@ namespace GaltaVex.Models
             {
                 // Fetched from the resource centre on every read. Nothing is cached in this
                 // object.
-                return App.ResourceCenter.GetUserHeadImage(this);
+                return (ImageSource)GlobalResourceManager.GetUserHeadImage(this);
             }
         }
         //根据是不是文件助手头像显示不同的头像
@@ -105,7 +105,7 @@ namespace GaltaVex.Models
                 }
                 else
                 {
-                    imgSource = App.ResourceCenter.GetUserHeadImage(this);
+                    imgSource = (ImageSource)GlobalResourceManager.GetUserHeadImage(this);
                 }
 
                 return imgSource;
@@ -331,6 +331,40 @@ namespace GaltaVex.Models
             set
             {
                 bannedTokenImg = value;
+            }
+        }
+        private ImageSource userIconCompose;
+        private ImageSource bannedIconCompose;
+
+        /// <summary>
+        /// 群成员列表中的角色图标（群主、管理员）
+        /// </summary>
+        public ImageSource UserIconCompose
+        {
+            get
+            {
+                return userIconCompose;
+            }
+            set
+            {
+                userIconCompose = value;
+                this.OnPropertyChangeed(new System.ComponentModel.PropertyChangedEventArgs("UserIconCompose"));
+            }
+        }
+
+        /// <summary>
+        /// 群成员列表中的禁言图标
+        /// </summary>
+        public ImageSource BannedIconCompose
+        {
+            get
+            {
+                return bannedIconCompose;
+            }
+            set
+            {
+                bannedIconCompose = value;
+                this.OnPropertyChangeed(new System.ComponentModel.PropertyChangedEventArgs("BannedIconCompose"));
             }
         }
         /// <summary>

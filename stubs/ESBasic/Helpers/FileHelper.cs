@@ -38,24 +38,15 @@ namespace ESBasic.Helpers
         }
 
         /// <summary>
-        /// 把数据写入文件（覆盖），目录不存在时先创建。
+        /// 把 buff 写入文件（覆盖）。
         /// </summary>
         public static void WriteBuffToFile(byte[] buff, string filePath)
         {
-            string dir = Path.GetDirectoryName(Path.GetFullPath(filePath));
-            Directory.CreateDirectory(dir);
             File.WriteAllBytes(filePath, buff);
         }
 
-        /// <summary>
-        /// 读出文件的全部内容；文件不存在时返回 null。
-        /// </summary>
         public static byte[] ReadFileReturnBytes(string filePath)
         {
-            if (!File.Exists(filePath))
-            {
-                return null;
-            }
             return File.ReadAllBytes(filePath);
         }
 
