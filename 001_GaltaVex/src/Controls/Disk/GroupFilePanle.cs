@@ -265,9 +265,9 @@ namespace GaltaVex.Controls.Disk
                 return false;
             }
 
-            // Both conditions must hold: the comment names this chat and the current user is the
-            // sender. The non-short-circuit & gives the same result as &&.
-            bool filter = (Comment4OfflineFile.ParseUserID(pro.Comment) == this.chatID) & (pro.Sender == this.currentID);
+            // Both conditions must hold: the comment ("groupID,senderID,guid") names this chat and
+            // the current user is the sender. The non-short-circuit & gives the same result as &&.
+            bool filter = (pro.Comment?.Split(',')[0] == this.chatID) & (pro.Sender == this.currentID);
 
             return filter;
         }

@@ -305,12 +305,12 @@ namespace GaltaVex.Controls.Disk
                     return;
                 }
                 //选择文件
-                string fileName = FileHelper.GetFileToOpen("选择文件");
+                string fileName = ESBasic.Helpers.FileHelper.GetFileToOpen("选择文件");
                 if (fileName == null)
                 {
                     return;
                 }
-                string destName = FileHelper.GetFileNameNoPath(fileName);
+                string destName = ESBasic.Helpers.FileHelper.GetFileNameNoPath(fileName);
                 //已经在文件菜单中存在
                 if (this.IsExistSameFile(destName))
                 {
@@ -336,7 +336,7 @@ namespace GaltaVex.Controls.Disk
                 //如果是网盘，检查是否超出最大存储
                 if (this.IsNetworkDisk)
                 {
-                    ulong size = FileHelper.GetFileSize(fileName);
+                    ulong size = ESBasic.Helpers.FileHelper.GetFileSize(fileName);
                     NetworkDiskState stat = (NetworkDiskState)this.fileDirectoryOutter.GetNetworkDiskState(this.netDiskID);
                     // Free space is total minus used; with TotalSize 1000 and SizeUsed 400, 600
                     // bytes are left and a 700-byte file is refused.
@@ -489,7 +489,7 @@ namespace GaltaVex.Controls.Disk
             {
                 title = "保存文件";
             }
-            string savePath = FileHelper.GetPathToSave(title, fileOrDirName, null);
+            string savePath = ESBasic.Helpers.FileHelper.GetPathToSave(title, fileOrDirName, null);
             if (savePath == null)
             {
                 return;
@@ -499,7 +499,7 @@ namespace GaltaVex.Controls.Disk
             if (File.Exists(savePath) || Directory.Exists(savePath))
             {
                 bool? result;
-                MessageBoxWindow msgBox = new MessageBoxWindow("提示", string.Format("你之前删除了此文件：{0}，将覆盖之前删除的文件黑盒子？", FileHelper.GetFileNameNoPath(savePath)), ButtonEnum.YesNo);
+                MessageBoxWindow msgBox = new MessageBoxWindow("提示", string.Format("你之前删除了此文件：{0}，将覆盖之前删除的文件黑盒子？", ESBasic.Helpers.FileHelper.GetFileNameNoPath(savePath)), ButtonEnum.YesNo);
                 msgBox.ShowDialog();
                 result = msgBox.DialogResult;
                 if (!result.Value)
