@@ -1,4 +1,5 @@
 using System.Windows;
+using GaltaVex.Views;
 
 namespace GaltaVex.Controls.Disk
 {

@@ -17,6 +17,7 @@ using ESFramework.Boost.NetworkDisk;
 using ESFramework.Boost.NetworkDisk.Passive;
 using ESBasic.Loggers;
 using ESPlus.FileTransceiver;
+using GaltaVex.Views;
 
 namespace GaltaVex.Controls.Disk
 {

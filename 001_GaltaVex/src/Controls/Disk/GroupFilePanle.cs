@@ -16,6 +16,7 @@ namespace GaltaVex.Controls.Disk
     using System.Windows.Input;
     using System.Windows.Markup;
     using TalkBase;
+    using GaltaVex.Views;
 
     public partial class GroupFilePanle : UserControl, IFileTransfer, IComponentConnector, IStyleConnector
     {
