@@ -241,6 +241,7 @@ namespace GaltaVex.Controls
                 NDiskOutter ndiskOutter = new NDiskOutter(App.PassiveEngine.FileOutter, App.PassiveEngine.CustomizeOutter);
 
                 net = new MySelfNetWork();
+                net.rapidPassiveEngine = App.PassiveEngine;
                 // The shared-space path is set before Initialize, and the personal disk leaves
                 // NetDiskID at its default.
                 net.NetDiskID = "/PublicSpace/";
