@@ -16,6 +16,7 @@ namespace GaltaVex.Controls.Disk
     using System.Windows.Input;
     using System.Windows.Markup;
     using TalkBase;
+    using GaltaVex.Views;
 
     public partial class GroupFilePanle : UserControl, IFileTransfer, IComponentConnector, IStyleConnector
     {
@@ -45,7 +46,7 @@ namespace GaltaVex.Controls.Disk
         internal bool IiTranfering
         {
             // True while the transfer area holds at least one upload or download box.
-            get => this.fileTransfer.orayFileBoxes.Count > 0;
+            get => this.fileTransfer.cydebexFileBoxes.Count > 0;
         }
 
         internal string CurrentUserID { get => this.currentUserID; }
@@ -265,9 +266,9 @@ namespace GaltaVex.Controls.Disk
                 return false;
             }
 
-            // Both conditions must hold: the comment names this chat and the current user is the
-            // sender. The non-short-circuit & gives the same result as &&.
-            bool filter = (Comment4OfflineFile.ParseUserID(pro.Comment) == this.chatID) & (pro.Sender == this.currentID);
+            // Both conditions must hold: the comment ("groupID,senderID,guid") names this chat and
+            // the current user is the sender. The non-short-circuit & gives the same result as &&.
+            bool filter = (pro.Comment?.Split(',')[0] == this.chatID) & (pro.Sender == this.currentID);
 
             return filter;
         }
@@ -278,7 +279,7 @@ namespace GaltaVex.Controls.Disk
         {
             // Matching is by file name alone, so two different files with the same name block each
             // other.
-            var op = this.fileTransfer.OrayFileBoxes.Find(x => x.filename == fileName); // 当前有上传或下载的文件，列表中正在显示该文件
+            var op = this.fileTransfer.CydebexFileBoxes.Find(x => x.filename == fileName); // 当前有上传或下载的文件，列表中正在显示该文件
 
             if (op != null)
             {
