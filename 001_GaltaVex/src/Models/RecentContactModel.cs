@@ -28,6 +28,10 @@ namespace GaltaVex.Models
 
         private ImageSource stateImgaeSource = notSeleteImage;
         private Visibility isShowSelState = Visibility.Visible;
+        private string lastWords;
+        private int unReadCount;
+        private bool isTop;
+        private bool isNotDisturb;
 
         public RecentContactModel()
         {
@@ -122,6 +126,58 @@ namespace GaltaVex.Models
             {
                 this.isShowSelState = value;
                 this.OnPropertyChanged("IsShowSelState");
+            }
+        }
+
+        /// <summary>
+        /// 最后一句话
+        /// </summary>
+        public string LastWords
+        {
+            get { return this.lastWords; }
+            set
+            {
+                this.lastWords = value;
+                this.OnPropertyChanged("LastWords");
+            }
+        }
+
+        /// <summary>
+        /// 未读消息数
+        /// </summary>
+        public int UnReadCount
+        {
+            get { return this.unReadCount; }
+            set
+            {
+                this.unReadCount = value;
+                this.OnPropertyChanged("UnReadCount");
+            }
+        }
+
+        /// <summary>
+        /// 是否置顶
+        /// </summary>
+        public bool IsTop
+        {
+            get { return this.isTop; }
+            set
+            {
+                this.isTop = value;
+                this.OnPropertyChanged("IsTop");
+            }
+        }
+
+        /// <summary>
+        /// 是否免打扰
+        /// </summary>
+        public bool IsNotDisturb
+        {
+            get { return this.isNotDisturb; }
+            set
+            {
+                this.isNotDisturb = value;
+                this.OnPropertyChanged("IsNotDisturb");
             }
         }
 
