@@ -63,6 +63,22 @@ namespace GaltaVex
                 SetForegroundWindow(ptr);
             }
         }
+        /// <summary>
+        /// Stands for a string table whose text is not in the project: returns the id as text.
+        /// </summary>
+        internal static string GetString(int id)
+        {
+            return id.ToString();
+        }
+
+        /// <summary>
+        /// Stands for a string table whose text is not in the project: returns the key as text.
+        /// </summary>
+        internal static string GetString(string key)
+        {
+            return key;
+        }
+
         //是否在线
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool WhetherOnline()

@@ -960,4 +960,20 @@ internal static class CommonHelper
                               fontsize, null);
         return result;
     }
+
+    /// <summary>
+    /// Stands for a string table whose text is not in the project: returns the id as text.
+    /// </summary>
+    public static string GetResString(int id)
+    {
+        return id.ToString();
+    }
+
+    /// <summary>
+    /// Stands for a string table whose text is not in the project: returns the id as text.
+    /// </summary>
+    public static object GetResName(int id)
+    {
+        return id.ToString();
+    }
 }
