@@ -28,6 +28,22 @@ namespace GaltaVex
 
         public static TalkBase.InitialOptions InitialOptions = null;
 
+        /// <summary>
+        /// 服务器登录时下发的：是否停用了音视频通话。
+        /// </summary>
+        public static bool StopCall
+        {
+            get { return InitialOptions.StopCall; }
+        }
+
+        /// <summary>
+        /// 服务器登录时下发的：停用音视频通话的原因。
+        /// </summary>
+        public static string StopCallMsg
+        {
+            get { return InitialOptions.StopCallMsg; }
+        }
+
 
     }
 }

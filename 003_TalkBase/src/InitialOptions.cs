@@ -41,6 +41,16 @@ namespace TalkBase
         /// </summary>
         public bool AllowMemberBanned { get; set; }
 
+        /// <summary>
+        /// 服务器是否停用了音视频通话。
+        /// </summary>
+        public bool StopCall { get; set; }
+
+        /// <summary>
+        /// 停用音视频通话的原因。
+        /// </summary>
+        public string StopCallMsg { get; set; }
+
         public Size MainFormSize { get; set; }
 
         /// <summary>

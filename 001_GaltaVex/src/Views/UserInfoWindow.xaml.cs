@@ -10,7 +10,6 @@ using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Media;
 using TalkBase;
-using CommonOptions = TalkBase.CommonOptions;
 
 using Ui = System.Windows.Controls;
 using GaltaVex.Models;
