@@ -141,13 +141,13 @@ namespace GaltaVex.Views
 			this.resourceCenter.ClientGlobalCache.SaveUserLocalCache(this.recentListBox.GetRecentUserList(20), this.unReadMsgCount);
 			MultimediaManagerFactory.GetSingleton().Dispose();
 			this.Visibility = System.Windows.Visibility.Collapsed;
-			if (this.MySelfNet != null) this.mySelfNet.Release();
+			if (this.MySelfNet != null) this.mySelfNet.BeforeDispose();
 
 			UnregisterHotKey(handle, HotKey_Event_Key);
 			this.twinkleNotifyIcon1.Visibility = System.Windows.Visibility.Collapsed;
 			this.resourceCenter.RapidPassiveEngine.Close();
 			ReleaseFileEvents();
-			if (this.MySelfNet != null) this.MySelfNet.Release();
+			if (this.MySelfNet != null) this.MySelfNet.BeforeDispose();
 
 			// For a user change, exit and restart are deferred by one second; the return skips the
 			// video view disposal and Environment.Exit below.

@@ -282,7 +282,6 @@ namespace GaltaVex.Views
                 // A separate local holds the key that the lambda below captures.
                 string finalkey = key;
 
-                MsgExtItem msgex = null;
                 FriendChatBox _this = null;
 
                 // The file assistant form is fetched on the UI thread, and the result of
@@ -294,7 +293,7 @@ namespace GaltaVex.Views
                     }));
                 if (_box != null)
                 {
-                    _this = this.Dispatcher.Invoke(new Func<FriendChatBox>(() => _box.GetChatRecord(finalkey))) as FriendChatBox;
+                    _this = this.Dispatcher.Invoke(new Func<FriendChatBox>(() => ChatFormController.GetExistedForm(finalkey) as FriendChatBox)) as FriendChatBox;
 
                     // The tray icon is not flashed during the first login after registering.
                     if (!isFirstLogin2Register && _this != null)
@@ -306,17 +305,6 @@ namespace GaltaVex.Views
                                 this.twinkleNotifyIcon1.AddFlash(senderID, senderType, 100);
                             }));
                         }));
-                    }
-                    if (_this != null)
-                    {
-                        // msgex is only built when an existing record was found. The other paths
-                        // pass null to BeginDownLoadOfflineFile.
-                        msgex = new MsgExtItem() //websocket消息体
-                        {
-                            Business = BussinessConstant.FRIEND_CHAT,
-                            Target = senderID,
-                            Way = 0
-                        };
                     }
                 }
                 else
@@ -349,8 +337,8 @@ namespace GaltaVex.Views
                     {
                         this.Dispatcher.Invoke(() =>
                         {
-                            _this.IncomeNewMsgCount(null);
-                            _this.BeginDownLoadOfflineFile(msgex);
+                            ChatFormController.OnNewMessage(_this.ChatFormId());
+                            _this.FileRequestReceived(projectID, isOfflineFile);
                         });
                 });
                 }
@@ -376,7 +364,7 @@ namespace GaltaVex.Views
         {
             //  对端表示response，表示拒绝接收文件。通知聊天界面.
             FriendChatBox _this = (FriendChatBox)ChatFormController.GetForm(project.RemoteClientID, true);
-            _this.SendRjcetFileFeedback();
+            _this.HandleOfflineFileResultReceived(project.ProjectName, agreeReceive);
         }
         #endregion
         private bool isUpdateRtspUrl = false;
