@@ -232,7 +232,7 @@ namespace GaltaVex.Controls
         {
             // A dialog closed without a result gives null, which GetValueOrDefault treats like
             // cancel.
-            bool? dialogResult = new MessageBoxWindow1("确任要退出登录吗", true).ShowDialog();
+            bool? dialogResult = new MessageBoxWindow("提示", "确任要退出登录吗", ButtonEnum.YesNo).ShowDialog();
             bool isCompleted = dialogResult.GetValueOrDefault();
             if (isCompleted)
             {

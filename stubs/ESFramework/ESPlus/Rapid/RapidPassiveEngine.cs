@@ -68,6 +68,20 @@ namespace ESPlus.Rapid
             get { return this; }
         }
 
+        /// <summary>
+        /// The stand-in server keeps one session per user (a second logon is refused), so this is
+        /// this engine's device while it is connected.
+        /// </summary>
+        public List<ClientType> GetMyOnlineDevice()
+        {
+            List<ClientType> list = new List<ClientType>();
+            if (this.Connected)
+            {
+                list.Add(this.CurrentClientType);
+            }
+            return list;
+        }
+
         #region Logon
         public LogonResponse Initialize(string userID, string password, string serverIP, int serverPort, ICustomizeHandler customizeHandler)
         {
