@@ -30,6 +30,13 @@ using SystemSettings = GaltaVex.SystemSettings;
 internal static class CommonHelper
 {
     public static string ScreenImage = "Images/screen.png";
+    /// <summary>
+    /// Stands for a string table entry whose text is not in the project: gives its own name as text.
+    /// </summary>
+    public static string Images
+    {
+        get { return "Images"; }
+    }
     public static SolidColorBrush GrayBrush = new(Colors.Gray);
     public static SolidColorBrush BlackBrush = new(Colors.Black);
     public static SolidColorBrush WhiteBrush = new(Colors.White);

@@ -193,7 +193,7 @@ namespace GaltaVex.Views
             foreach (ChatMessageRecord chatMessageRecord in content)
             {
                 IMivaViaControl mivaViaControl = null;
-                bool flag2 = chatMessageRecord.ChatMessageType == MessageType.Text;
+                bool flag2 = chatMessageRecord.ChatMessageType == 0;//文字
                 if (flag2)
                 {
                     ChatBoxContent2 chatBoxContent = new ChatBoxContent2(chatMessageRecord.ContentString, chatMessageRecord.GetEmotionDic());
@@ -212,11 +212,11 @@ namespace GaltaVex.Views
                     bool isUser = unit.IsUser;
                     if (isUser)
                     {
-                        quoteContent = Lang.LangResource.Instance["ChatBox-07"] + unit.DisplayName + Lang.LangResource.Instance["ChatBox-08"];
+                        quoteContent = Telrorix.Lang.LangResource.Instance["ChatBox-07"] + unit.DisplayName + Telrorix.Lang.LangResource.Instance["ChatBox-08"];
                     }
                     else
                     {
-                        quoteContent = Lang.LangResource.Instance["ChatBox-07"] + unit.DisplayName + Lang.LangResource.Instance["ChatBox-09"];
+                        quoteContent = Telrorix.Lang.LangResource.Instance["ChatBox-07"] + unit.DisplayName + Telrorix.Lang.LangResource.Instance["ChatBox-09"];
                     }
                     mivaViaControl = new ChatRecordContent(chatMessageRecord.GUID, imivaViaInputItems4Text, this.allChatBox, this.GetSenderInfo(chatMessageRecord.SpeakerID, chatMessageRecord.OccureTime, false), chatMessageRecord.SpeakerID, quoteContent);
                 }
