@@ -86,13 +86,13 @@ namespace GaltaVex.Controller
         /// 获得视频窗体
         /// </summary>
         /// <returns></returns>
-        Form GetNewGroupVideoChatForm(string videoGroupID);
+        Window GetNewGroupVideoChatForm(string videoGroupID);
         /// <summary>
         /// memberList defaults to null, so implementations must accept a null member list.
         /// </summary>
-        Form GetCustomizeGroupVideoChatForm(string videoGroupID, List<string> memberList = null);
-        Form GetCustomizeGroupVideoChatFormOld(string videoGroupID);
-        Form GetGroupVideoChatForm(string videoGroupID);
+        Window GetCustomizeGroupVideoChatForm(string videoGroupID, List<string> memberList = null);
+        Window GetCustomizeGroupVideoChatFormOld(string videoGroupID);
+        Window GetGroupVideoChatForm(string videoGroupID);
         /// <summary>
         /// Like ExistGroupVideoCallForm, this takes no ID and cannot identify a particular group.
         /// </summary>

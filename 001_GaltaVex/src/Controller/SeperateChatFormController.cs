@@ -25,7 +25,7 @@ namespace TalkBase.Client.Application
         private Window comfirmForm;
         private Window controlForm;
         private Window groupVideoCallForm;
-        private System.Windows.Forms.Form groupVideoChatForm;
+        private Window groupVideoChatForm;
 
         public event CbGeneric<UserControl, IUnit> FormCreated;
 
@@ -43,7 +43,7 @@ namespace TalkBase.Client.Application
         protected abstract Window NewControlForm();
         protected abstract Window NewAddFriendForm(string unitID);
         protected abstract Window NewGroupVideoCallForm(string videoGroupID, string groupName, string requestorID, List<string> memberIDList);
-        protected abstract System.Windows.Forms.Form NewGroupVideoChatForm(string videoGroupID);
+        protected abstract Window NewGroupVideoChatForm(string videoGroupID);
         #endregion
 
         public ChatFormMode ChatFormMode
@@ -297,26 +297,29 @@ namespace TalkBase.Client.Application
             return this.groupVideoCallForm != null;
         }
 
-        public System.Windows.Forms.Form GetNewGroupVideoChatForm(string videoGroupID)
+        public Window GetNewGroupVideoChatForm(string videoGroupID)
         {
             this.groupVideoChatForm = this.NewGroupVideoChatForm(videoGroupID);
-            this.groupVideoChatForm.FormClosed += (s, e) => this.groupVideoChatForm = null;
+            this.groupVideoChatForm.Closed += (s, e) => this.groupVideoChatForm = null;
             return this.groupVideoChatForm;
         }
 
-        public System.Windows.Forms.Form GetCustomizeGroupVideoChatForm(string videoGroupID, List<string> memberList = null)
+        public Window GetCustomizeGroupVideoChatForm(string videoGroupID, List<string> memberList = null)
         {
             return this.GetNewGroupVideoChatForm(videoGroupID);
         }
 
-        public System.Windows.Forms.Form GetCustomizeGroupVideoChatFormOld(string videoGroupID)
+        public Window GetCustomizeGroupVideoChatFormOld(string videoGroupID)
         {
             return this.GetNewGroupVideoChatForm(videoGroupID);
         }
 
-        public System.Windows.Forms.Form GetGroupVideoChatForm(string videoGroupID)
+        /// <summary>
+        /// 已打开的群视频窗体；还没有时新建一个（发起方与被邀请方都直接显示它）。
+        /// </summary>
+        public Window GetGroupVideoChatForm(string videoGroupID)
         {
-            return this.groupVideoChatForm;
+            return this.groupVideoChatForm ?? this.GetNewGroupVideoChatForm(videoGroupID);
         }
 
         public bool ExistGroupVideoChatForm()

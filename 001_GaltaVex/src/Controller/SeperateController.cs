@@ -96,9 +96,9 @@ namespace GaltaVex.Controller
             return new Views.GroupVideoCallWindow(App.ResourceCenter, videoGroupID, groupName, requestor, memberIDList);
             
         }        
-        protected override System.Windows.Forms.Form NewGroupVideoChatForm(string videoGroupID)
+        protected override Window NewGroupVideoChatForm(string videoGroupID)
         {
-            return new Views.Group.GroupVideoChatForm(App.ResourceCenter, videoGroupID);
+            return new Views.GroupVideoChatWindow();
            
         }
     }

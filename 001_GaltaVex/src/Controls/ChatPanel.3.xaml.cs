@@ -141,7 +141,7 @@ namespace GaltaVex.Controls
                     // the filtered words.
                     if (App.IsSensitiveWordEnabled)
                     {
-                        content = App.SensitiveWordFilter.Filter(content);
+                        content = App.ResourceCenter.ClientOutter.SensitiveWordFilter.Filter(content);
                     }
 
                     Dictionary<uint, uint> valueDic = null;
@@ -159,10 +159,6 @@ namespace GaltaVex.Controls
                         string atMemberIDs = GetAtMemberIDs();
 
                         record = App.ResourceCenter.ClientOutter.SendGroupChatMessage(ChatUnit.ID, cc, atMemberIDs, reference, false);
-                    }
-                    else
-                    {
-                        App.ResourceCenter.ClientOutter.SendOrgChatMessage(ChatUnit.ID, cc, null, false);
                     }
                 }
                 else if (isImage)

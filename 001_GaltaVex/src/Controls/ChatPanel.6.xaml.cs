@@ -170,7 +170,6 @@ namespace GaltaVex.Controls
 
         private void inputbox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            if (this.ChatUnit.UnitType == UnitType.SalesOnlyGroup) return;
             // While the list is collapsed, text input with an empty filter opens it. The typed
             // character is not used as a filter.
             bool isSelectEnd = groupChatUserListPanel.Visibility == Visibility.Collapsed;

@@ -300,7 +300,7 @@ namespace GaltaVex.Controls
 
         private TextChatContract GetTextContract(ChatMessageRecord record)
         {
-            return new TextChatContract(record, App.MainWindow.ShowTimeOfHistoryMessage(record));
+            return new TextChatContract(record, true);
         }
 
         internal TextChatContract GetTextContract(string content)

@@ -60,7 +60,7 @@ namespace GaltaVex.Controls
                 this.groupOperation.Text = "解散群";
             }
 
-            App.MainWindow.RefreshGroup(group.ID);
+            App.MainWindow.groupListBox.OnGroupInfoChanged(group);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -145,7 +145,8 @@ namespace GaltaVex.Controls
                 // chat form and closes the file share window if it is open.
                 MessageBox.Show(string.Concat("已被移出群", currentGroup.DisplayName, "已被移出群"));
                 this.Visibility = Visibility.Collapsed;
-                App.MainWindow.RemoveGroup(currentGroup.ID);
+                App.MainWindow.groupListBox.RemoveGroup(currentGroup.ID);
+                App.MainWindow.recentListBox.RemoveUnit(currentGroup.ID);
                 MainWindow.ChatFormController.CloseForm(UnitID);
                 if (groupFileShare != null)
                 {
@@ -210,7 +211,7 @@ namespace GaltaVex.Controls
             // The operator is shown as "你" when the current user performed the action.
             string operatorName = (zaltaVex.ID == App.ResourceCenter.CurrentUserID) ? "你" : zaltaVex.Name;
             AddUser(GetUserPlus4Member(zaltaVex2), true);
-            string memberName = App.MainWindow.groupListBox.GetMemberName(UnitID, userID);
+            string memberName = App.MainWindow.groupListBox.GetNickName(UnitID, userID);
             // When active is true the message reads as the operator adding the user; otherwise it
             // reads as the user joining.
             string text2 = active ? string.Format("将\"{0}\"加入了群", zaltaVex2.DisplayName) : string.Format("\"{0}\"已加入\"{1}\"", memberName, operatorName);
@@ -230,7 +231,7 @@ namespace GaltaVex.Controls
             ZaltaVex zaltaVex = App.ResourceCenter.ClientGlobalCache.GetUser(operatorID);
             ZaltaVex zaltaVex2 = App.ResourceCenter.ClientGlobalCache.GetUser(userID);
             // The member name is looked up before the removal steps that follow.
-            string memberName = App.MainWindow.groupListBox.GetMemberName(UnitID, userID);
+            string memberName = App.MainWindow.groupListBox.GetNickName(UnitID, userID);
             string operatorName = (zaltaVex.ID == App.ResourceCenter.CurrentUserID) ? "你" : zaltaVex.Name;
             this.DeleteUser(userID);
             this.currentGroup.RemoveMember(userID);

@@ -144,11 +144,11 @@ namespace GaltaVex.Controls
             {
                 return;
             }
-            // Child is reassigned only when this panel is not already shown there.
-            bool isShowing = this.IsVisible && mw.TalkCoumRight.Child == this;
+            // Content is reassigned only when this panel is not already shown there.
+            bool isShowing = this.IsVisible && mw.TalkCoumRight.Content == this;
             if (!isShowing)
             {
-                mw.TalkCoumRight.Child = this;
+                mw.TalkCoumRight.Content = this;
             }
 
             // Focus is queued at Render priority so it runs after the panel has been placed in the
@@ -157,13 +157,6 @@ namespace GaltaVex.Controls
             {
                 this.chatPanel2.inputbox.Focus();
             }));
-
-            // The side member list is synced only while it is visible.
-            bool memberListVisible = this.memberListBorder.Visibility == Visibility.Visible;
-            if (memberListVisible)
-            {
-                mw.TalkRight.SelectGroup(currentGroup);
-            }
         }
 
 
@@ -320,7 +313,7 @@ namespace GaltaVex.Controls
             // selections collapse.
             curUserIDList = new List<string>(curUserIDList.Distinct());
 
-            string members = StringHelper.ContactString<string>(curUserIDList, ",");
+            string members = string.Join(",", curUserIDList);
             // Payload is "meetingID:member1,member2", for example
             // "Sales_u1_638000000000000000:u1,u2,u3", so each invitee receives the full member
             // list.
@@ -334,17 +327,17 @@ namespace GaltaVex.Controls
                 }
             }
 
-            System.Windows.Forms.Form gf;
+            Window gf;
             if (isOpenWhiteBoard)
             {
-                gf = ((IChatFormController)this.DataContext).GetCustomizeGroupVideoChatForm(gvUniqueID, curUserIDList);
+                gf = MainWindow.ChatFormController.GetCustomizeGroupVideoChatForm(gvUniqueID, curUserIDList);
             }
             else
             {
-                gf = (System.Windows.Forms.Form)((IChatFormController)this.DataContext).GetGroupVideoChatForm(gvUniqueID);
+                gf = MainWindow.ChatFormController.GetGroupVideoChatForm(gvUniqueID);
             }
             // When the meeting window closes, a system message is added to this chat.
-            gf.FormClosed += new System.Windows.Forms.FormClosedEventHandler(GroupVideoChatForm_FormClosed);
+            gf.Closed += new EventHandler(GroupVideoChatForm_FormClosed);
             gf.Show();
         }
 
@@ -355,7 +348,7 @@ namespace GaltaVex.Controls
         /// <param name="sender"></param>
         /// <param name="e"></param>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void GroupVideoChatForm_FormClosed(object sender, System.Windows.Forms.FormClosedEventArgs e)
+        private void GroupVideoChatForm_FormClosed(object sender, EventArgs e)
         {
             this.AppendSysMessage("群视频会议已结束。");
         }
@@ -389,7 +382,7 @@ namespace GaltaVex.Controls
                     return;
                 }
                 // Image files are sent as chat images instead of file transfers.
-                if (IsImageFile(savePath))
+                if (EvteMex.CommonHelper.IsRealImage(savePath))
                 {
                     this.chatPanel2.SendImage4Path(savePath, null);
                     return;
@@ -404,7 +397,7 @@ namespace GaltaVex.Controls
             catch (System.Exception exp)
             {
                 // Errors are reported and shown, not rethrown.
-                App.ResourceCenter.RaiseError(ExceptionLogManager.GetErrorInfo(exp), "方法GroupChatForm.SendFileOrFolder产生异常", ErrorLevel.Standard);
+                GlobalResourceManager.Logger.Log(exp, "方法GroupChatForm.SendFileOrFolder产生异常", ErrorLevel.Standard);
                 MessageBox.Show(exp.Message);
             }
         }

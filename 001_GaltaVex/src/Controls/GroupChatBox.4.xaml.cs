@@ -52,7 +52,6 @@ namespace GaltaVex.Controls
                 chatBoxGrid.SetValue(Grid.ColumnSpanProperty, 2);
                 memberListBorder.Visibility = Visibility.Collapsed;
                 chatPanel2.chatBox.Focus();
-                App.MainWindow.JoinFlowComponent();
                 return;
             }
 
@@ -66,7 +65,6 @@ namespace GaltaVex.Controls
             chatBoxGrid.SetValue(Grid.ColumnSpanProperty, 1);
             memberListBorder.Visibility = Visibility.Visible;
             chatPanel2.chatBox.Focus();
-            App.MainWindow.SplitFlowComponent();
         }
 
         public void CaptureScreen(bool b)
@@ -84,7 +82,7 @@ namespace GaltaVex.Controls
             if (ele != null && ele.DataContext is ZaltaVexPlus)
             {
                 var user = (ZaltaVexPlus)ele.DataContext;
-                App.MainWindow.ChatUser_Click(user);
+                this.chatPanel2.PrivateChat(user.ID);
             }
 
         }

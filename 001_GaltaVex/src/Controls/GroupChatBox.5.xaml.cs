@@ -118,16 +118,15 @@ namespace GaltaVex.Controls
 			{
 				try
 				{
-					// Special file types are rejected before the image check, so they are never
-					// sent, even as images.
-					bool flag2 = FileHelper.IsSpecialFileType(filePath);
+					// Folders are rejected before the image check; only files are sent by drop.
+					bool flag2 = System.IO.Directory.Exists(filePath);
 					if (flag2)
 					{
 						MessageBoxWindow.Show(TalkBase.StringResource.TalkString2(29812));
 					}
 					else
 					{
-						bool flag3 = FileHelper.IsImageFileType(filePath);
+						bool flag3 = CommonHelper.IsRealImage(filePath);
 						if (flag3)
 						{
 							this.chatPanel2.SendImageMessage(filePath, null);
@@ -139,7 +138,7 @@ namespace GaltaVex.Controls
 							// The same new Guid string is passed both as the message text and as
 							// the last argument of BeginSendFile.
 							string text = newGuid.ToString();
-							App.ResourceCenter.RapidPassiveEngine.FileOutter.BeginSendFile(null, filePath, CommonHelper.GetTalkMessage(this.currentGroup.GroupID, App.ResourceCenter.CurrentUserID, text), sendingPara, text);
+							App.ResourceCenter.RapidPassiveEngine.FileOutter.BeginSendFile(null, filePath, this.currentGroup.GroupID + "," + App.ResourceCenter.CurrentUserID + "," + text, sendingPara, text);
 						}
 					}
 				}
@@ -206,7 +205,7 @@ namespace GaltaVex.Controls
 			{
 				// Only the group owner is offered to dissolve the group. Everyone else is offered
 				// to leave it.
-				bool flag = CommonHelper.GroupOwner(this.currentGroup) == App.ResourceCenter.CurrentUserID;
+				bool flag = this.currentGroup.CreatorID == App.ResourceCenter.CurrentUserID;
 				bool flag2 = flag;
 				if (flag2)
 				{
@@ -243,7 +242,7 @@ namespace GaltaVex.Controls
 						// list, and its chat form and messages are cleared.
 						App.ResourceCenter.ResourceManager.QuitGroup(this.currentGroup.GroupID);
 						MessageBoxWindow.Show(string.Format(TalkBase.StringResource.TalkString2(14972), this.currentGroup.Name));
-						App.MainWindow.RecentContactList.RemoveRecentContactItem(this.currentGroup.GroupID);
+						App.MainWindow.recentListBox.RemoveUnit(this.currentGroup.GroupID);
 						App.MainWindow.GroupListBox.RemoveGroup(this.currentGroup.GroupID);
 						MainWindow.ChatFormController.CloseForm(this.currentGroup.GroupID);
 						MainWindow.ChatFormController.DeleteForm(this.currentGroup.GroupID);
@@ -251,7 +250,7 @@ namespace GaltaVex.Controls
 				}
 				// Runs after either branch, even when the user answers No. A hidden user returns
 				// before this point.
-				App.MainWindow.WindowToFront(this.currentGroup.GroupID);
+				App.MainWindow.Activate();
 			}
 			catch (Exception ex)
 			{
@@ -270,7 +269,7 @@ namespace GaltaVex.Controls
 				{
 					// Ownership is checked against the clicked group's data context. A null
 					// context is ignored.
-					bool flag3 = CommonHelper.GroupOwner(orayGroupPlus) != App.ResourceCenter.CurrentUserID;
+					bool flag3 = orayGroupPlus.CreatorID != App.ResourceCenter.CurrentUserID;
 					if (flag3)
 					{
 						MessageBoxWindow.Show(TalkBase.StringResource.TalkString2(32614));
@@ -326,7 +325,6 @@ namespace GaltaVex.Controls
 			this.chatBoxGrid.SetValue(Grid.ColumnSpanProperty, 2);
 			this.memberListBorder.Visibility = Visibility.Collapsed;
 			App.MainWindow.ShowFilePlayer(this.currentGroup.GroupID);
-			App.MainWindow.GroupFilePlayUnitId(this.UnitID);
 		}
 	}
 }

@@ -158,7 +158,7 @@ namespace GaltaVex.Controls
                     }
                     // This sits inside the banned check, which uses the same condition as
                     // blacklist visibility, so both headers stay in step.
-                    if (groupListBox.IndexOfBlacklist(UnitID, user.ID) != -1)
+                    if (groupListBox.IsBlackList4TheGroup(UnitID, user.ID) != -1)
                     {
                         blacklist.Header = "移出黑名单";
                     }
@@ -251,17 +251,17 @@ namespace GaltaVex.Controls
                         if (id == currentID)
                         {
                             //显示或隐藏自己好友列表中开启禁言按钮
-                            App.MainWindow.ShowGroupManageBtn(id);
+                            App.MainWindow.groupListBox.SetGroupBlackList();
                             //显示或隐藏聊天界面中喇叭按钮
                             chatPanel2.SetGlobalBannedLabel(isGlobalBanned, UnitID);
                         }
                         SetPrivateChatShow();
                         // The player's auth is refreshed only while the main window shows this
                         // same group with the player visible.
-                        if (App.MainWindow.GroupBase.ID == UnitID && App.MainWindow.player.Visibility == System.Windows.Visibility.Visible)
+                        if (App.MainWindow.PageDataContext.DestID == UnitID && App.MainWindow.player.Visibility == System.Windows.Visibility.Visible)
                         {
                             var isauth = chatPanel2.AdminLists.Contains(currentID).GetVisibility();
-                            App.MainWindow.SetAuth(isauth);
+                            App.MainWindow.SetPushStackPanelVisibility(isauth);
                         }
                     }
                 }
@@ -321,7 +321,7 @@ namespace GaltaVex.Controls
                 // any server update arrives.
                 currentGroup.IsBanWords = isSetAllGroupBan ? 1 : 0;//临时更新再做一次内存数据更新
                 chatPanel2.SetGlobalBannedLabel(isSetAllGroupBan, currentGroup.ID);
-                App.MainWindow.groupBanned.Header = isSetAllGroupBan ? "全员发言" : "禁止该群员发言";
+                this.GlobalBanned.Content = isSetAllGroupBan ? "全员发言" : "禁止该群员发言";
                 // The header is saved to settings so the button shows the same state after a
                 // restart.
                 GaltaVex.Properties.Settings.Default.global_baned_btnheader = isSetAllGroupBan ? "全员发言" : "禁止该群员发言";

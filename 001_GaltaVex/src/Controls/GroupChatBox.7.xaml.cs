@@ -273,9 +273,9 @@ namespace GaltaVex.Controls
                     return;
                 MenuItem item = (MenuItem)sender;
                 string c = item.Header.ToString();
-                // -1 means the selected user is not in the list. The index, not the user ID, is
-                // what RemoveBanSomebody takes below.
-                int number = groupListBox.GetMemberIndex(currentGroup.ID, selUser.ID);
+                // -1 means the selected user is not in the list. The blacklist record's AutoID, not
+                // the user ID, is what RemoveBanSomebody takes below.
+                int number = groupListBox.IsBlackList4TheGroup(currentGroup.ID, selUser.ID);
                 // Branches on the menu item's header text, so renaming the header changes which
                 // branch runs.
                 if (c == "群内禁言")

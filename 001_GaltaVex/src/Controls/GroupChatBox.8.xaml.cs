@@ -41,7 +41,7 @@ namespace GaltaVex.Controls
                         {
                             return;
                         }
-                        headImage = BitmapToBytes(headImageWindow.headBmp);
+                        headImage = headImageWindow.headBmp.Bitmap2Byte();
                         App.ResourceCenter.ClientOutter.GetBitMap(currentGroup.GroupID, headImage);
                     }
                 }
@@ -50,8 +50,8 @@ namespace GaltaVex.Controls
             {
                 // Errors from the dialog, conversion or upload are logged and shown instead of
                 // escaping the mouse handler.
-                GlobalResourceManager.Logger.Log(ex, ResourceCenter.LanguageResource.Read(34008) /*"设置群显示头像失败。"*/, ErrorLevel.Standard);
-                App.HintInformation(ex.Message);
+                GlobalResourceManager.Logger.Log(ex, ResourceCenter<ZaltaVex, OrayGroup, OrayOrganization>.LanguageResource.Read(34008) /*"设置群显示头像失败。"*/, ErrorLevel.Standard);
+                MessageBoxWindow.Show(ex.Message);
             }
         }
         #endregion
@@ -72,13 +72,13 @@ namespace GaltaVex.Controls
                 }
                 else
                 {
-                    App.HintInformation(ResourceCenter.LanguageResource.Read(34100));
+                    MessageBoxWindow.Show(ResourceCenter<ZaltaVex, OrayGroup, OrayOrganization>.LanguageResource.Read(34100));
                     editGroup = false;
                 }
             }
             else
             {
-                App.HintInformation(ResourceCenter.LanguageResource.Read(34068));
+                MessageBoxWindow.Show(ResourceCenter<ZaltaVex, OrayGroup, OrayOrganization>.LanguageResource.Read(34068));
                 editGroup = false;
             }
             return editGroup;

@@ -112,7 +112,7 @@ namespace GaltaVex.Controls
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void RecentListUpdateDisturb(object a, object b)
         {
-            ((RecentListBox)a).UpdateDisTurb((string)b);
+            ((RecentListBox)a).FillColorBack((string)b);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -124,7 +124,7 @@ namespace GaltaVex.Controls
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void RecentListUpdateUnitIndex(object a, object b, bool isAdd)
         {
-            ((RecentListBox)a).UpdateUnitIndex((string)b, isAdd);
+            ((RecentListBox)a).FillColor((string)b, isAdd);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -68,7 +68,7 @@ namespace GaltaVex.Controls
         {
             get
             {
-                return App.MainWindow.MenuPanel.groupListBox;
+                return App.MainWindow.groupListBox;
             }
         }
         internal List<string> GroupBannedUserID
@@ -196,7 +196,7 @@ namespace GaltaVex.Controls
 
         internal void FileRequestReceived(string projectID, bool offlineFile)
         {
-            TransferingProject project = (TransferingProject)ESPlus.FileTransceiver.FileTransferHelper.FileTransceiverCenter.GetTransferingProject(projectID);
+            TransferingProject project = (TransferingProject)App.ResourceCenter.RapidPassiveEngine.FileOutter.GetTransferingProject(projectID);
             // Only offline requests go on to build a tip; online requests return without doing
             // anything.
             if (offlineFile)
@@ -227,28 +227,30 @@ namespace GaltaVex.Controls
                 return;
             }
             TransferingProject project = (TransferingProject)pro2;
-            string unitID = (string)project.TransferParameters.UnitID;
-            string receiverID = (string)project.TransferParameters.ReceiverID;
+            // 群文件的备注为 "groupID,senderID,guid"
+            string[] paras = project.Comment.Split(',');
+            string unitID = paras[0];
             IUnit arg = (IUnit)App.ResourceCenter.ClientGlobalCache.GetUnit(unitID);
             // Nothing is recorded when the unit ID is not in the client cache.
             if (arg != null)
             {
+                string receiverID = paras[1];
                 // isSender is true only when the cached unit is a group, so every finished
                 // transfer to a group is recorded as sent, and any other unit type is recorded as
                 // received.
                 bool isSender = arg.UnitType == UnitType.Group;
-                ChatMessageRecord record = new ChatMessageRecord(receiverID, unitID, isSender, 2, (string)project.TransferParameters.FileName, (string)project.TransferParameters.FileName);
-                App.ResourceCenter.LocalUserData.ChatMessageManager.AddMessage(record);
+                ChatMessageRecord record = new ChatMessageRecord(receiverID, unitID, isSender, 2, project.OriginPath, project.OriginPath);
+                App.ResourceCenter.LocalChatRecordPersister.InsertChatMessageRecord(record);
             }
         }
 
         private bool FilterTransferingProject(ITransferingProject pro2)
         {
-            // A project passes when its parameters are FileTransferingParameters with UploadType 1
-            // and IsLocalSend set, whatever group it belongs to; any other project passes only if
-            // its UnitID equals this group's ID.
-            bool flag = ((pro2.TransferParameters is FileTransferingParameters) && (((FileTransferingParameters)pro2.TransferParameters).UploadType == 1)) && ((FileTransferingParameters)pro2.TransferParameters).IsLocalSend;
-            return (flag || (((TransferingProject)pro2).TransferParameters.UnitID == this.UnitID));
+            // A group file ("groupID,senderID,guid") that this client sends passes whatever group
+            // it belongs to; any other project passes only if its group ID equals this group's ID.
+            string[] paras = ((TransferingProject)pro2).Comment.Split(',');
+            bool flag = (paras.Length == 3) && pro2.IsSender;
+            return (flag || (paras[0] == this.UnitID));
         }
 
         protected override void OnInitialized(System.EventArgs e)

@@ -35,7 +35,7 @@ namespace GaltaVex.Views
         {
             this.answered = true;
             // 带白板的会议ID以“.GV”结尾，与发起方（GroupChatBox）打开同一种窗体。
-            System.Windows.Forms.Form form;
+            Window form;
             if (this.videoGroupID.EndsWith(".GV"))
             {
                 form = MainWindow.ChatFormController.GetCustomizeGroupVideoChatForm(this.videoGroupID, this.memberIDList);

@@ -322,6 +322,14 @@ namespace TalkBase.Client
         {
             return this.sensitiveWordManager.ExistSensitiveWord(text);
         }
+
+        /// <summary>
+        /// 登录时从服务器取得的敏感词库（发送消息前用它 Filter 内容）。
+        /// </summary>
+        public SesitiveWordManager SensitiveWordFilter
+        {
+            get { return this.sensitiveWordManager; }
+        }
         #endregion
     }
 }
