@@ -152,16 +152,16 @@ namespace GaltaVex.Views
                     // Inside a group, only the cached member list is searched, by display name, ID
                     // or name. The match is case-sensitive.
                     var userSearchList = this.ZaltaVexList.Where(p => p.DisplayName.Contains(search) || p.ID.Contains(search) || p.Name.Contains(search)).ToList();
-                    this.baseUserListBox.Initialize(Language.strNowSearchListBox, userSearchList, isCreateMember);
+                    this.baseUserListBox.Initialize(Demo.Resources.Language.strNowSearchListBox, userSearchList, isCreateMember);
                 }
                 else
                 {
-                    this.baseUserListBox.Initialize(Language.GetLanguage(LanguageTags.strUserMember), this.ZaltaVexList, isCreateMember);
+                    this.baseUserListBox.Initialize(Demo.Resources.Language.GetLanguage(Demo.Resources.LanguageTags.strUserMember), this.ZaltaVexList, isCreateMember);
                 }
             }
             else if (containsSearch)
             {
-                this.baseUserListBox.Initialize(Language.strNowSearchListBox, App.MainWindow.friendListBox.GetAllUser4Filter(search, isSearchCache), true);
+                this.baseUserListBox.Initialize(Demo.Resources.Language.strNowSearchListBox, App.MainWindow.friendListBox.GetAllUser4Filter(search, isSearchCache), true);
             }
             else
             {
@@ -275,7 +275,7 @@ namespace GaltaVex.Views
                         this.ZaltaVexList.Add(zaltaVex);
                     }
                 }
-                this.baseUserListBox.Initialize(Language.GetLanguage(LanguageTags.strUserMember), ZaltaVexList, true);
+                this.baseUserListBox.Initialize(Demo.Resources.Language.GetLanguage(Demo.Resources.LanguageTags.strUserMember), ZaltaVexList, true);
             }
         }
 
@@ -288,7 +288,7 @@ namespace GaltaVex.Views
         /// </summary>
         private void SetMemberCount()
         {
-            tb_selectedCount.Text = string.Format(Language.strListBoxSelectCount, userSelectedViewModel.UserSelectedModels.Count);
+            tb_selectedCount.Text = string.Format(Demo.Resources.Language.strListBoxSelectCount, userSelectedViewModel.UserSelectedModels.Count);
         }
         /// <summary>
         /// 移除已选择的用户
@@ -310,13 +310,13 @@ namespace GaltaVex.Views
                 // is only ever set to true, in the constructor, so these checks always run.
                 if (!this.isCreator && this.currentGroup.MemberList.Contains(userSelectedModel.ID) && !adminIDList.Contains(App.MainWindow.MyID) && this.isCreateMember)
                 {   //非创建者、非管理员不能删除已有群成员
-                    CommonHelper.ShowToolTip(Language.strNotPowerDeleteUser);
+                    CommonHelper.ShowToolTip(Demo.Resources.Language.strNotPowerDeleteUser);
                     return;
                 }
                 // In add-member mode the creator can never be removed, even by the creator.
                 if (userSelectedModel.ID == this.currentGroup.CreatorID && this.isCreateMember)
                 {   //不能删除创建者
-                    CommonHelper.ShowToolTip(Language.strDelCreateGroup);
+                    CommonHelper.ShowToolTip(Demo.Resources.Language.strDelCreateGroup);
                     return;
                 }
             }
@@ -397,7 +397,7 @@ namespace GaltaVex.Views
                 // SetItemHead sets the header to the action on offer, so the header text decides
                 // between mute and unmute. The menu must be prepared by SetItemHead before a click
                 // reaches here.
-                bool containsExists = header == Language.strNoTalkY;
+                bool containsExists = header == Demo.Resources.Language.strNoTalkY;
                 // When creating a group, nothing is sent now. The choice is only recorded in
                 // groupbansList for the caller to read later. The header check keeps an ID from
                 // being added twice.
@@ -441,7 +441,7 @@ namespace GaltaVex.Views
                 }
                 MenuItem sel = (MenuItem)sender;
                 string header = sel.Header.ToString();
-                bool containsISgmanager = header == Language.strIsGroupManager;
+                bool containsISgmanager = header == Demo.Resources.Language.strIsGroupManager;
                 // When creating a group, the admin choice is only recorded in adminList and the
                 // method returns before any server call.
                 if (createGroup)
@@ -485,7 +485,7 @@ namespace GaltaVex.Views
             // Disabled users get a tooltip instead of a menu.
             if (user.UserState == UserState.StopUsing)
             {
-                CommonHelper.ShowToolTip(Language.strUserStopUse);
+                CommonHelper.ShowToolTip(Demo.Resources.Language.strUserStopUse);
                 return;
             }
 
@@ -578,38 +578,38 @@ namespace GaltaVex.Views
             {
                 if (this.groupbansList.Contains(destID))
                 {
-                    this.banned.Header = Language.strCanTalk;
+                    this.banned.Header = Demo.Resources.Language.strCanTalk;
                 }
                 else
                 {
-                    this.banned.Header = Language.strNoTalkY;
+                    this.banned.Header = Demo.Resources.Language.strNoTalkY;
                 }
                 if (this.adminList.Contains(destID))
                 {
-                    strGroupMan = Language.strIsNotGroupManager;
+                    strGroupMan = Demo.Resources.Language.strIsNotGroupManager;
                 }
                 else
                 {
-                    strGroupMan = Language.strIsGroupManager;
+                    strGroupMan = Demo.Resources.Language.strIsGroupManager;
                 }
             }
             else
             {
                 if (this.groupBannedUserID.Contains(destID))
                 {
-                    this.banned.Header = Language.strCanTalk;
+                    this.banned.Header = Demo.Resources.Language.strCanTalk;
                 }
                 else
                 {
-                    this.banned.Header = Language.strNoTalkY;
+                    this.banned.Header = Demo.Resources.Language.strNoTalkY;
                 }
                 if (this.currentGroup.GetAdministratorIDList().Contains(destID))
                 {
-                    strGroupMan = Language.strIsNotGroupManager;
+                    strGroupMan = Demo.Resources.Language.strIsNotGroupManager;
                 }
                 else
                 {
-                    strGroupMan = Language.strIsGroupManager;
+                    strGroupMan = Demo.Resources.Language.strIsGroupManager;
                 }
             }
             this.groupManger.Header = strGroupMan;
