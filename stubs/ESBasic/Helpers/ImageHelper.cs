@@ -1,7 +1,8 @@
-// Stand-in for ESBasic (the maker's closed library): building a bitmap from raw RGB24 frame data.
+// Stand-in for ESBasic (the maker's closed library): building a bitmap from raw RGB24 frame data, and an image's bytes.
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.IO;
 using System.Runtime.InteropServices;
 
 namespace ESBasic.Helpers
@@ -26,6 +27,18 @@ namespace ESBasic.Helpers
             }
             bitmap.UnlockBits(data);
             return bitmap;
+        }
+
+        /// <summary>
+        /// 图片转为字节（PNG 格式）。
+        /// </summary>
+        public static byte[] Convert(Image image)
+        {
+            using (MemoryStream stream = new MemoryStream())
+            {
+                image.Save(stream, ImageFormat.Png);
+                return stream.ToArray();
+            }
         }
     }
 }
