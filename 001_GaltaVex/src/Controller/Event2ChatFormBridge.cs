@@ -35,6 +35,7 @@ namespace GaltaVex.Controller
             this.resourceCenter.ClientGlobalCache.FriendAdded += new ESBasic.CbGeneric<TUser>(this.globalUserCache_FriendAdded);
             this.resourceCenter.ClientGlobalCache.FriendRemoved += new ESBasic.CbGeneric<string>(this.globalUserCache_FriendRemoved);
             this.resourceCenter.ClientGlobalCache.UnitCommentNameChanged += new ESBasic.CbGeneric<IUnit>(this.globalUserCache_UnitCommentNameChanged);
+            this.resourceCenter.ClientGlobalCache.GroupChanged += new ESBasic.CbGeneric<TGroup, GroupChangedType, string, string>(this.globalUserCache_GroupChanged);
         }
 
         private void OnUI(Action action)
@@ -200,6 +201,11 @@ namespace GaltaVex.Controller
             });
         }
         #endregion
+
+        private void globalUserCache_GroupChanged(TGroup group, GroupChangedType type, string operatorID, string userID)
+        {
+            this.do_globalUserCache_GroupChanged(group.ID, type, operatorID, userID);
+        }
 
         /// <summary>
         /// 群的变化交给该群打开着的聊天窗体。

@@ -39,6 +39,7 @@ namespace GaltaVex.Controller
             this.resourceCenter.ClientGlobalCache.FriendAdded += new ESBasic.CbGeneric<TUser>(this.globalUserCache_FriendAdded);
             this.resourceCenter.ClientGlobalCache.FriendRemoved += new ESBasic.CbGeneric<string>(this.globalUserCache_FriendRemoved);
             this.resourceCenter.ClientGlobalCache.UnitCommentNameChanged += new ESBasic.CbGeneric<IUnit>(this.globalUserCache_UnitCommentNameChanged);
+            this.resourceCenter.ClientGlobalCache.GroupChanged += new ESBasic.CbGeneric<TGroup, GroupChangedType, string, string>(this.globalUserCache_GroupChanged);
         }
 
         /// <summary>
@@ -101,6 +102,25 @@ namespace GaltaVex.Controller
                 {
                     this.groupListBox.GroupCommentNameChanged(unit);
                 }
+            });
+        }
+
+        /// <summary>
+        /// 我所在的群变了：仍是其成员则在群列表中更新（或加入）该群，否则（退出、被移出、已解散）从群列表与最近联系人中移除。
+        /// </summary>
+        private void globalUserCache_GroupChanged(TGroup group, GroupChangedType type, string operatorID, string userID)
+        {
+            this.OnUI(() =>
+            {
+                TGroup mine = this.resourceCenter.ClientGlobalCache.GetGroup(group.ID);
+                if (mine == null)
+                {
+                    this.groupListBox.RemoveGroup(group.ID);
+                    this.recentListBox.RemoveUnit(group.ID);
+                    return;
+                }
+                this.groupListBox.AddGroup(mine);
+                this.groupListBox.BindSource();
             });
         }
     }

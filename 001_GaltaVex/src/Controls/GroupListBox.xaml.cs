@@ -921,6 +921,7 @@ namespace GaltaVex.Controls
                 chatPanel.AppendSysMessage(message);
             }
 
+            this.AddGroup(group);
             this.BindSource();
         }
 

@@ -54,6 +54,8 @@ namespace GaltaVex.Views
             this.resourceCenter.ClientGlobalCache.MyInfoChanged += (user) => this.MyInfoChange4OtherDevice();
             this.resourceCenter.TalkBaseHandler.AddFriendRequestReceived += this.TalkBaseHandler_AddFriendRequestReceived;
             this.resourceCenter.TalkBaseHandler.AddFriendRequestHandled += this.TalkBaseHandler_AddFriendRequestHandled;
+            this.resourceCenter.TalkBaseHandler.AddGroupRequestReceived += this.TalkBaseHandler_AddGroupRequestReceived;
+            this.resourceCenter.TalkBaseHandler.AddGroupRequestHandled += this.TalkBaseHandler_AddGroupRequestHandled;
             #endregion
 
             // 窗口句柄有了以后才能注册热键
@@ -212,6 +214,36 @@ namespace GaltaVex.Views
                 else
                 {
                     this.noty.OnHandleAddFriendRequestReceived(friendID, isRequester, isAgreed);
+                }
+            });
+        }
+        #endregion
+
+        #region 入群申请
+        private void TalkBaseHandler_AddGroupRequestReceived(string requesterID, string groupID, string comment)
+        {
+            GlobalResourceManager.UiSafeInvoker.ActionOnUI(() =>
+            {
+                this.NotifyTip.Visibility = Visibility.Visible;
+                this.settingControl.NotifyTip.Visibility = Visibility.Visible;
+                this.twinkleNotifyIcon1.AddNotify(requesterID);
+                if (this.noty != null)
+                {
+                    this.noty.OnAddGroupRequestReceived(requesterID, groupID, comment);
+                }
+            });
+        }
+
+        /// <summary>
+        /// 我的入群申请已被处理（同意时群由 GroupChanged 加入群列表）。
+        /// </summary>
+        private void TalkBaseHandler_AddGroupRequestHandled(string requesterID, string groupID, bool isAgreed)
+        {
+            GlobalResourceManager.UiSafeInvoker.ActionOnUI(() =>
+            {
+                if (this.noty != null)
+                {
+                    this.noty.OnHandleAddGroupRequestReceived(requesterID, groupID, isAgreed);
                 }
             });
         }
