@@ -202,9 +202,48 @@ namespace GaltaVex.Controller
         }
         #endregion
 
+        /// <summary>
+        /// 群的变化交给该群打开着的聊天窗体；禁言的变化（成员的 MemberInfoChanged、全员的 GroupInfoChanged）另交给它的禁言处理。
+        /// </summary>
         private void globalUserCache_GroupChanged(TGroup group, GroupChangedType type, string operatorID, string userID)
         {
             this.do_globalUserCache_GroupChanged(group.ID, type, operatorID, userID);
+            if ((type != GroupChangedType.MemberInfoChanged && type != GroupChangedType.GroupInfoChanged) || this.chatFormController.GetExistedForm(group.ID) == null)
+            {
+                return;
+            }
+            var bans = type == GroupChangedType.MemberInfoChanged && userID != null ? this.resourceCenter.ClientOutter.GetGroupBans4Group(group.ID) : null;
+            this.OnUI(() =>
+            {
+                GroupChatBox form = this.chatFormController.GetExistedForm(group.ID) as GroupChatBox;
+                if (form == null)
+                {
+                    return;
+                }
+                if (bans != null)
+                {
+                    EvteMex.GroupBan ban = bans.Find(b => b.MemberID == userID);
+                    if (ban != null)
+                    {
+                        form.HandleGroupBanNotify(operatorID, userID, (ban.EnableTime - DateTime.Now).TotalMinutes);
+                    }
+                    else
+                    {
+                        form.HandleRemoveGroupBanNotify(userID);
+                    }
+                }
+                else if (type == GroupChangedType.GroupInfoChanged && group.IsBanWords2 != form.isGlobalBanned)
+                {
+                    if (group.IsBanWords2)
+                    {
+                        form.HandleAllGroupBan();
+                    }
+                    else
+                    {
+                        form.HandleRemoveAllGroupBan();
+                    }
+                }
+            });
         }
 
         /// <summary>
