@@ -33,7 +33,7 @@ namespace GaltaVex.BackManagement
 
         public ModifyPerson(ZaltaVex zaltaVex)
         {
-            this.headImageIndex = 0;
+            this.headImageIndex = zaltaVex.HeadImageIndex;
             this.oray = new ZaltaVexPlus(zaltaVex);
             this.InitializeComponent();
             this.position_StackPanel.Visibility = CommonOptions.InitialOptions.OrgEnabled.GetVisibility();
