@@ -17,7 +17,7 @@ namespace GaltaVex.BackManagement
         public EditGroupName(string groupID)
         {
             InitializeComponent();
-            group = App.ResourceCenter.ClientGlobalCache.GetGroup(groupID, false);
+            group = App.ResourceCenter.ClientGlobalCache.GetGroup(groupID, true);
             groupName.Text = group.DisplayName; 
             groupAccoune.Text = group.Announce;
         }

@@ -53,7 +53,7 @@ namespace GaltaVex.BackManagement
                     Group modifyGroup = groups.Find(x => x.ID == id);
                     if (modifyGroup != null)
                     {
-                        OrayGroup cydebexGroup = App.ResourceCenter.ClientGlobalCache.GetGroup(id , false);
+                        OrayGroup cydebexGroup = App.ResourceCenter.ClientGlobalCache.GetGroup(id , true);
                         // Keeps the old row number so the serial column stays the same after the
                         // edit.
                         Group gp = new Group(cydebexGroup, modifyGroup.id);
@@ -68,7 +68,7 @@ namespace GaltaVex.BackManagement
                     Group modifyGroup = groups.Find(x => x.ID == id);
                     if (modifyGroup != null)
                     {
-                        OrayGroup cydebexGroup = App.ResourceCenter.ClientGlobalCache.GetGroup(id , false);
+                        OrayGroup cydebexGroup = App.ResourceCenter.ClientGlobalCache.GetGroup(id , true);
                         Group gp = new Group(cydebexGroup, modifyGroup.id);
                         ModifyGroup(modifyGroup, gp);
                         break;
@@ -519,7 +519,7 @@ namespace GaltaVex.BackManagement
                 this.Cursor = Cursors.Wait;
                 Button set = (Button)sender;
                 string id = set.Tag.ToString();
-                OrayGroup cydebexGroup = App.ResourceCenter.ClientGlobalCache.GetGroup(id , false);
+                OrayGroup cydebexGroup = App.ResourceCenter.ClientGlobalCache.GetGroup(id , true);
                 MessageBoxWindow messageBox = new MessageBoxWindow(ResourceUtil.GetGlobalStrings(32548), string.Format(ResourceUtil.GetGlobalStrings(45512), cydebexGroup.Name), ButtonEnum.YesNo);
                 if (messageBox.ShowDialog() == true && messageBox.ButtonResult == ButtonResult.Yes)
                 {
@@ -616,7 +616,7 @@ namespace GaltaVex.BackManagement
                 foreach (string id in this.selUserID)
                 {
                     OrayGroup cydebexGroup;
-                    cydebexGroup = App.ResourceCenter.ClientGlobalCache.GetGroup(id , false);
+                    cydebexGroup = App.ResourceCenter.ClientGlobalCache.GetGroup(id , true);
                     cydebexGroups.Add(cydebexGroup);
                     names += cydebexGroup.Name + ResourceUtil.GetGlobalStrings(45506);
                     cydebexGroup = null;

@@ -113,7 +113,7 @@ namespace GaltaVex.Controller
             this.OnUI(() =>
             {
                 TGroup mine = this.resourceCenter.ClientGlobalCache.GetGroup(group.ID);
-                if (mine == null)
+                if (mine == null || !mine.MemberList.Contains(this.resourceCenter.CurrentUserID))
                 {
                     this.groupListBox.RemoveGroup(group.ID);
                     this.recentListBox.RemoveUnit(group.ID);

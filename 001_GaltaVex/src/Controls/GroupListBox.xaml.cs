@@ -647,7 +647,7 @@ namespace GaltaVex.Controls
             this.myGroupTreeView.Cursor = System.Windows.Input.Cursors.Wait;
             // Membership is checked against the cached group, not the list row. A non-member gets
             // the removed-from-group tip here, while joining goes through JoinInGroup_Click.
-            OrayGroup currGroup = App.ResourceCenter.ClientGlobalCache.GetGroup(group.ID, false);
+            OrayGroup currGroup = App.ResourceCenter.ClientGlobalCache.GetGroup(group.ID, true);
             bool isMine = currGroup.MemberList.Contains(App.MainWindow.MyID);
             if (!isMine)
             {
@@ -716,7 +716,7 @@ namespace GaltaVex.Controls
         {
             try
             {
-                OrayGroup _group = App.ResourceCenter.ClientGlobalCache.GetGroup(groupID, false);
+                OrayGroup _group = App.ResourceCenter.ClientGlobalCache.GetGroup(groupID, true);
                 if (_group == null)
                 {
                     return;
