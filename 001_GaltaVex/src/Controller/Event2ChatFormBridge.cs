@@ -24,6 +24,7 @@ namespace GaltaVex.Controller
             this.chatFormController = controller;
 
             this.resourceCenter.TalkBaseHandler.ChatMessageReceived += new ESBasic.CbGeneric<string, ClientType, ChatMessageRecord>(this.TalkBaseHandler_ChatMessageReceived);
+            this.resourceCenter.TalkBaseHandler.GroupChatMessageReceived += new ESBasic.CbGeneric<string, string, ChatMessageRecord>(this.TalkBaseHandler_GroupChatMessageReceived);
             this.resourceCenter.TalkBaseHandler.SnapchatRead += new ESBasic.CbGeneric<string, string>(this.TalkBaseHandler_SnapchatRead);
             this.resourceCenter.TalkBaseHandler.MessageRecalled += new ESBasic.CbGeneric<string, string>(this.TalkBaseHandler_MessageRecalled);
             this.resourceCenter.TalkBaseHandler.MediaCommunicateReceived += new CbMediaCommunicate(this.TalkBaseHandler_MediaCommunicateReceived);
@@ -86,6 +87,19 @@ namespace GaltaVex.Controller
                     form.HandleChatMessage(record);
                 }
                 this.chatFormController.OnNewMessage(sourceUserID);
+            });
+        }
+
+        private void TalkBaseHandler_GroupChatMessageReceived(string sourceUserID, string groupID, ChatMessageRecord record)
+        {
+            this.OnUI(() =>
+            {
+                GroupChatBox form = this.chatFormController.GetGroupForms4ID(groupID);
+                if (form != null)
+                {
+                    form.HandleGroupChatMessage(sourceUserID, record, null);
+                }
+                this.chatFormController.OnNewMessage(groupID);
             });
         }
 

@@ -34,6 +34,7 @@ namespace GaltaVex.Controller
             this.lastWordsComputer = new DefaultLastWordsComputer<TUser, TGroup, TOrg>(center);
 
             this.resourceCenter.TalkBaseHandler.ChatMessageReceived += new ESBasic.CbGeneric<string, ClientType, ChatMessageRecord>(this.TalkBaseHandler_ChatMessageReceived);
+            this.resourceCenter.TalkBaseHandler.GroupChatMessageReceived += new ESBasic.CbGeneric<string, string, ChatMessageRecord>(this.TalkBaseHandler_GroupChatMessageReceived);
             this.resourceCenter.ClientGlobalCache.UserStatusChanged += new ESBasic.CbGeneric<string, UserStatus>(this.globalUserCache_UserStatusChanged);
             this.resourceCenter.ClientGlobalCache.UserInfoChanged += new ESBasic.CbGeneric<TUser>(this.globalUserCache_UserInfoChanged);
             this.resourceCenter.ClientGlobalCache.FriendAdded += new ESBasic.CbGeneric<TUser>(this.globalUserCache_FriendAdded);
@@ -62,7 +63,19 @@ namespace GaltaVex.Controller
                 return;
             }
             unit.LastWordsRecord = new LastWordsRecord(record);
-            this.OnUI(() => this.recentListBox.LastWordChanged(unit, this.lastWordsComputer.GetLastWords(unit), true));
+            this.OnUI(() =>
+            {
+                this.recentListBox.LastWordChanged(unit, this.lastWordsComputer.GetLastWords(unit), false);
+                this.twinkleNotifyIcon.AddTwinkleUnit(unit);
+            });
+        }
+
+        /// <summary>
+        /// 群消息：最后一句话记在群上。
+        /// </summary>
+        private void TalkBaseHandler_GroupChatMessageReceived(string speakerID, string groupID, ChatMessageRecord record)
+        {
+            this.TalkBaseHandler_ChatMessageReceived(groupID, ClientType.PC, record);
         }
 
         private void globalUserCache_UserStatusChanged(string userID, UserStatus status)
