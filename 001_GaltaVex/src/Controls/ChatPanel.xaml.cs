@@ -148,6 +148,9 @@ namespace GaltaVex.Controls
             this.chatBox.UserClicked += new CbGeneric<ZaltaVexPlus, string>(this.GroupChatUserListPanel_UserClicked1);
             this.chatBox.ChatRender.AudioMessageClicked += this.ChatBoxCore_AudioMessageClicked;
             this.chatBox.ChatRender.SnapClicked += this.ChatRender_SnapClicked;
+            this.chatBox.ChatRender.ContextMenuCalled += this.ChatRender_ContextMenuCalled;
+            this.chatBox.ChatRender.ImageClicked += this.ChatRender_ImageClicked;
+            this.chatBox.ChatRender.CardClicked += this.ChatRender_CardClicked;
         }
 
         private int pageSize = 20;
