@@ -63,11 +63,12 @@ namespace GaltaVex.Controls
                 {
 
                     List<ChatMessageRecord> records = page.Content;
-                    // An empty page adds a notice and leaves firstMsgID and the flags unchanged.
-                    // Past this check, records[0] exists.
+                    // An empty page adds a notice once and ends the paging; firstMsgID is left
+                    // unchanged. Past this check, records[0] exists.
                     if(records.Count == 0)
                     {
                         this.chatBox.AddChatItemSystemMessage(ResourceUtil.GetStringResource("Language.ChatPanel_ChatBox_Message2"));
+                        this.allHistoryLoaded = true;
                         return;
                     }
                     this.firstMsgID = records[0].GUID;
@@ -92,9 +93,8 @@ namespace GaltaVex.Controls
                 // Rendered once after all inserts, not per record.
                 this.chatBox.ReRender();
 
-                // Set after one page, so every later upward scroll returns at the top of this
-                // handler.
-                this.allHistoryLoaded = true;
+                // ScrollChanged then keeps the same message in view.
+                this.loadRecord4Server = true;
                 return;
             }
             else
