@@ -210,9 +210,6 @@ namespace GaltaVex
             SystemSettings.Singleton.CreatePersonDirectory(PassiveEngine.CurrentUserID);
             MainWindow = new MainWindow();
             MainWindow.Initialize();
-            // Loads the current user's cache and local chat records; ClientGlobalCache.BatchLoadCompleted,
-            // which MainWindow.Initialize subscribes to, is raised before this returns.
-            ResourceCenter.Initialize(PassiveEngine, System.IO.Path.Combine(SystemSettings.SystemSettingsDir, PassiveEngine.CurrentUserID));
             nDiskPassiveHandler.Initialize(PassiveEngine.FileOutter, null, GlobalResourceManager.Logger);
             // This uses CurrentUserID, so it needs a logged-in engine.
             this.dynamicGroupOutter.Initialize(PassiveEngine.CurrentUserID);  

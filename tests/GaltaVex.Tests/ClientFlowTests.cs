@@ -274,5 +274,19 @@ namespace GaltaVex.Tests
             Assert.Equal(ChangePasswordResult.Success, a.ClientOutter.ChangeMyPassword(SecurityHelper.MD5String2("111111"), SecurityHelper.MD5String2("123456")));
             Assert.Equal(SecurityHelper.MD5String2("123456"), this.server.Users["10001"].PasswordMD5);
         }
+
+        [Fact]
+        public void RecentListAndUnreadCounts_SavedAtClose_AreReadBackAtTheNextLogin()
+        {
+            Center a = this.Login("10001");
+            ESBasic.ObjectManagement.Managers.ObjectManager<string, int> unread = new ESBasic.ObjectManagement.Managers.ObjectManager<string, int>();
+            unread.Add("10002", 3);
+            a.ClientGlobalCache.SaveUserLocalCache(new List<string> { "G1001", "10002" }, unread);
+            this.engines[0].Close();
+            Center again = this.Login("10001");
+            unread = new ESBasic.ObjectManagement.Managers.ObjectManager<string, int>();
+            Assert.Equal(new[] { "G1001", "10002" }, again.ClientGlobalCache.LoadUserLocalCache(unread));
+            Assert.Equal(3, unread.Get("10002"));
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Media;
 using System.Windows;
@@ -85,27 +86,28 @@ namespace GaltaVex.Views
         }
 
         /// <summary>
-        /// 登录后把缓存中有最后一句话的好友和群放入最近会话。
+        /// 登录后把上次存下的最近会话（顺序与未读数）放回最近会话，最后一句话取自本地聊天记录。
         /// </summary>
         private void LoadChatRecordWhenFirstLogin()
         {
             ILastWordsComputer computer = new DefaultLastWordsComputer<ZaltaVex, OrayGroup, OrayOrganization>(this.resourceCenter);
+            List<string> recentIDs = this.resourceCenter.ClientGlobalCache.LoadUserLocalCache(this.unReadMsgCount);
             this.Dispatcher.Invoke(new Action(() =>
             {
-                foreach (ZaltaVex user in this.resourceCenter.ClientGlobalCache.GetAllUser())
+                for (int i = recentIDs.Count - 1; i >= 0; i--)
                 {
-                    if (user.LastWordsRecord != null && user.ID != this.MyID)
+                    IUnit unit = this.resourceCenter.ClientGlobalCache.GetUnit(recentIDs[i]);
+                    if (unit == null)
                     {
-                        this.recentListBox.LastWordChanged(user, computer.GetLastWords(user), true);
+                        continue;
                     }
+                    ChatRecordPage page = unit.IsUser
+                        ? this.resourceCenter.ChatRecordGetter.GetChatRecordPage(ChatRecordTimeScope.All, this.MyID, unit.ID, 1, int.MaxValue)
+                        : this.resourceCenter.ChatRecordGetter.GetGroupChatRecordPage(ChatRecordTimeScope.All, unit.ID, 1, int.MaxValue);
+                    unit.LastWordsRecord = page.Content.Count > 0 ? new LastWordsRecord(page.Content[0]) : null;
+                    this.recentListBox.LastWordChanged(unit, computer.GetLastWords(unit), true);
                 }
-                foreach (OrayGroup group in this.resourceCenter.ClientGlobalCache.GetAllGroups())
-                {
-                    if (group.LastWordsRecord != null)
-                    {
-                        this.recentListBox.LastWordChanged(group, computer.GetLastWords(group), true);
-                    }
-                }
+                this.SetRedDot4UnReadMsg(this.unReadMsgCount.Count > 0);
             }));
         }
         #endregion

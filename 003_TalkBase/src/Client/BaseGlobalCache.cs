@@ -572,6 +572,24 @@ namespace TalkBase.Client
             File.WriteAllText(Path.Combine(this.userFolder, "LocalCache.json"), JsonConvert.SerializeObject(cache));
         }
 
+        /// <summary>
+        /// 读回上次存下的最近联系人与未读消息数：未读数放入 unreadCounts，返回最近联系人的ID（最近的在前）。
+        /// </summary>
+        public List<string> LoadUserLocalCache(ObjectManager<string, int> unreadCounts)
+        {
+            string path = this.userFolder == null ? null : Path.Combine(this.userFolder, "LocalCache.json");
+            if (path == null || !File.Exists(path))
+            {
+                return new List<string>();
+            }
+            LocalCache cache = JsonConvert.DeserializeObject<LocalCache>(File.ReadAllText(path));
+            foreach (KeyValuePair<string, int> pair in cache.UnreadCounts)
+            {
+                unreadCounts.Add(pair.Key, pair.Value);
+            }
+            return cache.RecentUnitIDs;
+        }
+
         private class LocalCache
         {
             public List<string> RecentUnitIDs { get; set; }
