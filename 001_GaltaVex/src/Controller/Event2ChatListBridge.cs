@@ -39,6 +39,8 @@ namespace GaltaVex.Controller
             this.resourceCenter.ClientGlobalCache.FriendAdded += new ESBasic.CbGeneric<TUser>(this.globalUserCache_FriendAdded);
             this.resourceCenter.ClientGlobalCache.FriendRemoved += new ESBasic.CbGeneric<string>(this.globalUserCache_FriendRemoved);
             this.resourceCenter.ClientGlobalCache.UnitCommentNameChanged += new ESBasic.CbGeneric<IUnit>(this.globalUserCache_UnitCommentNameChanged);
+            this.resourceCenter.TalkBaseHandler.GroupChatMessageReceived += new ESBasic.CbGeneric<string, string, ChatMessageRecord>(this.TalkBaseHandler_GroupChatMessageReceived);
+            this.resourceCenter.ClientGlobalCache.GroupChanged += new ESBasic.CbGeneric<TGroup, GroupChangedType, string, string>(this.globalUserCache_GroupChanged);
         }
 
         /// <summary>
@@ -62,7 +64,29 @@ namespace GaltaVex.Controller
                 return;
             }
             unit.LastWordsRecord = new LastWordsRecord(record);
-            this.OnUI(() => this.recentListBox.LastWordChanged(unit, this.lastWordsComputer.GetLastWords(unit), true));
+            this.OnUI(() => this.recentListBox.LastWordChanged(unit, this.lastWordsComputer.GetLastWords(unit), false));
+        }
+
+        private void TalkBaseHandler_GroupChatMessageReceived(string speakerID, string groupID, ChatMessageRecord record)
+        {
+            this.TalkBaseHandler_ChatMessageReceived(groupID, ClientType.PC, record);
+        }
+
+        /// <summary>
+        /// 我所在的群变了：仍在群中时刷新（或加入）群列表中的该群，否则从群列表与最近会话中移除。
+        /// </summary>
+        private void globalUserCache_GroupChanged(TGroup group, GroupChangedType type, string operatorID, string userID)
+        {
+            this.OnUI(() =>
+            {
+                if (this.resourceCenter.ClientGlobalCache.GetGroup(group.ID) != null)
+                {
+                    this.groupListBox.AddGroup(group);
+                    return;
+                }
+                this.groupListBox.RemoveGroup(group.ID);
+                this.recentListBox.RemoveUnit(group.ID);
+            });
         }
 
         private void globalUserCache_UserStatusChanged(string userID, UserStatus status)
