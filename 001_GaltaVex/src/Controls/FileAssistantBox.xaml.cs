@@ -44,6 +44,12 @@ namespace GaltaVex.Controls
             // panel goes to the user's other clients.
             this.currentFriend = this.resourceCenter.ClientGlobalCache.GetUser(this.resourceCenter.CurrentUserID);
             this.chatPanel2.Initialize(App.ResourceCenter.ClientGlobalCache.CurrentUser);
+
+            // 文件收发：聊天框中的文件项随传送更新，传完、中断的文件在聊天框中提示
+            var fileOutter = this.resourceCenter.RapidPassiveEngine.FileOutter;
+            this.chatPanel2.chatBox.RegisterFileController(fileOutter, this.FilterTransferingProject, null);
+            fileOutter.FileTransferingEvents.FileTransCompleted += (pro) => { if (this.FilterTransferingProject(pro)) this.fileTransferingViewer_FileTransCompleted2(pro); };
+            fileOutter.FileTransferingEvents.FileTransDisruptted += (pro, type, cause) => { if (this.FilterTransferingProject(pro)) this.Dispatcher.BeginInvoke(new Action(() => this.fileTransferingViewer1_FileTransDisruptted(pro.ProjectName, pro.IsSender, type, cause))); };
         }
 
         private void Initialize()
@@ -159,7 +165,8 @@ namespace GaltaVex.Controls
 
             // Network-disk transfers never belong to this panel. When the destination is the
             // server user, the transfer is an offline file, so the owner comes from the user ID in
-            // the comment. Otherwise the destination user decides.
+            // the comment. Otherwise the peer decides: the destination when sending, the sender
+            // when receiving.
             NDiskParameters nDiskPara = Comment4NDisk.Parse(transferingProject.Comment);
             bool isMyFile;
             if (nDiskPara != null)
@@ -173,7 +180,7 @@ namespace GaltaVex.Controls
             }
             else
             {
-                isMyFile = transferingProject.DestUserID == this.currentFriend.ID;
+                isMyFile = (transferingProject.IsSender ? transferingProject.DestUserID : transferingProject.SenderID) == this.currentFriend.ID;
             }
 
             return isMyFile;

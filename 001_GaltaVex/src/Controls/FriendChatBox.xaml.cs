@@ -202,8 +202,8 @@ namespace GaltaVex.Controls
 
         /// <summary>
         /// Network-disk transfers are always excluded. Transfers addressed to the server are
-        /// matched by the user id carried in the comment, and all others by their direct
-        /// destination.
+        /// matched by the user id carried in the comment, and all others by the peer: the
+        /// destination when sending, the sender when receiving.
         /// </summary>
         private bool FilterTransferingProject(ITransferingProject pro2)
         {
@@ -226,7 +226,7 @@ namespace GaltaVex.Controls
                 }
                 else
                 {
-                    ret = (pro.DestUserID == CurrentFriend.ID);
+                    ret = ((pro.IsSender ? pro.DestUserID : pro.SenderID) == CurrentFriend.ID);
                 }
             }
 
@@ -287,6 +287,10 @@ namespace GaltaVex.Controls
                 //为profile赋值
                 chatPanel2.Initialize(CurrentFriend);
             }
+
+            // 文件收发：聊天框中的文件项随传送更新，传完的文件存为聊天记录
+            chatPanel2.chatBox.RegisterFileController(resourceCenter.RapidPassiveEngine.FileOutter, this.FilterTransferingProject, null);
+            resourceCenter.RapidPassiveEngine.FileOutter.FileTransferingEvents.FileTransCompleted += (pro) => { if (this.FilterTransferingProject(pro)) this.fileTransferingViewer_FileTransCompleted2(pro); };
 
             remoteDiskManager = new RemoteDiskManager<ZaltaVex, OrayGroup, OrayOrganization>(resourceCenter,this,CurrentFriend);
             remoteDesktopManager = new RemoteDesktopManager<ZaltaVex, OrayGroup, OrayOrganization>(resourceCenter, this, CurrentFriend);

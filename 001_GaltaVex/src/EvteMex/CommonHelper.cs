@@ -29,7 +29,7 @@ using SystemSettings = GaltaVex.SystemSettings;
 
 internal static class CommonHelper
 {
-    public static string ScreenImage = "Images/screen.png";
+    public static string ScreenImage = AppDomain.CurrentDomain.BaseDirectory + @"Images\screen\";
     /// <summary>
     /// Stands for a string table entry whose text is not in the project: gives its own name as text.
     /// </summary>

@@ -219,40 +219,40 @@ namespace GaltaVex.ScreenCapturears
             switch (index)
             {
                 case "Left":
-                    btn.Source = new BitmapImage(new Uri(Path.Combine(CommonHelper.ScreenImage, "/Image/cutleft.png")));
+                    btn.Source = new BitmapImage(new Uri(Path.Combine(CommonHelper.ScreenImage, "Image/cutleft.png")));
                     moveIndex = "Left";
                     break;
                 case "Right":
-                    btn.Source = new BitmapImage(new Uri(Path.Combine(CommonHelper.ScreenImage, "/Image/cutright.png")));
+                    btn.Source = new BitmapImage(new Uri(Path.Combine(CommonHelper.ScreenImage, "Image/cutright.png")));
                     moveIndex = "Right";
                     break;
                 case "Top":
-                    btn.Source = new BitmapImage(new Uri(Path.Combine(CommonHelper.ScreenImage, "/Image/cuttop.png")));
+                    btn.Source = new BitmapImage(new Uri(Path.Combine(CommonHelper.ScreenImage, "Image/cuttop.png")));
                     moveIndex = "Top";
                     break;
                 case "Bottom":
-                    btn.Source = new BitmapImage(new Uri(Path.Combine(CommonHelper.ScreenImage, "/Image/cutdown.png")));
+                    btn.Source = new BitmapImage(new Uri(Path.Combine(CommonHelper.ScreenImage, "Image/cutdown.png")));
                     moveIndex = "Bottom";
                     break;
                 case "TopLeft":
-                    btn.Source = new BitmapImage(new Uri(Path.Combine(CommonHelper.ScreenImage, "/Image/cutlefttop.png")));
+                    btn.Source = new BitmapImage(new Uri(Path.Combine(CommonHelper.ScreenImage, "Image/cutlefttop.png")));
                     moveIndex = "TopLeft";
                     break;
                 case "TopRight":
-                    btn.Source = new BitmapImage(new Uri(Path.Combine(CommonHelper.ScreenImage, "/Image/cutrighttop.png")));
+                    btn.Source = new BitmapImage(new Uri(Path.Combine(CommonHelper.ScreenImage, "Image/cutrighttop.png")));
                     moveIndex = "TopRight";
                     break;
                 case "BottomLeft":
-                    btn.Source = new BitmapImage(new Uri(Path.Combine(CommonHelper.ScreenImage, "/Image/cutbottomleft.png")));
+                    btn.Source = new BitmapImage(new Uri(Path.Combine(CommonHelper.ScreenImage, "Image/cutbottomleft.png")));
                     moveIndex = "BottomLeft";
                     break;
                 case "BottomRight":
-                    btn.Source = new BitmapImage(new Uri(Path.Combine(CommonHelper.ScreenImage, "/Image/cutbottomright.png")));
+                    btn.Source = new BitmapImage(new Uri(Path.Combine(CommonHelper.ScreenImage, "Image/cutbottomright.png")));
                     moveIndex = "BottomRight";
                     break;
                 // Any other tag is treated as the selection area.
                 default:
-                    btn.Source = new BitmapImage(new Uri(Path.Combine(CommonHelper.ScreenImage, "/Image/cut.png")));
+                    btn.Source = new BitmapImage(new Uri(Path.Combine(CommonHelper.ScreenImage, "Image/cut.png")));
                     moveIndex = "Radarea";
                     break;
             }
