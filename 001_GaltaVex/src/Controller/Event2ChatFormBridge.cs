@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using ESFramework;
 using GaltaVex.Controls;
+using GaltaVex.Views;
 using TalkBase;
 using TalkBase.Client;
 using TalkBase.Client.Application;
@@ -120,12 +122,40 @@ namespace GaltaVex.Controller
         {
             this.OnUI(() =>
             {
+                if (mediaType == CommunicateMediaType.ASK_GV_FORM)
+                {
+                    this.HandleGroupVideoAsk(sourceUserID, communicateType, tag);
+                    return;
+                }
                 IFriendChatForm<TUser> form = this.chatFormController.GetForm(sourceUserID, true) as IFriendChatForm<TUser>;
                 if (form != null)
                 {
                     form.HandleMediaCommunicate(sourceType, mediaType, communicateType, tag);
                 }
             });
+        }
+
+        /// <summary>
+        /// 群视频邀请（tag 为 "会议ID:成员1,成员2"）打开邀请窗体；被邀请者的拒绝（tag 为会议ID）交给已打开的群视频窗体。
+        /// </summary>
+        private void HandleGroupVideoAsk(string sourceUserID, CommunicateType communicateType, string tag)
+        {
+            if (communicateType == CommunicateType.Reject)
+            {
+                IGroupVideoForm groupVideoForm = this.chatFormController.ExistGroupVideoChatForm() ? this.chatFormController.GetGroupVideoChatForm(tag) as IGroupVideoForm : null;
+                if (groupVideoForm != null)
+                {
+                    groupVideoForm.OnRejectJoinReceived(sourceUserID);
+                }
+                return;
+            }
+            int index = tag.LastIndexOf(':');
+            string videoGroupID = tag.Substring(0, index);
+            List<string> memberIDList = new List<string>(tag.Substring(index + 1).Split(','));
+            // 会议ID为“群名_发起者ID_时间”
+            int nameEnd = videoGroupID.LastIndexOf("_" + sourceUserID + "_");
+            string groupName = nameEnd > 0 ? videoGroupID.Substring(0, nameEnd) : videoGroupID;
+            this.chatFormController.GetNewGroupVideoCallForm(videoGroupID, groupName, sourceUserID, memberIDList).Show();
         }
         #endregion
 

@@ -291,6 +291,12 @@ namespace GaltaVex.Controls
             // 文件收发：聊天框中的文件项随传送更新，传完的文件存为聊天记录
             chatPanel2.chatBox.RegisterFileController(resourceCenter.RapidPassiveEngine.FileOutter, this.FilterTransferingProject, null);
             resourceCenter.RapidPassiveEngine.FileOutter.FileTransferingEvents.FileTransCompleted += (pro) => { if (this.FilterTransferingProject(pro)) this.fileTransferingViewer_FileTransCompleted2(pro); };
+            // 点击通话记录：按记录的类型再次发起语音（5）或视频通话
+            chatPanel2.chatBox.CommunicateClicked += (msgID) =>
+            {
+                var record = resourceCenter.LocalChatRecordPersister.GetChatMessageRecord4GUID(msgID);
+                if (record.ChatMessageType == 5) this.AudioBtn_Click(null, null); else this.VideoBtn_Click(null, null);
+            };
 
             remoteDiskManager = new RemoteDiskManager<ZaltaVex, OrayGroup, OrayOrganization>(resourceCenter,this,CurrentFriend);
             remoteDesktopManager = new RemoteDesktopManager<ZaltaVex, OrayGroup, OrayOrganization>(resourceCenter, this, CurrentFriend);

@@ -157,6 +157,7 @@ namespace GaltaVex.Views
         protected override void OnClosing(CancelEventArgs e)
         {
             base.OnClosing(e);
+            this.groupFilePanel.BeforeDispose();
         }
     }
 }

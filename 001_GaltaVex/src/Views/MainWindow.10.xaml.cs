@@ -13,7 +13,10 @@ namespace GaltaVex.Views
         internal void ShowFilePlayer(string groupID)
         {
             this.PageDataContext.CurChatID = groupID;
-            this.OnConfigVideo(this.Video_url);
+            // 群的直播地址由 ChangeGroupLiveUrl 存在群的业务信息（GroupBusinessInfo.StreamUrl）中
+            EvteMex.OrayGroup group = App.ResourceCenter.ClientGlobalCache.GetGroup(groupID, false);
+            GroupBusinessInfo business = string.IsNullOrEmpty(group.BusinessInfo) ? null : Newtonsoft.Json.JsonConvert.DeserializeObject<GroupBusinessInfo>(group.BusinessInfo);
+            this.OnConfigVideo(business == null ? this.Video_url : business.StreamUrl);
         }
         #endregion
     }

@@ -277,7 +277,6 @@ namespace GaltaVex.Views {
 			Dispatcher.Invoke(() =>
 			{
 				isUpdateRtspUrl = true;
-				Video_url = null;
 				if(this.Video_url != null)
 				UpdateRtspUrl(this.Video_url);
 			});
