@@ -26,6 +26,7 @@ namespace GaltaVex.Controller
             this.chatFormController = controller;
 
             this.resourceCenter.TalkBaseHandler.ChatMessageReceived += new ESBasic.CbGeneric<string, ClientType, ChatMessageRecord>(this.TalkBaseHandler_ChatMessageReceived);
+            this.resourceCenter.TalkBaseHandler.GroupChatMessageReceived += new ESBasic.CbGeneric<string, string, ChatMessageRecord>(this.TalkBaseHandler_GroupChatMessageReceived);
             this.resourceCenter.TalkBaseHandler.SnapchatRead += new ESBasic.CbGeneric<string, string>(this.TalkBaseHandler_SnapchatRead);
             this.resourceCenter.TalkBaseHandler.MessageRecalled += new ESBasic.CbGeneric<string, string>(this.TalkBaseHandler_MessageRecalled);
             this.resourceCenter.TalkBaseHandler.MediaCommunicateReceived += new CbMediaCommunicate(this.TalkBaseHandler_MediaCommunicateReceived);
@@ -37,6 +38,7 @@ namespace GaltaVex.Controller
             this.resourceCenter.ClientGlobalCache.FriendAdded += new ESBasic.CbGeneric<TUser>(this.globalUserCache_FriendAdded);
             this.resourceCenter.ClientGlobalCache.FriendRemoved += new ESBasic.CbGeneric<string>(this.globalUserCache_FriendRemoved);
             this.resourceCenter.ClientGlobalCache.UnitCommentNameChanged += new ESBasic.CbGeneric<IUnit>(this.globalUserCache_UnitCommentNameChanged);
+            this.resourceCenter.ClientGlobalCache.GroupChanged += new ESBasic.CbGeneric<TGroup, GroupChangedType, string, string>(this.globalUserCache_GroupChanged);
         }
 
         private void OnUI(Action action)
@@ -88,6 +90,19 @@ namespace GaltaVex.Controller
                     form.HandleChatMessage(record);
                 }
                 this.chatFormController.OnNewMessage(sourceUserID);
+            });
+        }
+
+        private void TalkBaseHandler_GroupChatMessageReceived(string sourceUserID, string groupID, ChatMessageRecord record)
+        {
+            this.OnUI(() =>
+            {
+                GroupChatBox form = this.chatFormController.GetGroupForms4ID(groupID);
+                if (form != null)
+                {
+                    form.HandleGroupChatMessage(sourceUserID, record, null);
+                }
+                this.chatFormController.OnNewMessage(groupID);
             });
         }
 
@@ -230,6 +245,50 @@ namespace GaltaVex.Controller
             });
         }
         #endregion
+
+        /// <summary>
+        /// 群的变化交给该群打开着的聊天窗体；禁言的变化（成员的 MemberInfoChanged、全员的 GroupInfoChanged）另交给它的禁言处理。
+        /// </summary>
+        private void globalUserCache_GroupChanged(TGroup group, GroupChangedType type, string operatorID, string userID)
+        {
+            this.do_globalUserCache_GroupChanged(group.ID, type, operatorID, userID);
+            if ((type != GroupChangedType.MemberInfoChanged && type != GroupChangedType.GroupInfoChanged) || this.chatFormController.GetExistedForm(group.ID) == null)
+            {
+                return;
+            }
+            var bans = type == GroupChangedType.MemberInfoChanged && userID != null ? this.resourceCenter.ClientOutter.GetGroupBans4Group(group.ID) : null;
+            this.OnUI(() =>
+            {
+                GroupChatBox form = this.chatFormController.GetExistedForm(group.ID) as GroupChatBox;
+                if (form == null)
+                {
+                    return;
+                }
+                if (bans != null)
+                {
+                    EvteMex.GroupBan ban = bans.Find(b => b.MemberID == userID);
+                    if (ban != null)
+                    {
+                        form.HandleGroupBanNotify(operatorID, userID, (ban.EnableTime - DateTime.Now).TotalMinutes);
+                    }
+                    else
+                    {
+                        form.HandleRemoveGroupBanNotify(userID);
+                    }
+                }
+                else if (type == GroupChangedType.GroupInfoChanged && group.IsBanWords2 != form.isGlobalBanned)
+                {
+                    if (group.IsBanWords2)
+                    {
+                        form.HandleAllGroupBan();
+                    }
+                    else
+                    {
+                        form.HandleRemoveAllGroupBan();
+                    }
+                }
+            });
+        }
 
         /// <summary>
         /// 群的变化交给该群打开着的聊天窗体。

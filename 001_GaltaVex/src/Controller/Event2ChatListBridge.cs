@@ -34,11 +34,13 @@ namespace GaltaVex.Controller
             this.lastWordsComputer = new DefaultLastWordsComputer<TUser, TGroup, TOrg>(center);
 
             this.resourceCenter.TalkBaseHandler.ChatMessageReceived += new ESBasic.CbGeneric<string, ClientType, ChatMessageRecord>(this.TalkBaseHandler_ChatMessageReceived);
+            this.resourceCenter.TalkBaseHandler.GroupChatMessageReceived += new ESBasic.CbGeneric<string, string, ChatMessageRecord>(this.TalkBaseHandler_GroupChatMessageReceived);
             this.resourceCenter.ClientGlobalCache.UserStatusChanged += new ESBasic.CbGeneric<string, UserStatus>(this.globalUserCache_UserStatusChanged);
             this.resourceCenter.ClientGlobalCache.UserInfoChanged += new ESBasic.CbGeneric<TUser>(this.globalUserCache_UserInfoChanged);
             this.resourceCenter.ClientGlobalCache.FriendAdded += new ESBasic.CbGeneric<TUser>(this.globalUserCache_FriendAdded);
             this.resourceCenter.ClientGlobalCache.FriendRemoved += new ESBasic.CbGeneric<string>(this.globalUserCache_FriendRemoved);
             this.resourceCenter.ClientGlobalCache.UnitCommentNameChanged += new ESBasic.CbGeneric<IUnit>(this.globalUserCache_UnitCommentNameChanged);
+            this.resourceCenter.ClientGlobalCache.GroupChanged += new ESBasic.CbGeneric<TGroup, GroupChangedType, string, string>(this.globalUserCache_GroupChanged);
         }
 
         /// <summary>
@@ -62,7 +64,19 @@ namespace GaltaVex.Controller
                 return;
             }
             unit.LastWordsRecord = new LastWordsRecord(record);
-            this.OnUI(() => this.recentListBox.LastWordChanged(unit, this.lastWordsComputer.GetLastWords(unit), true));
+            this.OnUI(() =>
+            {
+                this.recentListBox.LastWordChanged(unit, this.lastWordsComputer.GetLastWords(unit), false);
+                this.twinkleNotifyIcon.AddTwinkleUnit(unit);
+            });
+        }
+
+        /// <summary>
+        /// 群消息：最后一句话记在群上。
+        /// </summary>
+        private void TalkBaseHandler_GroupChatMessageReceived(string speakerID, string groupID, ChatMessageRecord record)
+        {
+            this.TalkBaseHandler_ChatMessageReceived(groupID, ClientType.PC, record);
         }
 
         private void globalUserCache_UserStatusChanged(string userID, UserStatus status)
@@ -101,6 +115,25 @@ namespace GaltaVex.Controller
                 {
                     this.groupListBox.GroupCommentNameChanged(unit);
                 }
+            });
+        }
+
+        /// <summary>
+        /// 我所在的群变了：仍是其成员则在群列表中更新（或加入）该群，否则（退出、被移出、已解散）从群列表与最近联系人中移除。
+        /// </summary>
+        private void globalUserCache_GroupChanged(TGroup group, GroupChangedType type, string operatorID, string userID)
+        {
+            this.OnUI(() =>
+            {
+                TGroup mine = this.resourceCenter.ClientGlobalCache.GetGroup(group.ID);
+                if (mine == null || !mine.MemberList.Contains(this.resourceCenter.CurrentUserID))
+                {
+                    this.groupListBox.RemoveGroup(group.ID);
+                    this.recentListBox.RemoveUnit(group.ID);
+                    return;
+                }
+                this.groupListBox.AddGroup(mine);
+                this.groupListBox.BindSource();
             });
         }
     }
