@@ -152,6 +152,13 @@ namespace GaltaVex.Controls
             {
                 GlobalResourceManager.Logger.Log(ep, EvteMexResource.Ray_WriteFileLog_UpdateGroupChatBox, ErrorLevel.High);
             }
+            if (this.currentGroup != null)
+            {
+                // 与 FriendChatBox 一样：先设 ChatRoom，再用本群初始化聊天面板（加载历史消息），群文件随传送在聊天框中更新
+                this.chatPanel2.ChatRoom = this;
+                this.chatPanel2.Initialize(this.currentGroup);
+                this.chatPanel2.chatBox.RegisterFileController(App.ResourceCenter.RapidPassiveEngine.FileOutter, this.FilterTransferingProject, null);
+            }
             this.GroupInfoChanged(this.currentGroup);
             this.chatPanel2.groupChatUserListPanel.Initialize(this.currentGroup, this);
             // The null check keeps isCreator false when the group is not in the cache.
