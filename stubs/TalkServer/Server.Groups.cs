@@ -1,4 +1,4 @@
-// The stand-in IM server's answers about groups (TalkBase.Client.TalkBaseInfoTypes 1070-1088, 1096-1103): membership, requests and invitations, settings, admins, bans, blacklist and group chat.
+// The stand-in IM server's answers about groups (TalkBase.Client.TalkBaseInfoTypes 1070-1088, 1096-1103, 1105): membership, requests and invitations, settings, admins, bans, blacklist and group chat.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -67,6 +67,7 @@ namespace TalkServer
             this.RegisterInformation(T.GroupChatMessage, (src, type, info) => this.RelayToGroup(src, type, Deserialize<ChatMessageRecord>(info).AudienceID, T.GroupChatMessage, info));
             this.RegisterInformation(T.GroupImageMessage, (src, type, info) => this.RelayToGroup(src, type, Deserialize<MultiMediaChatMessageContract>(info).Accepter, T.ImageMessage, info));
             this.RegisterInformation(T.GroupAudioMessage, (src, type, info) => this.RelayToGroup(src, type, Deserialize<MultiMediaChatMessageContract>(info).Accepter, T.AudioMessage, info));
+            this.RegisterInformation(T.GroupRecall, (src, type, info) => this.RelayToGroup(src, type, Deserialize<ChatMessageRecord>(info).AudienceID, T.GroupRecall, info));
             this.RegisterAdminHandlers();
         }
 

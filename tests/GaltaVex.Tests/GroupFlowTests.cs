@@ -111,6 +111,22 @@ namespace GaltaVex.Tests
         }
 
         [Fact]
+        public void AGroupRecall_RemovesTheOtherMembersRecord_AndIsRaisedForTheGroup()
+        {
+            Center a = this.Login("10001");
+            Center b = this.Login("10002");
+            BlockingCollection<string> atB = new BlockingCollection<string>();
+            b.TalkBaseHandler.GroupChatMessageReceived += (speaker, groupID, record) => atB.Add(record.GUID);
+            b.TalkBaseHandler.MessageRecalled += (unitID, guid) => atB.Add(unitID + ":" + guid);
+
+            ChatMessageRecord text = a.ClientOutter.SendGroupChatMessage("G1001", new ChatBoxContent2("说错了", null), null, null, false);
+            Assert.Equal(text.GUID, Next(atB));
+            a.ClientOutter.RecallMessage("G1001", text.GUID);
+            Assert.Equal("G1001:" + text.GUID, Next(atB));
+            Assert.Null(b.LocalChatRecordPersister.GetChatMessageRecord4GUID(text.GUID));
+        }
+
+        [Fact]
         public void GroupSettings_ReachTheMembers()
         {
             Center a = this.Login("10001");

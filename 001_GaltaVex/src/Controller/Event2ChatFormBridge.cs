@@ -125,7 +125,7 @@ namespace GaltaVex.Controller
                 IOwnerChatForm form = this.chatFormController.GetExistedForm(sourceUserID);
                 if (form != null)
                 {
-                    form.GetChatPanel().ReCallMsg(messageID, this.resourceCenter.ClientGlobalCache.GetUserDisplayName(sourceUserID));
+                    form.GetChatPanel().ReCallMsg(messageID, form is IGroupChatForm<TUser> ? string.Empty : this.resourceCenter.ClientGlobalCache.GetUserDisplayName(sourceUserID));
                 }
             });
         }

@@ -147,7 +147,14 @@ namespace TalkBase.Client
 
         public void RecallMessage(string destUserID, string msgID)
         {
-            this.link.SendTo(destUserID, TalkBaseInfoTypes.Recall, ServerLink.Utf8(msgID));
+            if (this.Cache.GetGroup(destUserID) != null)
+            {
+                this.link.Send(TalkBaseInfoTypes.GroupRecall, new ChatMessageRecord { AudienceID = destUserID, GUID = msgID });
+            }
+            else
+            {
+                this.link.SendTo(destUserID, TalkBaseInfoTypes.Recall, ServerLink.Utf8(msgID));
+            }
             this.resourceCenter.LocalChatRecordPersister.DeleteChatRecord4GUID(msgID);
         }
 

@@ -39,7 +39,7 @@ namespace TalkBase.Client
         void SendSnapchatReadMessage(SnapchatMessageRead read);
 
         /// <summary>
-        /// 撤回发给好友的消息：双方都删除该记录。
+        /// 撤回发给好友（或群）的消息：双方（群的每个成员）都删除该记录。
         /// </summary>
         void RecallMessage(string destUserID, string msgID);
 

@@ -48,7 +48,7 @@ namespace TalkBase.Client
         public event CbGeneric<string, string> SnapchatRead;
 
         /// <summary>
-        /// 对方撤回了消息（发送者ID，消息GUID）。
+        /// 对方撤回了消息（发送者ID，群消息为群ID；消息GUID）。
         /// </summary>
         public event CbGeneric<string, string> MessageRecalled;
 
@@ -198,6 +198,11 @@ namespace TalkBase.Client
                     string guid = ServerLink.Utf8(info);
                     this.resourceCenter.LocalChatRecordPersister.DeleteChatRecord4GUID(guid);
                     this.Raise(this.MessageRecalled, sourceUserID, guid);
+                    break;
+                case TalkBaseInfoTypes.GroupRecall:
+                    ChatMessageRecord recalled = ServerLink.Deserialize<ChatMessageRecord>(info);
+                    this.resourceCenter.LocalChatRecordPersister.DeleteChatRecord4GUID(recalled.GUID);
+                    this.Raise(this.MessageRecalled, recalled.AudienceID, recalled.GUID);
                     break;
                 case TalkBaseInfoTypes.MediaCommunicate:
                     MediaCommunicateContract media = ServerLink.Deserialize<MediaCommunicateContract>(info);

@@ -128,6 +128,8 @@ namespace TalkBase.Client
         public const int GroupImageMessage = 1097;
         /// <summary>S：MultiMediaChatMessageContract（Accepter 为群ID），服务器以 AudioMessage 转给每个成员。</summary>
         public const int GroupAudioMessage = 1098;
+        /// <summary>S：ChatMessageRecord（AudienceID 为群ID，GUID 为撤回的消息），服务器以同一类型转给每个成员。</summary>
+        public const int GroupRecall = 1105;
         #endregion
 
         #region 服务器的通知（N）
@@ -164,7 +166,7 @@ namespace TalkBase.Client
             CreateGroup, SearchGroup, SearchGroupList, SearchGroupPage, RequestAddGroup, HandleAddGroupRequest, GetAddGroupPage, InviteToGroup,
             HandleGroupInvitation, QuitGroup, DeleteGroup, ChangeGroup, SetGroupAdmin, SetGroupIsPrivate, UpdateMemberNickname, GetGroupBans4Group,
             GetAllGroupBlacklist, AddGroupBlacklist, DeleteGroupBlacklist, AddOrgItem, UpdateOrgItem, DeleteOrgItem, ChangeUserState4Admin, AddReport,
-            GetReportPage, HandleReport, GroupChatMessage, GroupImageMessage, GroupAudioMessage, GroupChanged, AddGroupRequestReceived,
+            GetReportPage, HandleReport, GroupChatMessage, GroupImageMessage, GroupAudioMessage, GroupRecall, GroupChanged, AddGroupRequestReceived,
             AddGroupRequestHandled, GroupInvitationReceived, GroupInvitationHandled, OrgItemChanged
         };
 
