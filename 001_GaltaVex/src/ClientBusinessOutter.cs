@@ -6,6 +6,8 @@ using ESPlus.Serialization;
 using ESBasic;
 using EvteMex;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("GaltaVex.Tests")]
+
 namespace GaltaVex
 {
     //客户端发送 '双向请求' 和 '单向通知' 的业务处理器
