@@ -1,0 +1,65 @@
+using System.Linq;
+using TalkBase;
+using Xunit;
+using Center = TalkBase.Client.ResourceCenter<EvteMex.ZaltaVex, EvteMex.OrayGroup, EvteMex.OrayOrganization>;
+
+namespace GaltaVex.Tests
+{
+    /// <summary>
+    /// 应用的 ClientBusinessOutter：短信验证码、换绑手机、查手机号、管理员改人员信息，经进程内的 TalkServer 应答。
+    /// 换绑成功的一支不测：它更新缓存时经私有的 ClientGlobalCache，其中的 App.ResourceCenter 要加载 WPF，Mono 编译不了。
+    /// </summary>
+    public class ClientBusinessOutterTests : ClientTestBase
+    {
+        private Center center;
+
+        /// <summary>
+        /// 像 App 那样：登录后把引擎与资源中心的缓存交给 ClientBusinessOutter。
+        /// </summary>
+        private ClientBusinessOutter Outter(string userID)
+        {
+            this.center = this.Login(userID);
+            ClientBusinessOutter.Instance.Initialize(this.engines.Last(), this.center.ClientGlobalCache);
+            return ClientBusinessOutter.Instance;
+        }
+
+        [Fact]
+        public void SendSmsCode_TheServerKeepsACodeForThePhone()
+        {
+            Assert.True(this.Outter("10001").SendSmsCode("13900000009", SmsCodeType.ChangePhone));
+            Assert.True(this.server.SentSmsCodes.ContainsKey("13900000009"));
+        }
+
+        [Fact]
+        public void GetUserPhone_GivesTheUsersPhone()
+        {
+            Assert.Equal("13800000002", this.Outter("10001").GetUserPhone("10002"));
+        }
+
+        [Fact]
+        public void ChangeUserInfo4Admin_ChangesTheUser()
+        {
+            ClientBusinessOutter outter = this.Outter("admin");
+            ReturnResultContract result = outter.ChangeUserInfo4Admin("10002", "李四四", "签名", "", "总部", "13900000002", "经理");
+            Assert.Equal(0, result.ErrorCode);
+            Assert.Equal("13900000002", outter.GetUserPhone("10002"));
+            TalkServer.UserData user = this.server.Users["10002"];
+            Assert.Equal("李四四 签名 总部 经理", user.Name + " " + user.Signature + " " + user.OrgID + " " + user.Position);
+        }
+
+        [Fact]
+        public void ErrorPaths_WrongSmsCode_UnknownUser_NonAdmin_ChangeNothing()
+        {
+            ClientBusinessOutter outter = this.Outter("10001");
+            outter.SendSmsCode("13900000009", SmsCodeType.ChangePhone);
+            Assert.Equal(ChangePhoneResult.SmsCodeError, outter.ChangeMyPhone("13900000009", "wrong"));
+            Assert.Equal("13800000001", this.center.ClientGlobalCache.CurrentUser.Phone);
+            Assert.Equal("13800000001", outter.GetUserPhone("10001"));
+
+            Assert.Equal(string.Empty, outter.GetUserPhone("nobody"));
+
+            Assert.NotEqual(0, outter.ChangeUserInfo4Admin("10002", "x", null, "", null, "13900000002", null).ErrorCode);
+            Assert.Equal("13800000002", outter.GetUserPhone("10002"));
+        }
+    }
+}
