@@ -10,9 +10,9 @@ using Telrorix.ChatRendering;
 namespace GaltaVex.Controls
 {
     /// <summary>
-    /// 聊天框中的点击：右键消息打开 ChatContextMenu（本面板处理各项），点图片看大图，点名片看资料。
+    /// 聊天框中的点击：右键消息打开 ChatContextMenu（本面板处理各项），点图片看大图，点名片看资料，文件项的按钮（IFileOperator）。
     /// </summary>
-    public partial class ChatPanel : ChatContextMenuHandler
+    public partial class ChatPanel : ChatContextMenuHandler, IFileOperator
     {
         private string menuMsgID;
 
@@ -115,6 +115,40 @@ namespace GaltaVex.Controls
             }
             App.ResourceCenter.ClientOutter.RecallMessage(this.ChatUnit.ID, this.menuMsgID);
             this.ReCallMsg(this.menuMsgID, string.Empty);
+        }
+        #endregion
+
+        #region IFileOperator
+        public void OpenFile(string msgID)
+        {
+            EvteMex.CommonHelper.OpenFileOrUrl(this.GetFilePath(msgID));
+        }
+
+        public void OpenFolder(string msgID)
+        {
+            EvteMex.CommonHelper.OpenFileOrUrl(ESBasic.Helpers.FileHelper.GetFileDirectory(this.GetFilePath(msgID)));
+        }
+
+        /// <summary>
+        /// 渲染器已取消原传送，这里由所属聊天窗按拖入文件的发送方式重新发出（经服务器，即离线文件）。
+        /// </summary>
+        public void TurnOfflineSendFile(string originPath)
+        {
+            this.chatRoom.DropSendFiles(originPath);
+        }
+
+        /// <summary>
+        /// 本次登录中传送过的文件按传送项目取路径：发送方为源文件，接收方为保存处；历史中的文件取记录的文件地址。
+        /// </summary>
+        private string GetFilePath(string msgID)
+        {
+            ESPlus.FileTransceiver.TransferingProject pro = App.ResourceCenter.RapidPassiveEngine.FileOutter.GetTransferingProject(msgID) as ESPlus.FileTransceiver.TransferingProject;
+            if (pro != null)
+            {
+                return pro.IsSender ? pro.OriginPath : pro.LocalSavePath;
+            }
+            ChatMessageRecord record = App.ResourceCenter.LocalChatRecordPersister.GetChatMessageRecord4GUID(msgID);
+            return record == null ? null : record.SourceFileUrl;
         }
         #endregion
     }

@@ -157,7 +157,7 @@ namespace GaltaVex.Controls
                 // 与 FriendChatBox 一样：先设 ChatRoom，再用本群初始化聊天面板（加载历史消息），群文件随传送在聊天框中更新
                 this.chatPanel2.ChatRoom = this;
                 this.chatPanel2.Initialize(this.currentGroup);
-                this.chatPanel2.chatBox.RegisterFileController(App.ResourceCenter.RapidPassiveEngine.FileOutter, this.FilterTransferingProject, null);
+                this.chatPanel2.chatBox.RegisterFileController(App.ResourceCenter.RapidPassiveEngine.FileOutter, this.FilterTransferingProject, this.chatPanel2);
             }
             this.GroupInfoChanged(this.currentGroup);
             this.chatPanel2.groupChatUserListPanel.Initialize(this.currentGroup, this);
