@@ -173,7 +173,8 @@ namespace ESPlus.Application.FileTransfering.Passive
                 RemoteClientID = m.UserID,
                 Comment = m.Comment,
                 TotalSize = m.Size,
-                IsSender = false
+                IsSender = false,
+                OriginPath = m.Name
             };
             lock (this.projects)
             {
