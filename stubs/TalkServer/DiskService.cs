@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Text;
 using ESFramework;
 using ESFramework.Boost.NetworkDisk;
@@ -129,6 +130,13 @@ namespace TalkServer
                 this.files.Remove(file.ProjectID);
             }
             Directory.CreateDirectory(Path.GetDirectoryName(target));
+            if (file.IsFolder)
+            {
+                // a folder comes as a zip of it: unpacked into a folder of its name
+                ZipFile.ExtractToDirectory(file.Path, target);
+                File.Delete(file.Path);
+                return;
+            }
             File.Delete(target);
             File.Move(file.Path, target);
         }

@@ -67,7 +67,7 @@ namespace TalkServer
         private byte[] UploadBegin(string sourceUserID, ClientType clientType, byte[] info)
         {
             FileMessage m = FileMessage.Parse(info);
-            StoredFile file = new StoredFile { ProjectID = m.ProjectID, Name = Path.GetFileName(m.Name), Comment = m.Comment, SenderID = sourceUserID, SenderType = clientType, AccepterID = m.UserID, Size = m.Size };
+            StoredFile file = new StoredFile { ProjectID = m.ProjectID, Name = Path.GetFileName(m.Name), Comment = m.Comment, SenderID = sourceUserID, SenderType = clientType, AccepterID = m.UserID, Size = m.Size, IsFolder = m.Offset == 1 };
             file.Path = Path.Combine(this.transferFolder, Guid.NewGuid().ToString("N"));
             lock (this.files)
             {
@@ -124,7 +124,7 @@ namespace TalkServer
             if (receiverID != null && this.server.Users.ContainsKey(receiverID))
             {
                 file.ReceiverID = receiverID;
-                FileMessage request = new FileMessage { ProjectID = file.ProjectID, Name = file.Name, Size = file.Size, Comment = file.Comment, UserID = file.SenderID, Text = receiverID };
+                FileMessage request = new FileMessage { ProjectID = file.ProjectID, Name = file.Name, Size = file.Size, Comment = file.Comment, UserID = file.SenderID, Text = receiverID, Offset = file.IsFolder ? 1 : 0 };
                 this.server.Send(receiverID, FileInformationTypes.Request, request.ToBytes(), file.SenderID, file.SenderType);
                 return null;
             }
@@ -247,6 +247,7 @@ namespace TalkServer
             public string Path;
             public volatile bool Complete;
             public bool InDisk;
+            public bool IsFolder;
         }
     }
 }

@@ -111,6 +111,27 @@ namespace GaltaVex.Tests
         }
 
         [Fact]
+        public void Folder_ReachesTheFriendWholeAsAFolderOfItsName()
+        {
+            string dir = Path.Combine(this.folder, "album");
+            Directory.CreateDirectory(Path.Combine(dir, "sub"));
+            File.Move(this.NewFile("a.bin", 30000), Path.Combine(dir, "a.bin"));
+            File.Move(this.NewFile("b.bin", 500), Path.Combine(dir, "sub", "b.bin"));
+            string savePath = Path.Combine(this.folder, "in", "album");
+            var received = new TaskCompletionSource<ITransferingProject>();
+            this.li.FileOutter.FileRequestReceived += (projectID, senderID, senderType, fileName, totalSize, resumed, comment) => this.li.FileOutter.BeginReceiveFile(projectID, Path.Combine(this.folder, "in", fileName));
+            this.li.FileOutter.FileTransferingEvents.FileTransCompleted += p => received.TrySetResult(p);
+            this.Logon(this.zhang, "10001", "111111");
+            this.Logon(this.li, "10002", "222222");
+
+            string projectID;
+            this.zhang.FileOutter.BeginSendFile(null, dir, Comment4OfflineFile.BuildComment("10002", ClientType.PC, "f"), new SendingFileParas(20480, 0), out projectID);
+            Assert.Equal("album", Await(received).ProjectName);
+            Assert.Equal(File.ReadAllBytes(Path.Combine(dir, "a.bin")), File.ReadAllBytes(Path.Combine(savePath, "a.bin")));
+            Assert.Equal(File.ReadAllBytes(Path.Combine(dir, "sub", "b.bin")), File.ReadAllBytes(Path.Combine(savePath, "sub", "b.bin")));
+        }
+
+        [Fact]
         public void NetworkDisk_UploadListDownloadDelete()
         {
             this.Logon(this.zhang, "10001", "111111");

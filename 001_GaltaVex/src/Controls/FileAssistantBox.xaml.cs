@@ -121,7 +121,7 @@ namespace GaltaVex.Controls
             }
             try
             {
-                var path = ESBasic.Helpers.FileHelper.GetFileToOpen("请选择要发送的文件");
+                var path = isFolder ? ESBasic.Helpers.FileHelper.GetFolderToOpen(false) : ESBasic.Helpers.FileHelper.GetFileToOpen("请选择要发送的文件");
                 if (path == null)
                 {
                     return;

@@ -10,7 +10,7 @@ namespace ESPlus.Application.FileTransfering
     internal static class FileInformationTypes
     {
         // queries from a client to the server
-        public const int UploadBegin = -1001;   // ProjectID, Name, Size, Comment, UserID = accepter (null: the server)
+        public const int UploadBegin = -1001;   // ProjectID, Name, Size, Comment, UserID = accepter (null: the server), Offset = 1 for a folder (sent as a zip of it)
         public const int UploadChunk = -1002;   // ProjectID, Offset, Data
         public const int UploadEnd = -1003;     // ProjectID
         public const int Accept = -1004;        // ProjectID
@@ -24,7 +24,7 @@ namespace ESPlus.Application.FileTransfering
         public const int DiskDelete = -1013;    // UserID = owner, Name = netDiskID, Text = JSON { Dir, Files, Dirs }; reply: OperationResult (JSON)
 
         // one-way messages from the server to a client
-        public const int Request = -1020;       // ProjectID, Name, Size, Comment, UserID = sender, Text = the user the transfer is addressed to
+        public const int Request = -1020;       // ProjectID, Name, Size, Comment, UserID = sender, Text = the user the transfer is addressed to, Offset = 1 for a folder
         public const int Response = -1021;      // ProjectID, Name, Size, Comment, UserID = accepter, Offset = 1 when accepted
     }
 

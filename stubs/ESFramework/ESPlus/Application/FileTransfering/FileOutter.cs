@@ -1,7 +1,8 @@
-// Stand-in for ESPlus (the maker's closed library): the client's file sender and receiver; every file goes through the stand-in server in chunks.
+// Stand-in for ESPlus (the maker's closed library): the client's file sender and receiver; every file (a folder as a zip of it) goes through the stand-in server in chunks.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Threading;
 using ESBasic;
 using ESFramework;
@@ -55,6 +56,7 @@ namespace ESPlus.Application.FileTransfering.Passive
         private readonly FileTransferingEvents events = new FileTransferingEvents();
         private readonly Dictionary<string, TransferingProject> projects = new Dictionary<string, TransferingProject>();
         private readonly Dictionary<string, string> cancelled = new Dictionary<string, string>();
+        private readonly HashSet<string> folders = new HashSet<string>();
 
         public FileOutter(ICustomizeOutter outter, Func<string> currentUserID)
         {
@@ -87,7 +89,20 @@ namespace ESPlus.Application.FileTransfering.Passive
 
         public void BeginSendFile(string accepterID, string filePath, string comment, SendingFileParas paras, string projectID)
         {
-            FileInfo file = new FileInfo(filePath);
+            // A folder goes as a zip of it (a temporary file); the receiver unpacks it into a folder of its name.
+            bool isFolder = Directory.Exists(filePath);
+            string source = filePath;
+            if (isFolder)
+            {
+                source = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".zip");
+                ZipFile.CreateFromDirectory(filePath, source);
+                lock (this.folders)
+                {
+                    this.folders.Add(projectID);
+                }
+            }
+            FileInfo file = new FileInfo(source);
+            FileSystemInfo origin = isFolder ? (FileSystemInfo)new DirectoryInfo(filePath) : file;
             if (!file.Exists)
             {
                 throw new FileNotFoundException("The file to send does not exist.", filePath);
@@ -95,7 +110,7 @@ namespace ESPlus.Application.FileTransfering.Passive
             TransferingProject project = new TransferingProject
             {
                 ProjectID = projectID,
-                ProjectName = file.Name,
+                ProjectName = origin.Name,
                 SenderID = this.currentUserID(),
                 AccepterID = accepterID,
                 DestUserID = accepterID ?? NetServer.ServerUserID,
@@ -103,25 +118,25 @@ namespace ESPlus.Application.FileTransfering.Passive
                 Comment = comment,
                 TotalSize = (ulong)file.Length,
                 IsSender = true,
-                OriginPath = file.FullName
+                OriginPath = origin.FullName
             };
             lock (this.projects)
             {
                 this.projects[projectID] = project;
             }
             this.FileRequestSent?.Invoke(project);
-            new Thread(() => this.Upload(project, paras)) { IsBackground = true, Name = "FileOutter upload" }.Start();
+            new Thread(() => this.Upload(project, paras, file.FullName)) { IsBackground = true, Name = "FileOutter upload" }.Start();
         }
 
-        private void Upload(TransferingProject project, SendingFileParas paras)
+        private void Upload(TransferingProject project, SendingFileParas paras, string source)
         {
             int chunkSize = paras != null && paras.SendingPacketSize > 0 ? paras.SendingPacketSize : DefaultChunkSize;
             int interval = paras == null ? 0 : paras.SendingIntervalInMSecs;
             try
             {
-                this.Query(FileInformationTypes.UploadBegin, new FileMessage { ProjectID = project.ProjectID, Name = project.ProjectName, Size = project.TotalSize, Comment = project.Comment, UserID = project.AccepterID });
+                this.Query(FileInformationTypes.UploadBegin, new FileMessage { ProjectID = project.ProjectID, Name = project.ProjectName, Size = project.TotalSize, Comment = project.Comment, UserID = project.AccepterID, Offset = this.IsFolder(project.ProjectID) ? 1 : 0 });
                 this.events.RaiseStarted(project);
-                using (FileStream stream = File.OpenRead(project.OriginPath))
+                using (FileStream stream = File.OpenRead(source))
                 {
                     byte[] buffer = new byte[chunkSize];
                     long offset = 0;
@@ -154,6 +169,13 @@ namespace ESPlus.Application.FileTransfering.Passive
             {
                 this.Fail(project, ex);
             }
+            finally
+            {
+                if (source != project.OriginPath)
+                {
+                    File.Delete(source);
+                }
+            }
         }
         #endregion
 
@@ -179,6 +201,13 @@ namespace ESPlus.Application.FileTransfering.Passive
             lock (this.projects)
             {
                 this.projects[project.ProjectID] = project;
+            }
+            if (m.Offset == 1)
+            {
+                lock (this.folders)
+                {
+                    this.folders.Add(project.ProjectID);
+                }
             }
             this.FileRequestReceived?.Invoke(project.ProjectID, project.SenderID, senderType, project.ProjectName, project.TotalSize, null, project.Comment);
         }
@@ -213,7 +242,9 @@ namespace ESPlus.Application.FileTransfering.Passive
                 string dir = Path.GetDirectoryName(Path.GetFullPath(project.LocalSavePath));
                 Directory.CreateDirectory(dir);
                 this.events.RaiseStarted(project);
-                using (FileStream stream = File.Create(project.LocalSavePath))
+                bool isFolder = this.IsFolder(project.ProjectID);
+                string path = isFolder ? Path.GetTempFileName() : project.LocalSavePath;
+                using (FileStream stream = File.Create(path))
                 {
                     long offset = 0;
                     while ((ulong)offset < project.TotalSize)
@@ -221,7 +252,7 @@ namespace ESPlus.Application.FileTransfering.Passive
                         if (this.StopIfCancelled(project))
                         {
                             stream.Close();
-                            File.Delete(project.LocalSavePath);
+                            File.Delete(path);
                             return;
                         }
                         byte[] data = this.Query(FileInformationTypes.Pull, new FileMessage { ProjectID = project.ProjectID, Offset = offset, Size = DefaultChunkSize });
@@ -233,6 +264,11 @@ namespace ESPlus.Application.FileTransfering.Passive
                         offset += data.Length;
                         this.events.RaiseProgress(project.ProjectID, project.TotalSize, (ulong)offset);
                     }
+                }
+                if (isFolder)
+                {
+                    ZipFile.ExtractToDirectory(path, project.LocalSavePath);
+                    File.Delete(path);
                 }
                 this.Query(FileInformationTypes.Received, new FileMessage { ProjectID = project.ProjectID });
                 this.events.RaiseCompleted(project);
@@ -291,6 +327,14 @@ namespace ESPlus.Application.FileTransfering.Passive
                 throw new ArgumentException("No file transfer has the ID " + projectID + ".");
             }
             return project;
+        }
+
+        private bool IsFolder(string projectID)
+        {
+            lock (this.folders)
+            {
+                return this.folders.Contains(projectID);
+            }
         }
 
         private bool StopIfCancelled(TransferingProject project)
