@@ -283,6 +283,7 @@ namespace GaltaVex.Tests
             unread.Add("10002", 3);
             a.ClientGlobalCache.SaveUserLocalCache(new List<string> { "G1001", "10002" }, unread);
             this.engines[0].Close();
+            Eventually(() => !this.server.IsOnline("10001"));
             Center again = this.Login("10001");
             unread = new ESBasic.ObjectManagement.Managers.ObjectManager<string, int>();
             Assert.Equal(new[] { "G1001", "10002" }, again.ClientGlobalCache.LoadUserLocalCache(unread));
