@@ -276,9 +276,9 @@ namespace GaltaVex.Views
                         ((SystemSettings)SystemSettings.Singleton).Save();
                         this.startPoPMainWindow = true;
                        
-                        this.Close();
-
                         this.app.initialze();
+
+                        this.Close();
                     }
                 }
                 catch (Exception ex)

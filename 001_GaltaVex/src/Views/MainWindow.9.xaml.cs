@@ -61,6 +61,7 @@ namespace GaltaVex.Views
 
             // 窗口句柄有了以后才能注册热键
             this.SourceInitialized += this.MainWindow_SourceInitialized;
+            this.Show();
 
             this.reconnecting = true;
             this.resourceCenter.Initialize(engine, Path.Combine(SystemSettings.SystemSettingsDir, this.MyID));
