@@ -213,9 +213,9 @@ namespace GaltaVex.Controls
 
         internal void HandleChatMessage(ChatMessageRecord record, bool isOthetClient)
         {
-            // Messages that arrive before the panel is loaded are dropped here rather than
-            // rendered.
-            if (!this.IsLoaded)
+            // Messages that arrive before the panel is initialized are dropped here rather than
+            // rendered; a chat switched away from (not loaded) still shows them.
+            if (this.ChatUnit == null)
             {
                 return;
             }
