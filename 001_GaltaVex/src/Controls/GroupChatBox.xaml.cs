@@ -255,11 +255,10 @@ namespace GaltaVex.Controls
 
         private bool FilterTransferingProject(ITransferingProject pro2)
         {
-            // A group file ("groupID,senderID,guid") that this client sends passes whatever group
-            // it belongs to; any other project passes only if its group ID equals this group's ID.
+            // A group file ("groupID,senderID,guid"), sent or received, passes only if its group ID
+            // equals this group's ID.
             string[] paras = ((TransferingProject)pro2).Comment.Split(',');
-            bool flag = (paras.Length == 3) && pro2.IsSender;
-            return (flag || (paras[0] == this.UnitID));
+            return paras[0] == this.UnitID;
         }
 
         protected override void OnInitialized(System.EventArgs e)
