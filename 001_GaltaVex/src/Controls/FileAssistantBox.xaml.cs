@@ -45,10 +45,10 @@ namespace GaltaVex.Controls
             this.currentFriend = this.resourceCenter.ClientGlobalCache.GetUser(this.resourceCenter.CurrentUserID);
             this.chatPanel2.Initialize(App.ResourceCenter.ClientGlobalCache.CurrentUser);
 
-            // 文件收发：聊天框中的文件项随传送更新，传完、中断的文件在聊天框中提示
+            // 文件收发：聊天框中的文件项随传送更新，传完、中断的文件在聊天框中提示（传完的记录只由登记着的聊天框存）
             var fileOutter = this.resourceCenter.RapidPassiveEngine.FileOutter;
             this.chatPanel2.chatBox.RegisterFileController(fileOutter, this.FilterTransferingProject, this.chatPanel2);
-            fileOutter.FileTransferingEvents.FileTransCompleted += (pro) => { if (this.FilterTransferingProject(pro)) this.fileTransferingViewer_FileTransCompleted2(pro); };
+            fileOutter.FileTransferingEvents.FileTransCompleted += (pro) => { if (MainWindow.ChatFormController.GetExistedForm(this.ChatFormId()) == this && this.FilterTransferingProject(pro)) this.fileTransferingViewer_FileTransCompleted2(pro); };
             fileOutter.FileTransferingEvents.FileTransDisruptted += (pro, type, cause) => { if (this.FilterTransferingProject(pro)) this.Dispatcher.BeginInvoke(new Action(() => this.fileTransferingViewer1_FileTransDisruptted(pro.ProjectName, pro.IsSender, type, cause))); };
         }
 

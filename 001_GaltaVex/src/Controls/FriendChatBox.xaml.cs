@@ -288,9 +288,9 @@ namespace GaltaVex.Controls
                 chatPanel2.Initialize(CurrentFriend);
             }
 
-            // 文件收发：聊天框中的文件项随传送更新，传完的文件存为聊天记录
+            // 文件收发：聊天框中的文件项随传送更新，传完的文件由登记着的聊天框存为聊天记录
             chatPanel2.chatBox.RegisterFileController(resourceCenter.RapidPassiveEngine.FileOutter, this.FilterTransferingProject, chatPanel2);
-            resourceCenter.RapidPassiveEngine.FileOutter.FileTransferingEvents.FileTransCompleted += (pro) => { if (this.FilterTransferingProject(pro)) this.fileTransferingViewer_FileTransCompleted2(pro); };
+            resourceCenter.RapidPassiveEngine.FileOutter.FileTransferingEvents.FileTransCompleted += (pro) => { if (MainWindow.ChatFormController.GetExistedForm(this.ChatFormId()) == this && this.FilterTransferingProject(pro)) this.fileTransferingViewer_FileTransCompleted2(pro); };
             // 点击通话记录：按记录的类型再次发起语音（5）或视频通话
             chatPanel2.chatBox.CommunicateClicked += (msgID) =>
             {

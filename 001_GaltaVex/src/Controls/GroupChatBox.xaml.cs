@@ -167,8 +167,8 @@ namespace GaltaVex.Controls
             this.treeView.PreviewMouseDoubleClick += new System.Windows.Input.MouseButtonEventHandler(this.TreeView_PreviewMouseDoubleClick);
             this.treeView.MouseDoubleClick += new System.Windows.Input.MouseButtonEventHandler(this.TreeView_MouseDoubleClick);
             this.Title_FileTransfer = EvteMexResource.TitleFileTransfer;
-            // 群文件上传完成后存为本群的文件记录
-            App.ResourceCenter.RapidPassiveEngine.FileOutter.FileTransferingEvents.FileTransCompleted += (pro) => { if (this.FilterTransferingProject(pro)) this.fileTransferingViewer_FileTransCompleted2(pro); };
+            // 群文件上传完成后由登记着的本群聊天框存为本群的文件记录
+            App.ResourceCenter.RapidPassiveEngine.FileOutter.FileTransferingEvents.FileTransCompleted += (pro) => { if (MainWindow.ChatFormController.GetExistedForm(this.ChatFormId()) == this && this.FilterTransferingProject(pro)) this.fileTransferingViewer_FileTransCompleted2(pro); };
         }
 
         internal bool IsCreatorOrAdmin()
