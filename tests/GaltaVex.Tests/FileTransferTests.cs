@@ -106,7 +106,7 @@ namespace GaltaVex.Tests
             Assert.Equal("10001|report.bin|70000|" + guid, Await(request));
             TransferingProject got = (TransferingProject)Await(received);
             Assert.False(got.IsSender);
-            Assert.Equal("report.bin", got.OriginPath);
+            Assert.Equal(savePath, got.OriginPath);
             Assert.Equal(File.ReadAllBytes(path), File.ReadAllBytes(savePath));
         }
 

@@ -231,6 +231,8 @@ namespace ESPlus.Application.FileTransfering.Passive
         {
             TransferingProject project = this.GetKnownProject(projectID);
             project.LocalSavePath = savePath;
+            // 收下的文件在本端的路径：接收方的文件记录取 OriginPath
+            project.OriginPath = savePath;
             new Thread(() => this.Download(project)) { IsBackground = true, Name = "FileOutter download" }.Start();
         }
 
