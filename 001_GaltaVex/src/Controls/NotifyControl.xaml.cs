@@ -72,7 +72,7 @@ namespace GaltaVex.Controls {
         
         [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void OnHandleAddFriendRequestReceived(string friendID, bool isRequester, bool IsAgreed){
-            var notifyItem = this.notifyListPanel_User.GetNotifyItemPanel4Requesting(friendID, false, false);
+            var notifyItem = this.notifyListPanel_User.GetNotifyItemPanel4Requesting(friendID, !isRequester, false);
             if (notifyItem == null) return;
             notifyItem.OnRequestStateChanged(IsAgreed);
         }
