@@ -572,9 +572,9 @@ internal static class CommonHelper
     {
         foreach (var item in groups)
         {
-            // Each group is reported as quit by the current user, then removed from both the group
-            // list and the recent list.
-            App.MainWindow.Event2ChatFormBridge.do_globalUserCache_GroupChanged(item, GroupChangedType.SomeoneQuit, App.PassiveEngine.CurrentUserID, null);
+            // Each group is reported to its open chat as dissolved by the current user, then removed
+            // from both the group list and the recent list.
+            App.MainWindow.Event2ChatFormBridge.do_globalUserCache_GroupChanged(item, GroupChangedType.GroupDeleted, App.PassiveEngine.CurrentUserID, null);
             App.MainWindow.GroupListBox.RemoveGroup(item);
             App.MainWindow.RecentListBox.RemoveUnit(item);
         }
