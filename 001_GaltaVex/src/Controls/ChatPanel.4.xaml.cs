@@ -321,10 +321,10 @@ namespace GaltaVex.Controls
             else if (isCFImage && Clipboard.ContainsImage())
             {
                 BitmapSource imageSource = (BitmapSource)Clipboard.GetImage();
-                var bitmap = EvteMex.CommonHelper.ChangeImageSourceToBitmap(imageSource);
                 var ret = imageSource != null;
                 if (ret)
                 {
+                    var bitmap = EvteMex.CommonHelper.ChangeImageSourceToBitmap(imageSource);
                     SendImage4Path("", bitmap);
                 }
             }
