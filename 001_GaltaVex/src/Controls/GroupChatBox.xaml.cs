@@ -167,8 +167,8 @@ namespace GaltaVex.Controls
             this.treeView.PreviewMouseDoubleClick += new System.Windows.Input.MouseButtonEventHandler(this.TreeView_PreviewMouseDoubleClick);
             this.treeView.MouseDoubleClick += new System.Windows.Input.MouseButtonEventHandler(this.TreeView_MouseDoubleClick);
             this.Title_FileTransfer = EvteMexResource.TitleFileTransfer;
-            // 群文件上传完成后存为本群的文件记录
-            App.ResourceCenter.RapidPassiveEngine.FileOutter.FileTransferingEvents.FileTransCompleted += (pro) => { if (this.FilterTransferingProject(pro)) this.fileTransferingViewer_FileTransCompleted2(pro); };
+            // 群文件上传完成后由登记着的本群聊天框存为本群的文件记录
+            App.ResourceCenter.RapidPassiveEngine.FileOutter.FileTransferingEvents.FileTransCompleted += (pro) => { if (MainWindow.ChatFormController.GetExistedForm(this.ChatFormId()) == this && this.FilterTransferingProject(pro)) this.fileTransferingViewer_FileTransCompleted2(pro); };
         }
 
         internal bool IsCreatorOrAdmin()
@@ -255,11 +255,10 @@ namespace GaltaVex.Controls
 
         private bool FilterTransferingProject(ITransferingProject pro2)
         {
-            // A group file ("groupID,senderID,guid") that this client sends passes whatever group
-            // it belongs to; any other project passes only if its group ID equals this group's ID.
+            // A group file ("groupID,senderID,guid"), sent or received, passes only if its group ID
+            // equals this group's ID.
             string[] paras = ((TransferingProject)pro2).Comment.Split(',');
-            bool flag = (paras.Length == 3) && pro2.IsSender;
-            return (flag || (paras[0] == this.UnitID));
+            return paras[0] == this.UnitID;
         }
 
         protected override void OnInitialized(System.EventArgs e)
