@@ -244,13 +244,8 @@ namespace TalkBase.Client
 
         public ChatMessageRecord SendGroupAudioMessage<TAudio>(string groupID, TAudio audioMessage, string guid)
         {
-            byte[] data = ServerLink.Serialize(audioMessage);
-            string folder = Path.Combine(this.resourceCenter.UserFolder, "Audio");
-            Directory.CreateDirectory(folder);
-            string path = Path.Combine(folder, guid + ".dat");
-            File.WriteAllBytes(path, data);
-            ChatMessageRecord record = new ChatMessageRecord(this.resourceCenter.CurrentUserID, groupID, true, 3, path);
-            record.GUID = guid;
+            byte[] data;
+            ChatMessageRecord record = this.NewAudioRecord(groupID, true, audioMessage, guid, out data);
             return this.SendGroup(record, null, data);
         }
 

@@ -72,14 +72,21 @@ namespace TalkBase.Client
         /// </summary>
         public ChatMessageRecord SendAudioMessage<TAudio>(string destUserID, TAudio audioMessage, string guid)
         {
-            byte[] data = ServerLink.Serialize(audioMessage);
+            byte[] data;
+            ChatMessageRecord record = this.NewAudioRecord(destUserID, false, audioMessage, guid, out data);
+            return this.Send(record, false, null, TalkBaseInfoTypes.AudioMessage, data);
+        }
+
+        private ChatMessageRecord NewAudioRecord<TAudio>(string destID, bool isGroup, TAudio audioMessage, string guid, out byte[] data)
+        {
+            data = ServerLink.Serialize(audioMessage);
             string folder = Path.Combine(this.resourceCenter.UserFolder, "Audio");
             Directory.CreateDirectory(folder);
             string path = Path.Combine(folder, guid + ".dat");
             File.WriteAllBytes(path, data);
-            ChatMessageRecord record = new ChatMessageRecord(this.resourceCenter.CurrentUserID, destUserID, false, 3, path);
+            ChatMessageRecord record = new ChatMessageRecord(this.resourceCenter.CurrentUserID, destID, isGroup, 3, path);
             record.GUID = guid;
-            return this.Send(record, false, null, TalkBaseInfoTypes.AudioMessage, data);
+            return record;
         }
 
         public ChatMessageRecord SendPersonCardMessage(string destUserID, string cardUserID)
