@@ -104,8 +104,7 @@ namespace GaltaVex.Views
             // has updated the label.
             Application.Current.Dispatcher.Invoke(delegate
             {
-                // CallDuration is the text saved with the call record on close. It stays null if
-                // the window closes before the first tick.
+                // CallDuration is the text saved with the call record on close.
                 this.CallDuration = string.Format(MyResourcesManager.Str141, timeSpan.Minutes, timeSpan.Seconds);
                 this.time_tip.Content = this.CallDuration;
             });
@@ -210,6 +209,9 @@ namespace GaltaVex.Views
                 // The chat flag is set before anything can throw, so even if connecting fails,
                 // closing records a call instead of a missed call.
                 this.isVideoChating = true;
+                // The recorded duration starts at zero, so a close before the first tick still has
+                // one to store.
+                this.CallDuration = string.Format(MyResourcesManager.Str141, 0, 0);
                 this.friendLoginID = destLoginID;
                 // Handlers are attached before BeginConnect so that no frame or connect result is
                 // missed.

@@ -153,13 +153,13 @@ namespace GaltaVex.Views.Boost
                 {
                     this.txtAlertMess.Text = "其他错误 " + EnumDescription.GetFieldText(res);
                 }
-                else
-                {
-                    // startTime is set before the timer starts, so the first tick measures from
-                    // the moment of connection.
-                    startTime = DateTime.Now;
-                    timer.Start();
-                }
+                // Like timerLabel1 below, the count starts whatever the result, since hang-up
+                // records the call with this duration once IsWorking. startTime is set before the
+                // timer starts, so the first tick measures from this moment, and the duration
+                // starts at zero for a hang-up before that tick.
+                startTime = DateTime.Now;
+                this.callDuration = "0:0";
+                timer.Start();
 
                 // Stop before Reset and Start, so a repeated ConnectEnded counts again from zero.
                 if (this.timerLabel1.IsWorking)
