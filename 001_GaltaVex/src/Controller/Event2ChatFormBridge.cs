@@ -157,7 +157,7 @@ namespace GaltaVex.Controller
         {
             if (communicateType == CommunicateType.Reject)
             {
-                IGroupVideoForm groupVideoForm = this.chatFormController.ExistGroupVideoChatForm() ? this.chatFormController.GetGroupVideoChatForm(tag) as IGroupVideoForm : null;
+                IGroupVideoForm groupVideoForm = this.chatFormController.GetExistedGroupVideoChatForm(tag) as IGroupVideoForm;
                 if (groupVideoForm != null)
                 {
                     groupVideoForm.OnRejectJoinReceived(sourceUserID);

@@ -94,6 +94,10 @@ namespace GaltaVex.Controller
         Window GetCustomizeGroupVideoChatFormOld(string videoGroupID);
         Window GetGroupVideoChatForm(string videoGroupID);
         /// <summary>
+        /// 会议 videoGroupID 已打开的群视频窗体；没有时为 null，不新建。
+        /// </summary>
+        Window GetExistedGroupVideoChatForm(string videoGroupID);
+        /// <summary>
         /// Like ExistGroupVideoCallForm, this takes no ID and cannot identify a particular group.
         /// </summary>
         bool ExistGroupVideoChatForm();

@@ -26,6 +26,7 @@ namespace TalkBase.Client.Application
         private Window controlForm;
         private Window groupVideoCallForm;
         private Window groupVideoChatForm;
+        private string groupVideoChatFormID;
 
         public event CbGeneric<UserControl, IUnit> FormCreated;
 
@@ -299,9 +300,12 @@ namespace TalkBase.Client.Application
 
         public Window GetNewGroupVideoChatForm(string videoGroupID)
         {
-            this.groupVideoChatForm = this.NewGroupVideoChatForm(videoGroupID);
-            this.groupVideoChatForm.Closed += (s, e) => this.groupVideoChatForm = null;
-            return this.groupVideoChatForm;
+            Window form = this.NewGroupVideoChatForm(videoGroupID);
+            this.groupVideoChatForm = form;
+            this.groupVideoChatFormID = videoGroupID;
+            // 只有仍登记着的窗体关闭时才清除，后开的会议的窗体不受先前窗体关闭的影响。
+            form.Closed += (s, e) => { if (this.groupVideoChatForm == form) { this.groupVideoChatForm = null; } };
+            return form;
         }
 
         public Window GetCustomizeGroupVideoChatForm(string videoGroupID, List<string> memberList = null)
@@ -315,11 +319,16 @@ namespace TalkBase.Client.Application
         }
 
         /// <summary>
-        /// 已打开的群视频窗体；还没有时新建一个（发起方与被邀请方都直接显示它）。
+        /// 会议 videoGroupID 已打开的群视频窗体；还没有时新建一个（发起方与被邀请方都直接显示它）。
         /// </summary>
         public Window GetGroupVideoChatForm(string videoGroupID)
         {
-            return this.groupVideoChatForm ?? this.GetNewGroupVideoChatForm(videoGroupID);
+            return this.GetExistedGroupVideoChatForm(videoGroupID) ?? this.GetNewGroupVideoChatForm(videoGroupID);
+        }
+
+        public Window GetExistedGroupVideoChatForm(string videoGroupID)
+        {
+            return this.groupVideoChatFormID == videoGroupID ? this.groupVideoChatForm : null;
         }
 
         public bool ExistGroupVideoChatForm()

@@ -265,8 +265,8 @@ namespace GaltaVex.Controls
                 MessageBox.Show("只有群主或管理员才能发起群视频。");
                 return;
             }
-            // A true result means sending is currently not allowed, so no meeting is started.
-            if (this.ChatPanel2_SendingCondition())
+            // A false result means sending is currently not allowed, so no meeting is started.
+            if (!this.ChatPanel2_SendingCondition())
             {
                 return;
             }
