@@ -11,7 +11,6 @@ namespace GaltaVex.ViewModels
     {
         private string accountOrPswErrInfo;
         private string curChatID;
-        private string friendCurrentSelectID;
         private ImageSource headImage;
         private string selectedMenu;
         private int unreadMessageCount;
@@ -50,16 +49,11 @@ namespace GaltaVex.ViewModels
         }
 
         /// <summary>
-        /// 好友列表中选中的好友ID
+        /// 即 CurChatID（热键截屏发给当前会话）
         /// </summary>
         public string FriendCurrentSelectID
         {
-            get { return this.friendCurrentSelectID; }
-            set
-            {
-                this.friendCurrentSelectID = value;
-                this.OnPropertyChanged("FriendCurrentSelectID");
-            }
+            get { return this.curChatID; }
         }
 
         /// <summary>

@@ -39,7 +39,7 @@ namespace GaltaVex.Views
 
 			IntPtr Ret_Value = IntPtr.Zero;
 			Key = wParam.ToInt32();
-			// Only the hotkey message acts, and only while a friend is selected. Repeats are
+			// Only the hotkey message acts, and only while a chat is open. Repeats are
 			// dropped for 5 seconds after each accepted press.
 			if (Key == HotKey_Event_Key && !string.IsNullOrEmpty(PageDataContext.FriendCurrentSelectID))
 			{
@@ -53,7 +53,7 @@ namespace GaltaVex.Views
 
 				var form = (IOwnerChatForm)chatFormController.GetForm(PageDataContext.FriendCurrentSelectID, true);
 				var c = (UserControl) (object) form;//这样才成
-				// Captures the screen for the selected friend's chat box. The box is created
+				// Captures the screen for the open chat's box. The box is created
 				// first if it is not open yet.
 				((IOwnerChatForm) (object) c).CaptureScreen(false);
 			}
