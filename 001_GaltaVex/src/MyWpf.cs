@@ -21,5 +21,13 @@ namespace GaltaVex
         {
             get { return int.Parse(ConfigurationManager.AppSettings["ServerPort"]); }
         }
+
+        /// <summary>
+        /// 群没有直播地址时播放的默认直播流：取自 App.config 的 appSettings（LiveUrl）。
+        /// </summary>
+        public static string LiveUrl
+        {
+            get { return ConfigurationManager.AppSettings["LiveUrl"]; }
+        }
     }
 }

@@ -84,11 +84,11 @@ namespace GaltaVex.Views
                 // null or a non-string that casts to null, starts playback.
                 if (rtspUrl as string != "弹出")
                 {
-                    // A missing URL falls back to the fixed default stream instead of leaving the
-                    // player empty.
+                    // A missing URL falls back to the default stream set in App.config instead of
+                    // leaving the player empty.
                     if (string.IsNullOrEmpty(rtspUrl as string))
                     {
-                        rtspUrl = "rtsp://203.0.113.10/live";
+                        rtspUrl = MyWpf.LiveUrl;
                     }
                     RtspUrl.Text = rtspUrl as string;
                     Video_url = rtspUrl as string;//设置视频相关
