@@ -265,6 +265,8 @@ namespace GaltaVex
                 // after.
                 hBitmap = bitmap.GetHbitmap();
                 ims = (ImageSource)System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                // Frozen, so an image made off the UI thread (a received file's icon) can be drawn there.
+                ims.Freeze();
                 delok = DeleteObject(hBitmap);
             }
 
