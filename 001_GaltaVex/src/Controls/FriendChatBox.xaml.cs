@@ -196,6 +196,8 @@ namespace GaltaVex.Controls
             TalkBase.ChatMessageRecord record = new TalkBase.ChatMessageRecord(senderID, UserId, IsGroup, (int)TalkBase.ChatMsgType.File, pro.OriginPath, pro.OriginPath);
             record.GUID = TalkBase.Comment4OfflineFile.ParseGuID(pro.Comment);
             record.SourceFileSize = (long)pro.TotalSize;
+            // The transfer is done: the history offers Open for a received file too.
+            record.FileTransState = Telrorix.ChatRendering.FileTransState.Completed;
             resourceCenter.LocalChatRecordPersister.InsertChatMessageRecord(record);
         }
 
