@@ -190,6 +190,7 @@ namespace TalkServer
 
         /// <summary>
         /// Tells the sender (a user, not the server's disk) whether the receiver took the file.
+        /// The answer is the receiver's and carries no comment (the comment told the server where the file goes).
         /// </summary>
         private void Respond(StoredFile file, bool agree)
         {
@@ -197,7 +198,7 @@ namespace TalkServer
             {
                 return;
             }
-            FileMessage response = new FileMessage { ProjectID = file.ProjectID, Name = file.Name, Size = file.Size, Comment = file.Comment, UserID = file.ReceiverID, Offset = agree ? 1 : 0 };
+            FileMessage response = new FileMessage { ProjectID = file.ProjectID, Name = file.Name, Size = file.Size, UserID = file.ReceiverID, Offset = agree ? 1 : 0 };
             this.server.Send(file.SenderID, FileInformationTypes.Response, response.ToBytes());
         }
 

@@ -213,15 +213,12 @@ namespace ESPlus.Application.FileTransfering.Passive
         }
 
         /// <summary>
-        /// The receiver's answer to a file this client sent (engine's dispatch thread).
+        /// The receiver's answer to a file this client sent (engine's dispatch thread), as a project between this client and the receiver
+        /// with the answer's comment (the server's answer carries none), not as this client's upload to the server.
         /// </summary>
         internal void OnResponse(FileMessage m)
         {
-            TransferingProject project = this.GetProject(m.ProjectID) as TransferingProject;
-            if (project == null)
-            {
-                project = new TransferingProject { ProjectID = m.ProjectID, ProjectName = m.Name, TotalSize = m.Size, Comment = m.Comment, SenderID = this.currentUserID(), IsSender = true };
-            }
+            TransferingProject project = new TransferingProject { ProjectID = m.ProjectID, ProjectName = m.Name, TotalSize = m.Size, Comment = m.Comment, SenderID = this.currentUserID(), IsSender = true };
             project.AccepterID = m.UserID;
             project.RemoteClientID = m.UserID;
             this.FileResponseReceived?.Invoke(project, m.Offset == 1);
