@@ -21,7 +21,7 @@ namespace ESPlus.Rapid
                 {
                     if (this.fileOutter == null)
                     {
-                        this.fileOutter = new FileOutter(this, () => this.currentUserID);
+                        this.fileOutter = new FileOutter(this, () => this.currentUserID, action => this.dispatchQueue.Add(action));
                     }
                     return this.fileOutter;
                 }

@@ -45,7 +45,8 @@ namespace ESPlus.Application.FileTransfering.Passive
 
     /// <summary>
     /// Sends a file to the server in chunks (the server keeps it and offers it to the receiver), and receives the files the server offers.
-    /// Each transfer runs on its own thread and raises FileTransferingEvents there.
+    /// Each transfer runs on its own thread and raises FileTransferingEvents there. The files the server kept for this user come right after
+    /// the logon, before the application listens: a request that finds no handler is kept, and raised on the dispatch thread once one is attached.
     /// </summary>
     internal class FileOutter : IFileOutter
     {
@@ -57,16 +58,38 @@ namespace ESPlus.Application.FileTransfering.Passive
         private readonly Dictionary<string, TransferingProject> projects = new Dictionary<string, TransferingProject>();
         private readonly Dictionary<string, string> cancelled = new Dictionary<string, string>();
         private readonly HashSet<string> folders = new HashSet<string>();
+        private readonly Action<Action> dispatch;
+        private readonly List<Action> heldRequests = new List<Action>();
+        private CbFileRequestReceived fileRequestReceived;
 
-        public FileOutter(ICustomizeOutter outter, Func<string> currentUserID)
+        public FileOutter(ICustomizeOutter outter, Func<string> currentUserID, Action<Action> dispatch)
         {
             this.outter = outter;
             this.currentUserID = currentUserID;
+            this.dispatch = dispatch;
         }
 
         public event CbGeneric<ITransferingProject> FileRequestSent;
 
-        public event CbFileRequestReceived FileRequestReceived;
+        public event CbFileRequestReceived FileRequestReceived
+        {
+            add
+            {
+                lock (this.heldRequests)
+                {
+                    this.fileRequestReceived += value;
+                    this.heldRequests.ForEach(this.dispatch);
+                    this.heldRequests.Clear();
+                }
+            }
+            remove
+            {
+                lock (this.heldRequests)
+                {
+                    this.fileRequestReceived -= value;
+                }
+            }
+        }
 
         public event CbGeneric<ITransferingProject, bool> FileResponseReceived;
 
@@ -209,7 +232,16 @@ namespace ESPlus.Application.FileTransfering.Passive
                     this.folders.Add(project.ProjectID);
                 }
             }
-            this.FileRequestReceived?.Invoke(project.ProjectID, project.SenderID, senderType, project.ProjectName, project.TotalSize, null, project.Comment);
+            Action raise = () => this.fileRequestReceived?.Invoke(project.ProjectID, project.SenderID, senderType, project.ProjectName, project.TotalSize, null, project.Comment);
+            lock (this.heldRequests)
+            {
+                if (this.fileRequestReceived == null)
+                {
+                    this.heldRequests.Add(raise);
+                    return;
+                }
+            }
+            raise();
         }
 
         /// <summary>
