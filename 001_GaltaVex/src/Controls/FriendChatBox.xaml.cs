@@ -153,6 +153,9 @@ namespace GaltaVex.Controls
             {
                 tabPages.Add(new TabPageModel(Title_FileTransfer, null));
             }
+            // The request came before this box's renderer listened: it is shown here, to accept or reject.
+            ESPlus.FileTransceiver.TransferingProject project = (ESPlus.FileTransceiver.TransferingProject)resourceCenter.RapidPassiveEngine.FileOutter.GetTransferingProject(projectID);
+            chatPanel2.chatBox.AddChatItemFile(projectID, project.SenderID, project.ProjectName, project.TotalSize, Telrorix.ChatRendering.FileTransState.NotStart, null, offlineFile);
         }
 
         internal void FileRequestReceived(string projectID)

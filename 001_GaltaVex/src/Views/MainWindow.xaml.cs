@@ -344,6 +344,18 @@ namespace GaltaVex.Views
                 }
             }
             #endregion
+
+            // A friend's file whose chat is not open (an open chat shows it itself): the chat is
+            // opened through the controller, the file counts as a new message and is shown there.
+            if (!isMyOffline && ChatFormController.GetExistedForm(senderID) == null)
+            {
+                FriendChatBox friendBox = ChatFormController.GetForm(senderID, true) as FriendChatBox;
+                if (friendBox != null)
+                {
+                    ChatFormController.OnNewMessage(friendBox.ChatFormId());
+                    friendBox.FileRequestReceived(projectID, isOfflineFile);
+                }
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
