@@ -6,9 +6,11 @@ using System.Text;
 using ESFramework;
 using ESFramework.Boost.NetworkDisk;
 using ESPlus.Application.FileTransfering;
+using ESPlus.Serialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using TalkBase;
+using TalkBase.Client;
 
 namespace TalkServer
 {
@@ -102,7 +104,7 @@ namespace TalkServer
 
         /// <summary>
         /// The file is whole: a disk file goes into the disk; a file for a known user is offered to that user (kept until the user logs on);
-        /// a file with a "groupID,senderID,guid" comment goes into the group's folder of the disk.
+        /// a file with a "groupID,senderID,guid" comment goes into the group's folder of the disk, and the group's other members are told of it.
         /// </summary>
         private byte[] UploadEnd(string sourceUserID, ClientType clientType, byte[] info)
         {
@@ -132,6 +134,8 @@ namespace TalkServer
             if (toServer && parts.Length == 3 && parts[0].Length > 0)
             {
                 this.MoveToDisk(file, string.Empty, parts[0] + ConstValues.PATH_SPLIT_CHAR + file.Name);
+                GroupFileUploadedContract uploaded = new GroupFileUploadedContract { GroupID = parts[0], FileName = file.Name };
+                this.server.RelayToGroup(file.SenderID, file.SenderType, parts[0], TalkBaseInfoTypes.GroupFileUploaded, CompactPropertySerializer.Default.Serialize(uploaded));
                 return null;
             }
             this.Drop(file);

@@ -451,7 +451,7 @@ namespace TalkServer
         /// <summary>
         /// A member's message goes to every other member, kept for those off line until their next logon.
         /// </summary>
-        private void RelayToGroup(string src, ClientType clientType, string groupID, int informationType, byte[] info)
+        internal void RelayToGroup(string src, ClientType clientType, string groupID, int informationType, byte[] info)
         {
             List<string> members;
             lock (this.storeLocker)

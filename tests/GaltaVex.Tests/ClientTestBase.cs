@@ -36,6 +36,10 @@ namespace GaltaVex.Tests
             {
                 Directory.Delete(this.root, true);
             }
+            if (Directory.Exists(this.server.Files.Folder))
+            {
+                Directory.Delete(this.server.Files.Folder, true);
+            }
         }
 
         /// <summary>

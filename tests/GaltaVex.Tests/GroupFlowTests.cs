@@ -4,7 +4,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ESBasic.Security;
+using ESFramework.Boost.NetworkDisk.Passive;
 using ESPlus.Application.Basic;
+using ESPlus.FileTransceiver;
 using ESPlus.Rapid;
 using ESPlus.Serialization;
 using EvteMex;
@@ -124,6 +126,25 @@ namespace GaltaVex.Tests
             a.ClientOutter.RecallMessage("G1001", text.GUID);
             Assert.Equal("G1001:" + text.GUID, Next(atB));
             Assert.Null(b.LocalChatRecordPersister.GetChatMessageRecord4GUID(text.GUID));
+        }
+
+        [Fact]
+        public void AGroupFile_GoesIntoTheGroupsDiskFolder_AndTheOtherMembersAreTold()
+        {
+            Center a = this.Login("10001");
+            Center b = this.Login("10002");
+            BlockingCollection<string> atB = new BlockingCollection<string>();
+            b.TalkBaseHandler.GroupFileUploaded += (uploader, groupID, fileName) => atB.Add(uploader + ":" + groupID + ":" + fileName);
+            string path = Path.Combine(this.root, "plan.txt");
+            File.WriteAllText(path, "计划");
+
+            // GroupChatBox 的发送方式：备注为 "群ID,发送者ID,guid"
+            string guid = Guid.NewGuid().ToString();
+            a.RapidPassiveEngine.FileOutter.BeginSendFile(null, path, "G1001,10001," + guid, new SendingFileParas(20480, 0), guid);
+            Assert.Equal("10001:G1001:plan.txt", Next(atB));
+            // GroupFilePanle 列出的群目录
+            NDiskOutter disk = new NDiskOutter(b.RapidPassiveEngine.FileOutter, b.RapidPassiveEngine.CustomizeOutter);
+            Assert.Equal("plan.txt", Assert.Single(disk.GetSharedDirectory(null, "", "G1001\\").FileList).Name);
         }
 
         [Fact]

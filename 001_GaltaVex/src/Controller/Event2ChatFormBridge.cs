@@ -32,6 +32,7 @@ namespace GaltaVex.Controller
             this.resourceCenter.TalkBaseHandler.MediaCommunicateReceived += new CbMediaCommunicate(this.TalkBaseHandler_MediaCommunicateReceived);
             this.resourceCenter.TalkBaseHandler.AddFriendRequestReceived += new ESBasic.CbGeneric<string, string>(this.TalkBaseHandler_AddFriendRequestReceived);
             this.resourceCenter.TalkBaseHandler.AddFriendRequestHandled += new ESBasic.CbGeneric<string, bool, bool>(this.TalkBaseHandler_AddFriendRequestHandled);
+            this.resourceCenter.TalkBaseHandler.GroupFileUploaded += new ESBasic.CbGeneric<string, string, string>(this.TalkBaseHandler_GroupFileUploaded);
             this.resourceCenter.ClientGlobalCache.UserInfoChanged += new ESBasic.CbGeneric<TUser>(this.globalUserCache_UserInfoChanged);
             this.resourceCenter.ClientGlobalCache.MyInfoChanged += new ESBasic.CbGeneric<TUser>(this.globalUserCache_MyInfoChanged);
             this.resourceCenter.ClientGlobalCache.UserStatusChanged += new ESBasic.CbGeneric<string, UserStatus>(this.globalUserCache_UserStatusChanged);
@@ -103,6 +104,21 @@ namespace GaltaVex.Controller
                     form.HandleGroupChatMessage(sourceUserID, record, null);
                 }
                 this.chatFormController.OnNewMessage(groupID);
+            });
+        }
+
+        /// <summary>
+        /// 群里有人上传了群文件：告知该群打开着的聊天窗体。
+        /// </summary>
+        private void TalkBaseHandler_GroupFileUploaded(string sourceUserID, string groupID, string fileName)
+        {
+            this.OnUI(() =>
+            {
+                GroupChatBox form = this.chatFormController.GetGroupForms4ID(groupID);
+                if (form != null)
+                {
+                    form.HandleGroupFileUploadedNotify(sourceUserID, groupID, fileName);
+                }
             });
         }
 

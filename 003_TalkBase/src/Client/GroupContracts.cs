@@ -90,6 +90,16 @@ namespace TalkBase.Client
         public string TargetUserID { get; set; }
     }
 
+    /// <summary>
+    /// 群文件上传完成的通知：群ID与文件名（上传者为信息的发送者）。
+    /// </summary>
+    public class GroupFileUploadedContract
+    {
+        public string GroupID { get; set; }
+
+        public string FileName { get; set; }
+    }
+
     public class UserStateContract
     {
         public string UserID { get; set; }

@@ -86,6 +86,11 @@ namespace TalkBase.Client
         /// 我发出的入群邀请被处理了（被邀请者ID，群ID，是否同意）。
         /// </summary>
         public event CbGeneric<string, string, bool> GroupInvitationHandled;
+
+        /// <summary>
+        /// 群里另一成员上传了群文件（上传者ID，群ID，文件名）。
+        /// </summary>
+        public event CbGeneric<string, string, string> GroupFileUploaded;
         #endregion
 
         internal TalkBaseHandler(ResourceCenter<TUser, TGroup, TOrg> center)
@@ -244,6 +249,14 @@ namespace TalkBase.Client
                     break;
                 case TalkBaseInfoTypes.OrgItemChanged:
                     cache.OnOrgItemChanged(ServerLink.Utf8(info));
+                    break;
+                case TalkBaseInfoTypes.GroupFileUploaded:
+                    GroupFileUploadedContract uploaded = ServerLink.Deserialize<GroupFileUploadedContract>(info);
+                    CbGeneric<string, string, string> uploadedHandler = this.GroupFileUploaded;
+                    if (uploadedHandler != null)
+                    {
+                        uploadedHandler(sourceUserID, uploaded.GroupID, uploaded.FileName);
+                    }
                     break;
                 case TalkBaseInfoTypes.AddGroupRequestReceived:
                 case TalkBaseInfoTypes.GroupInvitationReceived:

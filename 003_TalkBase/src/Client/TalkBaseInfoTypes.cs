@@ -155,6 +155,8 @@ namespace TalkBase.Client
         public const int GroupInvitationHandled = 1103;
         /// <summary>N：部门ID（UTF-8），组织架构中该项被增、改或删了。</summary>
         public const int OrgItemChanged = 1104;
+        /// <summary>N：GroupFileUploadedContract，群里另一成员（信息的发送者）上传的群文件已存入群的网盘目录。</summary>
+        public const int GroupFileUploaded = 1106;
         #endregion
 
         private static readonly HashSet<int> all = new HashSet<int>
@@ -167,7 +169,7 @@ namespace TalkBase.Client
             HandleGroupInvitation, QuitGroup, DeleteGroup, ChangeGroup, SetGroupAdmin, SetGroupIsPrivate, UpdateMemberNickname, GetGroupBans4Group,
             GetAllGroupBlacklist, AddGroupBlacklist, DeleteGroupBlacklist, AddOrgItem, UpdateOrgItem, DeleteOrgItem, ChangeUserState4Admin, AddReport,
             GetReportPage, HandleReport, GroupChatMessage, GroupImageMessage, GroupAudioMessage, GroupRecall, GroupChanged, AddGroupRequestReceived,
-            AddGroupRequestHandled, GroupInvitationReceived, GroupInvitationHandled, OrgItemChanged
+            AddGroupRequestHandled, GroupInvitationReceived, GroupInvitationHandled, OrgItemChanged, GroupFileUploaded
         };
 
         public static bool Contains(int informationType)
