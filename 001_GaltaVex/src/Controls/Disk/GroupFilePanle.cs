@@ -93,6 +93,10 @@ namespace GaltaVex.Controls.Disk
             this.chatID = chatID;
             this.fileOutter = _fileOutter;
             this.logger = log;
+            // The group's files are in its folder of the server's disk, listed, downloaded and
+            // deleted through this outter.
+            this.fileDirectoryOutter = outter;
+            this.currentDirPath = chatID + ConstValues.PATH_SPLIT_CHAR;
 
             // The filter limits the transfer area to this chat's uploads from the current user.
             this.fileTransfer.Initialize(_fileOutter, this.logger, this, this.FilterTransferingProject);
@@ -158,6 +162,16 @@ namespace GaltaVex.Controls.Disk
                     FileModel fileModel = this.ConverFileModel4DiskDrive(record);
 
                     this.fileModelList.Add(fileModel);
+                }
+
+                // The files in the group's disk folder, but for those a local record already shows.
+                SharedDirectory dir = this.fileDirectoryOutter.GetSharedDirectory(this.ownerID, this.netDiskID, this.currentDirPath);
+                foreach (FileDetail detail in dir.FileList)
+                {
+                    if (!this.fileModelList.Exists(x => x.FileName == detail.Name))
+                    {
+                        this.fileModelList.Add(this.ConverFileModel4DiskDrive(detail));
+                    }
                 }
 
                 // List<T> raises no change events, so the grid only sees a new list through this
@@ -243,6 +257,25 @@ namespace GaltaVex.Controls.Disk
 
             fileModel.SendPerson = helper.GetUserName(record.SpeakerID);
 
+            return fileModel;
+        }
+
+        /// <summary>
+        /// A file of the group's disk folder: it has no message ID, and is downloaded and deleted
+        /// through the disk.
+        /// </summary>
+        internal FileModel ConverFileModel4DiskDrive(FileDetail detail)
+        {
+            FileModel fileModel = new FileModel();
+            fileModel.FileImg = this.helper.GetFileImg(this.helper.GetFileSuffix(detail.Name));
+            fileModel.FileName = detail.Name;
+            fileModel.FileSize = ESBasic.Helpers.PublicHelper.GetSizeString(detail.Size);
+            fileModel.FileSizeInt = (int)detail.Size;
+            fileModel.SendTime = detail.CreateTime.ToString("yyyy-MM-dd HH:mm:ss");
+            fileModel.Tag = new FileOrDirectoryTag(detail.Name, 0, DateTime.Now, true);
+            fileModel.RealSendTime = detail.CreateTime;
+            fileModel.OpenBtnVisib = Visibility.Collapsed;
+            fileModel.DownloadBtnVisib = Visibility.Visible;
             return fileModel;
         }
 
@@ -449,6 +482,17 @@ namespace GaltaVex.Controls.Disk
 
             try
             {
+                // A file of the group's disk folder comes through the disk (NDiskPassiveHandler
+                // saves it at url).
+                if (file.MsgID == null)
+                {
+                    OperationResult result = this.fileDirectoryOutter.Download(this.ownerID, this.netDiskID, this.currentDirPath + fileName, url, file.Tag.IsFile);
+                    if (!result.Succeed)
+                    {
+                        ESFrameworkCommonHelper.ShowToolTip(result.ErrorMessage);
+                    }
+                    return;
+                }
                 this.fileTransfer.AddFileTransItem(file, url);
             }
             catch (Exception ex)
@@ -555,6 +599,12 @@ namespace GaltaVex.Controls.Disk
         {
             var btn = (Button)sender;
             var file = (FileModel)btn.DataContext;
+            // A file of the group's disk folder (no message ID) is deleted from the disk.
+            if (file.MsgID == null)
+            {
+                this.Delete(file);
+                return;
+            }
             // Read before the dialog so the same filter can be rebuilt after the row is removed.
             string fileName = this.search.Text.Trim();
             bool isSearch = !string.IsNullOrEmpty(fileName);
