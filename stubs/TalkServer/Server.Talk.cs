@@ -476,6 +476,15 @@ namespace TalkServer
         }
 
         /// <summary>
+        /// Called when a session became the user's online session (a logon or a reconnect): his friends see him as he now is.
+        /// </summary>
+        private void OnUserOnline(string userID)
+        {
+            UserStatusContract contract = new UserStatusContract { UserID = userID, UserStatus = this.GetStatus(userID, false) };
+            this.NotifyFriends(userID, T.UserStatusChanged, Serialize(contract));
+        }
+
+        /// <summary>
         /// Called when a user's online session ended: his friends see him off line.
         /// </summary>
         private void OnUserOffline(string userID)

@@ -238,6 +238,7 @@ namespace TalkServer
                 }
                 else if (first != null && first.Kind == PacketKind.Logon && this.Logon(session, first))
                 {
+                    this.OnUserOnline(session.UserID);
                     Packet packet;
                     while ((packet = Packet.ReadFrom(session.Stream)) != null)
                     {
@@ -417,7 +418,7 @@ namespace TalkServer
         }
 
         /// <summary>
-        /// Puts an online user off line; the client raises BasicOutter.BeingKickedOut and does not reconnect.
+        /// Puts an online user off line (his friends are told); the client raises BasicOutter.BeingKickedOut and does not reconnect.
         /// </summary>
         public void KickOut(string userID)
         {
@@ -439,6 +440,7 @@ namespace TalkServer
                 }
             }
             session.Close();
+            this.OnUserOffline(userID);
         }
         #endregion
 

@@ -61,10 +61,14 @@ namespace GaltaVex.Tests
             Assert.Equal("总部/研发部", cache.OrganizationManager.GetOrgFullName(cache.CurrentUser.OrgID));
             Assert.Null(cache.GetUser("10003"));
 
-            // 状态变化与下线都告知在线的好友
+            // 状态变化、下线、重新登录与被管理员踢下线都告知在线的好友
             b.ClientOutter.ChangeMyStatus(UserStatus.Busy);
             Eventually(() => cache.GetUser("10002").UserStatus == UserStatus.Busy);
             this.engines[0].Close();
+            Eventually(() => cache.GetUser("10002").UserStatus == UserStatus.OffLine);
+            this.Login("10002");
+            Eventually(() => cache.GetUser("10002").UserStatus == UserStatus.Online);
+            this.Login("admin").ClientOutter.ChangeUserState4Admin("10002", UserState.StopUsing);
             Eventually(() => cache.GetUser("10002").UserStatus == UserStatus.OffLine);
         }
 
