@@ -267,16 +267,18 @@ namespace TalkServer
 
         /// <summary>
         /// Query 23: Int32 ChangePhoneResult; the phone changes only with the code sent to the new phone, which is then used up.
+        /// An empty new phone unbinds the user's phone, with the code sent to that phone.
         /// </summary>
         private byte[] ChangeMyPhone(string src, ClientType clientType, byte[] info)
         {
             ChangePhoneContract contract = Deserialize<ChangePhoneContract>(info);
+            string phone = string.IsNullOrEmpty(contract.NewPhone) ? this.Users[src].Phone : contract.NewPhone;
             string code;
-            if (!this.SentSmsCodes.TryGetValue(contract.NewPhone ?? string.Empty, out code) || code != contract.SmsCode)
+            if (!this.SentSmsCodes.TryGetValue(phone ?? string.Empty, out code) || code != contract.SmsCode)
             {
                 return BitConverter.GetBytes((int)ChangePhoneResult.SmsCodeError);
             }
-            this.SentSmsCodes.TryRemove(contract.NewPhone, out code);
+            this.SentSmsCodes.TryRemove(phone, out code);
             lock (this.storeLocker)
             {
                 this.Users[src].Phone = contract.NewPhone;

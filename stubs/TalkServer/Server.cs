@@ -158,10 +158,22 @@ namespace TalkServer
             }
             if (mode == "phone")
             {
-                string phone;
+                // The account is the phone, registered with the code sent to it (SendRegisterSmsCode), which is then used up.
+                string phone, token, code, nickname;
                 args.TryGetValue("phone", out phone);
-                // This server sends no SMS, so no code it could check was ever issued.
-                return this.FindUserByPhone(phone) != null ? "PhoneExists" : "InvalidSMSToken";
+                args.TryGetValue("smsToken", out token);
+                if (this.FindUserByPhone(phone) != null)
+                {
+                    return "PhoneExists";
+                }
+                if (!this.SentSmsCodes.TryGetValue(phone ?? string.Empty, out code) || code != token)
+                {
+                    return "InvalidSMSToken";
+                }
+                this.SentSmsCodes.TryRemove(phone, out code);
+                args.TryGetValue("userName", out nickname);
+                UserData owner = new UserData { UserID = phone, Name = nickname, Phone = phone, PasswordMD5 = SecurityHelper.MD5String2(pass) };
+                return this.Users.TryAdd(phone, owner) ? "Succeed" + phone : "AccountExists";
             }
             if (mode != "account")
             {
@@ -176,6 +188,18 @@ namespace TalkServer
             }
             UserData user = new UserData { UserID = account, Name = name, PasswordMD5 = SecurityHelper.MD5String2(pass) };
             return this.Users.TryAdd(account, user) ? "Succeed" + account : "AccountExists";
+        }
+
+        /// <summary>
+        /// A logon under no account and with no password digest is how SmsCodeButton asks, before logon, for a registration code
+        /// for the phone given as the user ID: the code is kept in SentSmsCodes (and written to the console), and the answer is "_N-S-D_".
+        /// </summary>
+        private string SendRegisterSmsCode(string phone)
+        {
+            string code = new Random().Next(100000, 1000000).ToString();
+            this.SentSmsCodes[phone ?? string.Empty] = code;
+            Console.WriteLine("SMS code for " + phone + ": " + code);
+            return "_N-S-D_";
         }
         #endregion
 
@@ -264,7 +288,12 @@ namespace TalkServer
                 return false;
             }
             UserData user;
-            if (!this.Users.TryGetValue(logon.SourceUserID ?? string.Empty, out user) || user.PasswordMD5 != logon.Text)
+            if (!this.Users.TryGetValue(logon.SourceUserID ?? string.Empty, out user) && !Regex.IsMatch(logon.Text ?? string.Empty, "^[0-9A-Fa-f]{32}$"))
+            {
+                session.Write(new Packet { Kind = PacketKind.LogonReply, Result = 1, Text = this.SendRegisterSmsCode(logon.SourceUserID) });
+                return false;
+            }
+            if (user == null || user.PasswordMD5 != logon.Text)
             {
                 session.Write(new Packet { Kind = PacketKind.LogonReply, Result = 1, Text = "用户名或密码错误" });
                 return false;
