@@ -104,7 +104,7 @@ namespace TalkServer
         }
 
         /// <summary>
-        /// Query 2031: ReturnResultContract; fields left empty keep their value.
+        /// Query 2031: ReturnResultContract; fields left empty keep their value. The user's friends and the administrator are told.
         /// </summary>
         private byte[] ChangeUserInfo4Admin(string src, ClientType clientType, byte[] info)
         {
@@ -129,6 +129,11 @@ namespace TalkServer
                 u.Version++;
             }
             this.NotifyFriends(u.UserID, T.UserInfoChanged, Utf8(u.UserID));
+            if (!this.Model(u.UserID).IsFriend(src))
+            {
+                // the administrator's own lists show the change too
+                this.Send(src, T.UserInfoChanged, Utf8(u.UserID));
+            }
             return Serialize(new ReturnResultContract(0, string.Empty));
         }
         #endregion

@@ -27,7 +27,7 @@ namespace TalkServer
         }
 
         /// <summary>
-        /// Query 21: an administrator adds a user; the reply is an Int32 RegisterResult.
+        /// Query 21: an administrator adds a user; the reply is an Int32 RegisterResult. The administrator is told of the new user.
         /// </summary>
         private byte[] RegisterUser4Admin(string src, ClientType clientType, byte[] info)
         {
@@ -52,6 +52,11 @@ namespace TalkServer
                     this.Users[contract.UserID] = new UserData { UserID = contract.UserID, Name = contract.Name, PasswordMD5 = contract.PasswordMD5, Phone = contract.Phone, OrgID = contract.OrgID ?? string.Empty };
                     result = RegisterResult.Succeed;
                 }
+            }
+            if (result == RegisterResult.Succeed)
+            {
+                // the administrator's client loads the new user into its lists
+                this.Send(src, TalkBase.Client.TalkBaseInfoTypes.UserInfoChanged, Utf8(contract.UserID));
             }
             return BitConverter.GetBytes((int)result);
         }

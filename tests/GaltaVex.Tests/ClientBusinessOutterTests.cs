@@ -75,6 +75,18 @@ namespace GaltaVex.Tests
             Assert.Equal("13900000002", outter.GetUserPhone("10002"));
             TalkServer.UserData user = this.server.Users["10002"];
             Assert.Equal("李四四 签名 总部 经理", user.Name + " " + user.Signature + " " + user.OrgID + " " + user.Position);
+            // 管理员自己的缓存（人员页、组织页读它）也更新了，虽然他不是 10002 的好友
+            Eventually(() => this.center.ClientGlobalCache.GetUser("10002").Name == "李四四");
+        }
+
+        [Fact]
+        public void AddPerson_TheNewUserComesIntoTheAdminsCache()
+        {
+            this.Outter("admin");
+            RegisterUserContract model = new RegisterUserContract("10009", "孙七", "总部", SecurityHelper.MD5String2("999999"), "13900000010");
+            byte[] reply = this.engines[0].CustomizeOutter.Query(21, CompactPropertySerializer.Default.Serialize(model));
+            Assert.Equal(RegisterResult.Succeed, (RegisterResult)BitConverter.ToInt32(reply, 0));
+            Eventually(() => this.center.ClientGlobalCache.GetUser("10009")?.Name == "孙七");
         }
 
         [Fact]

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using ESFramework;
+using GaltaVex.BackManagement;
 using GaltaVex.Controls;
 using TalkBase;
 using TalkBase.Client;
@@ -8,7 +11,7 @@ using TalkBase.NetCore.Client;
 namespace GaltaVex.Controller
 {
     /// <summary>
-    /// 把收到的消息与缓存的变化反映到主窗体的列表（最近联系人、好友、群、组织）上（在界面线程上）。
+    /// 把收到的消息与缓存的变化反映到主窗体的列表（最近联系人、好友、群、组织）与管理员的后台列表上（在界面线程上）。
     /// </summary>
     internal class Event2ChatListBridge<TUser, TGroup, TOrg>
         where TUser : class, IUser, new()
@@ -90,7 +93,34 @@ namespace GaltaVex.Controller
 
         private void globalUserCache_UserInfoChanged(TUser user)
         {
-            this.OnUI(() => this.friendListBox.UnitInfoChanged(user));
+            this.OnUI(() =>
+            {
+                this.friendListBox.UnitInfoChanged(user);
+                this.RefreshBackManagement(user.ID);
+            });
+        }
+
+        /// <summary>
+        /// 管理员的后台窗口开着时，人员页与组织页随之更新：已列出的人员就地刷新；未列出的（管理员刚添加的）则像 AddPerson 那样重新加载两页。
+        /// </summary>
+        private void RefreshBackManagement(string userID)
+        {
+            BackMainWindow back = App.MainWindow.BackMain;
+            if (back == null)
+            {
+                return;
+            }
+            List<string> ids = new List<string> { userID };
+            if (back.PersonBack.book.Concat(back.PersonBack.bookCopy).Any(page => page.Exists(m => m.ID == userID)))
+            {
+                back.PersonBack.AgainLoadUserData(ids);
+                back.OrgBack.AgainLoadData(ids);
+                return;
+            }
+            back.PersonBack.InitializeUser(null);
+            back.PersonBack.UserRender_UISafe(0, false);
+            back.OrgBack.InitializeData(true, null);
+            back.OrgBack.UserRender_UISafe(0, true, false);
         }
 
         private void globalUserCache_FriendAdded(TUser user)

@@ -39,7 +39,7 @@ namespace TalkBase.Client
         public event CbSimple OfflineChatMessageSendCompleted;
 
         /// <summary>
-        /// 某个用户（好友或其他人）的资料变了。
+        /// 某个用户（好友或其他人）的资料变了，或服务器告知了一个新用户。
         /// </summary>
         public event CbGeneric<TUser> UserInfoChanged;
 
@@ -421,12 +421,11 @@ namespace TalkBase.Client
             }
         }
 
+        /// <summary>
+        /// 重新取该用户；不在缓存中的（如管理员刚添加的用户）由此放入缓存。
+        /// </summary>
         internal void OnUserInfoChanged(string userID)
         {
-            if (this.GetUser(userID) == null)
-            {
-                return;
-            }
             TUser user = this.LoadUser(userID);
             CbGeneric<TUser> handler = this.UserInfoChanged;
             if (user != null && handler != null)
