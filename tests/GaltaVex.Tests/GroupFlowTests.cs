@@ -200,7 +200,10 @@ namespace GaltaVex.Tests
 
             Assert.Equal("赵六", a.ClientGlobalCache.GetUser("10004").Name);
             Assert.True(a.ClientGlobalCache.HasUserInOrg("总部/研发部"));
+            string addedForAdmin = null;
+            admin.ClientGlobalCache.OrganizationManager.OrgItemAdded += item => addedForAdmin = item.ID;
             admin.ClientOutter.AddOrgItem(new OrayOrganization("总部/市场部", "市场部"));
+            Assert.Equal("总部/市场部", addedForAdmin);
             Assert.Equal("added:市场部", Next(events));
             Assert.Equal("总部/市场部", a.ClientGlobalCache.OrganizationManager.GetOrgFullName("总部/市场部"));
             Assert.False(a.ClientGlobalCache.HasUserInOrg("总部/市场部"));

@@ -44,6 +44,9 @@ namespace GaltaVex.Controller
             this.resourceCenter.ClientGlobalCache.FriendRemoved += new ESBasic.CbGeneric<string>(this.globalUserCache_FriendRemoved);
             this.resourceCenter.ClientGlobalCache.UnitCommentNameChanged += new ESBasic.CbGeneric<IUnit>(this.globalUserCache_UnitCommentNameChanged);
             this.resourceCenter.ClientGlobalCache.GroupChanged += new ESBasic.CbGeneric<TGroup, GroupChangedType, string, string>(this.globalUserCache_GroupChanged);
+            this.resourceCenter.ClientGlobalCache.OrganizationManager.OrgItemAdded += new ESBasic.CbGeneric<TOrg>(this.organizationManager_OrgItemAdded);
+            this.resourceCenter.ClientGlobalCache.OrganizationManager.OrgItemChanged += new ESBasic.CbGeneric<TOrg>(this.organizationManager_OrgItemChanged);
+            this.resourceCenter.ClientGlobalCache.OrganizationManager.OrgItemDeleted += new ESBasic.CbGeneric<string>(this.organizationManager_OrgItemDeleted);
         }
 
         /// <summary>
@@ -146,6 +149,24 @@ namespace GaltaVex.Controller
                     this.groupListBox.GroupCommentNameChanged(unit);
                 }
             });
+        }
+
+        /// <summary>
+        /// 组织架构中增加、改名、删除的部门反映到组织树上。
+        /// </summary>
+        private void organizationManager_OrgItemAdded(TOrg org)
+        {
+            this.OnUI(() => this.orgView.AddOrg(org));
+        }
+
+        private void organizationManager_OrgItemChanged(TOrg org)
+        {
+            this.OnUI(() => this.orgView.ChangeOrgName(org.ID, org.Name));
+        }
+
+        private void organizationManager_OrgItemDeleted(string orgID)
+        {
+            this.OnUI(() => this.orgView.RemoveOrg(orgID));
         }
 
         /// <summary>
