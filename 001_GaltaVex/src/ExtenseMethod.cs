@@ -146,12 +146,17 @@ namespace GaltaVex
                         {
                             n = n.FirstChild;
                         }
+                        // The emotion panel and paste put each emoticon image in an InlineUIContainer inside a Span.
+                        if (n.Name == "Span" && n.ChildNodes.Count == 1 && n.FirstChild.Name == "InlineUIContainer")
+                        {
+                            n = n.FirstChild.FirstChild;
+                        }
 
                         //表情
                         if (n.Name == "Image")
                         {
                             String info = n.OuterXml;
-                            String pattern = "id=\",?\\d+";
+                            String pattern = "id=\",?(\\d+)";
                             var reg = new Regex(pattern);
                             var strId = reg.Match(info).Groups[1].Value;
                             var charId = strId.Split('\\');

@@ -20,16 +20,16 @@ namespace GaltaVex
         }
 
         /// <summary>
-        /// 历史记录中的一条文本（showTime：界面是否显示它的时间，契约只保存记录的时间）
+        /// 历史记录中的一条文本：ContentStr 是渲染器读的表情富文本（记录的文字加上表情）；showTime 为 false 时界面不显示它的时间，MessageTime 为 DateTime.MinValue
         /// </summary>
         public TextChatContract(TalkBase.ChatMessageRecord record, bool showTime)
         {
             this.Guid = record.GUID;
             this.SpeakerID = record.SpeakerID;
             this.ListenerID = record.AudienceID;
-            this.MessageTime = record.OccureTime;
+            this.MessageTime = showTime ? record.OccureTime : DateTime.MinValue;
             this.ChatMessageType = ChatMessageType.Text;
-            this.ContentStr = record.ContentString;
+            this.ContentStr = ChatRenderFactory.ConstructEmotionRichText(record.ContentString, record.GetEmotionDic());
         }
 
         /// <summary>

@@ -160,7 +160,7 @@ namespace GaltaVex.Tests
         [Fact]
         public void RecalledOwnTextCanBeEditedAgain()
         {
-            this.render.AddChatItemText("m1", "me", "secret[000]", true);
+            this.render.AddChatItemText("m1", "me", "secret[id=/000/]", true);
             this.render.RecallChatMessage("m1");
             this.Draw();
 
@@ -178,7 +178,7 @@ namespace GaltaVex.Tests
             string reEdit = null;
             this.render.RecalledMessageReEdit += s => reEdit = s;
             this.surface.Click(link.Value);
-            Assert.Equal("secret[000]", reEdit);
+            Assert.Equal("secret[id=/000/]", reEdit);
             this.render.Dispose();
         }
 
@@ -186,10 +186,10 @@ namespace GaltaVex.Tests
         public void EmotionRichTextRoundTripsAndItsPlaceholderIsMeasuredButNotDrawn()
         {
             Dictionary<uint, uint> emotions;
-            string text = ChatRenderFactory.ParseEmotionRichText("a[012]b[12][x1y][000]", out emotions);
-            Assert.Equal("a b[12][x1y] ", text);
-            Assert.Equal(new Dictionary<uint, uint> { { 1, 12 }, { 12, 0 } }, emotions);
-            Assert.Equal("a[012]b[12][x1y][000]", ChatRenderFactory.ConstructEmotionRichText(text, emotions));
+            string text = ChatRenderFactory.ParseEmotionRichText("a[id=/012/]b[id=/12/][012][id=/000/]", out emotions);
+            Assert.Equal("a b[id=/12/][012] ", text);
+            Assert.Equal(new Dictionary<uint, uint> { { 1, 12 }, { 17, 0 } }, emotions);
+            Assert.Equal("a[id=/012/]b[id=/12/][012][id=/000/]", ChatRenderFactory.ConstructEmotionRichText(text, emotions));
 
             // An emoticon at the end of the text widens it, and the placeholder under the
             // (transparent) emoticon leaves no mark.

@@ -75,11 +75,12 @@ namespace GaltaVex.Tests
             Center b = this.Login("10002");
             BlockingCollection<ChatMessageRecord> received = Messages(b);
 
-            ChatMessageRecord sent = a.ClientOutter.SendChatMessage("10002", new ChatBoxContent2("你好", new Dictionary<uint, uint> { { 2, 5 } }), false, new Quote { GUID = "q1" }, false);
+            // 输入框的内容带两个表情，如 ChatPanel 发送时那样解析
+            Dictionary<uint, uint> emotions;
+            string text = Telrorix.ChatRendering.ChatRenderFactory.ParseEmotionRichText("你[id=/001/]好[id=/004/]", out emotions);
+            ChatMessageRecord sent = a.ClientOutter.SendChatMessage("10002", new ChatBoxContent2(text, emotions), false, new Quote { GUID = "q1" }, false);
             ChatMessageRecord got = Next(received);
             Assert.Equal(sent.GUID, got.GUID);
-            Assert.Equal("你好", got.ContentString);
-            Assert.Equal(5u, got.GetEmotionDic()[2]);
             Assert.Equal("q1&quoteSpeakerID=10002&quoteInfo=hi", got.QuoteMessage);
             Assert.Equal("10001", got.SpeakerID);
 
@@ -104,7 +105,9 @@ namespace GaltaVex.Tests
 
             foreach (Center side in new[] { a, b })
             {
-                Assert.Equal("你好", side.LocalChatRecordPersister.GetChatMessageRecord4GUID(sent.GUID).ContentString);
+                // 两边的记录都还原出渲染器读的富文本（同 TextChatContract），两个表情都在
+                ChatMessageRecord kept = side.LocalChatRecordPersister.GetChatMessageRecord4GUID(sent.GUID);
+                Assert.Equal("你[id=/001/]好[id=/004/]", Telrorix.ChatRendering.ChatRenderFactory.ConstructEmotionRichText(kept.ContentString, kept.GetEmotionDic()));
                 Assert.NotNull(side.LocalChatRecordPersister.GetChatMessageRecord4GUID(sentImage.GUID));
                 Assert.Equal(4, side.ChatRecordGetter.GetChatRecordPage(ChatRecordTimeScope.All, "10001", "10002", 10, 0).Content.Count);
             }

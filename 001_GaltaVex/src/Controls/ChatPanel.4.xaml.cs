@@ -412,6 +412,8 @@ namespace GaltaVex.Controls
                     // Every emoticon is shown at a fixed 18 by 18 size.
                     image.Height = 18;
                     image.Width = 18;
+                    // GetInputBoxContent reads the emoticon number (index + 1) back from the Uid.
+                    image.Uid = code.ToString();
                     bitmapImage.BeginInit();
                     bitmapImage.UriSource = new Uri(AppDomain.CurrentDomain.BaseDirectory + @"/Res/lonelygirl/" + s, UriKind.RelativeOrAbsolute);
                     bitmapImage.EndInit();

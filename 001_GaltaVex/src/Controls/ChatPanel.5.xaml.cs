@@ -101,8 +101,10 @@ namespace GaltaVex.Controls
             image.Width = 18.0;
             image.Height = 18.0;
             image.SnapsToDevicePixels = true;
+            // GetInputBoxContent reads the emoticon number (index + 1) back from the Uid.
+            image.Uid = index;
             bitmapImage.BeginInit();
-            bitmapImage.UriSource = new Uri(path, UriKind.Relative);
+            bitmapImage.UriSource = new Uri(path, UriKind.Absolute);
             bitmapImage.EndInit();
             image.Source = bitmapImage;
             InlineUIContainer inlineUiContainer = new InlineUIContainer(image);

@@ -303,7 +303,7 @@ namespace GaltaVex.Controls
 
         private TextChatContract GetTextContract(ChatMessageRecord record)
         {
-            return new TextChatContract(record, true);
+            return new TextChatContract(record, App.MainWindow.ShowTimeOfHistoryMessage(record));
         }
 
         internal TextChatContract GetTextContract(string content)

@@ -113,6 +113,14 @@ namespace GaltaVex.Views
                 this.SetRedDot4UnReadMsg(this.unReadMsgCount.Count > 0);
             }));
         }
+
+        /// <summary>
+        /// 历史消息是否显示时间：聊天面板在每条历史消息前显示它的时间，只有缩略图已不在的图片不显示（同 ChatPanel.CheckAppendSystemTime）。
+        /// </summary>
+        internal bool ShowTimeOfHistoryMessage(ChatMessageRecord record)
+        {
+            return !(record.ChatMessageType == 1 && !File.Exists(record.ThumbnailUrl));
+        }
         #endregion
 
         #region 托盘与提示音

@@ -6,7 +6,7 @@ namespace Telrorix.ChatRendering
 {
     /// <summary>
     /// 创建渲染器，以及表情富文本与“文本+表情位置”之间的转换。
-    /// 富文本中一个表情写作 [NNN]（三位编码），解析后在文本中只占一个占位字符。
+    /// 富文本中一个表情写作 [id=/NNN/]（三位编码），解析后在文本中只占一个占位字符。
     /// </summary>
     public static class ChatRenderFactory
     {
@@ -14,6 +14,10 @@ namespace Telrorix.ChatRendering
         /// 表情在文本中的占位字符。
         /// </summary>
         private const char EmotionPlaceholder = ' ';
+
+        private const string EmotionPrefix = "[id=/";
+
+        private const string EmotionSuffix = "/]";
 
         public static IChatRender CreateChatRender()
         {
@@ -37,8 +41,8 @@ namespace Telrorix.ChatRendering
         }
 
         /// <summary>
-        /// 把富文本中的 [NNN] 换成占位字符，emotions 得到 占位位置→表情编码（按位置升序加入）。
-        /// 如 "a[012]b" 得 "a b"，{1:12}。
+        /// 把富文本中的 [id=/NNN/] 换成占位字符，emotions 得到 占位位置→表情编码（按位置升序加入）。
+        /// 如 "a[id=/012/]b" 得 "a b"，{1:12}。
         /// </summary>
         public static string ParseEmotionRichText(string richText, out Dictionary<uint, uint> emotions)
         {
@@ -54,9 +58,9 @@ namespace Telrorix.ChatRendering
             {
                 if (IsEmotionCode(richText, i))
                 {
-                    emotions.Add((uint)sb.Length, uint.Parse(richText.Substring(i + 1, 3)));
+                    emotions.Add((uint)sb.Length, uint.Parse(richText.Substring(i + EmotionPrefix.Length, 3)));
                     sb.Append(EmotionPlaceholder);
-                    i += 5;
+                    i += EmotionPrefix.Length + 3 + EmotionSuffix.Length;
                 }
                 else
                 {
@@ -68,7 +72,7 @@ namespace Telrorix.ChatRendering
         }
 
         /// <summary>
-        /// ParseEmotionRichText 的逆过程：把每个表情位置上的占位字符换回 [NNN]。
+        /// ParseEmotionRichText 的逆过程：把每个表情位置上的占位字符换回 [id=/NNN/]。
         /// </summary>
         public static string ConstructEmotionRichText(string content, Dictionary<uint, uint> emotions)
         {
@@ -85,15 +89,18 @@ namespace Telrorix.ChatRendering
             {
                 int pos = (int)positions[i];
                 sb.Remove(pos, 1);
-                sb.Insert(pos, "[" + emotions[positions[i]].ToString().PadLeft(3, '0') + "]");
+                sb.Insert(pos, EmotionPrefix + emotions[positions[i]].ToString().PadLeft(3, '0') + EmotionSuffix);
             }
             return sb.ToString();
         }
 
         private static bool IsEmotionCode(string text, int index)
         {
-            return index + 4 < text.Length && text[index] == '[' && text[index + 4] == ']'
-                && IsDigit(text[index + 1]) && IsDigit(text[index + 2]) && IsDigit(text[index + 3]);
+            int code = index + EmotionPrefix.Length;
+            return code + 3 + EmotionSuffix.Length <= text.Length
+                && string.CompareOrdinal(text, index, EmotionPrefix, 0, EmotionPrefix.Length) == 0
+                && IsDigit(text[code]) && IsDigit(text[code + 1]) && IsDigit(text[code + 2])
+                && string.CompareOrdinal(text, code + 3, EmotionSuffix, 0, EmotionSuffix.Length) == 0;
         }
 
         private static bool IsDigit(char c)
