@@ -1,5 +1,8 @@
 // Stand-in for OMCS (the maker's closed multimedia library), a plain stand-in: the voice message recorder.
-// No microphone is opened: a recording yields no audio, so EndWave returns null ("nothing recorded").
+// No microphone is opened: a recording yields a voice message of its length with no audio frames.
+using System;
+using System.Collections.Generic;
+
 namespace OMCS.Passive.ShortMessages
 {
     public class CommonWaveInReader
@@ -16,18 +19,21 @@ namespace OMCS.Passive.ShortMessages
         /// </summary>
         public static bool IsRecording { get; private set; }
 
+        private DateTime startTime;
+
         public void StartWave()
         {
+            this.startTime = DateTime.Now;
             CommonWaveInReader.IsRecording = true;
         }
 
         /// <summary>
-        /// 结束录音并返回录到的语音；替身录不到声音，返回 null。
+        /// 结束录音并返回录到的语音：时长为从 StartWave 起的时间，没有音频帧。
         /// </summary>
         public AudioMessage EndWave()
         {
             CommonWaveInReader.IsRecording = false;
-            return null;
+            return new AudioMessage(0, null, (int)(DateTime.Now - this.startTime).TotalMilliseconds, new List<byte[]>());
         }
     }
 }
