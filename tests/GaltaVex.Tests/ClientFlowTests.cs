@@ -105,7 +105,8 @@ namespace GaltaVex.Tests
             foreach (Center side in new[] { a, b })
             {
                 Assert.Equal("你好", side.LocalChatRecordPersister.GetChatMessageRecord4GUID(sent.GUID).ContentString);
-                Assert.NotNull(side.LocalChatRecordPersister.GetChatMessageRecord4GUID(sentImage.GUID));
+                ChatMessageRecord storedImage = side.LocalChatRecordPersister.GetChatMessageRecord4GUID(sentImage.GUID);
+                Assert.Equal(storedImage.SourceFileUrl, storedImage.ThumbnailUrl);
                 Assert.Equal(4, side.ChatRecordGetter.GetChatRecordPage(ChatRecordTimeScope.All, "10001", "10002", 10, 0).Content.Count);
             }
         }

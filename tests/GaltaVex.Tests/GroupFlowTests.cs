@@ -100,7 +100,8 @@ namespace GaltaVex.Tests
             {
                 List<ChatMessageRecord> records = side.ChatRecordGetter.GetGroupChatRecordPage(ChatRecordTimeScope.All, "G1001", 10, 0).Content;
                 Assert.Equal(3, records.Count);
-                Assert.Contains(records, r => r.GUID == picture.GUID);
+                ChatMessageRecord storedPicture = records.Single(r => r.GUID == picture.GUID);
+                Assert.Equal(storedPicture.SourceFileUrl, storedPicture.ThumbnailUrl);
             }
 
             // 上次未传完的文件，加载后可以重试

@@ -226,7 +226,7 @@ namespace TalkBase.Client
 
         public ChatMessageRecord SendGroupImageMessage(string groupID, string imagePath)
         {
-            ChatMessageRecord record = new ChatMessageRecord(this.resourceCenter.CurrentUserID, groupID, true, 1, imagePath);
+            ChatMessageRecord record = new ChatMessageRecord(this.resourceCenter.CurrentUserID, groupID, true, 1, imagePath, imagePath);
             return this.SendGroup(record, null, File.ReadAllBytes(imagePath));
         }
 

@@ -49,9 +49,12 @@ namespace TalkBase.Client
             return this.Send(record, isSnapchat, quote, 0, null);
         }
 
+        /// <summary>
+        /// 图片文件本身即为记录的缩略图（ThumbnailUrl）。
+        /// </summary>
         public ChatMessageRecord SendImageMessage(string destUserID, string imagePath, bool isSnapchat, IQuoteMessage quote)
         {
-            ChatMessageRecord record = new ChatMessageRecord(this.resourceCenter.CurrentUserID, destUserID, false, 1, imagePath);
+            ChatMessageRecord record = new ChatMessageRecord(this.resourceCenter.CurrentUserID, destUserID, false, 1, imagePath, imagePath);
             return this.Send(record, isSnapchat, quote, TalkBaseInfoTypes.ImageMessage, File.ReadAllBytes(imagePath));
         }
 

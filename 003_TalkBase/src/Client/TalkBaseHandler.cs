@@ -162,6 +162,10 @@ namespace TalkBase.Client
                         {
                             this.mediaFiles.Remove(record.GUID);
                             record.SourceFileUrl = file;
+                            if (record.ChatMessageType == 1)
+                            {
+                                record.ThumbnailUrl = file;
+                            }
                         }
                     }
                     if (informationType == TalkBaseInfoTypes.GroupChatMessage)
