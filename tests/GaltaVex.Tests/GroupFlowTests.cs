@@ -69,7 +69,7 @@ namespace GaltaVex.Tests
         }
 
         [Fact]
-        public void GroupChat_ReachesOnlineMembersAtOnce_AndAnOfflineMemberAtHisNextLogin_AndForwardingToAGroupToo()
+        public void GroupChat_ReachesOnlineMembersAtOnce_AndAnOfflineMemberAtHisNextLogin_AndCardsAndForwardsAcrossFriendAndGroup()
         {
             Center a = this.Login("10001");
             Center b = this.Login("10002");
@@ -87,6 +87,11 @@ namespace GaltaVex.Tests
             ChatMessageRecord friendMessage = a.ClientOutter.SendChatMessage("10002", new ChatBoxContent2("转给群", null), false, null, false);
             a.ClientOutter.TransferMultMessage(new List<string> { "G1001" }, friendMessage.GUID);
             Assert.Equal("转给群", Next(atB).ContentString);
+            a.ClientOutter.SendPersonCardMessage("G1001", "10004");
+            Assert.Equal("10004", Next(atB).ContentString);
+            BlockingCollection<ChatMessageRecord> friendAtB = Messages(b);
+            a.ClientOutter.TransferMultMessage(new List<string> { "10002" }, text.GUID);
+            Assert.Equal("@李四 开会", Next(friendAtB).ContentString);
 
             BlockingCollection<ChatMessageRecord> atAdmin = null;
             Center admin = this.Login("admin", center =>
@@ -99,9 +104,13 @@ namespace GaltaVex.Tests
             foreach (Center side in new[] { a, b, admin })
             {
                 List<ChatMessageRecord> records = side.ChatRecordGetter.GetGroupChatRecordPage(ChatRecordTimeScope.All, "G1001", 10, 0).Content;
-                Assert.Equal(3, records.Count);
+                Assert.Equal(4, records.Count);
                 ChatMessageRecord storedPicture = records.Single(r => r.GUID == picture.GUID);
                 Assert.Equal(storedPicture.SourceFileUrl, storedPicture.ThumbnailUrl);
+            }
+            foreach (Center side in new[] { a, b })
+            {
+                Assert.Contains(side.ChatRecordGetter.GetChatRecordPage(ChatRecordTimeScope.All, "10001", "10002", 10, 0).Content, r => r.ContentString == "@李四 开会");
             }
 
             // 上次未传完的文件，加载后可以重试

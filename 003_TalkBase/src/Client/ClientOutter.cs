@@ -92,15 +92,19 @@ namespace TalkBase.Client
             return record;
         }
 
+        /// <summary>
+        /// destUserID 为群ID时，名片经服务器发给群的每个成员。
+        /// </summary>
         public ChatMessageRecord SendPersonCardMessage(string destUserID, string cardUserID)
         {
-            ChatMessageRecord record = new ChatMessageRecord(this.resourceCenter.CurrentUserID, destUserID, false, 4, string.Empty);
+            bool isGroup = this.Cache.GetGroup(destUserID) != null;
+            ChatMessageRecord record = new ChatMessageRecord(this.resourceCenter.CurrentUserID, destUserID, isGroup, 4, string.Empty);
             record.ContentString = cardUserID;
-            return this.Send(record, false, null, 0, null);
+            return isGroup ? this.SendGroup(record, null, null) : this.Send(record, false, null, 0, null);
         }
 
         /// <summary>
-        /// 以新的GUID把消息发给每个用户或群；图片、语音连同其文件一起发出。
+        /// 以新的GUID把消息作为一对一消息发给每个用户、作为群消息发给每个群；图片、语音连同其文件一起发出。
         /// </summary>
         public void TransferMultMessage(List<string> destIDs, string msgID)
         {
@@ -123,6 +127,7 @@ namespace TalkBase.Client
                     this.SendGroup(record, null, record.ChatMessageType == 1 || record.ChatMessageType == 3 ? File.ReadAllBytes(record.SourceFileUrl) : null);
                     continue;
                 }
+                record.IsGroupChat = 0;
                 int mediaType = record.ChatMessageType == 1 ? TalkBaseInfoTypes.ImageMessage : (record.ChatMessageType == 3 ? TalkBaseInfoTypes.AudioMessage : 0);
                 this.Send(record, record.IsSnapchat2, null, mediaType, mediaType == 0 ? null : File.ReadAllBytes(record.SourceFileUrl));
             }
