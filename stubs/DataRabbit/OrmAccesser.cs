@@ -63,9 +63,9 @@ namespace DataRabbit.DBAccessing.ORM
         long GetCount(IFilterTree tree);
 
         /// <summary>
-        /// pageIndex 从 0 起；pageCount 为总页数。
+        /// pageIndex 从 0 起；totalCount 为符合条件的记录总数。
         /// </summary>
-        T[] GetPage(IFilterTree tree, int pageSize, int pageIndex, string orderColumn, bool ascending, out int pageCount);
+        T[] GetPage(IFilterTree tree, int pageSize, int pageIndex, string orderColumn, bool ascending, out int totalCount);
 
         List<T> GetMuch(IFilterTree tree, int topCount, params Orderby[] orderbys);
 
@@ -149,10 +149,9 @@ namespace DataRabbit.DBAccessing.ORM
             }
         }
 
-        public T[] GetPage(IFilterTree tree, int pageSize, int pageIndex, string orderColumn, bool ascending, out int pageCount)
+        public T[] GetPage(IFilterTree tree, int pageSize, int pageIndex, string orderColumn, bool ascending, out int totalCount)
         {
-            long count = this.GetCount(tree);
-            pageCount = (int)((count + pageSize - 1) / pageSize);
+            totalCount = (int)this.GetCount(tree);
             string order = " ORDER BY " + orderColumn + (ascending ? " ASC" : " DESC");
             return this.Select(tree, order, pageSize, (long)pageIndex * pageSize).ToArray();
         }

@@ -45,7 +45,7 @@ namespace GaltaVex.Tests
             // 第 0 页是最新的两条，页内按时间正序
             ChatRecordPage page0 = persister.GetChatRecordPage(ChatRecordTimeScope.All, "me", "tom", 2, 0);
             Assert.Equal(new[] { "m2", "a b.txt" }, page0.Content.Select(r => r.ContentString));
-            Assert.Equal(2, page0.TotalCount);
+            Assert.Equal(3, page0.TotalCount);
             ChatRecordPage last = persister.GetChatRecordPage(ChatRecordTimeScope.All, "me", "tom", 2, int.MaxValue);
             Assert.Equal(1, last.PageIndex);
             Assert.Equal("m1", last.Content.Single().ContentString);
@@ -64,6 +64,19 @@ namespace GaltaVex.Tests
             Assert.Equal(FileTransState.Completed, stored.FileTransState);
             Assert.Equal("/share/y/c.txt", stored.SourceFileUrl);
             Assert.Equal(2, stored.ChatMessageType);
+        }
+
+        [Fact]
+        public void AKeywordSearchSizedByTheFirstPagesTotal_ShowsEveryMatch()
+        {
+            SqliteChatRecordPersister2 persister = new SqliteChatRecordPersister2(this.dbPath);
+            for (int i = 0; i < 30; i++)
+            {
+                persister.InsertChatMessageRecord(this.Text("me", "tom", false, i < 25 ? "kw" + i : "other", i));
+            }
+            // 如历史记录窗口：第一页（10 条）的 TotalCount 作为关键字搜索的页大小
+            int countMsg = persister.GetChatRecordPage4Type(100, "me", "tom", 10, 0).TotalCount;
+            Assert.Equal(25, persister.GetChatRecordPage4Type(100, "me", "tom", countMsg, 0, "kw").Content.Count);
         }
 
         [Fact]

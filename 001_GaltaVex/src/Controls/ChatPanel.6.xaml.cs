@@ -72,7 +72,9 @@ namespace GaltaVex.Controls
                         return;
                     }
                     this.firstMsgID = records[0].GUID;
-                    foreach (var record in records)
+                    // Each record is inserted at the top, so the batch (in time order) is walked
+                    // from its newest record and ends up in time order above the shown ones.
+                    foreach (var record in Enumerable.Reverse(records))
                     {
                         // These two marker texts only switch the mute notice on or off for this
                         // chat. They are never inserted as messages.

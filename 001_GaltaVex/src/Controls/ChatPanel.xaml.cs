@@ -89,7 +89,6 @@ namespace GaltaVex.Controls
 
             // 每次打开一个聊天会话的时候，都刷新历史消息
             ChatRecordPage record = GetChatRecordPage(pageIndex);
-            pageIndex++;
             if (record != null && record.Content.Count > 0)
             {
                 // The first record of the newest page is kept as the oldest message shown so far.

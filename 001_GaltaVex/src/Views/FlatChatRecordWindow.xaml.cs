@@ -293,11 +293,10 @@ namespace GaltaVex.Views
             messageall = record.Content;
             if (messageall.Count > 0)
             {
+                // Read before the overload below, which may reverse messageall in place: the page
+                // is in time order, so its first record is the oldest shown so far.
+                LastAllRecordMsgID = (string)(messageall[0].GUID);
                 InitializeAll(messageall);
-                // The overload above may already have reversed messageall in place, so on every
-                // load after the first this reads the record that came first from the query, not
-                // the last one.
-                LastAllRecordMsgID = (string)(messageall[messageall.Count - 1].GUID);
             }
             else
             {
