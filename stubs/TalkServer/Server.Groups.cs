@@ -463,6 +463,7 @@ namespace TalkServer
                 }
                 members = g.Members.Where(id => id != src).ToList();
             }
+            this.KeepChatRecord(informationType, info);
             members.ForEach(id => this.Send(id, informationType, info, src, clientType));
         }
         #endregion

@@ -72,6 +72,7 @@ namespace TalkServer
             this.RegisterQuery(22, this.GetUserPhone);
             this.RegisterTalkHandlers();
             this.RegisterBusinessHandlers();
+            this.RegisterChatRecordHandlers();
         }
 
         public void RegisterQuery(int informationType, QueryHandler handler)
@@ -332,6 +333,7 @@ namespace TalkServer
                 }
                 else
                 {
+                    this.KeepChatRecord(packet.InformationType, packet.Body);
                     this.Send(packet.DestUserID, packet.InformationType, packet.Body, session.UserID, session.ClientType);
                 }
             }

@@ -187,6 +187,39 @@ namespace GaltaVex.Tests
         }
 
         [Fact]
+        public void FriendAndGroupHistory_KeptByTheServer_PagesBackAtALoginWithAnEmptyFolder()
+        {
+            Center a = this.Login("10001");
+            Center b = this.Login("10002");
+            BlockingCollection<ChatMessageRecord> received = Messages(b);
+            BlockingCollection<ChatMessageRecord> inGroup = new BlockingCollection<ChatMessageRecord>();
+            b.TalkBaseHandler.GroupChatMessageReceived += (speaker, groupID, record) => inGroup.Add(record);
+            for (int i = 0; i < 25; i++)
+            {
+                a.ClientOutter.SendChatMessage("10002", new ChatBoxContent2("m" + i, null), false, null, false);
+                Next(received);
+            }
+            a.ClientOutter.SendGroupChatMessage("G1001", new ChatBoxContent2("g", null), null, null, false);
+            Next(inGroup);
+            this.engines[0].Close();
+            Eventually(() => !this.server.IsOnline("10001"));
+
+            // 如历史记录窗口：每批存入本地，其最早的一条为下一批的界
+            Center again = this.Login("10001", null, Path.Combine(this.root, "elsewhere"));
+            List<string> history = new List<string>();
+            string anchor = string.Empty;
+            List<ChatMessageRecord> batch;
+            while ((batch = again.ClientOutter.GetChatRecordList4Load("10002", anchor)).Count > 0)
+            {
+                batch.ForEach(r => again.ClientOutter.StoreChatMessageRecord(r.SpeakerID, r));
+                history.InsertRange(0, batch.Select(r => r.ContentString));
+                anchor = batch[0].GUID;
+            }
+            Assert.Equal(Enumerable.Range(0, 25).Select(i => "m" + i), history);
+            Assert.Equal("g", again.ClientOutter.GetChatRecordList4Load("G1001", null).Single().ContentString);
+        }
+
+        [Fact]
         public void FriendRequest_Agreed_MakesBothFriends_AndItsErrorPathsAnswer()
         {
             Center a = this.Login("10001");

@@ -40,8 +40,9 @@ namespace GaltaVex.Tests
 
         /// <summary>
         /// 像应用那样：构造资源中心，把 TalkBaseHandler 交给引擎登录，加载（BatchLoadCompleted），再取离线消息。
+        /// 用户目录默认为 root 下以用户ID命名的目录。
         /// </summary>
-        protected Center Login(string userID, Action<Center> beforeLoad = null)
+        protected Center Login(string userID, Action<Center> beforeLoad = null, string folder = null)
         {
             Center center = new Center();
             IRapidPassiveEngine engine = RapidEngineFactory.CreatePassiveEngine();
@@ -52,7 +53,7 @@ namespace GaltaVex.Tests
             bool loaded = false;
             center.ClientGlobalCache.BatchLoadCompleted += () => loaded = true;
             beforeLoad?.Invoke(center);
-            center.Initialize(engine, Path.Combine(this.root, userID));
+            center.Initialize(engine, folder ?? Path.Combine(this.root, userID));
             Assert.True(loaded);
             center.ClientOutter.RequestOfflineMessages();
             return center;

@@ -63,7 +63,17 @@ namespace GaltaVex.Controls
                 {
 
                     List<ChatMessageRecord> records = page.Content;
-                    // An empty page adds a notice once and ends the paging; firstMsgID is left
+                    // Once the local pages end, the batch before firstMsgID comes from the server
+                    // and is stored locally before it is shown.
+                    if (records.Count == 0)
+                    {
+                        records = App.ResourceCenter.ClientOutter.GetChatRecordList4Load(this.ChatUnit.ID, this.firstMsgID);
+                        foreach (ChatMessageRecord item in records)
+                        {
+                            App.ResourceCenter.ClientOutter.StoreChatMessageRecord(item.SpeakerID, item);
+                        }
+                    }
+                    // An empty batch adds a notice once and ends the paging; firstMsgID is left
                     // unchanged. Past this check, records[0] exists.
                     if(records.Count == 0)
                     {

@@ -301,18 +301,10 @@ namespace GaltaVex.Views
             else
             {
                 this.Cursor = Cursors.Wait;
-                // When this page is empty, the next batch is the records before
-                // LastAllRecordMsgID in the local store (the server keeps no history). Each record
-                // goes through StoreChatMessageRecord, which stores only those not yet stored.
-                List<ChatMessageRecord> messageall1;
-                if (isFreindAll)
-                {
-                    messageall1 = this.CurrentChatRecordGetter.GetChatRecordList4Load(App.ResourceCenter.CurrentUserID, friendOrGroupID, LastAllRecordMsgID, pageSize);
-                }
-                else
-                {
-                    messageall1 = this.CurrentChatRecordGetter.GetChatRecordList4Load(friendOrGroupID, LastAllRecordMsgID, pageSize);
-                }
+                // When the local store has nothing for this page, the next batch is fetched
+                // through ClientOutter, anchored at LastAllRecordMsgID. Each record is stored
+                // locally before it is displayed, so later pages can come from the local store.
+                List<ChatMessageRecord> messageall1 = ((IClientOutter)App.ResourceCenter.ClientOutter).GetChatRecordList4Load(friendOrGroupID, LastAllRecordMsgID);
                 if (messageall1.Count > 0)
                 {
                     foreach (ChatMessageRecord item in messageall1)

@@ -196,6 +196,24 @@ namespace TalkBase.Client
             }
         }
 
+        /// <summary>
+        /// 以该记录的时间（guid 为空时为 DateTime.MaxValue）为界向服务器查询；本地没有 guid 所指的记录时为空。
+        /// </summary>
+        public List<ChatMessageRecord> GetChatRecordList4Load(string friendOrGroupID, string guid)
+        {
+            ChatMessageRecord query = new ChatMessageRecord { AudienceID = friendOrGroupID, OccureTime = DateTime.MaxValue };
+            if (!string.IsNullOrEmpty(guid))
+            {
+                ChatMessageRecord anchor = this.resourceCenter.LocalChatRecordPersister.GetChatMessageRecord4GUID(guid);
+                if (anchor == null)
+                {
+                    return new List<ChatMessageRecord>();
+                }
+                query.OccureTime = anchor.OccureTime;
+            }
+            return this.link.Query<ChatMessageRecord, List<ChatMessageRecord>>(TalkBaseInfoTypes.GetChatRecordList4Load, query) ?? new List<ChatMessageRecord>();
+        }
+
         public void RequestOfflineMessages()
         {
             this.resourceCenter.TalkBaseHandler.ReleaseHeld();

@@ -59,6 +59,11 @@ namespace TalkBase.Client
         void StoreChatMessageRecord(string speakerID, ChatMessageRecord record);
 
         /// <summary>
+        /// 向服务器取与好友（或群）的聊天记录中早于 guid 所指的本地记录的最近一批，按时间正序；guid 为空时为最近的一批。
+        /// </summary>
+        List<ChatMessageRecord> GetChatRecordList4Load(string friendOrGroupID, string guid);
+
+        /// <summary>
         /// 处理登录前（离线期间）收到的消息，完成后触发 ClientGlobalCache.OfflineChatMessageSendCompleted。
         /// </summary>
         void RequestOfflineMessages();

@@ -100,6 +100,8 @@ namespace TalkBase.Client
         public const int GetReportPage = 1094;
         /// <summary>Q（管理员）：HandleReportContract -> 无。</summary>
         public const int HandleReport = 1095;
+        /// <summary>Q：ChatMessageRecord（AudienceID 为好友或群ID，OccureTime 为界） -> List&lt;ChatMessageRecord&gt;：服务器转发过的、早于该时间的最近一批记录，按时间正序。</summary>
+        public const int GetChatRecordList4Load = 1109;
         #endregion
 
         #region 单向通知（S）
@@ -166,7 +168,7 @@ namespace TalkBase.Client
             CreateGroup, SearchGroup, SearchGroupList, SearchGroupPage, RequestAddGroup, HandleAddGroupRequest, GetAddGroupPage, InviteToGroup,
             HandleGroupInvitation, QuitGroup, DeleteGroup, ChangeGroup, SetGroupAdmin, SetGroupIsPrivate, UpdateMemberNickname, GetGroupBans4Group,
             GetAllGroupBlacklist, AddGroupBlacklist, DeleteGroupBlacklist, AddOrgItem, UpdateOrgItem, DeleteOrgItem, ChangeUserState4Admin, AddReport,
-            GetReportPage, HandleReport, GroupChatMessage, GroupImageMessage, GroupAudioMessage, GroupRecall, GroupChanged, AddGroupRequestReceived,
+            GetReportPage, HandleReport, GetChatRecordList4Load, GroupChatMessage, GroupImageMessage, GroupAudioMessage, GroupRecall, GroupChanged, AddGroupRequestReceived,
             AddGroupRequestHandled, GroupInvitationReceived, GroupInvitationHandled, OrgItemChanged
         };
 
