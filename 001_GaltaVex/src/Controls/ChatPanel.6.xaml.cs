@@ -63,7 +63,17 @@ namespace GaltaVex.Controls
                 {
 
                     List<ChatMessageRecord> records = page.Content;
-                    // An empty page adds a notice once and ends the paging; firstMsgID is left
+                    // Once the local pages end, the batch before firstMsgID comes from the server
+                    // and is stored locally before it is shown.
+                    if (records.Count == 0)
+                    {
+                        records = App.ResourceCenter.ClientOutter.GetChatRecordList4Load(this.ChatUnit.ID, this.firstMsgID);
+                        foreach (ChatMessageRecord item in records)
+                        {
+                            App.ResourceCenter.ClientOutter.StoreChatMessageRecord(item.SpeakerID, item);
+                        }
+                    }
+                    // An empty batch adds a notice once and ends the paging; firstMsgID is left
                     // unchanged. Past this check, records[0] exists.
                     if(records.Count == 0)
                     {
@@ -72,7 +82,9 @@ namespace GaltaVex.Controls
                         return;
                     }
                     this.firstMsgID = records[0].GUID;
-                    foreach (var record in records)
+                    // Each record is inserted at the top, so the batch (in time order) is walked
+                    // from its newest record and ends up in time order above the shown ones.
+                    foreach (var record in Enumerable.Reverse(records))
                     {
                         // These two marker texts only switch the mute notice on or off for this
                         // chat. They are never inserted as messages.
