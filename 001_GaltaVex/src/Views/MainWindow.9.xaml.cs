@@ -105,8 +105,8 @@ namespace GaltaVex.Views
                         continue;
                     }
                     ChatRecordPage page = unit.IsUser
-                        ? this.resourceCenter.ChatRecordGetter.GetChatRecordPage(ChatRecordTimeScope.All, this.MyID, unit.ID, 1, int.MaxValue)
-                        : this.resourceCenter.ChatRecordGetter.GetGroupChatRecordPage(ChatRecordTimeScope.All, unit.ID, 1, int.MaxValue);
+                        ? this.resourceCenter.ChatRecordGetter.GetChatRecordPage(ChatRecordTimeScope.All, this.MyID, unit.ID, 1, 0)
+                        : this.resourceCenter.ChatRecordGetter.GetGroupChatRecordPage(ChatRecordTimeScope.All, unit.ID, 1, 0);
                     unit.LastWordsRecord = page.Content.Count > 0 ? new LastWordsRecord(page.Content[0]) : null;
                     this.recentListBox.LastWordChanged(unit, computer.GetLastWords(unit), true);
                 }
