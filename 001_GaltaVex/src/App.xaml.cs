@@ -133,6 +133,20 @@ namespace GaltaVex
                 // minimum stays as it was.
                 ThreadPool.SetMinThreads(maxWorkThreads, minIOC);
 
+                // A copy restarted for a new login is given the old process's ID and waits for
+                // that process to end, so the check below does not find it.
+                int oldProcessID;
+                if (e.Args.Length > 0 && int.TryParse(e.Args[0], out oldProcessID))
+                {
+                    try
+                    {
+                        Process.GetProcessById(oldProcessID).WaitForExit();
+                    }
+                    catch (ArgumentException)
+                    {
+                        // the old process has already ended
+                    }
+                }
                 // Test builds may run several copies side by side. Otherwise a second copy hands
                 // focus to the first one and exits before any directories, resources or
                 // connections are set up.

@@ -153,6 +153,9 @@ namespace GaltaVex.Views
 			// video view disposal and Environment.Exit below.
 			if (this.gotoReloadLogin)
 			{
+				// This is the last window, so closing it must not end the application: the timer
+				// below has to fire for the restart.
+				System.Windows.Application.Current.ShutdownMode = ShutdownMode.OnExplicitShutdown;
 				this.dTimer = new DispatcherTimer();
 				this.dTimer.Tick += new EventHandler(dispatcherTimer_Tick);
 				this.dTimer.Interval = new TimeSpan(0, 0, 1);
@@ -173,8 +176,10 @@ namespace GaltaVex.Views
 			// Stopped first so the tick runs only once.
 			this.dTimer.Stop();
 			// Shuts down with exit code -1, then starts the same executable again for a new login.
+			// The new copy is given this process's ID and waits for it to end before its
+			// single-instance check.
 			System.Windows.Application.Current.Shutdown(-1);
-			Process.Start(System.Windows.Application.ResourceAssembly.Location);
+			Process.Start(System.Windows.Application.ResourceAssembly.Location, Process.GetCurrentProcess().Id.ToString());
 		}
 
 
