@@ -274,9 +274,9 @@ namespace GaltaVex.Views
         }
         public bool NeedTwinkle4Group(string groupID)
         {
-            // An ID that is not a key in OwnerFriendManager always flashes, without looking at the
-            // open chat views.
-            if (!PageDataContext.OwnerFriendManager.ExistsByKey(groupID))
+            // A group whose chat is not the one shown on the right always flashes, without looking
+            // at the other chat views.
+            if (!this.IsExistChildFormLink(groupID))
                 return true;
 
             // Otherwise it flashes only when there is no chat form controller or no form open for
