@@ -20,6 +20,7 @@ namespace GaltaVex
             initialOptions.OrgEnabled = true; //是否显示通讯录
 
             InitialOptions = initialOptions;
+            TalkBase.InitialOptions.SaveDir = SystemSettings.SystemSettingsDir;
 
             CallingID4VideoOrVoice = string.Empty;
         }

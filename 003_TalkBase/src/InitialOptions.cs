@@ -54,11 +54,16 @@ namespace TalkBase
         public Size MainFormSize { get; set; }
 
         /// <summary>
-        /// 保存到程序目录下的 InitialOptions.xml。
+        /// 保存 InitialOptions.xml 的文件夹：应用保存其设置的文件夹（由应用给出；程序目录可能是只读的）。
+        /// </summary>
+        public static string SaveDir;
+
+        /// <summary>
+        /// 保存到 SaveDir 下的 InitialOptions.xml。
         /// </summary>
         public void Save()
         {
-            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "InitialOptions.xml");
+            string path = Path.Combine(SaveDir, "InitialOptions.xml");
             using (FileStream stream = new FileStream(path, FileMode.Create))
             {
                 new XmlSerializer(typeof(InitialOptions)).Serialize(stream, this);
