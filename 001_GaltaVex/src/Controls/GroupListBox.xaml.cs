@@ -220,6 +220,8 @@ namespace GaltaVex.Controls
                 // UpDateOrayGroup4Cache both take the first catalog returned by GetAll as the
                 // group list.
                 this.AssureCatalog("群列表");
+                // 群搜索要读被群禁言列表分组，没有任何禁言记录时它也要存在
+                this.AssureCatalog("被群禁言列表");
 
                 var allGroups = App.ResourceCenter.ClientGlobalCache.GetAllGroups();
                 foreach (var tee in allGroups)
