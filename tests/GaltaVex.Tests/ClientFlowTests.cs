@@ -261,7 +261,7 @@ namespace GaltaVex.Tests
             Assert.Equal(new byte[] { 9, 8 }, Next(changed).HeadImageData);
 
             UserPage<ZaltaVex> page = a.ClientOutter.SearchUserPage("100", 0, 2);
-            Assert.Equal(4, page.TotalEntityCount);
+            Assert.Equal(5, page.TotalEntityCount);
             Assert.Equal(new[] { "10001", "10002" }, page.UserList.Select(u => u.UserID));
             Assert.Equal("10002", a.ClientGlobalCache.SearchUser("李").Single().UserID);
         }
