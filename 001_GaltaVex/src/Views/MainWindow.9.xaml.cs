@@ -238,17 +238,18 @@ namespace GaltaVex.Views
         }
 
         /// <summary>
-        /// 我的入群申请已被处理（同意时群由 GroupChanged 加入群列表）。
+        /// 我的入群申请已被处理：同意时群由 GroupChanged 加入群列表，拒绝时提示我。
         /// </summary>
         private void TalkBaseHandler_AddGroupRequestHandled(string requesterID, string groupID, bool isAgreed)
         {
-            GlobalResourceManager.UiSafeInvoker.ActionOnUI(() =>
+            if (isAgreed)
             {
-                if (this.noty != null)
-                {
-                    this.noty.OnHandleAddGroupRequestReceived(requesterID, groupID, isAgreed);
-                }
-            });
+                return;
+            }
+            OrayGroup group = this.resourceCenter.ClientGlobalCache.GetGroup(groupID);
+            string groupName = group == null ? groupID : group.Name;
+            // 不等提示框关闭：引擎的线程接着处理后来的消息
+            this.Dispatcher.BeginInvoke(new Action(() => CommonHelper.ShowToolTip(string.Format("加入群{0}的申请被拒绝", groupName))));
         }
         #endregion
     }
