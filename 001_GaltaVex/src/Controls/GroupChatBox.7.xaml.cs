@@ -278,7 +278,7 @@ namespace GaltaVex.Controls
                 int number = groupListBox.IsBlackList4TheGroup(currentGroup.ID, selUser.ID);
                 // Branches on the menu item's header text, so renaming the header changes which
                 // branch runs.
-                if (c == "群内禁言")
+                if (c == "加入黑名单")
                 {
                     if (number != -1)
                     {
