@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Runtime.Serialization;
 
 namespace TalkBase
 {
@@ -13,7 +14,7 @@ namespace TalkBase
     {
         private List<string> memberList = new List<string>();
         private List<string> administratorList = new List<string>();
-        private Dictionary<string, string> nickNameDicationary = new Dictionary<string, string>();
+        private NickNameDictionary nickNameDicationary = new NickNameDictionary();
 
         public string GroupID { get; set; } = string.Empty;
 
@@ -117,9 +118,14 @@ namespace TalkBase
         }
 
         /// <summary>
-        /// 成员ID -> 群名片。
+        /// 成员ID -> 群名片。还没有群名片的成员取得 null。
         /// </summary>
-        public Dictionary<string, string> NickNameDicationary
+        public NickNameDictionary NickNameDicationary
+        {
+            get { return this.nickNameDicationary; }
+        }
+
+        Dictionary<string, string> IGroup.NickNameDicationary
         {
             get { return this.nickNameDicationary; }
         }
@@ -134,6 +140,32 @@ namespace TalkBase
         public Image HeadImage
         {
             get { return this.HeadImageData == null ? null : Image.FromStream(new MemoryStream(this.HeadImageData)); }
+        }
+    }
+
+    /// <summary>
+    /// 群名片表：按成员ID取群名片，没有这一项时为 null。
+    /// </summary>
+    [Serializable]
+    public class NickNameDictionary : Dictionary<string, string>
+    {
+        public NickNameDictionary()
+        {
+        }
+
+        protected NickNameDictionary(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+        }
+
+        public new string this[string memberID]
+        {
+            get
+            {
+                string nickname;
+                return this.TryGetValue(memberID, out nickname) ? nickname : null;
+            }
+            set { base[memberID] = value; }
         }
     }
 }
