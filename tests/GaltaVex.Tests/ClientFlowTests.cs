@@ -252,8 +252,12 @@ namespace GaltaVex.Tests
 
             Assert.True(a.ClientOutter.IsRegisteSensitiveWord("有敏感词的名字"));
             Assert.False(a.ClientOutter.IsRegisteSensitiveWord("张三丰"));
+            BlockingCollection<int> myInfoThreads = new BlockingCollection<int>();
+            a.ClientGlobalCache.MyInfoChanged += user => myInfoThreads.Add(Thread.CurrentThread.ManagedThreadId);
             a.ClientOutter.ChangeMyBaseInfo("张三丰", "签名", "总部", "经理");
             Assert.Equal("张三丰", a.CurrentUser.Name);
+            // 资料框在调用之后还要读它的头像：变化像服务器的通知那样在另一线程上到达
+            Assert.NotEqual(Thread.CurrentThread.ManagedThreadId, Next(myInfoThreads));
             ZaltaVex seen = Next(changed);
             Assert.Same(b.ClientGlobalCache.GetUser("10001"), seen);
             Assert.Equal("签名", seen.Signature);

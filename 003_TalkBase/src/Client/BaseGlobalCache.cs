@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Threading.Tasks;
 using ESBasic;
 using ESBasic.ObjectManagement.Managers;
 using Newtonsoft.Json;
@@ -180,9 +181,10 @@ namespace TalkBase.Client
         }
 
         /// <summary>
-        /// 从服务器重新取我自己与好友列表。
+        /// 从服务器重新取我自己与好友列表。raiseLater 为 true 时缓存立即更新，MyInfoChanged 则像服务器的通知那样
+        /// 在另一线程上触发，不在本调用之内（调用者在调用之后还要读它自己的界面）。
         /// </summary>
-        internal void RefreshMyself(byte[] myselfInfo)
+        internal void RefreshMyself(byte[] myselfInfo, bool raiseLater = false)
         {
             TUser me = ServerLink.Deserialize<TUser>(myselfInfo);
             ContactsContract contacts = ServerLink.Deserialize<ContactsContract>(this.link.Query(TalkBaseInfoTypes.GetContacts, null));
@@ -192,7 +194,11 @@ namespace TalkBase.Client
                 this.friendIDs = contacts.FriendIDs;
             }
             CbGeneric<TUser> handler = this.MyInfoChanged;
-            if (handler != null)
+            if (handler != null && raiseLater)
+            {
+                Task.Run(() => handler(this.currentUser));
+            }
+            else if (handler != null)
             {
                 handler(this.currentUser);
             }

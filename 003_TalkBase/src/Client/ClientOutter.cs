@@ -307,7 +307,7 @@ namespace TalkBase.Client
         public void ChangeMyBaseInfo(string name, string signature, string orgID, string position)
         {
             ChangeBaseInfoContract contract = new ChangeBaseInfoContract { Name = name, Signature = signature, OrgID = orgID, Position = position };
-            this.Cache.RefreshMyself(this.link.Query(TalkBaseInfoTypes.ChangeMyBaseInfo, ServerLink.Serialize(contract)));
+            this.Cache.RefreshMyself(this.link.Query(TalkBaseInfoTypes.ChangeMyBaseInfo, ServerLink.Serialize(contract)), true);
         }
 
         public void ChangeMyHeadImage(int headImageIndex, byte[] customImage)
