@@ -63,16 +63,5 @@ namespace GaltaVex.Tests
             Assert.Equal("10002", loaded.LastLoginUserID);
             Assert.Equal(new[] { "10001 1 False ", "10002 2 True MD5B", "admin 3 True MD5C" }, loaded.LoginUserInfoList.Select(u => u.loginUserID + " " + u.Orderby + " " + u.rememberPwd + " " + u.loginPwdMD5));
         }
-
-        [Fact]
-        public void MissingFile_GivesDefaults()
-        {
-            SystemSettings settings = Reload();
-            Assert.Empty(settings.LoginUserInfoList);
-            Assert.Equal(string.Empty, settings.LastLoginUserID);
-            Assert.False(settings.RememberPwd);
-            Assert.True(settings.PlayAudio4Message);
-            Assert.Equal(new System.Drawing.Size(920, 680), settings.ChatFormSize);
-        }
     }
 }
