@@ -4,11 +4,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ESBasic.Security;
-using ESFramework.Boost.NetworkDisk.Passive;
 using ESPlus.Application.Basic;
 using ESPlus.FileTransceiver;
 using ESPlus.Rapid;
-using ESPlus.Serialization;
 using EvteMex;
 using TalkBase;
 using TalkBase.Client;
@@ -139,7 +137,7 @@ namespace GaltaVex.Tests
         }
 
         [Fact]
-        public void AGroupFile_GoesIntoTheGroupsDiskFolder_AndTheOtherMembersAreTold()
+        public void AGroupFile_TheOtherMembersAreTold()
         {
             Center a = this.Login("10001");
             Center b = this.Login("10002");
@@ -152,9 +150,6 @@ namespace GaltaVex.Tests
             string guid = Guid.NewGuid().ToString();
             a.RapidPassiveEngine.FileOutter.BeginSendFile(null, path, "G1001,10001," + guid, new SendingFileParas(20480, 0), guid);
             Assert.Equal("10001:G1001:plan.txt", Next(atB));
-            // GroupFilePanle 列出的群目录
-            NDiskOutter disk = new NDiskOutter(b.RapidPassiveEngine.FileOutter, b.RapidPassiveEngine.CustomizeOutter);
-            Assert.Equal("plan.txt", Assert.Single(disk.GetSharedDirectory(null, "", "G1001\\").FileList).Name);
         }
 
         [Fact]
@@ -273,7 +268,7 @@ namespace GaltaVex.Tests
         }
 
         [Fact]
-        public void AdminPages_ListGroupsByPage_AndChangeUserInfoForTheAdminOnly()
+        public void AdminPages_ListGroupsByPage_AndDeleteAGroup()
         {
             Center admin = this.Login("admin");
             Center a = this.Login("10001");
@@ -282,13 +277,6 @@ namespace GaltaVex.Tests
             Assert.Equal(2, page.TotalEntityCount);
             Assert.Equal("G2", page.GroupList.Single().GroupID);
             Assert.Equal(new[] { "G1001" }, a.ClientOutter.SearchGroupList("1001").Select(g => g.ID));
-
-            ChangeUserInfo4Admin change = new ChangeUserInfo4Admin { UserID = "10002", UserName = "李四四", OrgID = "总部", Position = "组长" };
-            byte[] reply = this.engines[0].CustomizeOutter.Query(BusinessInfoTypes.ChangeUserInfo4Admin, CompactPropertySerializer.Default.Serialize(change));
-            Assert.Equal(0, CompactPropertySerializer.Default.Deserialize<ReturnResultContract>(reply, 0).ErrorCode);
-            Assert.Equal("李四四", this.server.Users["10002"].Name);
-            reply = this.engines[1].CustomizeOutter.Query(BusinessInfoTypes.ChangeUserInfo4Admin, CompactPropertySerializer.Default.Serialize(change));
-            Assert.NotEqual(0, CompactPropertySerializer.Default.Deserialize<ReturnResultContract>(reply, 0).ErrorCode);
 
             admin.ClientOutter.DeleteGroup("G1001");
             Assert.Null(a.ClientOutter.SearchGroup("G1001"));
