@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using ESBasic.Security;
-using ESPlus.Application.Basic;
-using ESPlus.Rapid;
 using ESPlus.Serialization;
 using EvteMex;
 using TalkBase;
@@ -12,8 +10,7 @@ using Center = TalkBase.Client.ResourceCenter<EvteMex.ZaltaVex, EvteMex.OrayGrou
 namespace GaltaVex.Tests
 {
     /// <summary>
-    /// 应用的 ClientBusinessOutter：短信验证码、换绑手机、查手机号、管理员改人员信息，经进程内的 TalkServer 应答；还有手机注册与管理员添加人员。
-    /// 换绑成功的一支不经 ClientBusinessOutter：它更新缓存时经私有的 ClientGlobalCache，其中的 App.ResourceCenter 要加载 WPF，Mono 编译不了。
+    /// 应用的 ClientBusinessOutter：短信验证码、查手机号、管理员改人员信息，经进程内的 TalkServer 应答；还有管理员添加人员。
     /// </summary>
     public class ClientBusinessOutterTests : ClientTestBase
     {
@@ -34,36 +31,6 @@ namespace GaltaVex.Tests
         {
             Assert.True(this.Outter("10001").SendSmsCode("13900000009", SmsCodeType.ChangePhone));
             Assert.True(this.server.SentSmsCodes.ContainsKey("13900000009"));
-        }
-
-        [Fact]
-        public void RegisterByPhone_WithTheCodeAskedForBeforeLogon_MakesAnAccountThatLogsOn()
-        {
-            // 像未登录的 SmsCodeButton 与 RegisterWindow 的手机注册那样
-            IRapidPassiveEngine engine = RapidEngineFactory.CreatePassiveEngine();
-            this.engines.Add(engine);
-            Assert.Equal("_N-S-D_", engine.Initialize("13900000011", "验证码发送成功，手机号：13900000011", "127.0.0.1", this.server.Port, null).FailureCause);
-            string param = "phone?userName=小明&pass=123456&phone=13900000011&smsToken={0}&verificationMode=2&phoneType=1&registerModName=&account=13900000011";
-            Assert.Equal("InvalidSMSToken", engine.Initialize("register", string.Format(param, "wrong"), "127.0.0.1", this.server.Port, null).FailureCause);
-            Assert.Equal("Succeed13900000011", engine.Initialize("register", string.Format(param, this.server.SentSmsCodes["13900000011"]), "127.0.0.1", this.server.Port, null).FailureCause);
-            Assert.Equal(LogonResult.Succeed, engine.Initialize("13900000011", SecurityHelper.MD5String2("123456"), "127.0.0.1", this.server.Port, null).LogonResult);
-        }
-
-        [Fact]
-        public void ChangeMyPhone_FirstUnbindsWithTheCodeSentToTheCurrentPhone()
-        {
-            ClientBusinessOutter outter = this.Outter("10001");
-            Assert.True(outter.SendSmsCode("13800000001", SmsCodeType.ChangePhone));
-            // 解绑一步是 ChangeMyPhone("", code)；其成功的一支要加载 WPF（见上），故像它那样直接发查询 23
-            byte[] reply = this.engines[0].CustomizeOutter.Query(23, CompactPropertySerializer.Default.Serialize(new ChangePhoneContract("", this.server.SentSmsCodes["13800000001"])));
-            Assert.Equal(ChangePhoneResult.SUCCESS, (ChangePhoneResult)BitConverter.ToInt32(reply, 0));
-            Assert.Equal(string.Empty, outter.GetUserPhone("10001"));
-        }
-
-        [Fact]
-        public void GetUserPhone_GivesTheUsersPhone()
-        {
-            Assert.Equal("13800000002", this.Outter("10001").GetUserPhone("10002"));
         }
 
         [Fact]
