@@ -121,7 +121,7 @@ namespace GaltaVex.Views
             string userName = resourceCenter.ClientGlobalCache.GetUserName(userID);
 
             //好友申请
-            if (notifyType == TalkBaseInfoTypes.RequestAddFriend)
+            if (notifyType == (int)resourceCenter.NoticeType.RequestAddFriend)
             {
                 HandleAddFriendRequestContract para = CompactPropertySerializer.Default.Deserialize<TalkBase.HandleAddFriendRequestContract>(info, 0);
                 if (para.PassOrRefuse)
@@ -131,7 +131,7 @@ namespace GaltaVex.Views
                 return describe;
             }
             //群组申请
-            if (notifyType == TalkBaseInfoTypes.RequestAddGroup)
+            if (notifyType == (int)resourceCenter.NoticeType.RequestAddGroup)
             {
                 RequestAddGroupContract para = CompactPropertySerializer.Default.Deserialize<TalkBase.RequestAddGroupContract>(info, 0);
                 EvteMex.OrayGroup group = resourceCenter.ClientGlobalCache.GetGroup((string)para.GroupId, false);
@@ -140,7 +140,7 @@ namespace GaltaVex.Views
             }
 
             //群组邀请
-            if (notifyType == TalkBaseInfoTypes.InviteToGroup)
+            if (notifyType == (int)resourceCenter.NoticeType.RequestGorupInvitor)
             {
                 RequestGroupInvitorContract para = CompactPropertySerializer.Default.Deserialize<TalkBase.RequestGroupInvitorContract>(info, 0);
                 EvteMex.OrayGroup group = resourceCenter.ClientGlobalCache.GetGroup((string)para.GroupId, false);
@@ -148,7 +148,7 @@ namespace GaltaVex.Views
                 return describe;
             }
             //处理群组邀请
-            if (notifyType == TalkBaseInfoTypes.HandleGroupInvitation)
+            if (notifyType == (int)resourceCenter.NoticeType.HandleGorupInvitor)
             {
                 HandleGroupInvitorContract para = CompactPropertySerializer.Default.Deserialize<TalkBase.HandleGroupInvitorContract>(info, 0);
                 EvteMex.OrayGroup group = resourceCenter.ClientGlobalCache.GetGroup((string)para.GroupId, false);
@@ -159,7 +159,7 @@ namespace GaltaVex.Views
                 return describe;
             }
             //处理群组申请
-            if (notifyType == TalkBaseInfoTypes.HandleAddGroupRequest)
+            if (notifyType == (int)resourceCenter.NoticeType.HandleAddGroupRequest)
             {
                 HandleAddGroupRequestContract para = CompactPropertySerializer.Default.Deserialize<TalkBase.HandleAddGroupRequestContract>(info, 0);
                 EvteMex.OrayGroup group = resourceCenter.ClientGlobalCache.GetGroup((string)para.GroupId, false);
