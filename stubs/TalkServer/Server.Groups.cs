@@ -1,4 +1,4 @@
-// The stand-in IM server's answers about groups (TalkBase.Client.TalkBaseInfoTypes 1070-1088, 1096-1103, 1105): membership, requests and invitations, settings, admins, bans, blacklist and group chat.
+// The stand-in IM server's answers about groups (TalkBase.Client.TalkBaseInfoTypes 1070-1076, 1079-1088, 1096-1101, 1105): membership, requests, settings, admins, bans, blacklist and group chat.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -38,7 +38,6 @@ namespace TalkServer
     public partial class Server
     {
         private readonly List<AddGroupRequest> groupRequests = new List<AddGroupRequest>();
-        private readonly List<AddGroupRequest> groupInvitations = new List<AddGroupRequest>();
         private readonly List<GroupBan> groupBans = new List<GroupBan>();
         private readonly List<OrayGroupBlacklist> groupBlacklist = new List<OrayGroupBlacklist>();
         private int lastAutoID;
@@ -49,10 +48,8 @@ namespace TalkServer
             this.RegisterQuery(T.SearchGroup, (src, type, info) => this.SearchGroup(Utf8(info)));
             this.RegisterQuery(T.SearchGroupList, (src, type, info) => Serialize(this.FindGroups(Utf8(info), false).Select(ToGroup).ToList()));
             this.RegisterQuery(T.SearchGroupPage, (src, type, info) => Serialize(this.SearchGroupPage(Deserialize<GetGroupPageContract>(info))));
-            this.RegisterQuery(T.RequestAddGroup, (src, type, info) => BitConverter.GetBytes((int)this.RequestAddGroup(src, Deserialize<GroupRequestContract>(info), false)));
-            this.RegisterQuery(T.InviteToGroup, (src, type, info) => BitConverter.GetBytes((int)this.RequestAddGroup(src, Deserialize<GroupRequestContract>(info), true)));
-            this.RegisterQuery(T.HandleAddGroupRequest, (src, type, info) => this.HandleGroupRequest(src, Deserialize<GroupRequestContract>(info), false));
-            this.RegisterQuery(T.HandleGroupInvitation, (src, type, info) => this.HandleGroupRequest(src, Deserialize<GroupRequestContract>(info), true));
+            this.RegisterQuery(T.RequestAddGroup, (src, type, info) => BitConverter.GetBytes((int)this.RequestAddGroup(src, Deserialize<GroupRequestContract>(info))));
+            this.RegisterQuery(T.HandleAddGroupRequest, (src, type, info) => this.HandleGroupRequest(src, Deserialize<GroupRequestContract>(info)));
             this.RegisterQuery(T.GetAddGroupPage, (src, type, info) => Serialize(this.GetAddGroupPage(src, Deserialize<bool>(info))));
             this.RegisterQuery(T.QuitGroup, (src, type, info) => this.QuitGroup(src, Utf8(info)));
             this.RegisterQuery(T.DeleteGroup, (src, type, info) => this.DeleteGroup(src, Utf8(info)));
@@ -185,10 +182,9 @@ namespace TalkServer
         }
 
         /// <summary>
-        /// A request to join (told to the group's managers) or, when invitation is true, a member's invitation (told to the invitee);
-        /// a new one replaces the waiting one of the same people.
+        /// A request to join, told to the group's managers; a new one replaces the waiting one of the same people.
         /// </summary>
-        private JoinGroupResult RequestAddGroup(string src, GroupRequestContract c, bool invitation)
+        private JoinGroupResult RequestAddGroup(string src, GroupRequestContract c)
         {
             List<string> to;
             lock (this.storeLocker)
@@ -198,32 +194,27 @@ namespace TalkServer
                 {
                     return JoinGroupResult.GroupNotExist;
                 }
-                Demand(!invitation || (g.Members.Contains(src) && this.Users.ContainsKey(c.AccepterID ?? string.Empty)), "inviting to " + c.GroupID);
                 c.RequesterID = src;
-                List<AddGroupRequest> list = invitation ? this.groupInvitations : this.groupRequests;
-                string accepter = invitation ? c.AccepterID : g.CreatorID;
-                list.RemoveAll(r => r.RequesterID == src && r.GroupID == c.GroupID && r.AccepterID == accepter && r.State == (int)RequsetType.Request);
-                list.Add(new AddGroupRequest { RequesterID = src, GroupID = c.GroupID, AccepterID = accepter, Comment2 = c.Comment ?? string.Empty, CreateTime = DateTime.Now });
-                to = invitation ? new List<string> { c.AccepterID } : g.Admins.Concat(new[] { g.CreatorID }).Distinct().ToList();
+                this.groupRequests.RemoveAll(r => r.RequesterID == src && r.GroupID == c.GroupID && r.AccepterID == g.CreatorID && r.State == (int)RequsetType.Request);
+                this.groupRequests.Add(new AddGroupRequest { RequesterID = src, GroupID = c.GroupID, AccepterID = g.CreatorID, Comment2 = c.Comment ?? string.Empty, CreateTime = DateTime.Now });
+                to = g.Admins.Concat(new[] { g.CreatorID }).Distinct().ToList();
             }
-            to.ForEach(id => this.Send(id, invitation ? T.GroupInvitationReceived : T.AddGroupRequestReceived, Serialize(c)));
+            to.ForEach(id => this.Send(id, T.AddGroupRequestReceived, Serialize(c)));
             return JoinGroupResult.Succeed;
         }
 
         /// <summary>
-        /// A manager's answer to a waiting request, or the invitee's answer to a waiting invitation: on agreement the requester
-        /// (or the invitee) becomes a member; the requester (or the inviter) is told either way.
+        /// A manager's answer to a waiting request: on agreement the requester becomes a member; the requester is told either way.
         /// </summary>
-        private byte[] HandleGroupRequest(string src, GroupRequestContract c, bool invitation)
+        private byte[] HandleGroupRequest(string src, GroupRequestContract c)
         {
-            string joiner = invitation ? src : c.RequesterID;
+            string joiner = c.RequesterID;
             AddGroupRequest request;
             lock (this.storeLocker)
             {
                 GroupData g = this.GetGroup(c.GroupID);
-                Demand(invitation || this.IsManager(g, src), "handling requests of " + c.GroupID);
-                request = (invitation ? this.groupInvitations : this.groupRequests).Find(r => r.RequesterID == c.RequesterID && r.GroupID == c.GroupID
-                    && (!invitation || r.AccepterID == src) && r.State == (int)RequsetType.Request);
+                Demand(this.IsManager(g, src), "handling requests of " + c.GroupID);
+                request = this.groupRequests.Find(r => r.RequesterID == c.RequesterID && r.GroupID == c.GroupID && r.State == (int)RequsetType.Request);
                 if (request == null)
                 {
                     throw new InvalidOperationException("No request of " + c.RequesterID + " to " + c.GroupID + " is waiting.");
@@ -231,7 +222,7 @@ namespace TalkServer
                 request.State = (int)(c.Agree ? RequsetType.Agree : RequsetType.Reject);
             }
             c.AccepterID = src;
-            this.Send(c.RequesterID, invitation ? T.GroupInvitationHandled : T.AddGroupRequestHandled, Serialize(c));
+            this.Send(c.RequesterID, T.AddGroupRequestHandled, Serialize(c));
             if (!c.Agree)
             {
                 return null;

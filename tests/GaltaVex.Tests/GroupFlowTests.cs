@@ -28,7 +28,7 @@ namespace GaltaVex.Tests
         }
 
         [Fact]
-        public void CreateJoinByRequestAndInvitationQuitAndDelete_MembersSeeEachChange()
+        public void CreateJoinByRequestQuitAndDelete_MembersSeeEachChange()
         {
             Center a = this.Login("10001");
             Center b = this.Login("10002");
@@ -53,14 +53,6 @@ namespace GaltaVex.Tests
             Assert.Null(c.ClientGlobalCache.GetGroup("G2"));
             Assert.Equal("G2:SomeoneQuit:10004:10004", Next(seenByB));
             Assert.DoesNotContain("10004", b.ClientGlobalCache.GetGroup("G2").MemberList);
-
-            BlockingCollection<string> invitations = new BlockingCollection<string>();
-            c.TalkBaseHandler.GroupInvitationReceived += (invitor, groupID, comment) => invitations.Add(invitor + ":" + groupID);
-            Assert.Equal(JoinGroupResult.Succeed, b.ClientOutter.InviteToGroup("G2", "10004", ""));
-            Assert.Equal("10002:G2", Next(invitations));
-            c.ClientOutter.HandleGroupInvitation("10002", "G2", true);
-            Assert.Contains("10004", c.ClientGlobalCache.GetGroup("G2").MemberList);
-            Assert.Equal("G2:SomeoneJoin:10004:10004", Next(seenByB));
 
             a.ClientOutter.DeleteGroup("G2");
             Assert.Equal("G2:GroupDeleted:10001:", Next(seenByB));

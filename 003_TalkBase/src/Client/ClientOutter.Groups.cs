@@ -60,18 +60,6 @@ namespace TalkBase.Client
             return ServerLink.Deserialize<AddGroupRequestPage>(this.link.Query(TalkBaseInfoTypes.GetAddGroupPage, ServerLink.Serialize(received)));
         }
 
-        public JoinGroupResult InviteToGroup(string groupID, string userID, string comment)
-        {
-            GroupRequestContract contract = new GroupRequestContract { GroupID = groupID, RequesterID = this.resourceCenter.CurrentUserID, AccepterID = userID, Comment = comment };
-            return (JoinGroupResult)BitConverter.ToInt32(this.link.Query(TalkBaseInfoTypes.InviteToGroup, ServerLink.Serialize(contract)), 0);
-        }
-
-        public void HandleGroupInvitation(string invitorID, string groupID, bool agree)
-        {
-            GroupRequestContract contract = new GroupRequestContract { GroupID = groupID, RequesterID = invitorID, AccepterID = this.resourceCenter.CurrentUserID, Agree = agree };
-            this.ChangeGroup(TalkBaseInfoTypes.HandleGroupInvitation, ServerLink.Serialize(contract), groupID, GroupChangedType.SomeoneJoin, this.resourceCenter.CurrentUserID, agree);
-        }
-
         public void QuitGroup(string groupID)
         {
             this.ChangeGroup(TalkBaseInfoTypes.QuitGroup, ServerLink.Utf8(groupID), groupID, GroupChangedType.SomeoneQuit, this.resourceCenter.CurrentUserID, true);

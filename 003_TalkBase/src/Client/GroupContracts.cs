@@ -19,7 +19,7 @@ namespace TalkBase.Client
     }
 
     /// <summary>
-    /// 加群申请（RequesterID 申请加入 GroupID），或入群邀请（RequesterID 邀请 AccepterID），及其处理结果。
+    /// 加群申请（RequesterID 申请加入 GroupID）及其处理结果（AccepterID 为处理者）。
     /// </summary>
     public class GroupRequestContract
     {

@@ -158,16 +158,6 @@ namespace TalkBase.Client
         /// </summary>
         EvteMex.AddGroupRequestPage GetAddGroupPage(bool received);
 
-        /// <summary>
-        /// 邀请用户入群，由被邀请者处理。
-        /// </summary>
-        JoinGroupResult InviteToGroup(string groupID, string userID, string comment);
-
-        /// <summary>
-        /// 处理收到的入群邀请；同意时我成为成员。
-        /// </summary>
-        void HandleGroupInvitation(string invitorID, string groupID, bool agree);
-
         void QuitGroup(string groupID);
 
         /// <summary>

@@ -78,16 +78,6 @@ namespace TalkBase.Client
         public event CbGeneric<string, string, bool> AddGroupRequestHandled;
 
         /// <summary>
-        /// 有人邀请我入群（邀请者ID，群ID，附言）。
-        /// </summary>
-        public event CbGeneric<string, string, string> GroupInvitationReceived;
-
-        /// <summary>
-        /// 我发出的入群邀请被处理了（被邀请者ID，群ID，是否同意）。
-        /// </summary>
-        public event CbGeneric<string, string, bool> GroupInvitationHandled;
-
-        /// <summary>
         /// 群里另一成员上传了群文件（上传者ID，群ID，文件名）。
         /// </summary>
         public event CbGeneric<string, string, string> GroupFileUploaded;
@@ -263,23 +253,20 @@ namespace TalkBase.Client
                     }
                     break;
                 case TalkBaseInfoTypes.AddGroupRequestReceived:
-                case TalkBaseInfoTypes.GroupInvitationReceived:
                     GroupRequestContract groupRequest = ServerLink.Deserialize<GroupRequestContract>(info);
                     cache.CheckCacheExistUser(groupRequest.RequesterID);
-                    CbGeneric<string, string, string> requestHandler = informationType == TalkBaseInfoTypes.AddGroupRequestReceived ? this.AddGroupRequestReceived : this.GroupInvitationReceived;
+                    CbGeneric<string, string, string> requestHandler = this.AddGroupRequestReceived;
                     if (requestHandler != null)
                     {
                         requestHandler(groupRequest.RequesterID, groupRequest.GroupID, groupRequest.Comment);
                     }
                     break;
                 case TalkBaseInfoTypes.AddGroupRequestHandled:
-                case TalkBaseInfoTypes.GroupInvitationHandled:
                     GroupRequestContract groupAnswer = ServerLink.Deserialize<GroupRequestContract>(info);
-                    bool isRequest = informationType == TalkBaseInfoTypes.AddGroupRequestHandled;
-                    CbGeneric<string, string, bool> answerHandler = isRequest ? this.AddGroupRequestHandled : this.GroupInvitationHandled;
+                    CbGeneric<string, string, bool> answerHandler = this.AddGroupRequestHandled;
                     if (answerHandler != null)
                     {
-                        answerHandler(isRequest ? groupAnswer.RequesterID : groupAnswer.AccepterID, groupAnswer.GroupID, groupAnswer.Agree);
+                        answerHandler(groupAnswer.RequesterID, groupAnswer.GroupID, groupAnswer.Agree);
                     }
                     break;
             }

@@ -62,10 +62,6 @@ namespace TalkBase.Client
         public const int HandleAddGroupRequest = 1075;
         /// <summary>Q：bool（true 为我处理的，false 为我发出的） -> AddGroupRequestPage。</summary>
         public const int GetAddGroupPage = 1076;
-        /// <summary>Q：GroupRequestContract（AccepterID 为被邀请者） -> Int32（JoinGroupResult）。</summary>
-        public const int InviteToGroup = 1077;
-        /// <summary>Q：GroupRequestContract（Agree 为处理结果） -> TGroup（拒绝时为空）。</summary>
-        public const int HandleGroupInvitation = 1078;
         /// <summary>Q：群ID（UTF-8） -> 无。</summary>
         public const int QuitGroup = 1079;
         /// <summary>Q：群ID（UTF-8） -> 无。</summary>
@@ -151,9 +147,9 @@ namespace TalkBase.Client
         public const int AddGroupRequestReceived = 1100;
         /// <summary>N：GroupRequestContract，我的加群申请被处理了。</summary>
         public const int AddGroupRequestHandled = 1101;
-        /// <summary>N：GroupRequestContract，有人邀请我入群。</summary>
+        /// <summary>有人邀请我入群（ResourceCenter.NoticeType 的编号；应用不发入群邀请，服务器也不发此通知）。</summary>
         public const int GroupInvitationReceived = 1102;
-        /// <summary>N：GroupRequestContract，我发出的入群邀请被处理了。</summary>
+        /// <summary>我发出的入群邀请被处理了（同上，只是编号）。</summary>
         public const int GroupInvitationHandled = 1103;
         /// <summary>N：部门ID（UTF-8），组织架构中该项被增、改或删了。</summary>
         public const int OrgItemChanged = 1104;
@@ -167,11 +163,11 @@ namespace TalkBase.Client
             ChangeMyPassword, ChangeUnitCommentName, ChangeFriendCatalog, RemoveFriend, RequestAddFriend, HandleAddFriendRequest, GetAddFriendPage,
             SetNotDisturb, SetTopChat, IsInHisBlackList, ChangeMyStatus, ChatMessage, ImageMessage, AudioMessage, SnapchatRead, Recall,
             MediaCommunicate, MissMediaCall, UserStatusChanged, UserInfoChanged, FriendRequestReceived, FriendRequestHandled, FriendRemoved,
-            CreateGroup, SearchGroup, SearchGroupList, SearchGroupPage, RequestAddGroup, HandleAddGroupRequest, GetAddGroupPage, InviteToGroup,
-            HandleGroupInvitation, QuitGroup, DeleteGroup, ChangeGroup, SetGroupAdmin, SetGroupIsPrivate, UpdateMemberNickname, GetGroupBans4Group,
+            CreateGroup, SearchGroup, SearchGroupList, SearchGroupPage, RequestAddGroup, HandleAddGroupRequest, GetAddGroupPage,
+            QuitGroup, DeleteGroup, ChangeGroup, SetGroupAdmin, SetGroupIsPrivate, UpdateMemberNickname, GetGroupBans4Group,
             GetAllGroupBlacklist, AddGroupBlacklist, DeleteGroupBlacklist, AddOrgItem, UpdateOrgItem, DeleteOrgItem, ChangeUserState4Admin, AddReport,
             GetReportPage, HandleReport, GetChatRecordList4Load, GroupChatMessage, GroupImageMessage, GroupAudioMessage, GroupRecall, GroupChanged, AddGroupRequestReceived,
-            AddGroupRequestHandled, GroupInvitationReceived, GroupInvitationHandled, OrgItemChanged, GroupFileUploaded
+            AddGroupRequestHandled, OrgItemChanged, GroupFileUploaded
         };
 
         public static bool Contains(int informationType)
