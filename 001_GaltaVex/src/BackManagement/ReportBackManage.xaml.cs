@@ -18,12 +18,6 @@ namespace GaltaVex.BackManagement
         /// </summary>
         int type = 0;
 
-        /// <summary>
-        /// 举报的处理结果：不予处理 / 冻结被举报人
-        /// </summary>
-        const string NOTHANDLE = "不予处理";
-        const string FREEZE = "冻结账号";
-
         public ReportBackManage()
         {
             InitializeComponent();

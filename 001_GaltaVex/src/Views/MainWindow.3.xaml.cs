@@ -129,8 +129,8 @@ namespace GaltaVex.Views
 					return;
 				}
 
-				MessageBoxWindow msgBoxWnd = new MessageBoxWindow("解散群", string.Format("你确定要解散群{0}吗？", group.Name),
-					ButtonEnum.YesNo);
+				MessageBoxWindow msgBoxWnd = new MessageBoxWindow(string.Format(GlobalPara.Lang.Confirm_Delete_GroupName_GroupChat, group.Name),
+					"", ButtonEnum.YesNo);
 				bool? dialogResult = msgBoxWnd.ShowDialog();
 				// A dialog result of false cancels. So does any outcome where the Yes button was
 				// not the one pressed, even a null result.
@@ -181,7 +181,7 @@ namespace GaltaVex.Views
 						return;
 					}
 
-					MessageBoxWindow msgBoxWnd = new MessageBoxWindow("退出群", string.Format("你确定要退出群{0}吗？", group.Name), ButtonEnum.YesNo);
+					MessageBoxWindow msgBoxWnd = new MessageBoxWindow(GlobalPara.Lang.ConfirmQuitGroup, string.Format(GlobalPara.Lang.ConfirmQuitGroupDetail, group.Name), ButtonEnum.YesNo);
 					bool? dialogResult = msgBoxWnd.ShowDialog();
 					// Same rule as for deleting: anything but an explicit Yes cancels.
 					bool canceled = (dialogResult.GetValueOrDefault() == false && dialogResult.HasValue) || msgBoxWnd.ButtonResult != ButtonResult.Yes;
