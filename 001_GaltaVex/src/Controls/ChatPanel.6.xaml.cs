@@ -51,7 +51,8 @@ namespace GaltaVex.Controls
                         if (isOffline)
                         { 
                             OfflineMessageContract contract = new OfflineMessageContract(this.ChatUnit.ID, (int)this.ChatUnit.UnitType, this.ChatUnit.Name);
-                            // 离线消息由客户端统一补取，收到后经聊天窗口的消息处理显示。
+                            // The client fetches all offline messages at once; when they arrive, the chat
+                            // window's message handling shows them.
                             App.ResourceCenter?.ClientOutter.RequestOfflineMessages();
                         }
                     }

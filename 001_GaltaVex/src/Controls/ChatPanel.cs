@@ -62,7 +62,8 @@ namespace GaltaVex.Controls
         }
 
         /// <summary>
-        /// 点击阅后即焚消息：先由查看窗口读出内容，再发已读回执（回执会删除本地记录）。
+        /// Clicking a burn-after-reading message: the viewer window reads the content first, then
+        /// the read receipt is sent (the receipt deletes the local record).
         /// </summary>
         private void ChatRender_SnapClicked(string msgID)
         {
@@ -213,8 +214,8 @@ namespace GaltaVex.Controls
 
         internal void HandleChatMessage(ChatMessageRecord record, bool isOthetClient)
         {
-            // Messages that arrive before the panel is initialized are dropped here rather than
-            // rendered; a chat switched away from (not loaded) still shows them.
+            // Messages that arrive before the panel has its chat unit are dropped here rather
+            // than rendered.
             if (this.ChatUnit == null)
             {
                 return;

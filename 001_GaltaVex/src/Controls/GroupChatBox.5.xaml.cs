@@ -94,7 +94,7 @@ namespace GaltaVex.Controls
 		}
 
 		/// <summary>
-		/// 把鼠标下的成员行设为选中（或取消选中）。
+		/// Selects (or deselects) the member row under the mouse.
 		/// </summary>
 		private void MouseSelect(MouseButtonEventArgs e, bool isSelected)
 		{

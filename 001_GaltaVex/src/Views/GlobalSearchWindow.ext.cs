@@ -193,7 +193,7 @@ namespace GaltaVex.Views
             foreach (ChatMessageRecord chatMessageRecord in content)
             {
                 IMivaViaControl mivaViaControl = null;
-                bool flag2 = chatMessageRecord.ChatMessageType == 0;//文字
+                bool flag2 = chatMessageRecord.ChatMessageType == 0;// text
                 if (flag2)
                 {
                     ChatBoxContent2 chatBoxContent = new ChatBoxContent2(chatMessageRecord.ContentString, chatMessageRecord.GetEmotionDic());

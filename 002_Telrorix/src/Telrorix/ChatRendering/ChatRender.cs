@@ -955,7 +955,7 @@ namespace Telrorix.ChatRendering
         }
 
         /// <summary>
-        /// 只删除该消息项（及其引用块），前面的时间项保留。
+        /// Removes only this message item (and its quote block); the time item before it stays.
         /// </summary>
         public void RemoveChatItem(string msgID)
         {
@@ -977,7 +977,7 @@ namespace Telrorix.ChatRendering
         }
 
         /// <summary>
-        /// 清空所有聊天项，总高度回到初始值。
+        /// Clears every chat item; the total height goes back to its starting value.
         /// </summary>
         public void ClearAll()
         {
