@@ -14,7 +14,6 @@ using OMCS.Passive.ShortMessages;
 using Newtonsoft.Json;
 using System.Threading;
 using System.Timers;
-using System.Windows.Input;
 using GaltaVex.Models;
 using ESBasic.Loggers;
 using OMCS.Passive;

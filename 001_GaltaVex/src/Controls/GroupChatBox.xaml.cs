@@ -21,17 +21,14 @@ namespace GaltaVex.Controls
     using System.Linq;
     using System.Runtime.InteropServices;
     using System.Windows;
-    using GaltaVex.Views;
     using System.Windows.Threading;
     using OMCS.Passive;
     using TalkBase.Client.Application;
     using TalkBase;
-    using System.Linq;
     using System.Windows.Controls;
     using System.Windows.Controls.Primitives;
     using System.Windows.Input;
     using System.Windows.Media.Animation;
-    using System.Collections.Generic;
     using System.Windows.Ink;
     using ESBasic.Loggers;
 
