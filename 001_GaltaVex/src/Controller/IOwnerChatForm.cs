@@ -27,5 +27,10 @@ namespace TalkBase.Client.Application
         void SendFileOrFolder(bool isFolder);
 
         void CaptureScreen(bool b);
+
+        /// <summary>
+        /// 控制器注销本窗体时调用：窗体解除它挂在全局对象（文件收发）上的事件处理器。
+        /// </summary>
+        void OnFormDeleted();
     }
 }

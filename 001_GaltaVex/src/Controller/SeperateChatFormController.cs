@@ -177,10 +177,16 @@ namespace TalkBase.Client.Application
         /// </summary>
         public void DeleteForm(string unitID)
         {
+            IOwnerChatForm form;
             lock (this.forms)
             {
+                if (!this.forms.TryGetValue(unitID, out form))
+                {
+                    return;
+                }
                 this.forms.Remove(unitID);
             }
+            form.OnFormDeleted();
         }
 
         public void CloseForm(string unitID)
@@ -190,10 +196,13 @@ namespace TalkBase.Client.Application
 
         public void CloseAllForms()
         {
+            List<IOwnerChatForm> deleted;
             lock (this.forms)
             {
+                deleted = this.forms.Values.ToList();
                 this.forms.Clear();
             }
+            deleted.ForEach(form => form.OnFormDeleted());
         }
 
         /// <summary>
@@ -201,16 +210,19 @@ namespace TalkBase.Client.Application
         /// </summary>
         public void DestructWindows(List<string> noClearID)
         {
+            List<IOwnerChatForm> deleted = new List<IOwnerChatForm>();
             lock (this.forms)
             {
                 foreach (string id in this.forms.Keys.ToList())
                 {
                     if (noClearID == null || !noClearID.Contains(id))
                     {
+                        deleted.Add(this.forms[id]);
                         this.forms.Remove(id);
                     }
                 }
             }
+            deleted.ForEach(form => form.OnFormDeleted());
         }
 
         /// <summary>

@@ -45,11 +45,38 @@ namespace GaltaVex.Controls
             this.currentFriend = this.resourceCenter.ClientGlobalCache.GetUser(this.resourceCenter.CurrentUserID);
             this.chatPanel2.Initialize(App.ResourceCenter.ClientGlobalCache.CurrentUser);
 
-            // 文件收发：聊天框中的文件项随传送更新，传完、中断的文件在聊天框中提示（传完的记录只由登记着的聊天框存）
+            // The file items in the chat box follow their transfers; finished and broken transfers
+            // are noted in the chat box (a finished one is stored only by the registered box).
             var fileOutter = this.resourceCenter.RapidPassiveEngine.FileOutter;
             this.chatPanel2.chatBox.RegisterFileController(fileOutter, this.FilterTransferingProject, this.chatPanel2);
-            fileOutter.FileTransferingEvents.FileTransCompleted += (pro) => { if (MainWindow.ChatFormController.GetExistedForm(this.ChatFormId()) == this && this.FilterTransferingProject(pro)) this.fileTransferingViewer_FileTransCompleted2(pro); };
-            fileOutter.FileTransferingEvents.FileTransDisruptted += (pro, type, cause) => { if (this.FilterTransferingProject(pro)) this.Dispatcher.BeginInvoke(new Action(() => this.fileTransferingViewer1_FileTransDisruptted(pro.ProjectName, pro.IsSender, type, cause))); };
+            fileOutter.FileTransferingEvents.FileTransCompleted += new ESBasic.CbGeneric<ITransferingProject>(this.FileOutter_FileTransCompleted);
+            fileOutter.FileTransferingEvents.FileTransDisruptted += new ESBasic.CbGeneric<ITransferingProject, FileTransDisrupttedType, string>(this.FileOutter_FileTransDisruptted);
+        }
+
+        private void FileOutter_FileTransCompleted(ITransferingProject pro)
+        {
+            if (MainWindow.ChatFormController.GetExistedForm(this.ChatFormId()) == this && this.FilterTransferingProject(pro))
+            {
+                this.fileTransferingViewer_FileTransCompleted2(pro);
+            }
+        }
+
+        private void FileOutter_FileTransDisruptted(ITransferingProject pro, FileTransDisrupttedType type, string cause)
+        {
+            if (this.FilterTransferingProject(pro))
+            {
+                this.Dispatcher.BeginInvoke(new Action(() => this.fileTransferingViewer1_FileTransDisruptted(pro.ProjectName, pro.IsSender, type, cause)));
+            }
+        }
+
+        /// <summary>
+        /// 窗体注销时：解除挂在文件收发事件上的处理器。
+        /// </summary>
+        public void OnFormDeleted()
+        {
+            var fileOutter = this.resourceCenter.RapidPassiveEngine.FileOutter;
+            fileOutter.FileTransferingEvents.FileTransCompleted -= new ESBasic.CbGeneric<ITransferingProject>(this.FileOutter_FileTransCompleted);
+            fileOutter.FileTransferingEvents.FileTransDisruptted -= new ESBasic.CbGeneric<ITransferingProject, FileTransDisrupttedType, string>(this.FileOutter_FileTransDisruptted);
         }
 
         private void Initialize()

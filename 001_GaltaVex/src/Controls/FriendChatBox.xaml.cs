@@ -295,7 +295,7 @@ namespace GaltaVex.Controls
 
             // 文件收发：聊天框中的文件项随传送更新，传完的文件由登记着的聊天框存为聊天记录
             chatPanel2.chatBox.RegisterFileController(resourceCenter.RapidPassiveEngine.FileOutter, this.FilterTransferingProject, chatPanel2);
-            resourceCenter.RapidPassiveEngine.FileOutter.FileTransferingEvents.FileTransCompleted += (pro) => { if (MainWindow.ChatFormController.GetExistedForm(this.ChatFormId()) == this && this.FilterTransferingProject(pro)) this.fileTransferingViewer_FileTransCompleted2(pro); };
+            resourceCenter.RapidPassiveEngine.FileOutter.FileTransferingEvents.FileTransCompleted += new ESBasic.CbGeneric<ITransferingProject>(this.FileOutter_FileTransCompleted);
             // 点击通话记录：按记录的类型再次发起语音（5）或视频通话
             chatPanel2.chatBox.CommunicateClicked += (msgID) =>
             {
@@ -333,6 +333,14 @@ namespace GaltaVex.Controls
         private void RemoteDesktopManager_FormClosingCallBack()
         {
             DesktopBtnSetEnable(true);
+        }
+
+        private void FileOutter_FileTransCompleted(ITransferingProject pro)
+        {
+            if (MainWindow.ChatFormController.GetExistedForm(this.ChatFormId()) == this && this.FilterTransferingProject(pro))
+            {
+                this.fileTransferingViewer_FileTransCompleted2(pro);
+            }
         }
 
 
@@ -412,6 +420,14 @@ namespace GaltaVex.Controls
         private void FriendChatWindow_Closing(object sender, CancelEventArgs e)
         {
 
+        }
+
+        /// <summary>
+        /// 聊天框注销时：解除挂在文件收发事件上的处理器。
+        /// </summary>
+        public void OnFormDeleted()
+        {
+            this.resourceCenter.RapidPassiveEngine.FileOutter.FileTransferingEvents.FileTransCompleted -= new ESBasic.CbGeneric<ITransferingProject>(this.FileOutter_FileTransCompleted);
         }
 
         private void FriendChatWindow_Initialized(object sender, EventArgs e)

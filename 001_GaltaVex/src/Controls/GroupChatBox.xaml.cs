@@ -164,8 +164,25 @@ namespace GaltaVex.Controls
             this.treeView.PreviewMouseDoubleClick += new System.Windows.Input.MouseButtonEventHandler(this.TreeView_PreviewMouseDoubleClick);
             this.treeView.MouseDoubleClick += new System.Windows.Input.MouseButtonEventHandler(this.TreeView_MouseDoubleClick);
             this.Title_FileTransfer = EvteMexResource.TitleFileTransfer;
-            // 群文件上传完成后由登记着的本群聊天框存为本群的文件记录
-            App.ResourceCenter.RapidPassiveEngine.FileOutter.FileTransferingEvents.FileTransCompleted += (pro) => { if (MainWindow.ChatFormController.GetExistedForm(this.ChatFormId()) == this && this.FilterTransferingProject(pro)) this.fileTransferingViewer_FileTransCompleted2(pro); };
+            // A finished group file transfer is stored as this group's file record by the group's
+            // registered chat box.
+            App.ResourceCenter.RapidPassiveEngine.FileOutter.FileTransferingEvents.FileTransCompleted += new CbGeneric<ITransferingProject>(this.FileOutter_FileTransCompleted);
+        }
+
+        private void FileOutter_FileTransCompleted(ITransferingProject pro)
+        {
+            if (MainWindow.ChatFormController.GetExistedForm(this.ChatFormId()) == this && this.FilterTransferingProject(pro))
+            {
+                this.fileTransferingViewer_FileTransCompleted2(pro);
+            }
+        }
+
+        /// <summary>
+        /// Called when the controller drops this box: the file transfer handler is detached.
+        /// </summary>
+        public void OnFormDeleted()
+        {
+            App.ResourceCenter.RapidPassiveEngine.FileOutter.FileTransferingEvents.FileTransCompleted -= new CbGeneric<ITransferingProject>(this.FileOutter_FileTransCompleted);
         }
 
         internal bool IsCreatorOrAdmin()
