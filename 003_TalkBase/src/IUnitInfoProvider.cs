@@ -14,7 +14,7 @@ namespace TalkBase
         String GetCatalog(IUnit unit);
 
         /// <summary>
-        /// 该单元的聊天窗口是否为当前显示的聊天窗口。
+        /// Whether this unit's chat window is the chat window shown now.
         /// </summary>
         bool CheckUnitIsCurrentChatForm(IUnit unit);
     }

@@ -70,7 +70,7 @@ namespace GaltaVex.Controls
         }
 
         /// <summary>
-        /// 窗体注销时：解除挂在文件收发事件上的处理器。
+        /// Called when the controller drops this box: the file transfer handlers are detached.
         /// </summary>
         public void OnFormDeleted()
         {

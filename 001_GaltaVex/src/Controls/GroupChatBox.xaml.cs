@@ -151,7 +151,9 @@ namespace GaltaVex.Controls
             }
             if (this.currentGroup != null)
             {
-                // 与 FriendChatBox 一样：先设 ChatRoom，再用本群初始化聊天面板（加载历史消息），群文件随传送在聊天框中更新
+                // As in FriendChatBox: ChatRoom is set first, then the chat panel is initialized with
+                // this group (loading the history); group files follow their transfers in the chat
+                // box.
                 this.chatPanel2.ChatRoom = this;
                 this.chatPanel2.Initialize(this.currentGroup);
                 this.chatPanel2.chatBox.RegisterFileController(App.ResourceCenter.RapidPassiveEngine.FileOutter, this.FilterTransferingProject, this.chatPanel2);
@@ -250,7 +252,7 @@ namespace GaltaVex.Controls
                 return;
             }
             TransferingProject project = (TransferingProject)pro2;
-            // 群文件的备注为 "groupID,senderID,guid"
+            // A group file's comment is "groupID,senderID,guid".
             string[] paras = project.Comment.Split(',');
             string unitID = paras[0];
             IUnit arg = (IUnit)App.ResourceCenter.ClientGlobalCache.GetUnit(unitID);

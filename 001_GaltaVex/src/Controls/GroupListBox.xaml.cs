@@ -220,7 +220,8 @@ namespace GaltaVex.Controls
                 // UpDateOrayGroup4Cache both take the first catalog returned by GetAll as the
                 // group list.
                 this.AssureCatalog("群列表");
-                // 群搜索要读被群禁言列表分组，没有任何禁言记录时它也要存在
+                // The group search reads the muted-member catalog, so it must exist even with no
+                // mute records.
                 this.AssureCatalog("被群禁言列表");
 
                 var allGroups = App.ResourceCenter.ClientGlobalCache.GetAllGroups();

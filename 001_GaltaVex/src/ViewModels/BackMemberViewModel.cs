@@ -9,7 +9,8 @@ namespace GaltaVex.ViewModels
         public ObservableObject<ZaltaVexPlus> BackUserModels { get; set; }
 
         /// <summary>
-        /// 填充成员的部分方法：没有实现时调用被略去，列表由 GroupInfo 填充。
+        /// Partial method that fills the members: with no implementation the call is left out, and
+        /// GroupInfo fills the list.
         /// </summary>
         partial void PaintUserModels();
 

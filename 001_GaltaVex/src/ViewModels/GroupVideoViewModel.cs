@@ -7,7 +7,8 @@ namespace GaltaVex.ViewModels
         public ObservableObject<GroupVideoModel> GroupVideoList { get; set; }
 
         /// <summary>
-        /// 填充成员的部分方法：没有实现时调用被略去，列表由窗口填充。
+        /// Partial method that fills the members: with no implementation the call is left out, and
+        /// the window fills the list.
         /// </summary>
         partial void PaintGroupUserModel();
 
