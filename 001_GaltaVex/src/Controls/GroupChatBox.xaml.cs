@@ -21,17 +21,14 @@ namespace GaltaVex.Controls
     using System.Linq;
     using System.Runtime.InteropServices;
     using System.Windows;
-    using GaltaVex.Views;
     using System.Windows.Threading;
     using OMCS.Passive;
     using TalkBase.Client.Application;
     using TalkBase;
-    using System.Linq;
     using System.Windows.Controls;
     using System.Windows.Controls.Primitives;
     using System.Windows.Input;
     using System.Windows.Media.Animation;
-    using System.Collections.Generic;
     using System.Windows.Ink;
     using ESBasic.Loggers;
 
@@ -154,7 +151,9 @@ namespace GaltaVex.Controls
             }
             if (this.currentGroup != null)
             {
-                // 与 FriendChatBox 一样：先设 ChatRoom，再用本群初始化聊天面板（加载历史消息），群文件随传送在聊天框中更新
+                // As in FriendChatBox: ChatRoom is set first, then the chat panel is initialized with
+                // this group (loading the history); group files follow their transfers in the chat
+                // box.
                 this.chatPanel2.ChatRoom = this;
                 this.chatPanel2.Initialize(this.currentGroup);
                 this.chatPanel2.chatBox.RegisterFileController(App.ResourceCenter.RapidPassiveEngine.FileOutter, this.FilterTransferingProject, this.chatPanel2);
@@ -167,8 +166,25 @@ namespace GaltaVex.Controls
             this.treeView.PreviewMouseDoubleClick += new System.Windows.Input.MouseButtonEventHandler(this.TreeView_PreviewMouseDoubleClick);
             this.treeView.MouseDoubleClick += new System.Windows.Input.MouseButtonEventHandler(this.TreeView_MouseDoubleClick);
             this.Title_FileTransfer = EvteMexResource.TitleFileTransfer;
-            // 群文件上传完成后由登记着的本群聊天框存为本群的文件记录
-            App.ResourceCenter.RapidPassiveEngine.FileOutter.FileTransferingEvents.FileTransCompleted += (pro) => { if (MainWindow.ChatFormController.GetExistedForm(this.ChatFormId()) == this && this.FilterTransferingProject(pro)) this.fileTransferingViewer_FileTransCompleted2(pro); };
+            // A finished group file transfer is stored as this group's file record by the group's
+            // registered chat box.
+            App.ResourceCenter.RapidPassiveEngine.FileOutter.FileTransferingEvents.FileTransCompleted += new CbGeneric<ITransferingProject>(this.FileOutter_FileTransCompleted);
+        }
+
+        private void FileOutter_FileTransCompleted(ITransferingProject pro)
+        {
+            if (MainWindow.ChatFormController.GetExistedForm(this.ChatFormId()) == this && this.FilterTransferingProject(pro))
+            {
+                this.fileTransferingViewer_FileTransCompleted2(pro);
+            }
+        }
+
+        /// <summary>
+        /// Called when the controller drops this box: the file transfer handler is detached.
+        /// </summary>
+        public void OnFormDeleted()
+        {
+            App.ResourceCenter.RapidPassiveEngine.FileOutter.FileTransferingEvents.FileTransCompleted -= new CbGeneric<ITransferingProject>(this.FileOutter_FileTransCompleted);
         }
 
         internal bool IsCreatorOrAdmin()
@@ -236,7 +252,7 @@ namespace GaltaVex.Controls
                 return;
             }
             TransferingProject project = (TransferingProject)pro2;
-            // 群文件的备注为 "groupID,senderID,guid"
+            // A group file's comment is "groupID,senderID,guid".
             string[] paras = project.Comment.Split(',');
             string unitID = paras[0];
             IUnit arg = (IUnit)App.ResourceCenter.ClientGlobalCache.GetUnit(unitID);
