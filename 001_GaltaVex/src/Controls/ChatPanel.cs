@@ -80,7 +80,8 @@ namespace GaltaVex.Controls
         }
 
         /// <summary>
-        /// 把服务器上的原图下载到本地图片目录，成功后记录的原图地址改为本地文件。
+        /// Downloads the source image from the server into the local image folder; on success the
+        /// record's source address becomes the local file.
         /// </summary>
         private void DownloadSourceImage(ChatMessageRecord record)
         {
