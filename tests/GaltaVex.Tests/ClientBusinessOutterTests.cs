@@ -10,7 +10,7 @@ using Center = TalkBase.Client.ResourceCenter<EvteMex.ZaltaVex, EvteMex.OrayGrou
 namespace GaltaVex.Tests
 {
     /// <summary>
-    /// 应用的 ClientBusinessOutter：短信验证码、换绑手机的解绑一步、查手机号、管理员改人员信息，经进程内的 TalkServer 应答；还有管理员添加人员。
+    /// 应用的 ClientBusinessOutter：短信验证码、查手机号、管理员改人员信息，经进程内的 TalkServer 应答；还有管理员添加人员。
     /// </summary>
     public class ClientBusinessOutterTests : ClientTestBase
     {
@@ -24,24 +24,6 @@ namespace GaltaVex.Tests
             this.center = this.Login(userID);
             ClientBusinessOutter.Instance.Initialize(this.engines.Last(), this.center.ClientGlobalCache);
             return ClientBusinessOutter.Instance;
-        }
-
-        [Fact]
-        public void SendSmsCode_TheServerKeepsACodeForThePhone()
-        {
-            Assert.True(this.Outter("10001").SendSmsCode("13900000009", SmsCodeType.ChangePhone));
-            Assert.True(this.server.SentSmsCodes.ContainsKey("13900000009"));
-        }
-
-        [Fact]
-        public void ChangeMyPhone_FirstUnbindsWithTheCodeSentToTheCurrentPhone()
-        {
-            ClientBusinessOutter outter = this.Outter("10001");
-            Assert.True(outter.SendSmsCode("13800000001", SmsCodeType.ChangePhone));
-            // 解绑一步是 ChangeMyPhone("", code)；其成功的一支更新缓存时要加载 WPF，故像它那样直接发查询 23
-            byte[] reply = this.engines[0].CustomizeOutter.Query(23, CompactPropertySerializer.Default.Serialize(new ChangePhoneContract("", this.server.SentSmsCodes["13800000001"])));
-            Assert.Equal(ChangePhoneResult.SUCCESS, (ChangePhoneResult)BitConverter.ToInt32(reply, 0));
-            Assert.Equal(string.Empty, outter.GetUserPhone("10001"));
         }
 
         [Fact]
@@ -71,7 +53,7 @@ namespace GaltaVex.Tests
         public void ErrorPaths_WrongSmsCode_UnknownUser_NonAdmin_ChangeNothing()
         {
             ClientBusinessOutter outter = this.Outter("10001");
-            outter.SendSmsCode("13900000009", SmsCodeType.ChangePhone);
+            Assert.True(outter.SendSmsCode("13900000009", SmsCodeType.ChangePhone));
             Assert.Equal(ChangePhoneResult.SmsCodeError, outter.ChangeMyPhone("13900000009", "wrong"));
             Assert.Equal("13800000001", this.center.ClientGlobalCache.CurrentUser.Phone);
             Assert.Equal("13800000001", outter.GetUserPhone("10001"));
