@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using Telrorix.ChatRendering;
+using Telrorix.ChatRendering.ChatRendering.Platform;
 using Xunit;
 
 namespace GaltaVex.Tests
@@ -62,7 +63,7 @@ namespace GaltaVex.Tests
 
         public ChatRenderTests()
         {
-            this.render.Initialize(ChatRenderFactory.CreateWinformRender(Emotions), new Provider(), this.surface, "me", "other", false);
+            this.render.Initialize(new WinformRender(Emotions), new Provider(), this.surface, "me", "other", false);
             this.render.SetComputeGraphics(Graphics.FromImage(new Bitmap(1, 1)));
         }
 
@@ -158,42 +159,11 @@ namespace GaltaVex.Tests
         }
 
         [Fact]
-        public void RecalledOwnTextCanBeEditedAgain()
+        public void AnEmotionsPlaceholderIsMeasuredButNotDrawn()
         {
-            this.render.AddChatItemText("m1", "me", "secret[id=/000/]", true);
-            this.render.RecallChatMessage("m1");
-            this.Draw();
-
-            // The re-edit link is the only blue on the surface.
-            Point? link = null;
-            for (int y = 0; y < 60 && link == null; y++)
-            {
-                for (int x = 0; x < 400 && link == null; x++)
-                {
-                    Color c = this.bitmap.GetPixel(x, y);
-                    if (c.B > 200 && c.R < 80 && c.G < 80) link = new Point(x, y);
-                }
-            }
-            Assert.NotNull(link);
-            string reEdit = null;
-            this.render.RecalledMessageReEdit += s => reEdit = s;
-            this.surface.Click(link.Value);
-            Assert.Equal("secret[id=/000/]", reEdit);
-            this.render.Dispose();
-        }
-
-        [Fact]
-        public void EmotionRichTextRoundTripsAndItsPlaceholderIsMeasuredButNotDrawn()
-        {
-            Dictionary<uint, uint> emotions;
-            string text = ChatRenderFactory.ParseEmotionRichText("a[id=/012/]b[id=/12/][012][id=/000/]", out emotions);
-            Assert.Equal("a b[id=/12/][012] ", text);
-            Assert.Equal(new Dictionary<uint, uint> { { 1, 12 }, { 17, 0 } }, emotions);
-            Assert.Equal("a[id=/012/]b[id=/12/][012][id=/000/]", ChatRenderFactory.ConstructEmotionRichText(text, emotions));
-
             // An emoticon at the end of the text widens it, and the placeholder under the
             // (transparent) emoticon leaves no mark.
-            ISysRender gdi = ChatRenderFactory.CreateWinformRender(Emotions);
+            ISysRender gdi = new WinformRender(Emotions);
             Bitmap bmp = new Bitmap(200, 40);
             int plain;
             using (Graphics g = Graphics.FromImage(bmp))

@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using System.Text;
 using Telrorix.ChatRendering.ChatRendering.Platform;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("GaltaVex.Tests")]
+
 namespace Telrorix.ChatRendering
 {
     /// <summary>
@@ -30,14 +32,6 @@ namespace Telrorix.ChatRendering
         public static ISysRender CreateWpfRender(Dictionary<int, object> emotions)
         {
             return new WpfRender(emotions);
-        }
-
-        /// <summary>
-        /// GDI+ 绘制器，表情图片须为 System.Drawing.Image。
-        /// </summary>
-        public static ISysRender CreateWinformRender(Dictionary<int, object> emotions)
-        {
-            return new WinformRender(emotions);
         }
 
         /// <summary>
