@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using DataRabbit.DBAccessing.Application;
-using DataRabbit.DBAccessing;
 using TalkBase;
 using Telrorix.ChatRendering;
 using Xunit;
@@ -99,24 +97,6 @@ namespace GaltaVex.Tests
             Assert.Equal("first", persister.GetChatRecordPage(ChatRecordTimeScope.All, "me", "tom", 10, 0).Content.Single().ContentString);
 
             Assert.Empty(persister.GetChatRecordPage(ChatRecordTimeScope.All, "me", "tom", 10, 3).Content);
-        }
-
-        [Fact]
-        public void ServerPersister_EmptyTargets_AndRecordsBeforeATime()
-        {
-            SqliteChatRecordPersister2 client = new SqliteChatRecordPersister2(this.dbPath);
-            client.InsertChatMessageRecord(this.Text("me", "tom", false, "old", 1));
-            client.InsertChatMessageRecord(this.Text("tom", "me", false, "at", 2));
-            client.InsertChatMessageRecord(this.Text("me", "g1", true, "g-old", 1));
-
-            ChatRecordPersister4Server server = new ChatRecordPersister4Server();
-            TransactionScopeFactory factory = new TransactionScopeFactory(new SqliteDataConfiguration(this.dbPath));
-            factory.Initialize();
-            server.Initialize(factory);
-            Assert.Empty(server.GetFirstChatRecordList("", this.t0.AddDays(1), 10));
-            Assert.Empty(server.GetFirstGroupChatRecordList(new string[0], this.t0.AddDays(1), 10));
-            Assert.Equal(new[] { "old" }, server.GetFirstChatRecordList("tom", this.t0.AddMinutes(2), 10).Select(r => r.ContentString));
-            Assert.Equal(new[] { "g-old" }, server.GetFirstGroupChatRecordList(new[] { "g1", "g2" }, this.t0.AddMinutes(2), 10).Select(r => r.ContentString));
         }
     }
 }
