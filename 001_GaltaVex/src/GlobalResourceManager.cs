@@ -1,4 +1,4 @@
-// GetString 与 UiResourceDict 代表界面文字表，其文字不在本项目中：二者返回键本身。
+// GetString and UiResourceDict stand for a UI string table whose text is not in the project: both return the key as text.
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -1,4 +1,4 @@
-// 代表视频通话窗体的界面文字表，其文字不在本项目中：按键或名称返回键或名称本身。
+// Stands for the video-call form's UI string table, whose text is not in the project: each lookup returns its key or name as text.
 namespace EvteMex
 {
     static class MyResourcesManager

@@ -1,4 +1,4 @@
-// Stands for a string table whose text is not in the project (a randomly named decoder): each lookup returns its id as text.
+// Stands for a number-indexed string table whose text is not in the project: each lookup returns its id as text.
 namespace vJiGl01UUJfXfNWas3
 {
     internal static class DyyVDbaRvM1YfIq9il

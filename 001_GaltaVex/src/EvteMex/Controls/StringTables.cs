@@ -1,4 +1,4 @@
-// 代表界面文字表（UIHelper、VideoChatResource、Messages），其文字不在本项目中：按编号或名称返回编号或名称本身。
+// Stands for the UI string tables (UIHelper, VideoChatResource, Messages) whose text is not in the project: each lookup returns its id or name as text.
 namespace EvteMex.Controls
 {
     static class UIHelper
