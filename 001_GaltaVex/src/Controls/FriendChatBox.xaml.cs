@@ -293,15 +293,12 @@ namespace GaltaVex.Controls
                 chatPanel2.Initialize(CurrentFriend);
             }
 
-            // 文件收发：聊天框中的文件项随传送更新，传完的文件由登记着的聊天框存为聊天记录
+            // File transfers: the file items in the chat follow the transfer, and a finished file is
+            // stored as a chat record by the registered chat box.
             chatPanel2.chatBox.RegisterFileController(resourceCenter.RapidPassiveEngine.FileOutter, this.FilterTransferingProject, chatPanel2);
             resourceCenter.RapidPassiveEngine.FileOutter.FileTransferingEvents.FileTransCompleted += new ESBasic.CbGeneric<ITransferingProject>(this.FileOutter_FileTransCompleted);
-            // 点击通话记录：按记录的类型再次发起语音（5）或视频通话
-            chatPanel2.chatBox.CommunicateClicked += (msgID) =>
-            {
-                var record = resourceCenter.LocalChatRecordPersister.GetChatMessageRecord4GUID(msgID);
-                if (record.ChatMessageType == 5) this.AudioBtn_Click(null, null); else this.VideoBtn_Click(null, null);
-            };
+            // Clicking a call record starts the call again: audio for type 5, otherwise video.
+            chatPanel2.chatBox.CommunicateClicked += new Action<string>(this.ChatBox_CommunicateClicked);
 
             remoteDiskManager = new RemoteDiskManager<ZaltaVex, OrayGroup, OrayOrganization>(resourceCenter,this,CurrentFriend);
             remoteDesktopManager = new RemoteDesktopManager<ZaltaVex, OrayGroup, OrayOrganization>(resourceCenter, this, CurrentFriend);
@@ -333,6 +330,19 @@ namespace GaltaVex.Controls
         private void RemoteDesktopManager_FormClosingCallBack()
         {
             DesktopBtnSetEnable(true);
+        }
+
+        private void ChatBox_CommunicateClicked(string msgID)
+        {
+            var record = this.resourceCenter.LocalChatRecordPersister.GetChatMessageRecord4GUID(msgID);
+            if (record.ChatMessageType == 5)
+            {
+                this.AudioBtn_Click(null, null);
+            }
+            else
+            {
+                this.VideoBtn_Click(null, null);
+            }
         }
 
         private void FileOutter_FileTransCompleted(ITransferingProject pro)
