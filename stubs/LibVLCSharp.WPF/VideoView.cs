@@ -1,5 +1,5 @@
-// Stand-in for LibVLCSharp.WPF's VideoView (the package is not served here): a plain WPF control
-// with the members the app uses; it shows no video.
+// Stand-in for LibVLCSharp.WPF's VideoView: a plain WPF control with the members the app uses;
+// it shows no video.
 using System;
 using System.Windows.Controls;
 using LibVLCSharp.Shared;

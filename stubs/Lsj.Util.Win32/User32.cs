@@ -1,4 +1,4 @@
-// Stand-in for Lsj.Util.Win32 (not served by NuGet here): the user32.dll functions the app calls, as P/Invoke.
+// Stand-in for Lsj.Util.Win32: the user32.dll functions the app calls, as P/Invoke.
 using System;
 using System.Runtime.InteropServices;
 using Lsj.Util.Win32.BaseTypes;

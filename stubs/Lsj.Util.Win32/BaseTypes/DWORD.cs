@@ -1,4 +1,4 @@
-// Stand-in for Lsj.Util.Win32 (not served by NuGet here): the Win32 DWORD, a 32-bit unsigned value.
+// Stand-in for Lsj.Util.Win32: the Win32 DWORD the app uses, a 32-bit unsigned value.
 using System.Runtime.InteropServices;
 
 namespace Lsj.Util.Win32.BaseTypes
