@@ -158,31 +158,6 @@ namespace GaltaVex.Tests
         }
 
         [Fact]
-        public void RecalledOwnTextCanBeEditedAgain()
-        {
-            this.render.AddChatItemText("m1", "me", "secret[id=/000/]", true);
-            this.render.RecallChatMessage("m1");
-            this.Draw();
-
-            // The re-edit link is the only blue on the surface.
-            Point? link = null;
-            for (int y = 0; y < 60 && link == null; y++)
-            {
-                for (int x = 0; x < 400 && link == null; x++)
-                {
-                    Color c = this.bitmap.GetPixel(x, y);
-                    if (c.B > 200 && c.R < 80 && c.G < 80) link = new Point(x, y);
-                }
-            }
-            Assert.NotNull(link);
-            string reEdit = null;
-            this.render.RecalledMessageReEdit += s => reEdit = s;
-            this.surface.Click(link.Value);
-            Assert.Equal("secret[id=/000/]", reEdit);
-            this.render.Dispose();
-        }
-
-        [Fact]
         public void EmotionRichTextRoundTripsAndItsPlaceholderIsMeasuredButNotDrawn()
         {
             Dictionary<uint, uint> emotions;

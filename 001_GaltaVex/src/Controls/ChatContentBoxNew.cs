@@ -19,7 +19,7 @@ namespace GaltaVex.Controls
     /// 本控件放在 ChatPanel.contentScrollViewer 中，高度即全部内容的高度；可见区域为滚动条的视口。
     /// 渲染器可能在其它线程上要求重绘或改变高度，都转到界面线程执行。
     /// </summary>
-    public class ChatContentBoxNew : UserControl, Telrorix.ChatRendering.IChatControl
+    public class ChatContentBoxNew : UserControl, Telrorix.ChatRendering.IChatControl, IChatRender
     {
         private IChatRender chatRender;
         private IRapidPassiveEngine rapidPassiveEngine;
@@ -264,12 +264,34 @@ namespace GaltaVex.Controls
         }
         #endregion
 
-        #region 转给 ChatRender（聊天框与删除窗口调用）
+        #region IChatRender：转给 ChatRender
+        public event Action<string, string> CardClicked { add { this.chatRender.CardClicked += value; } remove { this.chatRender.CardClicked -= value; } }
         public event Action<string> CommunicateClicked { add { this.chatRender.CommunicateClicked += value; } remove { this.chatRender.CommunicateClicked -= value; } }
+        public event Action<string> SnapClicked { add { this.chatRender.SnapClicked += value; } remove { this.chatRender.SnapClicked -= value; } }
+        public event Action<string, object> ImageClicked { add { this.chatRender.ImageClicked += value; } remove { this.chatRender.ImageClicked -= value; } }
+        public event Action<string, object> AudioMessageClicked { add { this.chatRender.AudioMessageClicked += value; } remove { this.chatRender.AudioMessageClicked -= value; } }
+        public event Action<System.Drawing.Point, ChatMessageType, string> ContextMenuCalled { add { this.chatRender.ContextMenuCalled += value; } remove { this.chatRender.ContextMenuCalled -= value; } }
+        public event Action<string> HeadImageClicked { add { this.chatRender.HeadImageClicked += value; } remove { this.chatRender.HeadImageClicked -= value; } }
+        public event Action<ChatMessageType, string, bool> ChatItemClicked { add { this.chatRender.ChatItemClicked += value; } remove { this.chatRender.ChatItemClicked -= value; } }
 
+        public void Initialize(ISysRender render, IRenderDataProvider provider, Telrorix.ChatRendering.IChatControl ctrl, string myID, string _destID, bool isGroup) { this.chatRender.Initialize(render, provider, ctrl, myID, _destID, isGroup); }
         public void RegisterFileController(IFileController4Render fileController, System.Func<ITransferingProject, bool> filter, IFileOperator fileOperator) { this.chatRender.RegisterFileController(fileController, filter, fileOperator); }
+        public void SetComputeGraphics(object computeGraphics) { this.chatRender.SetComputeGraphics(computeGraphics); }
+        public void Render(object drawingContext) { this.chatRender.Render(drawingContext); }
+        public void AddChatItemImage(string msgID, string userID, object image, System.Drawing.Size imgSize, bool isRead, ESFramework.IProgressObserverable observerable = null, int? index = null) { this.chatRender.AddChatItemImage(msgID, userID, image, imgSize, isRead, observerable, index); }
+        public void AddChatItemText(string msgID, string userID, string text, bool isRead, ReferencedChatMessage referenced = null, System.Drawing.Color? textColor = null, int? index = null) { this.chatRender.AddChatItemText(msgID, userID, text, isRead, referenced, textColor, index); }
+        public void AddChatItemMedia(string msgID, string userID, string duration, bool isAudioCommunicate, int? index = null) { this.chatRender.AddChatItemMedia(msgID, userID, duration, isAudioCommunicate, index); }
+        public void AddChatItemCard(string msgID, string userID, string cardUserID, int? index = null) { this.chatRender.AddChatItemCard(msgID, userID, cardUserID, index); }
+        public void AddChatItemSnap(string msgID, string userID, int? index = null) { this.chatRender.AddChatItemSnap(msgID, userID, index); }
+        public void AddChatItemAudio(string msgID, string userID, int audioMessageSecs, object audioMessage, int? index = null) { this.chatRender.AddChatItemAudio(msgID, userID, audioMessageSecs, audioMessage, index); }
+        public void AddChatItemTime(DateTime dt, int? index = null) { this.chatRender.AddChatItemTime(dt, index); }
         public void AddChatItemFile(string msgID, string userID, string fileName, ulong fileSize, FileTransState state, int? index = null, bool offline = true) { this.chatRender.AddChatItemFile(msgID, userID, fileName, fileSize, state, index, offline); }
+        public void RecallChatMessage(string msgID, string operatorName) { this.chatRender.RecallChatMessage(msgID, operatorName); }
         public void RemoveChatMessage(string msgID) { this.chatRender.RemoveChatMessage(msgID); }
+        public void RemoveChatItem(string msgID) { this.chatRender.RemoveChatItem(msgID); }
+        public void ClearAll() { this.chatRender.ClearAll(); }
+        public string GetSelectedText() { return this.chatRender.GetSelectedText(); }
+        public void Dispose() { this.chatRender.Dispose(); }
         #endregion
     }
 

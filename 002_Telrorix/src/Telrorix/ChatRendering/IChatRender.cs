@@ -10,36 +10,24 @@ namespace Telrorix.ChatRendering
     /// </summary>
     public interface IChatRender : IDisposable
     {
-        bool ShowUnReadTip { get; set; }
-
-        ISysRender SysRender { get; }
-
-        event Action<Exception> ExceptionOccured;
         event Action<string, string> CardClicked;
         event Action<string> CommunicateClicked;
         event Action<string> SnapClicked;
         event Action<string, object> ImageClicked;
         event Action<string, object> AudioMessageClicked;
         event Action<Point, ChatMessageType, string> ContextMenuCalled;
-        event Action<Point, string> HeadImageContextMenuCalled;
         event Action<string> HeadImageClicked;
-        event Action<string> RefrenceClicked;
         event Action<ChatMessageType, string, bool> ChatItemClicked;
-        event Action<string> RecalledMessageReEdit;
 
         void Initialize(ISysRender render, IRenderDataProvider provider, IChatControl ctrl, string myID, string destID, bool isGroup);
 
         void RegisterFileController(IFileController4Render fileController, Func<ITransferingProject, bool> filter, IFileOperator fileOperator);
-
-        void RegisterFileController(IFileController4Render controller4Send, IFileController4Render controller4Receive, Func<ITransferingProject, bool> filter, IFileOperator fileOperator);
 
         void SetComputeGraphics(object computeGraphics);
 
         void Render(object drawingContext);
 
         void AddChatItemImage(string msgID, string userID, object image, Size imgSize, bool isRead, ESFramework.IProgressObserverable observerable = null, int? index = null);
-
-        void AddChatItemGif(string msgID, string userID, GifImage gifInfo, bool isRead, int? index = null, Size? imgSize = null);
 
         void AddChatItemText(string msgID, string userID, string text, bool isRead, ReferencedChatMessage referenced = null, Color? textColor = null, int? index = null);
 
@@ -55,11 +43,7 @@ namespace Telrorix.ChatRendering
 
         void AddChatItemTime(DateTime dt, int? index = null);
 
-        void AddChatItemCustomized(IChatItem item, int? index = null);
-
         void AddChatItemFile(string msgID, string userID, string fileName, ulong fileSize, FileTransState state, int? index = null, bool offline = true);
-
-        void RecallChatMessage(string msgID);
 
         void RecallChatMessage(string msgID, string operatorName);
 
@@ -78,18 +62,6 @@ namespace Telrorix.ChatRendering
         /// </summary>
         void ClearAll();
 
-        void MessageRead(string lastReadMsgID);
-
-        void ClearSelText();
-
         string GetSelectedText();
-
-        void ChangeChatItemTextColor(string userID, Color? color);
-
-        void StartPlayAudioMessageAnimation(string msgID);
-
-        void StopPlayAudioMessageAnimation(string msgID = null);
-
-        bool IsPlayingAudioMessageAnimation(string msgID);
     }
 }
