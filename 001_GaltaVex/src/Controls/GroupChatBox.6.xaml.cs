@@ -122,6 +122,9 @@ namespace GaltaVex.Controls
             try
             {
                 selUser = user;
+                // One menu serves every member; "加好友" (AddFriend_Click) reads the member from
+                // the menu's DataContext.
+                this.groupMemberOperation.DataContext = user;
                 if (selUser == null) return;
                 // The group is read from the cache again so the admin list reflects role changes
                 // made since the panel opened.
