@@ -1,4 +1,4 @@
-// The stand-in IM server's store of the friend and group chat records it relays, and its answer to TalkBase.Client.TalkBaseInfoTypes.GetChatRecordList4Load.
+// The stand-in IM server's store of the friend and group chat records it relays (with their images and voice messages), and its answers to TalkBase.Client.TalkBaseInfoTypes.GetChatRecordList4Load and GetChatMedia.
 using System.Collections.Generic;
 using System.Linq;
 using TalkBase;
@@ -15,13 +15,20 @@ namespace TalkServer
 
         private readonly List<ChatMessageRecord> chatRecords = new List<ChatMessageRecord>();
 
+        /// <summary>
+        /// The picture or voice message of a relayed record, by the record's GUID.
+        /// </summary>
+        private readonly Dictionary<string, byte[]> chatMedia = new Dictionary<string, byte[]>();
+
         private void RegisterChatRecordHandlers()
         {
             this.RegisterQuery(T.GetChatRecordList4Load, (src, type, info) => Serialize(this.GetChatRecordList4Load(src, Deserialize<ChatMessageRecord>(info))));
+            this.RegisterQuery(T.GetChatMedia, (src, type, info) => this.GetChatMedia(Utf8(info)));
         }
 
         /// <summary>
-        /// Keeps a relayed friend or group chat record (burn-after-reading ones excepted) and drops a recalled one.
+        /// Keeps a relayed friend or group chat record (burn-after-reading ones excepted) and the picture or voice message sent before it,
+        /// and drops a recalled one.
         /// </summary>
         private void KeepChatRecord(int informationType, byte[] info)
         {
@@ -35,10 +42,16 @@ namespace TalkServer
                         this.chatRecords.Add(record);
                     }
                 }
+                else if (informationType == T.ImageMessage || informationType == T.AudioMessage)
+                {
+                    MultiMediaChatMessageContract media = Deserialize<MultiMediaChatMessageContract>(info);
+                    this.chatMedia[media.GUID] = media.Info;
+                }
                 else if (informationType == T.Recall || informationType == T.GroupRecall)
                 {
                     string guid = informationType == T.Recall ? Utf8(info) : Deserialize<ChatMessageRecord>(info).GUID;
                     this.chatRecords.RemoveAll(r => r.GUID == guid);
+                    this.chatMedia.Remove(guid);
                 }
             }
         }
@@ -72,6 +85,19 @@ namespace TalkServer
             }
             found.Reverse();
             return found;
+        }
+
+        /// <summary>
+        /// The kept picture or voice message of a record, or null.
+        /// </summary>
+        private byte[] GetChatMedia(string guid)
+        {
+            lock (this.chatRecords)
+            {
+                byte[] media;
+                this.chatMedia.TryGetValue(guid, out media);
+                return media;
+            }
         }
     }
 }

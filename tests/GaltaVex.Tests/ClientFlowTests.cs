@@ -227,6 +227,30 @@ namespace GaltaVex.Tests
         }
 
         [Fact]
+        public void HistoryImageAndVoice_PagedInFromTheServer_AreSavedAsReceivedOnes()
+        {
+            Center a = this.Login("10001");
+            BlockingCollection<ChatMessageRecord> received = Messages(this.Login("10002"));
+            string image = Path.Combine(this.root, "pic.png");
+            File.WriteAllBytes(image, new byte[] { 1, 2, 3, 4 });
+            a.ClientOutter.SendImageMessage("10002", image, false, null);
+            Next(received);
+            a.ClientOutter.SendAudioMessage("10002", new Voice { SpanInMSecs = 1200, Frames = new List<byte[]> { new byte[] { 7, 7 } } }, "voice-1");
+            Next(received);
+            this.engines[0].Close();
+            Eventually(() => !this.server.IsOnline("10001"));
+
+            // 换一个目录登录：图片与语音不是发送者的文件，而是向服务器取来、存在收到的消息存放之处
+            string folder = Path.Combine(this.root, "elsewhere");
+            List<ChatMessageRecord> history = this.Login("10001", null, folder).ClientOutter.GetChatRecordList4Load("10002", null);
+            Assert.Equal(Path.Combine(folder, "Image", history[0].GUID + ".png"), history[0].ThumbnailUrl);
+            Assert.Equal(new byte[] { 1, 2, 3, 4 }, File.ReadAllBytes(history[0].SourceFileUrl));
+            Assert.Equal(Path.Combine(folder, "Audio", "voice-1.dat"), history[1].SourceFileUrl);
+            Voice heard = ESPlus.Serialization.CompactPropertySerializer.Default.Deserialize<Voice>(File.ReadAllBytes(history[1].SourceFileUrl), 0);
+            Assert.Equal(new byte[] { 7, 7 }, heard.Frames.Single());
+        }
+
+        [Fact]
         public void FriendRequest_Agreed_MakesBothFriends_AndItsErrorPathsAnswer()
         {
             Center a = this.Login("10001");

@@ -198,6 +198,7 @@ namespace TalkBase.Client
 
         /// <summary>
         /// 以该记录的时间（guid 为空时为 DateTime.MaxValue）为界向服务器查询；本地没有 guid 所指的记录时为空。
+        /// 图片、语音消息的数据向服务器取来，像收到的消息那样存到用户目录下，记录指向这些文件。
         /// </summary>
         public List<ChatMessageRecord> GetChatRecordList4Load(string friendOrGroupID, string guid)
         {
@@ -211,7 +212,21 @@ namespace TalkBase.Client
                 }
                 query.OccureTime = anchor.OccureTime;
             }
-            return this.link.Query<ChatMessageRecord, List<ChatMessageRecord>>(TalkBaseInfoTypes.GetChatRecordList4Load, query) ?? new List<ChatMessageRecord>();
+            List<ChatMessageRecord> records = this.link.Query<ChatMessageRecord, List<ChatMessageRecord>>(TalkBaseInfoTypes.GetChatRecordList4Load, query) ?? new List<ChatMessageRecord>();
+            foreach (ChatMessageRecord record in records)
+            {
+                bool isImage = record.ChatMessageType == 1;
+                byte[] media = isImage || record.ChatMessageType == 3 ? this.link.Query(TalkBaseInfoTypes.GetChatMedia, ServerLink.Utf8(record.GUID)) : null;
+                if (media != null)
+                {
+                    record.SourceFileUrl = this.resourceCenter.TalkBaseHandler.SaveMedia(record.GUID, media, isImage ? "Image" : "Audio", isImage ? ".png" : ".dat");
+                    if (isImage)
+                    {
+                        record.ThumbnailUrl = record.SourceFileUrl;
+                    }
+                }
+            }
+            return records;
         }
 
         public void RequestOfflineMessages()

@@ -283,19 +283,25 @@ namespace TalkBase.Client
             }
         }
 
-        /// <summary>
-        /// 图片、语音的数据存到用户目录下的 folderName 中，文件名为消息GUID。
-        /// </summary>
         private void SaveMedia(MultiMediaChatMessageContract contract, string folderName, string extension)
         {
-            string folder = Path.Combine(this.resourceCenter.UserFolder, folderName);
-            Directory.CreateDirectory(folder);
-            string path = Path.Combine(folder, contract.GUID + extension);
-            File.WriteAllBytes(path, contract.Info);
+            string path = this.SaveMedia(contract.GUID, contract.Info, folderName, extension);
             lock (this.mediaFiles)
             {
                 this.mediaFiles[contract.GUID] = path;
             }
+        }
+
+        /// <summary>
+        /// 图片、语音的数据存到用户目录下的 folderName 中，文件名为消息GUID；返回文件的路径。
+        /// </summary>
+        internal string SaveMedia(string guid, byte[] data, string folderName, string extension)
+        {
+            string folder = Path.Combine(this.resourceCenter.UserFolder, folderName);
+            Directory.CreateDirectory(folder);
+            string path = Path.Combine(folder, guid + extension);
+            File.WriteAllBytes(path, data);
+            return path;
         }
 
         private void Raise(CbGeneric<string, string> handler, string a, string b)

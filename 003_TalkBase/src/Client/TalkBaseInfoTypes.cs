@@ -98,6 +98,8 @@ namespace TalkBase.Client
         public const int HandleReport = 1095;
         /// <summary>Q：ChatMessageRecord（AudienceID 为好友或群ID，OccureTime 为界） -> List&lt;ChatMessageRecord&gt;：服务器转发过的、早于该时间的最近一批记录，按时间正序。</summary>
         public const int GetChatRecordList4Load = 1109;
+        /// <summary>Q：消息GUID（UTF-8） -> 服务器转发过的该图片或语音消息的数据，没有时为空。</summary>
+        public const int GetChatMedia = 1110;
         #endregion
 
         #region 单向通知（S）
@@ -166,7 +168,7 @@ namespace TalkBase.Client
             CreateGroup, SearchGroup, SearchGroupList, SearchGroupPage, RequestAddGroup, HandleAddGroupRequest, GetAddGroupPage,
             QuitGroup, DeleteGroup, ChangeGroup, SetGroupAdmin, SetGroupIsPrivate, UpdateMemberNickname, GetGroupBans4Group,
             GetAllGroupBlacklist, AddGroupBlacklist, DeleteGroupBlacklist, AddOrgItem, UpdateOrgItem, DeleteOrgItem, ChangeUserState4Admin, AddReport,
-            GetReportPage, HandleReport, GetChatRecordList4Load, GroupChatMessage, GroupImageMessage, GroupAudioMessage, GroupRecall, GroupChanged, AddGroupRequestReceived,
+            GetReportPage, HandleReport, GetChatRecordList4Load, GetChatMedia, GroupChatMessage, GroupImageMessage, GroupAudioMessage, GroupRecall, GroupChanged, AddGroupRequestReceived,
             AddGroupRequestHandled, OrgItemChanged, GroupFileUploaded
         };
 

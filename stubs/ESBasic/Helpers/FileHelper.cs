@@ -45,9 +45,12 @@ namespace ESBasic.Helpers
             File.WriteAllBytes(filePath, buff);
         }
 
+        /// <summary>
+        /// 文件的全部字节；文件不存在时返回 null。
+        /// </summary>
         public static byte[] ReadFileReturnBytes(string filePath)
         {
-            return File.ReadAllBytes(filePath);
+            return File.Exists(filePath) ? File.ReadAllBytes(filePath) : null;
         }
 
         #region 对话框（取消时返回 null）
