@@ -194,7 +194,8 @@ namespace TalkServer
 
         /// <summary>
         /// Tells the sender (a user, not the server's disk) whether the receiver took the file.
-        /// The answer is the receiver's and carries no comment (the comment told the server where the file goes).
+        /// The answer is the receiver's and carries no comment (the comment told the server where the file goes), but the answer to a file
+        /// that a user sent to himself (the file assistant's) carries its comment: it is no friend's answer.
         /// </summary>
         private void Respond(StoredFile file, bool agree)
         {
@@ -203,6 +204,7 @@ namespace TalkServer
                 return;
             }
             FileMessage response = new FileMessage { ProjectID = file.ProjectID, Name = file.Name, Size = file.Size, UserID = file.ReceiverID, Offset = agree ? 1 : 0 };
+            response.Comment = file.ReceiverID == file.SenderID ? file.Comment : null;
             this.server.Send(file.SenderID, FileInformationTypes.Response, response.ToBytes());
         }
 
