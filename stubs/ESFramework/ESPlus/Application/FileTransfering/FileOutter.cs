@@ -46,7 +46,7 @@ namespace ESPlus.Application.FileTransfering.Passive
     /// <summary>
     /// Sends a file to the server in chunks (the server keeps it and offers it to the receiver), and receives the files the server offers.
     /// Each transfer runs on its own thread and raises FileTransferingEvents there. The files the server kept for this user come right after
-    /// the logon, before the application listens: a request that finds no handler is kept, and raised on the dispatch thread once one is attached.
+    /// the logon, before the application listens: a request or an answer that finds no handler is kept, and raised on the dispatch thread once one is attached.
     /// </summary>
     internal class FileOutter : IFileOutter
     {
@@ -60,7 +60,9 @@ namespace ESPlus.Application.FileTransfering.Passive
         private readonly HashSet<string> folders = new HashSet<string>();
         private readonly Action<Action> dispatch;
         private readonly List<Action> heldRequests = new List<Action>();
+        private readonly List<Action> heldResponses = new List<Action>();
         private CbFileRequestReceived fileRequestReceived;
+        private CbGeneric<ITransferingProject, bool> fileResponseReceived;
 
         public FileOutter(ICustomizeOutter outter, Func<string> currentUserID, Action<Action> dispatch)
         {
@@ -91,7 +93,25 @@ namespace ESPlus.Application.FileTransfering.Passive
             }
         }
 
-        public event CbGeneric<ITransferingProject, bool> FileResponseReceived;
+        public event CbGeneric<ITransferingProject, bool> FileResponseReceived
+        {
+            add
+            {
+                lock (this.heldResponses)
+                {
+                    this.fileResponseReceived += value;
+                    this.heldResponses.ForEach(this.dispatch);
+                    this.heldResponses.Clear();
+                }
+            }
+            remove
+            {
+                lock (this.heldResponses)
+                {
+                    this.fileResponseReceived -= value;
+                }
+            }
+        }
 
         public IFileTransferingEvents FileTransferingEvents
         {
@@ -232,28 +252,35 @@ namespace ESPlus.Application.FileTransfering.Passive
                     this.folders.Add(project.ProjectID);
                 }
             }
-            Action raise = () => this.fileRequestReceived?.Invoke(project.ProjectID, project.SenderID, senderType, project.ProjectName, project.TotalSize, null, project.Comment);
-            lock (this.heldRequests)
-            {
-                if (this.fileRequestReceived == null)
-                {
-                    this.heldRequests.Add(raise);
-                    return;
-                }
-            }
-            raise();
+            this.RaiseOrHold(() => this.fileRequestReceived?.Invoke(project.ProjectID, project.SenderID, senderType, project.ProjectName, project.TotalSize, null, project.Comment), () => this.fileRequestReceived != null, this.heldRequests);
         }
 
         /// <summary>
         /// The receiver's answer to a file this client sent (engine's dispatch thread), as a project between this client and the receiver
-        /// with the answer's comment (the server's answer carries none), not as this client's upload to the server.
+        /// with the answer's comment (the server's answer carries none, but to a file sent to oneself), not as this client's upload to the server.
         /// </summary>
         internal void OnResponse(FileMessage m)
         {
             TransferingProject project = new TransferingProject { ProjectID = m.ProjectID, ProjectName = m.Name, TotalSize = m.Size, Comment = m.Comment, SenderID = this.currentUserID(), IsSender = true };
             project.AccepterID = m.UserID;
             project.RemoteClientID = m.UserID;
-            this.FileResponseReceived?.Invoke(project, m.Offset == 1);
+            this.RaiseOrHold(() => this.fileResponseReceived?.Invoke(project, m.Offset == 1), () => this.fileResponseReceived != null, this.heldResponses);
+        }
+
+        /// <summary>
+        /// Raises an event at once when it has a handler; otherwise keeps it in held, to be raised on the dispatch thread once one is attached.
+        /// </summary>
+        private void RaiseOrHold(Action raise, Func<bool> hasHandler, List<Action> held)
+        {
+            lock (held)
+            {
+                if (!hasHandler())
+                {
+                    held.Add(raise);
+                    return;
+                }
+            }
+            raise();
         }
 
         public void BeginReceiveFile(string projectID, string savePath)
