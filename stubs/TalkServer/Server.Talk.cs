@@ -27,7 +27,7 @@ namespace TalkServer
             this.RegisterQuery(T.GetContacts, (src, type, info) => Serialize(this.GetContacts(src)));
             this.RegisterQuery(T.GetUsers, (src, type, info) => Serialize(this.GetUsers(src, Deserialize<List<string>>(info))));
             this.RegisterQuery(T.GetGroups, (src, type, info) => Serialize(this.GetGroups(Deserialize<List<string>>(info))));
-            this.RegisterQuery(T.GetOrgItems, (src, type, info) => Serialize(this.Data.Orgs.Select(o => new OrayOrganization(o.ID, o.Name)).ToList()));
+            this.RegisterQuery(T.GetOrgItems, (src, type, info) => Serialize(this.Data.Orgs.Select(this.ToOrganization).ToList()));
             this.RegisterQuery(T.GetSensitiveWords, (src, type, info) => Serialize(this.Data.SensitiveWords));
             this.RegisterQuery(T.SearchUserPage, (src, type, info) => Serialize(this.SearchUserPage(src, Deserialize<GetUserPageContract>(info))));
             this.RegisterQuery(T.ChangeMyBaseInfo, this.ChangeMyBaseInfo);
@@ -152,6 +152,21 @@ namespace TalkServer
                 contacts.OrgUserIDs = this.OrgEnabled ? this.Users.Values.Where(u => !string.IsNullOrEmpty(u.OrgID)).Select(u => u.UserID).ToList() : new List<string>();
             }
             return contacts;
+        }
+
+        /// <summary>
+        /// The department as the client reads it: its parent is the one the data file names, else its path's; its level is one below its parent's.
+        /// </summary>
+        private OrayOrganization ToOrganization(OrgData org)
+        {
+            OrayOrganization item = new OrayOrganization(org.ID, org.Name);
+            OrgData parent = this.Data.Orgs.Find(o => o.ID == (org.ParentID ?? item.ParentID));
+            if (parent != null)
+            {
+                item.ParentID = parent.ID;
+                item.OrgLevel = this.ToOrganization(parent).OrgLevel + 1;
+            }
+            return item;
         }
 
         private List<ZaltaVex> GetUsers(string viewerID, List<string> ids)

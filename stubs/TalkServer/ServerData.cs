@@ -82,6 +82,11 @@ namespace TalkServer
         public string ID { get; set; }
 
         public string Name { get; set; }
+
+        /// <summary>
+        /// The parent department where the ID is not a path under it (such as "DemoOrg" under "总部"); else empty.
+        /// </summary>
+        public string ParentID { get; set; }
     }
 
     public class ServerData
