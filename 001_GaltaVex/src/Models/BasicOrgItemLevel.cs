@@ -8,6 +8,8 @@ namespace GaltaVex.Models
     /// </summary>
     public abstract class BasicOrgItemLevel
     {
+        private string name;
+
         protected BasicOrgItemLevel()
         {
         }
@@ -36,7 +38,18 @@ namespace GaltaVex.Models
 
         public string ID { get; protected set; }
 
-        public string Name { get; set; }
+        /// <summary>
+        /// 改名（如部门重命名）时显示名随之改变：树上显示的是 DisplayName。
+        /// </summary>
+        public string Name
+        {
+            get { return this.name; }
+            set
+            {
+                this.name = value;
+                this.DisplayName = value;
+            }
+        }
 
         public string DisplayName { get; set; }
 
