@@ -104,7 +104,7 @@ namespace TalkServer
         }
 
         /// <summary>
-        /// Query 2031: ReturnResultContract; fields left empty keep their value. The user's friends and the administrator are told.
+        /// Query 2031: ReturnResultContract; fields left empty keep their value. Every online user is told.
         /// </summary>
         private byte[] ChangeUserInfo4Admin(string src, ClientType clientType, byte[] info)
         {
@@ -128,13 +128,19 @@ namespace TalkServer
                 u.Position = c.Position ?? u.Position;
                 u.Version++;
             }
-            this.NotifyFriends(u.UserID, T.UserInfoChanged, Utf8(u.UserID));
-            if (!this.Model(u.UserID).IsFriend(src))
-            {
-                // the administrator's own lists show the change too
-                this.Send(src, T.UserInfoChanged, Utf8(u.UserID));
-            }
+            this.NotifyAllOnline(u.UserID);
             return Serialize(new ReturnResultContract(0, string.Empty));
+        }
+
+        /// <summary>
+        /// A new user, or a change of a user's name or department, shows in every organisation tree: every online user is told.
+        /// </summary>
+        private void NotifyAllOnline(string userID)
+        {
+            foreach (string id in this.GetOnlineUsers())
+            {
+                this.Send(id, T.UserInfoChanged, Utf8(userID));
+            }
         }
         #endregion
 

@@ -27,7 +27,7 @@ namespace TalkServer
         }
 
         /// <summary>
-        /// Query 21: an administrator adds a user; the reply is an Int32 RegisterResult. The administrator is told of the new user.
+        /// Query 21: an administrator adds a user; the reply is an Int32 RegisterResult. Every online user is told of the new user.
         /// </summary>
         private byte[] RegisterUser4Admin(string src, ClientType clientType, byte[] info)
         {
@@ -55,8 +55,7 @@ namespace TalkServer
             }
             if (result == RegisterResult.Succeed)
             {
-                // the administrator's client loads the new user into its lists
-                this.Send(src, TalkBase.Client.TalkBaseInfoTypes.UserInfoChanged, Utf8(contract.UserID));
+                this.NotifyAllOnline(contract.UserID);
             }
             return BitConverter.GetBytes((int)result);
         }

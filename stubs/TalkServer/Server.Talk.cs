@@ -226,7 +226,7 @@ namespace TalkServer
                 z.Position = contract.Position;
                 z.Version++;
             });
-            this.NotifyFriends(src, T.UserInfoChanged, Utf8(src));
+            this.NotifyAllOnline(src);
             return this.Myself(src);
         }
 

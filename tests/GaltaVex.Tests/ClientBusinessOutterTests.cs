@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using ESBasic.Security;
 using ESPlus.Serialization;
@@ -55,6 +56,19 @@ namespace GaltaVex.Tests
             Assert.Equal("李四四 签名 总部 经理", user.Name + " " + user.Signature + " " + user.OrgID + " " + user.Position);
             // 管理员自己的缓存（人员页、组织页读它）也更新了，虽然他不是 10002 的好友
             Eventually(() => this.center.ClientGlobalCache.GetUser("10002").Name == "李四四");
+        }
+
+        [Fact]
+        public void MoveByTheAdmin_ReachesAnotherOnlineUser_WhoseTreeHasOneRoot()
+        {
+            Center other = this.Login("10004");
+            List<OrayOrganization> orgs = other.ClientGlobalCache.OrganizationManager.GetItems();
+            // 组织树以唯一的 0 级部门为根，只收 ParentID 与层级都接得上的下级
+            Assert.Equal(new[] { "总部" }, orgs.Where(o => o.OrgLevel == 0).Select(o => o.ID));
+            Assert.Equal(new[] { "总部/研发部", "DemoOrg" }, orgs.Where(o => o.OrgLevel == 1 && o.ParentID == "总部").Select(o => o.ID));
+            Assert.Equal(0, this.Outter("admin").ChangeUserInfo4Admin("10002", "", null, "", "DemoOrg", "", null).ErrorCode);
+            // 10004 不是 10002 的好友，他的组织树也要把 10002 移到 DemoOrg
+            Eventually(() => other.ClientGlobalCache.GetUser("10002").OrgID == "DemoOrg");
         }
 
         [Fact]

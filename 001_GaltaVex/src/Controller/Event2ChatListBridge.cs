@@ -94,11 +94,15 @@ namespace GaltaVex.Controller
             }
         }
 
+        /// <summary>
+        /// 组织树上，该人从原处移出、按他现在的部门放入（新加的人也由此放入）。
+        /// </summary>
         private void globalUserCache_UserInfoChanged(TUser user)
         {
             this.OnUI(() =>
             {
                 this.friendListBox.UnitInfoChanged(user);
+                this.orgView.UpdateUser(user);
                 this.RefreshBackManagement(user.ID);
             });
         }
