@@ -443,7 +443,7 @@ namespace GaltaVex.BackManagement
                 }
                 TalkBase.UserState state = App.ResourceCenter.ClientGlobalCache.GetUser(userid).UserState;
                 // Frozen and Normal both go to StopUsing. Every other state, StopUsing included,
-                // goes to Frozen, and the tip reports that as enabled.
+                // goes to Normal (enabled), as the organisation tab's same action does.
                 if (state == TalkBase.UserState.Frozen || state == TalkBase.UserState.Normal)
                 {
                     App.ResourceCenter.ClientOutter.ChangeUserState4Admin(userid, TalkBase.UserState.StopUsing);
@@ -455,7 +455,7 @@ namespace GaltaVex.BackManagement
                 }
                 else
                 {
-                    App.ResourceCenter.ClientOutter.ChangeUserState4Admin(userid, TalkBase.UserState.Frozen);
+                    App.ResourceCenter.ClientOutter.ChangeUserState4Admin(userid, TalkBase.UserState.Normal);
                     AgainLoadUserData(new List<string> { userid });
                     backMain.orgBack.AgainLoadData(new List<string> { userid });
                     CommonHelper.ShowToolTip(userid + "已启用");
