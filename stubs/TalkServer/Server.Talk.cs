@@ -169,6 +169,14 @@ namespace TalkServer
             return item;
         }
 
+        /// <summary>
+        /// The top department (level 0), which a newly registered account joins.
+        /// </summary>
+        private string RootOrgID
+        {
+            get { return this.Data.Orgs.Select(this.ToOrganization).FirstOrDefault(o => o.OrgLevel == 0)?.ID ?? string.Empty; }
+        }
+
         private List<ZaltaVex> GetUsers(string viewerID, List<string> ids)
         {
             List<ZaltaVex> list = new List<ZaltaVex>();

@@ -173,7 +173,7 @@ namespace TalkServer
                 }
                 this.SentSmsCodes.TryRemove(phone, out code);
                 args.TryGetValue("userName", out nickname);
-                UserData owner = new UserData { UserID = phone, Name = nickname, Phone = phone, PasswordMD5 = SecurityHelper.MD5String2(pass) };
+                UserData owner = new UserData { UserID = phone, Name = nickname, Phone = phone, PasswordMD5 = SecurityHelper.MD5String2(pass), OrgID = this.RootOrgID };
                 return this.Users.TryAdd(phone, owner) ? "Succeed" + phone : "AccountExists";
             }
             if (mode != "account")
@@ -187,7 +187,7 @@ namespace TalkServer
             {
                 return "InvalidAccount";
             }
-            UserData user = new UserData { UserID = account, Name = name, PasswordMD5 = SecurityHelper.MD5String2(pass) };
+            UserData user = new UserData { UserID = account, Name = name, PasswordMD5 = SecurityHelper.MD5String2(pass), OrgID = this.RootOrgID };
             return this.Users.TryAdd(account, user) ? "Succeed" + account : "AccountExists";
         }
 
