@@ -73,7 +73,11 @@ namespace GaltaVex.Controller
             this.OnUI(() =>
             {
                 this.recentListBox.LastWordChanged(unit, this.lastWordsComputer.GetLastWords(unit), false);
-                this.twinkleNotifyIcon.AddTwinkleUnit(unit);
+                // 免打扰的不闪烁、不响铃，未读数照记
+                if (!App.MainWindow.DontDisTurbList.Contains(unit.ID))
+                {
+                    this.twinkleNotifyIcon.AddTwinkleUnit(unit);
+                }
             });
         }
 

@@ -150,6 +150,9 @@ namespace GaltaVex.Controls
             {
                 mw.TalkCoumRight.Content = this;
             }
+            // As for a friend: the group becomes the current chat and its tray flash stops.
+            mw.PageDataContext.CurChatID = this.UnitID;
+            mw.TwinkleNotifyIcon.RemoveUnhanleMessage(this.currentGroup);
 
             // Focus is queued at Render priority so it runs after the panel has been placed in the
             // host.
