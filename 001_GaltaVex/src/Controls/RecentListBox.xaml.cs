@@ -309,7 +309,6 @@ namespace GaltaVex.Controls
                 return;
             }
             this.ClearUnRead(model);
-            App.MainWindow.PageDataContext.CurChatID = model.ID;
             MainWindow.ChatFormController.GetForm(model.ID, true);
         }
 
