@@ -27,7 +27,7 @@ namespace TalkServer
             this.RegisterQuery(T.GetContacts, (src, type, info) => Serialize(this.GetContacts(src)));
             this.RegisterQuery(T.GetUsers, (src, type, info) => Serialize(this.GetUsers(src, Deserialize<List<string>>(info))));
             this.RegisterQuery(T.GetGroups, (src, type, info) => Serialize(this.GetGroups(Deserialize<List<string>>(info))));
-            this.RegisterQuery(T.GetOrgItems, (src, type, info) => Serialize(this.Data.Orgs.Select(o => new OrayOrganization(o.ID, o.Name)).ToList()));
+            this.RegisterQuery(T.GetOrgItems, (src, type, info) => Serialize(this.Data.Orgs.Select(this.ToOrganization).ToList()));
             this.RegisterQuery(T.GetSensitiveWords, (src, type, info) => Serialize(this.Data.SensitiveWords));
             this.RegisterQuery(T.SearchUserPage, (src, type, info) => Serialize(this.SearchUserPage(src, Deserialize<GetUserPageContract>(info))));
             this.RegisterQuery(T.ChangeMyBaseInfo, this.ChangeMyBaseInfo);
@@ -154,6 +154,29 @@ namespace TalkServer
             return contacts;
         }
 
+        /// <summary>
+        /// The department as the client reads it: its parent is the one the data file names, else its path's; its level is one below its parent's.
+        /// </summary>
+        private OrayOrganization ToOrganization(OrgData org)
+        {
+            OrayOrganization item = new OrayOrganization(org.ID, org.Name);
+            OrgData parent = this.Data.Orgs.Find(o => o.ID == (org.ParentID ?? item.ParentID));
+            if (parent != null)
+            {
+                item.ParentID = parent.ID;
+                item.OrgLevel = this.ToOrganization(parent).OrgLevel + 1;
+            }
+            return item;
+        }
+
+        /// <summary>
+        /// The top department (level 0), which a newly registered account joins.
+        /// </summary>
+        private string RootOrgID
+        {
+            get { return this.Data.Orgs.Select(this.ToOrganization).FirstOrDefault(o => o.OrgLevel == 0)?.ID ?? string.Empty; }
+        }
+
         private List<ZaltaVex> GetUsers(string viewerID, List<string> ids)
         {
             List<ZaltaVex> list = new List<ZaltaVex>();
@@ -211,7 +234,7 @@ namespace TalkServer
                 z.Position = contract.Position;
                 z.Version++;
             });
-            this.NotifyFriends(src, T.UserInfoChanged, Utf8(src));
+            this.NotifyAllOnline(src);
             return this.Myself(src);
         }
 

@@ -73,7 +73,11 @@ namespace GaltaVex.Controller
             this.OnUI(() =>
             {
                 this.recentListBox.LastWordChanged(unit, this.lastWordsComputer.GetLastWords(unit), false);
-                this.twinkleNotifyIcon.AddTwinkleUnit(unit);
+                // 免打扰的不闪烁、不响铃，未读数照记
+                if (!App.MainWindow.DontDisTurbList.Contains(unit.ID))
+                {
+                    this.twinkleNotifyIcon.AddTwinkleUnit(unit);
+                }
             });
         }
 
@@ -94,11 +98,15 @@ namespace GaltaVex.Controller
             }
         }
 
+        /// <summary>
+        /// 组织树上，该人从原处移出、按他现在的部门放入（新加的人也由此放入）。
+        /// </summary>
         private void globalUserCache_UserInfoChanged(TUser user)
         {
             this.OnUI(() =>
             {
                 this.friendListBox.UnitInfoChanged(user);
+                this.orgView.UpdateUser(user);
                 this.RefreshBackManagement(user.ID);
             });
         }
