@@ -175,7 +175,7 @@ namespace GaltaVex.Tests
             Center a = this.Login("10001");
             Center b = this.Login("10002");
             Center c = this.Login("10004");
-            IClientOutter outter = a.ClientOutter;
+            ClientOutter<ZaltaVex, OrayGroup, OrayOrganization> outter = a.ClientOutter;
 
             outter.SetGroupAdmin("G1001", "admin", true);
             Assert.Equal(new[] { "10002", "admin" }, a.ClientGlobalCache.GetGroup("G1001").GetAdministratorIDList());

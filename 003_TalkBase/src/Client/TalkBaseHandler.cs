@@ -15,7 +15,7 @@ namespace TalkBase.Client
 
     /// <summary>
     /// 处理服务器发来的（或经服务器转发的）TalkBase 信息，并以事件告知应用。
-    /// 在应用调用 IClientOutter.RequestOfflineMessages 之前收到的信息（含登录时服务器补发的离线消息）先保留，届时按顺序处理。
+    /// 在应用调用 ClientOutter.RequestOfflineMessages 之前收到的信息（含登录时服务器补发的离线消息）先保留，届时按顺序处理。
     /// 收到的聊天记录（一对一与群聊）存入本地聊天记录。
     /// </summary>
     public class TalkBaseHandler<TUser, TGroup, TOrg> : IIntegratedCustomizeHandler
