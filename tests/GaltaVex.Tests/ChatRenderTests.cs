@@ -50,7 +50,6 @@ namespace GaltaVex.Tests
             public object GetUserHeadImage(string userID) { return this.head; }
             public object GetImageOfFileType(string ext) { return null; }
             public string GetFilePathToSave(string fileName) { return fileName; }
-            public Dictionary<int, object> GetEmotions() { return Emotions; }
             public object GetImageOfSendFailed() { return null; }
             public object GetImageOfVideoCall() { return null; }
             public object GetImageOfAudioCall() { return null; }

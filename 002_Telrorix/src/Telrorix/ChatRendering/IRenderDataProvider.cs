@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-
 namespace Telrorix.ChatRendering
 {
     /// <summary>
@@ -16,11 +14,6 @@ namespace Telrorix.ChatRendering
         object GetImageOfFileType(string fileExtendName);
 
         string GetFilePathToSave(string fileName);
-
-        /// <summary>
-        /// 表情编码 → 表情图片。
-        /// </summary>
-        Dictionary<int, object> GetEmotions();
 
         object GetImageOfSendFailed();
 
