@@ -7,15 +7,11 @@ namespace GaltaVex.Controller
     /// </summary>
     public interface IChatForm<TUser> where TUser : IUser
     {
-        string UnitID { get; }
-
         void FriendInfoChanged(TUser user);
 
         void FriendStateChanged(string friendID, UserStatus newStatus);
 
         void MyInfoChanged(TUser my);
-
-        void MyselfOffline();
 
         void UnitCommentNameChanged(IUnit unit);
     }

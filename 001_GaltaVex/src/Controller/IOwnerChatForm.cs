@@ -24,8 +24,6 @@ namespace TalkBase.Client.Application
         /// </summary>
         void DropSendFiles(string filePath);
 
-        void SendFileOrFolder(bool isFolder);
-
         void CaptureScreen(bool b);
 
         /// <summary>

@@ -6,7 +6,7 @@ namespace EvteMex.Controls
 {
     /// <summary>
     /// 聊天框中的一个绘制项（气泡、文件、系统提示、引用……）。
-    /// 由 ChatBoxCore 按顺序排列：先 SetOffsetY，再 Draw；Draw 之后 Height、AllSize 才是最新的。
+    /// 由 ChatBoxCore 按顺序排列：先 SetOffsetY，再 Draw；Draw 之后 Height 才是最新的。
     /// </summary>
     public interface IMivaViaControl
     {
@@ -14,15 +14,6 @@ namespace EvteMex.Controls
         /// 本项占用的高度（含与下一项的间距）。
         /// </summary>
         int Height { get; }
-
-        /// <summary>
-        /// 鼠标悬停与点击的区域。
-        /// </summary>
-        Rect AllSize { get; set; }
-
-        string MsgID { get; }
-
-        string chatterID { get; set; }
 
         void SetOffsetY(int offsetY);
 

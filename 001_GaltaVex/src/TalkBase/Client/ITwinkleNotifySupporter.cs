@@ -3,13 +3,10 @@ using System.Drawing;
 namespace TalkBase.Client
 {
     /// <summary>
-    /// 托盘图标闪烁所需的信息：名称、图标，以及某单元的消息是否需要闪烁（其聊天窗口不是当前窗口时）。
+    /// 托盘图标闪烁所需的信息：图标，以及某单元的消息是否需要闪烁（其聊天窗口不是当前窗口时）。
     /// </summary>
     public interface ITwinkleNotifySupporter
     {
-        string GetFriendName(string friendID);
-        string GetGroupName(string groupID);
-        string GetOrgName(string orgID);
         void PlayAudioAsyn();
         Icon GetHeadIcon(string userID);
         Icon Icon64 { get; }
