@@ -51,22 +51,6 @@ namespace EvteMex.Controls
             }
         }
 
-        public int Count
-        {
-            get { return this.controlList.Count; }
-        }
-
-        public int TotalHeight
-        {
-            get { return this.totalHeight; }
-        }
-
-        public void Add(IMivaViaControl control)
-        {
-            this.controlList.Add(control);
-            this.AutoSizeChanged();
-        }
-
         /// <summary>
         /// 按各项当前的高度重新排列，更新总高度并重绘。
         /// </summary>
