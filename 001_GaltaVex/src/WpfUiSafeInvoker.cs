@@ -59,16 +59,6 @@ namespace GaltaVex
             this.ActionOnUI(() => action(a1, a2, a3));
         }
 
-        public void ActionOnUI<T1, T2, T3, T4>(Action<T1, T2, T3, T4> action, T1 a1, T2 a2, T3 a3, T4 a4)
-        {
-            this.ActionOnUI(() => action(a1, a2, a3, a4));
-        }
-
-        public void ActionOnUI<T1, T2, T3, T4, T5>(Action<T1, T2, T3, T4, T5> action, T1 a1, T2 a2, T3 a3, T4 a4, T5 a5)
-        {
-            this.ActionOnUI(() => action(a1, a2, a3, a4, a5));
-        }
-
         public void ActionOnUI<T1, T2, T3, T4, T5, T6>(Action<T1, T2, T3, T4, T5, T6> action, T1 a1, T2 a2, T3 a3, T4 a4, T5 a5, T6 a6)
         {
             this.ActionOnUI(() => action(a1, a2, a3, a4, a5, a6));
