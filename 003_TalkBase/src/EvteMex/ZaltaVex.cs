@@ -267,11 +267,6 @@ namespace EvteMex
         {
             this.Groups = ZaltaVex.AddID(this.Groups, groupID);
         }
-
-        public void QuitGroup(string groupID)
-        {
-            this.Groups = ZaltaVex.RemoveID(this.Groups, groupID);
-        }
         #endregion
 
         #region 备注名
@@ -293,15 +288,6 @@ namespace EvteMex
             {
                 this.CommentNames[unitID] = commentName;
             }
-        }
-
-        /// <summary>
-        /// 我给该单元起的备注名；没有时返回 null。
-        /// </summary>
-        public string GetUnitCommentName(string unitID)
-        {
-            string commentName;
-            return this.CommentNames.TryGetValue(unitID, out commentName) ? commentName : null;
         }
         #endregion
 
