@@ -215,11 +215,11 @@ namespace GaltaVex.Views
 			bool isShowPlay = false || this.IsShowPlayerVideo;
 			if (isShowPlay)
 			{
-				this.SwitchPalyer("");
+				this.SwitchPalyer(GlobalPara.ChatBroader_Key);
 			}
 			else
 			{
-				if (SystemSettings.Singleton.ExitWhenCloseMainForm)
+				if (GlobalPara.CloseExtClick)
 				{
 					this.WindowState = WindowState.Minimized;
 				}
