@@ -30,36 +30,36 @@ namespace GaltaVex.Views
         {
             GlobalResourceManager.UiSafeInvoker.BeginActionOnUI(() =>
              {
-                 if (liveViewGrid.VideoView.MediaPlayer == null)
+                 if (liveViewGrid.mediaPlayer == null)
                      return;
 
                  // Once ten ticks pass without a reset, Stop is called on every tick until the
                  // counter is reset.
                  if (stopedSec >= 10)
                  {
-                     liveViewGrid.VideoView.MediaPlayer.Stop();
+                     liveViewGrid.mediaPlayer.Stop();
                      return;
                  }
 
 
-                 if (liveViewGrid.VideoView.MediaPlayer.IsPlaying)
+                 if (liveViewGrid.mediaPlayer.IsPlaying)
                  {
-                     if (liveViewGrid.VideoView.MediaPlayer.Media.Duration == 0)
+                     if (liveViewGrid.mediaPlayer.Media.Duration == 0)
                      {
                          if (stopedSec >= 15)
                          {
-                             liveViewGrid.VideoView.MediaPlayer.Stop();
+                             liveViewGrid.mediaPlayer.Stop();
                          }
                          stopedSec++;
                          return;
                      }
                      else
                      {
-                         if (liveViewGrid.VideoView.MediaPlayer.Time == 0)
+                         if (liveViewGrid.mediaPlayer.Time == 0)
                          {
                              if (stopedSec >= 15)
                              {
-                                 liveViewGrid.VideoView.MediaPlayer.Stop();
+                                 liveViewGrid.mediaPlayer.Stop();
                              }
                              stopedSec++;
                              return;
