@@ -90,7 +90,6 @@ namespace GaltaVex.Controller
                 {
                     form.HandleChatMessage(record);
                 }
-                this.chatFormController.OnNewMessage(sourceUserID);
             });
         }
 
@@ -103,7 +102,6 @@ namespace GaltaVex.Controller
                 {
                     form.HandleGroupChatMessage(sourceUserID, record, null);
                 }
-                this.chatFormController.OnNewMessage(groupID);
             });
         }
 

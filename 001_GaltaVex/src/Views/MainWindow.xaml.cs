@@ -331,13 +331,12 @@ namespace GaltaVex.Views
                 }
                 if(_this != null)
                 {
-                    // The count and download run 200 ms later. The continuation runs on a pool
+                    // The file is shown 200 ms later. The continuation runs on a pool
                     // thread, so it goes back through the Dispatcher before touching the chat box.
                     Task.Delay(200).ContinueWith(o =>
                     {
                         this.Dispatcher.Invoke(() =>
                         {
-                            ChatFormController.OnNewMessage(_this.ChatFormId());
                             _this.FileRequestReceived(projectID, isOfflineFile);
                         });
                 });
@@ -346,13 +345,12 @@ namespace GaltaVex.Views
             #endregion
 
             // A friend's file whose chat is not open (an open chat shows it itself): the chat is
-            // opened through the controller, the file counts as a new message and is shown there.
+            // opened through the controller and the file is shown there.
             if (!isMyOffline && ChatFormController.GetExistedForm(senderID) == null)
             {
                 FriendChatBox friendBox = ChatFormController.GetForm(senderID, true) as FriendChatBox;
                 if (friendBox != null)
                 {
-                    ChatFormController.OnNewMessage(friendBox.ChatFormId());
                     friendBox.FileRequestReceived(projectID, isOfflineFile);
                 }
             }
