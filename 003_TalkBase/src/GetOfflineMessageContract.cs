@@ -7,11 +7,6 @@ namespace TalkBase
     /// </summary>
     public class GetOfflineMessageContract
     {
-        /// <summary>
-        /// 获取离线消息的请求类型。
-        /// </summary>
-        public const int CONTRACT_ID = 3001;
-
         public GetOfflineMessageContract()
         {
         }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
-using System.Runtime.Serialization;
 
 namespace TalkBase
 {
@@ -149,15 +148,6 @@ namespace TalkBase
     [Serializable]
     public class NickNameDictionary : Dictionary<string, string>
     {
-        public NickNameDictionary()
-        {
-        }
-
-        protected NickNameDictionary(SerializationInfo info, StreamingContext context)
-            : base(info, context)
-        {
-        }
-
         public new string this[string memberID]
         {
             get

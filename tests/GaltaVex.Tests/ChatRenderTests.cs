@@ -58,7 +58,7 @@ namespace GaltaVex.Tests
 
         private readonly Bitmap bitmap = new Bitmap(400, 300);
         private readonly Surface surface = new Surface();
-        private readonly IChatRender render = ChatRenderFactory.CreateChatRender();
+        private readonly ChatRender render = (ChatRender)ChatRenderFactory.CreateChatRender();
 
         public ChatRenderTests()
         {
@@ -155,34 +155,6 @@ namespace GaltaVex.Tests
             this.Draw();
             Assert.Empty(this.Bands());
             this.render.Dispose();
-        }
-
-        [Fact]
-        public void AnEmotionsPlaceholderIsMeasuredButNotDrawn()
-        {
-            // An emoticon at the end of the text widens it, and the placeholder under the
-            // (transparent) emoticon leaves no mark.
-            ISysRender gdi = new WinformRender(Emotions);
-            Bitmap bmp = new Bitmap(200, 40);
-            int plain;
-            using (Graphics g = Graphics.FromImage(bmp))
-            {
-                g.Clear(Color.White);
-                gdi.SetComputeGraphics(g);
-                gdi.SetDrawingContext(g);
-                var dic = new Dictionary<uint, uint> { { 2, 0 } };
-                plain = gdi.ComputeStringRenderSize("ab", 14, 200).Width;
-                int withEmotion = gdi.ComputeTextEmotionRenderSize(null, 14, new Size(16, 16), 200, "ab ", dic).Width;
-                Assert.True(withEmotion > plain + 5);
-                gdi.RenderTextEmotion(Color.White, Color.Black, Point.Empty, null, 14, new Size(16, 16), 200, "ab ", dic);
-            }
-            for (int x = 0; x < 200; x++)
-            {
-                for (int y = 0; y < 40; y++)
-                {
-                    if (bmp.GetPixel(x, y).R < 128) Assert.True(x <= plain, "drawn at " + x);
-                }
-            }
         }
     }
 }

@@ -272,11 +272,9 @@ namespace GaltaVex.Controls
         public event Action<string, object> AudioMessageClicked { add { this.chatRender.AudioMessageClicked += value; } remove { this.chatRender.AudioMessageClicked -= value; } }
         public event Action<System.Drawing.Point, ChatMessageType, string> ContextMenuCalled { add { this.chatRender.ContextMenuCalled += value; } remove { this.chatRender.ContextMenuCalled -= value; } }
         public event Action<string> HeadImageClicked { add { this.chatRender.HeadImageClicked += value; } remove { this.chatRender.HeadImageClicked -= value; } }
-        public event Action<ChatMessageType, string, bool> ChatItemClicked { add { this.chatRender.ChatItemClicked += value; } remove { this.chatRender.ChatItemClicked -= value; } }
 
         public void Initialize(ISysRender render, IRenderDataProvider provider, Telrorix.ChatRendering.IChatControl ctrl, string myID, string _destID, bool isGroup) { this.chatRender.Initialize(render, provider, ctrl, myID, _destID, isGroup); }
         public void RegisterFileController(IFileController4Render fileController, System.Func<ITransferingProject, bool> filter, IFileOperator fileOperator) { this.chatRender.RegisterFileController(fileController, filter, fileOperator); }
-        public void SetComputeGraphics(object computeGraphics) { this.chatRender.SetComputeGraphics(computeGraphics); }
         public void Render(object drawingContext) { this.chatRender.Render(drawingContext); }
         public void AddChatItemImage(string msgID, string userID, object image, System.Drawing.Size imgSize, bool isRead, ESFramework.IProgressObserverable observerable = null, int? index = null) { this.chatRender.AddChatItemImage(msgID, userID, image, imgSize, isRead, observerable, index); }
         public void AddChatItemText(string msgID, string userID, string text, bool isRead, ReferencedChatMessage referenced = null, System.Drawing.Color? textColor = null, int? index = null) { this.chatRender.AddChatItemText(msgID, userID, text, isRead, referenced, textColor, index); }

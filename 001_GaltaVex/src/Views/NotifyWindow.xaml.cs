@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using System.Windows;
-using GaltaVex.Controls;
 
 namespace GaltaVex.Views
 {
@@ -13,11 +12,6 @@ namespace GaltaVex.Views
         {
             this.InitializeComponent();
             this.Closing += new CancelEventHandler(this.NotifyWindow_Closing);
-        }
-
-        internal NotifyControl NotifyControl
-        {
-            get { return this.notifyControl; }
         }
 
         private void NotifyWindow_Closing(object sender, CancelEventArgs e)

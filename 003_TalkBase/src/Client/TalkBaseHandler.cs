@@ -93,11 +93,6 @@ namespace TalkBase.Client
             return TalkBaseInfoTypes.Contains(informationType);
         }
 
-        public byte[] HandleQuery(string sourceUserID, ClientType clientType, int informationType, byte[] info)
-        {
-            return null;
-        }
-
         public void HandleInformation(string sourceUserID, ClientType clientType, int informationType, byte[] info)
         {
             lock (this.locker)

@@ -17,13 +17,10 @@ namespace Telrorix.ChatRendering
         event Action<string, object> AudioMessageClicked;
         event Action<Point, ChatMessageType, string> ContextMenuCalled;
         event Action<string> HeadImageClicked;
-        event Action<ChatMessageType, string, bool> ChatItemClicked;
 
         void Initialize(ISysRender render, IRenderDataProvider provider, IChatControl ctrl, string myID, string destID, bool isGroup);
 
         void RegisterFileController(IFileController4Render fileController, Func<ITransferingProject, bool> filter, IFileOperator fileOperator);
-
-        void SetComputeGraphics(object computeGraphics);
 
         void Render(object drawingContext);
 

@@ -36,10 +36,5 @@ namespace ESFramework.Boost.DynamicGroup.Passive
         public void HandleInformation(string sourceUserID, ClientType clientType, int informationType, byte[] info)
         {
         }
-
-        public byte[] HandleQuery(string sourceUserID, ClientType clientType, int informationType, byte[] info)
-        {
-            return null;
-        }
     }
 }

@@ -3,6 +3,5 @@ namespace OMCS.Boost.MultiChat
 {
     public interface IMemberNameGetter
     {
-        string GetMemberName(string memberID);
     }
 }

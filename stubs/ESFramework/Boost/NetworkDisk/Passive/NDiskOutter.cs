@@ -20,12 +20,12 @@ namespace ESFramework.Boost.NetworkDisk.Passive
         NetworkDiskState GetNetworkDiskState(string netDiskID);
 
         /// <summary>
-        /// 异步上传：一个文件传送，其备注由 Comment4NDisk 解析。
+        /// Uploads asynchronously: one file transfer, whose comment Comment4NDisk parses.
         /// </summary>
         void Upload(string ownerID, string netDiskID, string localFilePath, string remoteFilePath);
 
         /// <summary>
-        /// 请服务器把文件发来；传送由 NDiskPassiveHandler 接收到 savePath。
+        /// Asks the server to send the file; NDiskPassiveHandler receives the transfer to savePath.
         /// </summary>
         OperationResult Download(string ownerID, string netDiskID, string remotePath, string savePath, bool isFile);
 
@@ -127,11 +127,6 @@ namespace ESFramework.Boost.NetworkDisk.Passive
 
         public void HandleInformation(string sourceUserID, ClientType clientType, int informationType, byte[] info)
         {
-        }
-
-        public byte[] HandleQuery(string sourceUserID, ClientType clientType, int informationType, byte[] info)
-        {
-            return null;
         }
     }
 }

@@ -10,11 +10,6 @@ namespace ESPlus.Application.CustomizeInfo
         /// A one-way message; an empty sourceUserID means the server sent it.
         /// </summary>
         void HandleInformation(string sourceUserID, ClientType clientType, int informationType, byte[] info);
-
-        /// <summary>
-        /// A request; the return value is the reply.
-        /// </summary>
-        byte[] HandleQuery(string sourceUserID, ClientType clientType, int informationType, byte[] info);
     }
 
     public interface IIntegratedCustomizeHandler : ICustomizeHandler
@@ -43,11 +38,6 @@ namespace ESPlus.Application.CustomizeInfo
             }
         }
 
-        public byte[] HandleQuery(string sourceUserID, ClientType clientType, int informationType, byte[] info)
-        {
-            IIntegratedCustomizeHandler handler = this.Find(informationType);
-            return handler == null ? null : handler.HandleQuery(sourceUserID, clientType, informationType, info);
-        }
 
         private IIntegratedCustomizeHandler Find(int informationType)
         {
