@@ -38,7 +38,7 @@ namespace ESFramework.Boost.Helpers
         public event CbGeneric<HttpDownloader> DownloadStarted;
 
         /// <summary>
-        /// 文件总大小，已下载的字节数。
+        /// The file's total size, and the bytes downloaded so far.
         /// </summary>
         public event CbGeneric<HttpDownloader, ulong, ulong> DownloadProgress;
 
@@ -47,7 +47,7 @@ namespace ESFramework.Boost.Helpers
         public event CbGeneric<HttpDownloader, string> DownloadDisruptted;
 
         /// <summary>
-        /// StopAsyn 取消了下载；参数为 Project 的 ProjectID（没有 Project 时为 null）。
+        /// StopAsyn cancelled the download; the argument is the Project's ProjectID (null when there is no Project).
         /// </summary>
         public event CbGeneric<string> DownloadCancel2GroupFile;
 
@@ -56,7 +56,7 @@ namespace ESFramework.Boost.Helpers
         public string FileSavePath { get; private set; }
 
         /// <summary>
-        /// 服务器给出的文件大小（开始下载后才有）。
+        /// The file size the server gives (known only once the download has started).
         /// </summary>
         public ulong FileSize { get; private set; }
 

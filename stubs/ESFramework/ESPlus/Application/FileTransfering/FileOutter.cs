@@ -12,7 +12,7 @@ using ESPlus.FileTransceiver;
 namespace ESPlus.Application.FileTransfering.Passive
 {
     /// <summary>
-    /// 文件传送事件的发布者。
+    /// Publishes the file transfer events.
     /// </summary>
     internal class FileTransferingEvents : IFileTransferingEvents
     {
@@ -256,8 +256,9 @@ namespace ESPlus.Application.FileTransfering.Passive
         }
 
         /// <summary>
-        /// The receiver's answer to a file this client sent (engine's dispatch thread), as a project between this client and the receiver
-        /// with the answer's comment (the server's answer carries none, but to a file sent to oneself), not as this client's upload to the server.
+        /// The receiver's answer to a file this client sent (engine's dispatch thread), as a project between this client and the receiver,
+        /// not as this client's upload to the server. The project carries the answer's comment: the server gives a comment only when
+        /// the file was sent to oneself, and none when it was sent to a friend.
         /// </summary>
         internal void OnResponse(FileMessage m)
         {
@@ -287,7 +288,7 @@ namespace ESPlus.Application.FileTransfering.Passive
         {
             TransferingProject project = this.GetKnownProject(projectID);
             project.LocalSavePath = savePath;
-            // 收下的文件在本端的路径：接收方的文件记录取 OriginPath
+            // The received file's local path: the receiver's file record reads OriginPath
             project.OriginPath = savePath;
             new Thread(() => this.Download(project)) { IsBackground = true, Name = "FileOutter download" }.Start();
         }

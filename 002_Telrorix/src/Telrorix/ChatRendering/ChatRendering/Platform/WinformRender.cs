@@ -17,8 +17,7 @@ namespace Telrorix.ChatRendering.ChatRendering.Platform
     //--------因此wienform中需要PixelsToPoints方法
     internal class WinformRender : ISysRender
 	{
-		// 表情的占位字符用全角空格：占位字符本身不可见，不会在表情图片下露出笔画。
-		const string replaceWord = "\u3000";
+		const string replaceWord = "一";
 
         public WinformRender(Dictionary<int, object> dic)
 		{
@@ -450,9 +449,7 @@ namespace Telrorix.ChatRendering.ChatRendering.Platform
         public Size ComputeStringRenderSize(string str, int fontSize, int width)
         {
             Font font = this.GetFont(RenderSettings.TextFontName, fontSize);
-            // Measured with the same format as DrawString, so a trailing placeholder (an emoticon
-            // at the end of the text) is counted in the size.
-            SizeF size = computeGraphics.MeasureString(str, font, width, WinformRender.stringFormat);
+            SizeF size = computeGraphics.MeasureString(str, font, width);
             return new Size((int)size.Width, (int)size.Height);
         }
 
