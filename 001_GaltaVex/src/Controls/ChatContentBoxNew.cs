@@ -285,6 +285,9 @@ namespace GaltaVex.Controls
         public void AddChatItemTime(DateTime dt, int? index = null) { this.chatRender.AddChatItemTime(dt, index); }
         public void AddChatItemFile(string msgID, string userID, string fileName, ulong fileSize, FileTransState state, int? index = null, bool offline = true) { this.chatRender.AddChatItemFile(msgID, userID, fileName, fileSize, state, index, offline); }
         public void RecallChatMessage(string msgID, string operatorName) { this.chatRender.RecallChatMessage(msgID, operatorName); }
+        public void StartPlayAudioMessageAnimation(string msgID) { this.chatRender.StartPlayAudioMessageAnimation(msgID); }
+        public void StopPlayAudioMessageAnimation(string msgID = null) { this.chatRender.StopPlayAudioMessageAnimation(msgID); }
+        public bool IsPlayingAudioMessageAnimation(string msgID) { return this.chatRender.IsPlayingAudioMessageAnimation(msgID); }
         public void RemoveChatMessage(string msgID) { this.chatRender.RemoveChatMessage(msgID); }
         public void RemoveChatItem(string msgID) { this.chatRender.RemoveChatItem(msgID); }
         public void ClearAll() { this.chatRender.ClearAll(); }

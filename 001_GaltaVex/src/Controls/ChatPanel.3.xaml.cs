@@ -291,17 +291,30 @@ namespace GaltaVex.Controls
 
         private void msg_PlayInterrupted(AudioMessage msg)
         {
-
+            // The player raises this on its own thread; the item stops on the UI thread.
+            this.Dispatcher.BeginInvoke(new Action(() => this.chatBox.ChatRender.StopPlayAudioMessageAnimation((string)msg.Tag)));
         }
         private void msg_PlayFinished(AudioMessage msg)
         {
-
+            this.Dispatcher.BeginInvoke(new Action(() => this.chatBox.ChatRender.StopPlayAudioMessageAnimation((string)msg.Tag)));
         }
 
 
         private void ChatBoxCore_AudioMessageClicked(string msgID, object msg)
         {
-
+            // A click on the message that is playing stops it; otherwise it is played, and the one
+            // playing before it is stopped by the player.
+            if (this.chatBox.ChatRender.IsPlayingAudioMessageAnimation(msgID))
+            {
+                FTPPlayManager.Stop();
+                return;
+            }
+            if (!this.CheckAudioMessageController())
+            {
+                return;
+            }
+            FTPPlayManager.Play((AudioMessage)msg);
+            this.chatBox.ChatRender.StartPlayAudioMessageAnimation(msgID);
         }
 
         internal bool CheckAudioMessageController()

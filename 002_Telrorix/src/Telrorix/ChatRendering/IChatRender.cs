@@ -44,6 +44,12 @@ namespace Telrorix.ChatRendering
 
         void RecallChatMessage(string msgID, string operatorName);
 
+        void StartPlayAudioMessageAnimation(string msgID);
+
+        void StopPlayAudioMessageAnimation(string msgID = null);
+
+        bool IsPlayingAudioMessageAnimation(string msgID);
+
         /// <summary>
         /// 删除消息，及紧挨在它前面的时间项。
         /// </summary>

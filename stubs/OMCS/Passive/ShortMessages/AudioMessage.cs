@@ -1,5 +1,5 @@
 // Stand-in for OMCS (the maker's closed multimedia library), a plain stand-in: a voice message, the data that is stored and sent.
-// A serializable data class (public settable properties, parameterless ctor); its play events never fire here.
+// A serializable data class (public settable properties, parameterless ctor); FTPPlayManager raises its play events.
 using System;
 using System.Collections.Generic;
 using ESBasic;
@@ -71,6 +71,18 @@ namespace OMCS.Passive.ShortMessages
         public string GetUniqueID()
         {
             return this.ID;
+        }
+
+        /// <summary>
+        /// 播放放完（finished）或被停止时，由 FTPPlayManager 调用。
+        /// </summary>
+        internal void OnPlayEnded(bool finished)
+        {
+            CbGeneric<AudioMessage> handler = finished ? this.PlayFinished : this.PlayInterrupted;
+            if (handler != null)
+            {
+                handler(this);
+            }
         }
     }
 }
