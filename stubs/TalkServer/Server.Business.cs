@@ -49,7 +49,7 @@ namespace TalkServer
                 }
                 else
                 {
-                    this.Users[contract.UserID] = new UserData { UserID = contract.UserID, Name = contract.Name, PasswordMD5 = contract.PasswordMD5, Phone = contract.Phone, OrgID = contract.OrgID ?? string.Empty };
+                    this.Users[contract.UserID] = new UserData { UserID = contract.UserID, Name = contract.Name, PasswordMD5 = contract.PasswordMD5, Phone = contract.Phone ?? string.Empty, OrgID = contract.OrgID ?? string.Empty };
                     result = RegisterResult.Succeed;
                 }
             }

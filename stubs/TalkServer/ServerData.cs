@@ -18,7 +18,7 @@ namespace TalkServer
         /// </summary>
         public string PasswordMD5 { get; set; }
 
-        public string Phone { get; set; }
+        public string Phone { get; set; } = string.Empty;
 
         public bool IsAdmin { get; set; }
 
