@@ -199,7 +199,7 @@ namespace GaltaVex.Controls
                     resourceCenter.ClientOutter.ChangeMyHeadImage(headImageIndex, headImgData);
                     //更新主界面的头像
                     GaltaVex.ViewModels.MainViewModel mainViewModel = (GaltaVex.ViewModels.MainViewModel)parentWindow.DataContext;
-                    ImageSource imgBmp = ExtenseMethod.Byte2ImageSource(headImgData);
+                    ImageSource imgBmp = GlobalResourceManager.GetHeadImageOnline(headImageIndex, headImgData);
                     mainViewModel.UserAvatar = imgBmp;
                 }
                 // Shown whenever no exception occurred, even if nothing was sent.
