@@ -81,6 +81,7 @@ namespace TalkServer
         #region Users
         /// <summary>
         /// Frozen and stopped accounts are put off line and refused at logon; any other state makes the account usable again.
+        /// Every online user is told, as for an edit.
         /// </summary>
         private byte[] ChangeUserState4Admin(string src, ClientType clientType, byte[] info)
         {
@@ -100,6 +101,7 @@ namespace TalkServer
             {
                 this.KickOut(u.UserID);
             }
+            this.NotifyAllOnline(u.UserID);
             return null;
         }
 
@@ -133,7 +135,7 @@ namespace TalkServer
         }
 
         /// <summary>
-        /// A new user, or a change of a user's name or department, shows in every organisation tree: every online user is told.
+        /// A new user, or a change of a user's name, department or state, shows in every organisation tree: every online user is told.
         /// </summary>
         private void NotifyAllOnline(string userID)
         {

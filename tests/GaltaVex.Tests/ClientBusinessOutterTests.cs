@@ -54,6 +54,15 @@ namespace GaltaVex.Tests
         }
 
         [Fact]
+        public void AUserDeletedByTheAdmin_ReachesAnotherOnlineUser()
+        {
+            Center other = this.Login("10004");
+            this.Login("admin").ClientOutter.ChangeUserState4Admin("10002", UserState.StopUsing);
+            // 10004 的组织树据此把 10002 移出
+            Eventually(() => other.ClientGlobalCache.GetUser("10002").UserState == UserState.StopUsing);
+        }
+
+        [Fact]
         public void AddPerson_TheNewUserComesIntoTheAdminsCache()
         {
             this.Outter("admin");

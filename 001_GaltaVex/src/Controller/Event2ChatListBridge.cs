@@ -99,14 +99,21 @@ namespace GaltaVex.Controller
         }
 
         /// <summary>
-        /// 组织树上，该人从原处移出、按他现在的部门放入（新加的人也由此放入）。
+        /// 组织树上，该人从原处移出、按他现在的部门放入（新加的人也由此放入）；已停用（删除）的人只移出，与登录时一样。
         /// </summary>
         private void globalUserCache_UserInfoChanged(TUser user)
         {
             this.OnUI(() =>
             {
                 this.friendListBox.UnitInfoChanged(user);
-                this.orgView.UpdateUser(user);
+                if (this.friendListBox.IsShowStopingUser(user.ID))
+                {
+                    this.orgView.UpdateUser(user);
+                }
+                else
+                {
+                    this.orgView.RemoveUser(user.ID, true);
+                }
                 this.RefreshBackManagement(user.ID);
             });
         }
