@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using ESPlus.FileTransceiver;
 using EvteMex.Core;
 
 namespace TalkBase.Client
@@ -105,6 +106,7 @@ namespace TalkBase.Client
 
         /// <summary>
         /// 以新的GUID把消息作为一对一消息发给每个用户、作为群消息发给每个群；图片、语音连同其文件一起发出。
+        /// 文件消息则像聊天框发文件那样，从本地的那份文件发出：好友收到文件请求，群的存入群网盘并告知成员。
         /// </summary>
         public void TransferMultMessage(List<string> destIDs, string msgID)
         {
@@ -115,6 +117,13 @@ namespace TalkBase.Client
             }
             foreach (string destID in destIDs)
             {
+                if (source.ChatMessageType == 2)
+                {
+                    string id = Guid.NewGuid().ToString();
+                    string comment = this.Cache.GetGroup(destID) != null ? destID + "," + this.resourceCenter.CurrentUserID + "," + id : Comment4OfflineFile.BuildComment(destID, this.resourceCenter.CurrentClientType, id);
+                    this.resourceCenter.RapidPassiveEngine.FileOutter.BeginSendFile(null, source.SourceFileUrl, comment, new SendingFileParas(20480, 0), id);
+                    continue;
+                }
                 ChatMessageRecord record = ServerLink.Deserialize<ChatMessageRecord>(ServerLink.Serialize(source));
                 record.GUID = Guid.NewGuid().ToString();
                 record.SpeakerID = this.resourceCenter.CurrentUserID;
