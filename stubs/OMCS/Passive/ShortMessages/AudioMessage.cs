@@ -74,7 +74,7 @@ namespace OMCS.Passive.ShortMessages
         }
 
         /// <summary>
-        /// 播放放完（finished）或被停止时，由 FTPPlayManager 调用。
+        /// 播放完（finished 为 true）或被停止时，由 FTPPlayManager 调用。
         /// </summary>
         internal void OnPlayEnded(bool finished)
         {
