@@ -242,6 +242,8 @@ namespace GaltaVex
             {
                 // Every UI-thread exception is marked handled, so the application keeps running.
                 e.Handled = true;
+                GlobalResourceManager.Logger.Log(e.Exception, "界面线程未捕获的异常", ErrorLevel.Standard);
+                CommonHelper.ShowToolTip(e.Exception.Message);
             }
             catch (Exception ex)
             {
