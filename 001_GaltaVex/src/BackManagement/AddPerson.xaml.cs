@@ -94,7 +94,7 @@ namespace GaltaVex.BackManagement
                 string uname = this.name.Text.Trim();
                 string password = ESBasic.Security.SecurityHelper.MD5String2(this.password.Password.Trim());
                 string uphone = this.phone.Text.Trim();
-                EvteMex.RegisterUserContract model = new EvteMex.RegisterUserContract(uid, uname, App.MainWindow.orgViewBox.ParentID, password, uphone);
+                EvteMex.RegisterUserContract model = new EvteMex.RegisterUserContract(uid, uname, this.orgID ?? App.MainWindow.orgViewBox.ParentID, password, uphone);
                 byte[] bytes = (byte[])App.PassiveEngine.CustomizeOutter.Query(21, ESPlus.Serialization.CompactPropertySerializer.Default.Serialize(model));
                 TalkBase.RegisterResult lResult = (TalkBase.RegisterResult)System.BitConverter.ToInt32(bytes, 0);
                 switch (lResult)
