@@ -47,6 +47,7 @@ namespace GaltaVex.BackManagement
                 // Otherwise bindings to it would not refresh.
                 this.OnPropertyChangeed(new PropertyChangedEventArgs("IsSelete"));
                 this.OnPropertyChangeed(new PropertyChangedEventArgs("IsSeleteState"));
+                this.OnPropertyChangeed(new PropertyChangedEventArgs("IsNoSeleteState"));
             }
         }
 
