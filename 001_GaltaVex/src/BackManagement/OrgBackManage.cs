@@ -304,9 +304,12 @@ namespace GaltaVex.BackManagement {
                 if (selectOrgNodeID == 2) {
                     var window = new EditOrgNameWindow(parentItem.Name);
                     if (window.ShowDialog() == true && window.DialogResult == true) {
-                        parentItem.Name = window.NewName;
                         //数据库保存修改
                         this.RenameOrgItem(parentItem, window.NewName);
+                        if (parentItem.Name != window.NewName) {
+                            return;
+                        }
+                        parentItem.Name = window.NewName;
 
                         // All users are refreshed in both member lists because their rows show
                         // department names.
@@ -440,15 +443,16 @@ namespace GaltaVex.BackManagement {
                 // member's row index.
                 index = book[group - 1].Count;
             }
-            if (index > 10) {
+            if (group == 0 || index >= 10) {
                 index = 0;
-                book[group] = new ObservableCollection<Member>();
+                book.Add(new ObservableCollection<Member>());
+                group++;
             }
             //查找用户
             var oray = App.ResourceCenter.ClientGlobalCache.GetUser(id);
             var member = new Member(oray, index);
             book[group - 1].Add(member);
-            UserRender_UISafe(currPage);
+            UserRender_UISafe(currPage, !isSelOrg);
         }
 
         /// <summary>
@@ -590,11 +594,15 @@ namespace GaltaVex.BackManagement {
                 totalPages = this.book.Count() - 1;
                 if (this.book.Count() >= currPage && this.book.Count() != 0) {
                     dataGrid.ItemsSource = book[currPage];
+                } else {
+                    dataGrid.ItemsSource = new ObservableCollection<Member>();
                 }
             } else {
                 totalPages = this.selOrgBook.Count() - 1;
                 if (this.selOrgBook.Count() >= currPage && this.selOrgBook.Count() != 0) {
                     dataGrid.ItemsSource = this.selOrgBook[currPage];
+                } else {
+                    dataGrid.ItemsSource = new ObservableCollection<Member>();
                 }
             }
 
@@ -830,7 +838,6 @@ namespace GaltaVex.BackManagement {
                 BasicOrgItemLevel temp = FindItem(this.selOrgID, UnitType.Org);
                 var window = new EditOrgNameWindow(temp.Name);
                 if (window.ShowDialog() == true && window.DialogResult == true) {
-                    temp.Name = window.NewName;
                     var allUserID = new List<string>();
                     var allUser = App.ResourceCenter.ClientGlobalCache.GetAllUser();
                     foreach (ZaltaVex item in allUser) {
@@ -962,11 +969,11 @@ namespace GaltaVex.BackManagement {
                     CommonHelper.ShowToolTip("部门名称已存在");
                     return;
                 }
-                org.Name = newName;
                 // The cached organization is renamed before it is sent to the server.
                 var orayOrganization = App.ResourceCenter.ClientGlobalCache.OrganizationManager.Get(org.ID);
                 orayOrganization.Name = newName;
                 App.ResourceCenter.ClientOutter.UpdateOrgItem(orayOrganization);
+                org.Name = newName;
                 this.BindSource();
             } catch (System.Exception ex) {
                 CommonHelper.ShowToolTip(ex.Message);
@@ -983,14 +990,13 @@ namespace GaltaVex.BackManagement {
                 CommonHelper.ShowToolTip("部门名称已存在");
                 return;
             }
-            org.Name = newName;
-
             //修改本地缓存
             var orayOrganization = App.ResourceCenter.ClientGlobalCache.OrganizationManager.Get(org.ID);
             orayOrganization.Name = newName;
 
             //修改数据库
             App.ResourceCenter.ClientOutter.UpdateOrgItem(orayOrganization);
+            org.Name = newName;
 
             //渲染界面
             var temp = this.orgNodeManager.Get(org.ID);
@@ -1041,9 +1047,10 @@ namespace GaltaVex.BackManagement {
         /// 过滤
         /// </summary>
         private void TextBox_TextChanged(object sender, TextChangedEventArgs e) {
-            // Each keystroke rebuilds the pages from the full user list and shows the first page.
-            this.InitializeData(this.isLoadAll);
-            this.UserRender_UISafe(0);
+            // Each keystroke rebuilds the pages of the list on show (all users, or the selected
+            // department) from the full user list and shows the first page.
+            this.InitializeData(this.isLoadAll, this.selOrgID);
+            this.UserRender_UISafe(0, this.isLoadAll);
         }
     }
 }
