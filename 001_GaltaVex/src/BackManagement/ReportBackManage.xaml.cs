@@ -381,7 +381,7 @@ namespace GaltaVex.BackManagement
             List<Report> list = new List<Report>();
             // Searches every fetched report, regardless of the handled filter, by ordinal-free
             // prefix match on either the reporter or the reported user ID.
-            foreach (Report report in reports)
+            foreach (Report report in reports ?? new List<Report>())
             {
                 var a = report.OperatorID.StartsWith(str);
                 if (!(a || report.SuspecterID.StartsWith(str)))
