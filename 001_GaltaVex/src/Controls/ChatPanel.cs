@@ -148,7 +148,7 @@ namespace GaltaVex.Controls
                         {
                             state = FileTransState.Failed;
                         }
-                        else if (IsAssistant || record.SpeakerID == App.MainWindow.MyID)
+                        else if (state == FileTransState.None && (IsAssistant || record.SpeakerID == App.MainWindow.MyID))
                         {
                             state = FileTransState.Completed;
                         }
