@@ -35,10 +35,10 @@ namespace GaltaVex.Controls
                     str = str + sx[i];
                     if (EvteMex.CommonHelper.ComputeTextWidth(str, fontsize) >= AllWidth)
                     {
-                        // Two characters are dropped to make room for the ellipsis. For example,
+                        // Up to two characters are dropped to make room for the ellipsis. For example,
                         // if "abcde" is the first prefix to reach the width, the result is
                         // "abc...".
-                        str = str.Substring(0, str.Length - 2);
+                        str = str.Substring(0, System.Math.Max(0, str.Length - 2));
                         str = str + "...";
                         break;
                     }
@@ -70,7 +70,7 @@ namespace GaltaVex.Controls
                     str = str + sx[i];
                     if (GetStringSize(str, font).Width >= AllWidth)
                     {
-                        str = str.Substring(0, str.Length - 2);
+                        str = str.Substring(0, System.Math.Max(0, str.Length - 2));
                         str = str + "...";
                         break;
                     }
