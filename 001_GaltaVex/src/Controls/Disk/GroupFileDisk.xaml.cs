@@ -391,7 +391,7 @@ namespace GaltaVex.Controls.Disk
             }
 
             searchFileList = new List<FileModel>();
-            foreach (FileModel model in fileModelList)
+            foreach (FileModel model in fileModelList ?? new List<FileModel>())
             {
                 var fileName = model.FileName;
                 // Contains is ordinal and case-sensitive.
