@@ -394,6 +394,7 @@ namespace GaltaVex.Controls.Disk
                 if (!result.Succeed)
                 {
                     ESFrameworkCommonHelper.ShowToolTip(result.ErrorMessage);
+                    return;
                 }
 
                 var msg = file.FileName + "ExploreFile.Success";
@@ -620,7 +621,7 @@ namespace GaltaVex.Controls.Disk
             }
 
             // Removing from the List<T> does not update the grid, so ItemsSource is reassigned
-            // below.
+            // below, and the grid refreshed when the list is the one it already shows.
             this.fileModelList.Remove(file);
 
             if (isSearch)
@@ -642,6 +643,7 @@ namespace GaltaVex.Controls.Disk
             else
             {
                 this.dataGrid.ItemsSource = this.fileModelList;
+                this.dataGrid.Items.Refresh();
             }
         }
     }
