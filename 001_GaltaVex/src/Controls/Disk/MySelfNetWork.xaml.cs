@@ -25,7 +25,7 @@ namespace GaltaVex.Controls.Disk
     public partial class MySelfNetWork : UserControl, IFileTransfer
     {
         private IAgileLogger logger;
-        public List<FileModel> fileModelList;
+        public List<FileModel> fileModelList = new List<FileModel>();
         public List<FileModel> searchFileList;
         private INDiskOutter fileDirectoryOutter;//操作服务器文件夹的处理函数
         private IFileOutter fileOutter;//传输文件的处理函数
@@ -211,6 +211,10 @@ namespace GaltaVex.Controls.Disk
         {
             SharedDirectory currentDirectory = (SharedDirectory)this.fileDirectoryOutter.GetSharedDirectory(this.ownerID, this.netDiskID, this.currentDirPath);
             bool exist = false;
+            if (currentDirectory == null || !currentDirectory.Valid)
+            {
+                return exist;
+            }
             if (currentDirectory.FileList.Count > 0)
             {
                 currentDirectory.FileList.Sort();
