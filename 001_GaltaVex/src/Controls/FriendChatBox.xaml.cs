@@ -501,6 +501,7 @@ namespace GaltaVex.Controls
             CurrentFriend.UserStatus = newStatus;
 
             FriendInfoChanged(CurrentFriend);
+            onlinePic.Visibility = ExtenseMethod.GetVisibility(newStatus == UserStatus.Online);
         }
 
         /// <summary>
