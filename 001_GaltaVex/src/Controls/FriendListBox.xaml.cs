@@ -817,7 +817,7 @@ namespace GaltaVex.Controls
                     return;
                 }
 
-                string oldCatalog = this.resourceCenter.ClientGlobalCache.CurrentUser.GetFriendCatalog(zaltaVex.ID);
+                string oldCatalog = this.resourceCenter.ClientGlobalCache.CurrentUser.GetFriendCatalog(zaltaVex.ID) ?? DefineConst.UnGroupedCatalogName;
                 FriendCatelogSelectorWindow tempWindow = new FriendCatelogSelectorWindow(oldCatalog, this.resourceCenter.ClientGlobalCache.CurrentUser.GetFriendCatalogList());
                 if (tempWindow.ShowDialog().GetValueOrDefault())
                 {
@@ -1189,6 +1189,10 @@ namespace GaltaVex.Controls
         internal bool IfPrivateChat(string destID)
         {
             IUnit unit = (IUnit)App.ResourceCenter.ClientGlobalCache.GetUnit(destID);
+            if (unit == null)
+            {
+                return false;
+            }
             //是当前用户或者目标不是用户 直接返回
             if (destID == this.currentID || !unit.IsUser)
             {
