@@ -18,6 +18,7 @@ namespace GaltaVex.Controls
     {
         int pageSize;
         int pageIndex;
+        int loadedRecordCount;
         int oldscrollHeight;
         bool IsLoadAllRecord = false;
         bool IsSeltedAllTx = false;
@@ -63,7 +64,7 @@ namespace GaltaVex.Controls
                 }
                 if (this.allScrollViewer.VerticalOffset == 0 && !IsLoadAllRecord)
                 {
-                    var currentRecordIndex = CurrentRecoedIndex(AllMsgCount);
+                    var currentRecordIndex = CurrentRecoedIndex(loadedRecordCount);
                     if (currentRecordIndex != 0)
                     {
                         pageIndex++;
@@ -133,6 +134,7 @@ namespace GaltaVex.Controls
             IsSeltedAllTx = false;
             IsLoadAllRecord = false;
             pageIndex = 0;
+            loadedRecordCount = 0;
             allChatBox.ChatBoxCore.ControlList = new List<EvteMex.Controls.IMivaViaControl>();
             var word = (this.searchElTextBox.Text as string).TrimEnd();
             if (string.IsNullOrEmpty(word))
@@ -152,6 +154,7 @@ namespace GaltaVex.Controls
         }
         private void InitializeAll(List<TalkBase.ChatMessageRecord> content)
         {
+            loadedRecordCount += content.Count;
             if (IsSeltedAllTx) content.Reverse();
             foreach (var item in content)
             {
