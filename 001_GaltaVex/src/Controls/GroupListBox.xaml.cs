@@ -731,7 +731,7 @@ namespace GaltaVex.Controls
                 if (!isMine)
                 {
                     //不是群成员则申请加入群，被该群禁言的成员不能再加入群
-                    List<OrayGroupBlacklist> blacks = this.allGroupBlackList.FindAll(x => x.MemberID == App.MainWindow.MyID);
+                    List<OrayGroupBlacklist> blacks = this.allGroupBlackList == null ? new List<OrayGroupBlacklist>() : this.allGroupBlackList.FindAll(x => x.MemberID == App.MainWindow.MyID);
                     OrayGroupBlacklist blackOne = blacks.Find(x => x.GroupID == groupID);
                     if (blackOne != null)
                     {
