@@ -66,7 +66,7 @@ namespace GaltaVex.Controls.GuidePage
                 bor.Clip = borGeometry;
 
                 HintBox hb = new HintBox(xh.ToString(), con, 640, 480);
-                Canvas.SetLeft(hb, fe.ActualWidth + 3);
+                Canvas.SetLeft(hb, pt.X + fe.ActualWidth + 3);
                 Canvas.SetTop(hb, pt.Y + fe.ActualHeight + 3);
 
                 hb.nextHintEvent -= new HintBox.NextHintDelegate(Hit_nextHintEvent);
@@ -96,9 +96,9 @@ namespace GaltaVex.Controls.GuidePage
                     this.can.Children.Clear();
                 }
 
-                if (index == list.Count - 1)
+                if (index >= list.Count)
                 {
-                    this.show(index + 1, list[index].Element, list[index].Content, Visibility.Collapsed);
+                    this.Close();
                 }
                 else
                 {
