@@ -297,6 +297,7 @@ namespace GaltaVex.Controls
                 {
                     item = new OrgItemLevel(orayOrganization);
                     parentNode.OrgItemLevelList.Add(item);
+                    this.orgNodeManager.Add(item.ID, item);
                 }
             }
         }
@@ -549,10 +550,12 @@ namespace GaltaVex.Controls
             BasicOrgItemLevel node = (e.Source as FrameworkElement).DataContext as BasicOrgItemLevel;
             if (node == null)
             {
+                CommonHelper.ShowToolTip(StringResources.PleaseSelectAnyUser);
                 return;
             }
 
-            CommonHelper.ShowToolTip(StringResources.PleaseSelectAnyUser);
+            Clipboard.SetText(node.ID);
+            CommonHelper.ShowToolTip(StringResources.InvalideCopiedAccount);
         }
 
         private void SendPersonCard_Click(object sender, RoutedEventArgs e)
