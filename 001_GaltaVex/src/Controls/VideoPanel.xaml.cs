@@ -55,7 +55,7 @@ namespace GaltaVex.Controls
 		protected override void OnRender(DrawingContext drawingContext)
 		{
 			base.OnRender(drawingContext);
-			drawingContext.DrawImage(imageSource, new Rect(0.0, 0.0, base.Width, base.Height));
+			drawingContext.DrawImage(imageSource, new Rect(0.0, 0.0, base.ActualWidth, base.ActualHeight));
 			bool flag = ShowFPS;
 			if (!flag)
 			{
