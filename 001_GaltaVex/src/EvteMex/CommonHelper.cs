@@ -380,9 +380,9 @@ internal static class CommonHelper
             }
             outputString = outputString + tmpString + "+";
         }
-        // The trailing '+' is dropped, so at least one device must be listed. Example: Windows and
+        // The trailing '+' is dropped, and no device gives an empty string. Example: Windows and
         // Android give "Windows+Android".
-        outputString = outputString.Remove(outputString.Length - 1, 1);
+        outputString = outputString.TrimEnd('+');
         return outputString;
     }
 
@@ -456,6 +456,7 @@ internal static class CommonHelper
     {
         try
         {
+            url = url.Replace("file:///", "");
             bool isDirectory = false;
             if (Directory.Exists(url))
             {
@@ -467,8 +468,6 @@ internal static class CommonHelper
                 return;
             }
             // Process.Start opens files and folders with their shell association.
-            url = url.Replace("file:///", "");
-
             Process.Start(url);
         }
         catch (Exception ex)
