@@ -214,7 +214,7 @@ namespace EvteMex.Controls
 			if (!isExistEmotion)
 			{
 				g.DrawText((FormattedText)formattedText, new Point((double)aloneX, (double)aloneY));
-				this.Allheight = (int)((FormattedText)formattedText).Height + 20;
+				this.Allheight = (int)((FormattedText)formattedText).Height + 20 + 20;
 			}
 			else
 			{
