@@ -179,9 +179,9 @@ namespace EvteMex.Controls
 
             if (this.disNameIf)
             {
-                g.DrawString((string)UserDisplayNameManager.GetDisplayNameSource(this.userID), 12.0, (Brush)MivaViaContentEmotionAndText.DisplayNameBrush, this.namePos);
+                g.DrawString((string)this.sendName, 12.0, (Brush)MivaViaContentEmotionAndText.DisplayNameBrush, this.namePos);
             }
-            g.DrawImage((ImageSource)HeadImageSourceManager.GetUserHeadImageSource(userID), new Rect(headPos, MivaViaContentEmotionAndText.HeadSize));
+            g.DrawImage(this.headImage, new Rect(headPos, MivaViaContentEmotionAndText.HeadSize));
             // The four fills are drawn in order, and each later one paints over the earlier ones.
             // The 1px inset leaves a grey border. The separator sits at y+78, and the footer runs
             // from 79 for 23 px, ending at 102, the box's bottom edge.
