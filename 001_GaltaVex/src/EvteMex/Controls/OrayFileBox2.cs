@@ -201,7 +201,7 @@ namespace EvteMex.Controls
                 ((GaltaVex.Controls.ChatPanel)chatPanel).quoteChatBox.ChatBoxCore.ControlList.RemoveAt(0);
             }
             var quoteMessage = new QuoteMessage((string)msgID,
-                msgRecord.SpeakerID,
+                msgRecord != null ? msgRecord.SpeakerID : (string)this.speakerID,
                 Messages.Msg_MessageReceived + filename + "File");
             ((GaltaVex.Controls.ChatPanel)chatPanel).quoteChatBox.ChatBoxCore.AppendQuote(quoteMessage, false);
             ((GaltaVex.Controls.ChatPanel)chatPanel).quoteGd.Visibility = System.Windows.Visibility.Visible;
@@ -864,7 +864,7 @@ namespace EvteMex.Controls
                         this.skinLabel_open = "";
 
                         this.skinLabel_cancel = VideoChatResource.cancel;
-                        if (this.FileReceived != null)
+                        if (this.FileReceived != null && this.transferingProject != null)
                         {
                             this.FileReceived.Invoke(this, (transferingProject as TransferingProject).ProjectID, (transferingProject as TransferingProject).IsSender, fullName);
                         }
@@ -941,7 +941,7 @@ namespace EvteMex.Controls
                     {
                         ((HttpDownloader)this.downloader).StopAsyn();
                     }
-                    if (this.FileCanceled != null)
+                    if (this.FileCanceled != null && this.transferingProject != null)
                     {
                         this.FileCanceled(this, (transferingProject as TransferingProject).ProjectID, (transferingProject as TransferingProject).IsSender);
                     }
