@@ -22,13 +22,13 @@ namespace GaltaVex.ScreenCapturears
     {
         /// <summary>
         /// Handles a press on any toolbar button, which is identified by its Tag. Pressing the tool
-        /// that is already selected does nothing, but Redo can be pressed again and again.
+        /// that is already selected does nothing, but Redo and Save can be pressed again and again.
         /// </summary>
         private void RectBtn_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
             ButtonEx button = sender as ButtonEx;
             string s = button.Tag.ToString();
-            if (s == this.downIndex && this.downIndex != "Redo")
+            if (s == this.downIndex && this.downIndex != "Redo" && this.downIndex != "Save")
             {
                 return;
             }
