@@ -127,7 +127,7 @@ namespace TalkBase.NetCore.Client
 
                     string emotionIndex = string.Empty;
                     int j = 2;
-                    while (five_cs[j] != '0')
+                    while (j >= 0 && five_cs[j] != '0')
                     {
                         emotionIndex = five_cs[j].ToString();
                         j--;
@@ -148,7 +148,8 @@ namespace TalkBase.NetCore.Client
 
                     // For example, "#001#" gives index "1", so the number is 2. "#000#" gives 1. A
                     // number past EmotionList.Count keeps the raw text.
-                    int emotionNumber = int.Parse(emotionIndex) + 1;
+                    int parsedIndex;
+                    int emotionNumber = int.TryParse(emotionIndex, out parsedIndex) ? parsedIndex + 1 : 0;
                     if (emotionNumber > 0 && emotionNumber <= GaltaVex.GlobalResourceManager.EmotionList.Count)
                     {
                         newString += "[表情]";
