@@ -59,6 +59,7 @@ namespace GaltaVex.Views.Boost
 
             microphoneConnector1.AudioDataReceived += new CbGeneric<byte[]>(microphoneConnector1_AudioDataReceived);
             microphoneConnector1.ConnectEnded += new CbGeneric<ConnectResult>(microphoneConnector1_ConnectEnded);
+            microphoneConnector1.Disconnected += new CbGeneric<ConnectorDisconnectedType>(MicrophoneConnector1_Disconnected);
 
             microphoneConnector1.OwnerOutputChanged += new CbGeneric(microphoneConnector1_OwnerOutputChanged);
             // Connect without waiting for the owner to come online, and never reconnect
@@ -294,7 +295,7 @@ namespace GaltaVex.Views.Boost
 
             // multimediaManager is assigned only in OnAgree, so this handler needs OnAgree to have
             // run first.
-            this.multimediaManager.OutputAudio = !isNotOutput;
+            this.multimediaManager.OutputAudio = isNotOutput;
         }
         //拒绝
         void btnReject_Click(object sender, RoutedEventArgs e)
