@@ -44,6 +44,7 @@ namespace GaltaVex.Views
             {
                 this.camera.Source = img.GetImageSource();
             });
+            img.Dispose();
         }
 
         private void CameraConnector_ConnectEnded(ConnectResult obj)
