@@ -149,7 +149,7 @@ namespace GaltaVex.Views
                 {
                     if (PictrueScrollViewer.VerticalOffset == 0)
                     {
-                        int PicMsgIndex = CurrentRecoedIndex(picMsgCount);
+                        int PicMsgIndex = (picMsgCount >= 30 && picMsgCount % 30 == 0) ? picMsgCount / 30 : 0;
                         if (PicMsgIndex != 0)
                         {
                             oldscrollHeight = (int)PictrueScrollViewer.ExtentHeight;
@@ -573,6 +573,7 @@ namespace GaltaVex.Views
             {
                 InitializePic(messageall);
             }
+            picMsgCount += messageall.Count;
             AllPicMsgCount = record.TotalCount;
             // This is set even when the page is empty, so selecting the tab again does not reload
             // it.
@@ -589,6 +590,7 @@ namespace GaltaVex.Views
  
             WrapPanel wp = null;
             string date = "";
+            bool wpInPanel = false;
             //最新行WrapPanel
             if (picPanel.Children.Count > 0)
             {
@@ -597,6 +599,7 @@ namespace GaltaVex.Views
                 if (picWrapPanel != null)
                 {
                     wp = picWrapPanel;
+                    wpInPanel = true;
                     date = ((DateTime)wp.Tag).GetDateTimeFormats('y')[0].ToString();
                 }
             }
@@ -610,7 +613,7 @@ namespace GaltaVex.Views
                     //日期
                     if (date != chat.OccureTime.GetDateTimeFormats('y')[0].ToString())//判断年月是否和之前的一样
                     {
-                        if (wp != null)
+                        if (wp != null && !wpInPanel)
                         {
                             TextBlock tb = new TextBlock();
                             tb.Text = date;
@@ -622,6 +625,7 @@ namespace GaltaVex.Views
                             picPanel.Children.Add(wp); //加载图片
                         }
                         wp = new WrapPanel();//每天图片
+                        wpInPanel = false;
                         // Each 86-pixel cell plus its 6-pixel left margin takes 92. So five
                         // pictures fit per 470-wide row (460), and a sixth wraps.
                         wp.Width = 470;
@@ -653,14 +657,18 @@ namespace GaltaVex.Views
                     date = chat.OccureTime.GetDateTimeFormats('y')[0].ToString();
                 }
                 //图片加载完全时
-                if (i == content.Count - 1)
+                if (i == content.Count - 1 && wp != null)
                 {
                     // The last record's time, whether displayed or not, becomes the group's Tag.
                     // This makes it both the month label and the starting month for the next page.
                     wp.Tag = chat.OccureTime;
                 }
             }
-            // The final group is added here, its header first.
+            // The final group is added here, its header first, unless it is already in the panel.
+            if (wp == null || wpInPanel)
+            {
+                return;
+            }
             DateTime d = (DateTime)wp.Tag;
            
             string d2 = d.GetDateTimeFormats('y')[0].ToString();
