@@ -62,7 +62,7 @@ namespace GaltaVex.Views
         //Events
         private void Btn_ok_Click(object sender, RoutedEventArgs e)
         {
-            if (true)
+            if (this.comboBox.SelectedItem != null)
             {
                 this.newCatelogName = this.comboBox.SelectedItem.ToString();
                 // The caller reads NewName only after ShowDialog returns true.
