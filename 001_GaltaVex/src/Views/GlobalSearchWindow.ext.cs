@@ -19,6 +19,7 @@ namespace GaltaVex.Views
     {
         private int pageSize = 10;
         private int pageIndex = 0;
+        private int loadedRecordCount = 0;
         private int oldscrollHeight = 0;
         private bool IsLoadAllRecord = false;
         private bool IsSeltedAllTx = false;
@@ -71,7 +72,7 @@ namespace GaltaVex.Views
                 bool flag2 = this.allScrollViewer.VerticalOffset == 0.0 && !this.IsLoadAllRecord;
                 if (flag2)
                 {
-                    int currentRecoedIndex = this.CurrentRecoedIndex(this.AllMsgCount);
+                    int currentRecoedIndex = this.CurrentRecoedIndex(this.loadedRecordCount);
                     bool flag5 = currentRecoedIndex == 0;
                     if (!flag5)
                     {
@@ -162,6 +163,7 @@ namespace GaltaVex.Views
             this.IsSeltedAllTx = false;
             this.IsLoadAllRecord = false;
             this.pageIndex = 0;
+            this.loadedRecordCount = 0;
             this.allChatBox.ChatBoxCore.ControlList = new List<IMivaViaControl>();
             string contains = this.searchElTextBox.Text.TrimEnd(Array.Empty<char>());
             bool flag4 = string.IsNullOrEmpty(contains);
@@ -185,6 +187,7 @@ namespace GaltaVex.Views
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void InitializeAll(List<ChatMessageRecord> content)
         {
+            this.loadedRecordCount += content.Count;
             bool flag = this.IsSeltedAllTx;
             if (flag)
             {
