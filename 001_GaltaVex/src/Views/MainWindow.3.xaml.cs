@@ -41,7 +41,7 @@ namespace GaltaVex.Views
 			Key = wParam.ToInt32();
 			// Only the hotkey message acts, and only while a chat is open. Repeats are
 			// dropped for 5 seconds after each accepted press.
-			if (Key == HotKey_Event_Key && !string.IsNullOrEmpty(PageDataContext.FriendCurrentSelectID))
+			if (msg == 0x0312 && Key == HotKey_Event_Key && !string.IsNullOrEmpty(PageDataContext.FriendCurrentSelectID))
 			{
 				if (LockWndProc) return Ret_Value;
 
