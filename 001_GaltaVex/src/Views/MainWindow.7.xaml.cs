@@ -93,7 +93,7 @@ namespace GaltaVex.Views
         {
             var group = App.ResourceCenter.ClientGlobalCache.GetGroup(PageDataContext.CurChatID, false);
             if (!group.GetAdministratorIDList().Contains(MyID)
-                && group.CreatorID == MyID)
+                && group.CreatorID != MyID)
             {
                 closeBtn.RaiseEvent(new RoutedEventArgs(Button.LostFocusEvent));
                 return;
@@ -109,8 +109,8 @@ namespace GaltaVex.Views
             {
                 GlobalResourceManager.UiSafeInvoker.ActionOnUI(() =>
                 {
-                    if (App.ResourceCenter.ClientGlobalCache.GetGroup(PageDataContext.CurChatID, false).GetAdministratorIDList().Contains(MyID)
-                    && !(App.ResourceCenter.ClientGlobalCache.GetGroup(PageDataContext.CurChatID, false).GetAdministratorIDList().Contains(MyID)))
+                    if (!App.ResourceCenter.ClientGlobalCache.GetGroup(PageDataContext.CurChatID, false).GetAdministratorIDList().Contains(MyID)
+                    && App.ResourceCenter.ClientGlobalCache.GetGroup(PageDataContext.CurChatID, false).CreatorID != MyID)
                     {
                         RtspUrl.IsReadOnly = true;
                     }
