@@ -281,6 +281,7 @@ namespace GaltaVex.Views
                     {
                         CommonHelper.ShowToolTip("组织结构获取失败");
                         this.Close();
+                        return;
                     }
 
                     this.Cursor = Cursors.Wait;
