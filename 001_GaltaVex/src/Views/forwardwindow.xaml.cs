@@ -578,6 +578,10 @@ namespace GaltaVex.Views
                 if (!isClickNewChat)
                 {
                     myRecentGrid.Visibility = Visibility.Visible;
+                    foreach (Models.RecentContactModel entry in RecentList)
+                    {
+                        entry.StateImgaeSource = entry.IsNotSeleteImage;
+                    }
                     foreach (string id in SelID)
                     {
                         if (RecentDataContext == null)
