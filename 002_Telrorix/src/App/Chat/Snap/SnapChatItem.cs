@@ -40,7 +40,7 @@ namespace App.Chat.Snap
 
             // The text back colour matches the bubble; no emotion table is passed, so the content
             // is drawn without emotion durations.
-            g.RenderTextEmotion(color, RenderSettings.ColorRed, startPoint, RenderSettings.TextFontName, RenderSettings.TextFontSize, RenderSettings.TextEmotionSize, this.MainBodyMaxWidth, this.content, null);
+            g.RenderTextEmotion(color, RenderSettings.ColorRed, startPoint, RenderSettings.TextFontName, RenderSettings.SnapChatTextFontSize, RenderSettings.TextEmotionSize, this.MainBodyMaxWidth, this.content, null);
         }
     }
 }
