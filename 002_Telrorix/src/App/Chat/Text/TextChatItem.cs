@@ -39,8 +39,8 @@ namespace App.Chat.Text
 
         public override void Render(ISysRender g, int offsetY)
         {
-            // Y uses only offsetY and the margin, not MainBody.Y.
-            g.DrawString(RenderSettings.SystemTextFontColor, new Point(this.startX, offsetY + this.margin), this.text, this.fontSize, this.MainBodyMaxWidth, null);
+            // Y uses offsetY, MainBody.Y and the margin.
+            g.DrawString(RenderSettings.SystemTextFontColor, new Point(this.startX, offsetY + this.MainBody.Y + this.margin), this.text, this.fontSize, this.MainBodyMaxWidth, null);
         }
     }
 }
