@@ -314,7 +314,10 @@ namespace App.FileChat
             // whose text may have changed.
             this.state = status;
             this.tips = tips;
-            this.UpdateLinkVisibility();
+            if (this.links.Count > 0)
+            {
+                this.UpdateLinkVisibility();
+            }
             this.OnMainBodyChanged(true);
 
             SpringNeedRedraw();
