@@ -275,6 +275,10 @@ namespace ChatRendering
 
             string selectedText = text.Substring(selectedInfo.GetWidth(), selectedInfo.GetHeight());
             StringBuilder sb = new StringBuilder(selectedText);
+            if (imageOffsetList == null)
+            {
+                return selectedText;
+            }
             Dictionary<uint, uint>.KeyCollection keyCol = imageOffsetList.Keys;
             List<uint> emotionIndexInSelected = keyCol.ToList();
             // The codes are substituted from the highest offset down, so each longer code is
