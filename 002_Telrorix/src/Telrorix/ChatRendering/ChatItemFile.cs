@@ -81,7 +81,7 @@ namespace Telrorix.ChatRendering
             //发送者
             if (this.fileTransState == FileTransState.NotStart)     //对方未响应
             {
-                if (this.IsMe && !isOffline)
+                if (this.IsMe)
                 {
                     this.linkLabel_Cancel.Visiable = true;
                     this.linkLabel_TurnOffline.Visiable = !this.isOffline;
