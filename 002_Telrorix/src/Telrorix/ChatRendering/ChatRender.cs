@@ -101,16 +101,19 @@ namespace Telrorix.ChatRendering
         /// </summary>
         void timer1_Tick(object state)
         {
-            VisualItems vItems = this.GetVisualItems();
             bool needUpdate = false;
-            for (int i = 0; i < vItems.Targets.Count; i++)
+            lock (this)
             {
-                ChatItemGif g = vItems.Targets[i] as ChatItemGif;
-                if (g != null)
+                VisualItems vItems = this.GetVisualItems();
+                for (int i = 0; i < vItems.Targets.Count; i++)
                 {
-                    if (g.OnTick(this.timerTickMS))
+                    ChatItemGif g = vItems.Targets[i] as ChatItemGif;
+                    if (g != null)
                     {
-                        needUpdate = true;
+                        if (g.OnTick(this.timerTickMS))
+                        {
+                            needUpdate = true;
+                        }
                     }
                 }
             }
@@ -457,8 +460,11 @@ namespace Telrorix.ChatRendering
         /// </summary>
         private void ChatControl_RenderSurfaceYScrollChanged(int offsetY)
         {
-            this.visualItems = null;
-            this.surfaceScrollOffsetY = offsetY;
+            lock (this)
+            {
+                this.visualItems = null;
+                this.surfaceScrollOffsetY = offsetY;
+            }
         }
 
         /// <summary>
@@ -467,16 +473,19 @@ namespace Telrorix.ChatRendering
         /// </summary>
         private void ChatControl_RenderSurfaceSizeChanged(Size size)
         {
-            this.visualItems = null;
-            this.renderSurfaceSize = size;
-            this.totalHeight = iniStartY;
-            for (int i = 0; i < this.itemList.Count; i++)
+            lock (this)
             {
-                IChatItem item = this.itemList[i];
-                item.ChangeSurfaceRenderWidth(this.renderSurfaceSize.Width);
-                // This sum uses the fixed RenderSettings gap, while adds, removes and layout use
-                // each item's NextItemSpaceLength; the two only agree when those values are equal.
-                this.totalHeight += item.RenderHeight + RenderSettings.SpaceLengthBetweenItems;
+                this.visualItems = null;
+                this.renderSurfaceSize = size;
+                this.totalHeight = iniStartY;
+                for (int i = 0; i < this.itemList.Count; i++)
+                {
+                    IChatItem item = this.itemList[i];
+                    item.ChangeSurfaceRenderWidth(this.renderSurfaceSize.Width);
+                    // This sum uses the fixed RenderSettings gap, while adds, removes and layout use
+                    // each item's NextItemSpaceLength; the two only agree when those values are equal.
+                    this.totalHeight += item.RenderHeight + RenderSettings.SpaceLengthBetweenItems;
+                }
             }
 
             this.chatControl.SetRenderTotalHeight(this.totalHeight);
