@@ -416,7 +416,7 @@ namespace Telrorix.ChatRendering.ChatRendering.Platform
             //如果不存在表情数据，直接调用绘制文本的函数
             if (null == imageDic || imageDic.Count == 0)
             {
-                return this.DrawString(color, position, contentStr, fontSize, maxTextWidth);
+                return this.DrawString(color, position, contentStr, fontSize, maxTextWidth, fontName);
             }
 
             #region 生成渲染的画笔和图片数据        
@@ -665,6 +665,7 @@ namespace Telrorix.ChatRendering.ChatRendering.Platform
             // Clamped because the placeholder string can hold inserted "\n" characters that the
             // rich-text string does not, which can push the computed end past its length.
             if (selEndIndex > outerLength) selEndIndex = outerLength;
+            if (textPosIndex > selEndIndex) textPosIndex = selEndIndex;
 
             return tempSelectedContentStr.Substring(textPosIndex, selEndIndex - textPosIndex);     
         }
@@ -719,7 +720,7 @@ namespace Telrorix.ChatRendering.ChatRendering.Platform
             {
                 // Content with no emoticons is reused regardless of maxWidth or font, so a width
                 // change does not reflow such cached text here.
-                if (imageDic != null && imageDic.Count==0 && oldRenderModel.initialImageDic.Count == 0)
+                if (imageDic != null && imageDic.Count==0 && (oldRenderModel.initialImageDic == null || oldRenderModel.initialImageDic.Count == 0))
                 {
                     return oldRenderModel;
                 }
