@@ -622,8 +622,33 @@ namespace TextRendering
                 var realText = ChatRenderFactory.ConstructEmotionRichText(allBody, emotionKeyValues);
                 // Each emotion before a boundary adds 4 characters in the rich text. For example,
                 // display index 5 with two emotions before it becomes 5 + 2×4 = 13.
-                var actualStart = start + emotionStartCount * 4;
-                var actualEnd = end + emotionEndCount * 4;
+                // Line breaks inserted before emotions exist only in the display text, so they
+                // are taken out of each boundary.
+                var displayKeys = new List<uint>(processResult.PositionMap.Keys);
+                displayKeys.Sort();
+                var sourceKeys = emotionKeyValues != null ? new List<uint>(emotionKeyValues.Keys) : new List<uint>();
+                sourceKeys.Sort();
+                int breaksBeforeStart = 0;
+                int breaksBeforeEnd = 0;
+                for (int i = 0; i < displayKeys.Count && i < sourceKeys.Count; i++)
+                {
+                    uint shift = displayKeys[i] - sourceKeys[i];
+                    uint prevShift = i == 0 ? 0 : displayKeys[i - 1] - sourceKeys[i - 1];
+                    if (shift > prevShift)
+                    {
+                        uint breakPos = displayKeys[i] - 1;
+                        if (start > breakPos)
+                        {
+                            breaksBeforeStart++;
+                        }
+                        if (end > breakPos)
+                        {
+                            breaksBeforeEnd++;
+                        }
+                    }
+                }
+                var actualStart = start - breaksBeforeStart + emotionStartCount * 4;
+                var actualEnd = end - breaksBeforeEnd + emotionEndCount * 4;
 
                 int textLength = realText.Length;
                 // Clamps the end to the rich text length. The start is not clamped.
@@ -686,7 +711,7 @@ namespace TextRendering
             {
                 // A cached entry is reused when both this call and the cache have no emotions,
                 // whatever the font or width.
-                if ((emotionKeyValues != null && emotionKeyValues.Count == 0) && ret.EmotionMap.Count == 0)
+                if ((emotionKeyValues != null && emotionKeyValues.Count == 0) && ret.EmotionMap != null && ret.EmotionMap.Count == 0)
                 {
                     return ret;
                 }
