@@ -464,9 +464,9 @@ namespace TalkBase
                 object maxTime = accesser.GetAggregateValue<object>(AggregateQueryType.Max, "OccureTime", tree);
                 if (maxTime != null)
                 {
-                    // The second lookup filters on time only, so a record from another
-                    // conversation with the same OccureTime can be returned.
-                    record = accesser.GetOne(new Filter("OccureTime", maxTime));
+                    // The second lookup repeats the conversation filter, so only a record of
+                    // this conversation with that OccureTime can be returned.
+                    record = accesser.GetMuch(new ComplexFilterTree(LogicType.And, tree, new Filter("OccureTime", maxTime)), 1, new Orderby[] { new Orderby("OccureTime", false) }).FirstOrDefault();
                 }
 
                 ts.Commit();
@@ -491,7 +491,7 @@ namespace TalkBase
                 object maxTime = accesser.GetAggregateValue<object>(AggregateQueryType.Max, "OccureTime", new Filter("AudienceID", groupID), new Filter("IsGroupChat", 1));
                 if (maxTime != null)
                 {
-                    record = accesser.GetOne(new Filter("OccureTime", maxTime));
+                    record = accesser.GetOne(new Filter[] { new Filter("AudienceID", groupID), new Filter("IsGroupChat", 1), new Filter("OccureTime", maxTime) });
                 }
 
                 ts.Commit();

@@ -35,7 +35,10 @@ namespace GaltaVex.Tests
             persister.InsertChatMessageRecord(this.Text("me", "tom", false, "m1", 1));
             persister.InsertChatMessageRecord(this.Text("tom", "me", false, "m2", 2));
             persister.InsertChatMessageRecord(this.Text("me", "ann", false, "other", 3));
+            // 其他会话里与本会话最新一条同一时刻的记录
+            persister.InsertChatMessageRecord(this.Text("me", "ann", false, "same time", 4));
             persister.InsertChatMessageRecord(this.Text("tom", "g1", true, "group", 4));
+            persister.InsertChatMessageRecord(this.Text("ann", "g2", true, "same time", 5));
             ChatMessageRecord file = new ChatMessageRecord("me", "tom", false, (int)ChatMsgType.File, "/share/x/a%20b.txt");
             file.OccureTime = this.t0.AddMinutes(5);
             persister.InsertChatMessageRecord(file);
@@ -54,6 +57,7 @@ namespace GaltaVex.Tests
             Assert.Equal("group", groupPage.Content.Single().ContentString);
             Assert.True(groupPage.Content[0].IsGroupChat2);
             Assert.Equal(file.GUID, persister.GetLastFriendRecord("tom", "me").GUID);
+            Assert.Equal("group", persister.GetLastGroupRecord("g1").ContentString);
             Assert.Equal(new[] { "m1", "m2" }, persister.GetChatRecordList4Load("me", "tom", file.GUID, 10).Select(r => r.ContentString));
 
             persister.UpdateRecordFileTransState(file.GUID, FileTransState.Completed);
