@@ -80,8 +80,9 @@ namespace Telrorix.ChatRendering
             Point ptStart = new Point(MainBody.X + SpaceLength, MainBody.Y + SpaceLength + startY);
 
 
-            // A null emoticon map draws the prompt as plain text in its own colour.
-            sysRender.RenderTextEmotion(contentBackColor, RenderSettings.SnapChatFontColor, ptStart, RenderSettings.TextFontName, RenderSettings.TextFontSize, RenderSettings.TextEmotionSize, this.MainBodyMaxWidth, this.content, null);
+            // A null emoticon map draws the prompt as plain text in its own colour, at the size it
+            // was measured with.
+            sysRender.RenderTextEmotion(contentBackColor, RenderSettings.SnapChatFontColor, ptStart, RenderSettings.TextFontName, RenderSettings.SystemFontSize, RenderSettings.TextEmotionSize, this.MainBodyMaxWidth, this.content, null);
         }
 
 
