@@ -865,12 +865,12 @@ namespace GaltaVex.Controls
                 CommonHelper.ShowToolTip(StringResources.WarningSameName);
                 return;
             }
-            // The name is set on both the tree node and the cached organization before the update
-            // is sent through ClientOutter.
-            basicOrgItemLevel.Name = newName;
+            // The cached organization is renamed before the update is sent through ClientOutter,
+            // and the tree node only once it has been sent.
             OrayOrganization orayOrganization = resourceCenter.ClientGlobalCache.OrganizationManager.Get(basicOrgItemLevel.ID);
             orayOrganization.Name = newName;
             resourceCenter.ClientOutter.UpdateOrgItem(orayOrganization);
+            basicOrgItemLevel.Name = newName;
             this.BindSource();
         }
 
