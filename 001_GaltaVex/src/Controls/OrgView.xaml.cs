@@ -297,6 +297,7 @@ namespace GaltaVex.Controls
                 {
                     item = new OrgItemLevel(orayOrganization);
                     parentNode.OrgItemLevelList.Add(item);
+                    this.orgNodeManager.Add(item.ID, item);
                 }
             }
         }
@@ -549,10 +550,12 @@ namespace GaltaVex.Controls
             BasicOrgItemLevel node = (e.Source as FrameworkElement).DataContext as BasicOrgItemLevel;
             if (node == null)
             {
+                CommonHelper.ShowToolTip(StringResources.PleaseSelectAnyUser);
                 return;
             }
 
-            CommonHelper.ShowToolTip(StringResources.PleaseSelectAnyUser);
+            Clipboard.SetText(node.ID);
+            CommonHelper.ShowToolTip(StringResources.InvalideCopiedAccount);
         }
 
         private void SendPersonCard_Click(object sender, RoutedEventArgs e)
@@ -862,12 +865,12 @@ namespace GaltaVex.Controls
                 CommonHelper.ShowToolTip(StringResources.WarningSameName);
                 return;
             }
-            // The name is set on both the tree node and the cached organization before the update
-            // is sent through ClientOutter.
-            basicOrgItemLevel.Name = newName;
+            // The cached organization is renamed before the update is sent through ClientOutter,
+            // and the tree node only once it has been sent.
             OrayOrganization orayOrganization = resourceCenter.ClientGlobalCache.OrganizationManager.Get(basicOrgItemLevel.ID);
             orayOrganization.Name = newName;
             resourceCenter.ClientOutter.UpdateOrgItem(orayOrganization);
+            basicOrgItemLevel.Name = newName;
             this.BindSource();
         }
 
