@@ -291,11 +291,11 @@ namespace GaltaVex.Views.Boost
         private void checkBox_mic_CheckedChanged(object sender, EventArgs e)
         {
             bool? isChecked = this.checkBox_mic.IsChecked;
-            bool isNotOutput = isChecked == null ? false : isChecked.Value;
+            bool isOutput = isChecked == null ? false : isChecked.Value;
 
             // multimediaManager is assigned only in OnAgree, so this handler needs OnAgree to have
             // run first.
-            this.multimediaManager.OutputAudio = isNotOutput;
+            this.multimediaManager.OutputAudio = isOutput;
         }
         //拒绝
         void btnReject_Click(object sender, RoutedEventArgs e)
