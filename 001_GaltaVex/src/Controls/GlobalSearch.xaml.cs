@@ -69,10 +69,9 @@ namespace GaltaVex.Controls
                     {
                         pageIndex++;
                         oldscrollHeight = (int)allScrollViewer.ExtentHeight;
-                        string word = (this.searchElTextBox.Text as string).Trim();
-                        TalkBase.ChatRecordPage temp = null;
-                        temp = (TalkBase.ChatRecordPage)CurrentChatRecordGetter.GetAllChatRecordPage(pageSize, pageIndex, word);
-                        if (temp.Content.Count < 10)
+                        string word = this.searchElTextBox.Text.Trim();
+                        TalkBase.ChatRecordPage temp = CurrentChatRecordGetter.GetAllChatRecordPage(pageSize, pageIndex, word);
+                        if (temp.Content.Count < pageSize)
                         {
                             IsLoadAllRecord = true;
                         }
@@ -136,14 +135,13 @@ namespace GaltaVex.Controls
             pageIndex = 0;
             loadedRecordCount = 0;
             allChatBox.ChatBoxCore.ControlList = new List<EvteMex.Controls.IMivaViaControl>();
-            var word = (this.searchElTextBox.Text as string).TrimEnd();
+            var word = this.searchElTextBox.Text.TrimEnd();
             if (string.IsNullOrEmpty(word))
             {
                 this.allChatBox.InvalidateVisual();
                 return;
             }
-            TalkBase.ChatRecordPage temp = null;
-            temp = ((TalkBase.ChatRecordPage)CurrentChatRecordGetter.GetAllChatRecordPage(pageSize, pageIndex, word));
+            TalkBase.ChatRecordPage temp = CurrentChatRecordGetter.GetAllChatRecordPage(pageSize, pageIndex, word);
             var content = temp.Content;
             if (content == null)
             {
@@ -203,8 +201,7 @@ namespace GaltaVex.Controls
             userInfo.OccurTime = date;
             userInfo.DisplayName = zaltaVex.DisplayName;
             userInfo.HeadImg = GlobalResourceManager.GetHeadImageSource(zaltaVex);
-            var ac = userInfo;
-            return ac;
+            return userInfo;
         }
 
         private void Border_SizeChanged(object sender, SizeChangedEventArgs e)
