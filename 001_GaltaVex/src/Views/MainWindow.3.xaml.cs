@@ -52,10 +52,9 @@ namespace GaltaVex.Views
 				LockWndProcTimer.Start();
 
 				var form = (IOwnerChatForm)chatFormController.GetForm(PageDataContext.FriendCurrentSelectID, true);
-				var c = (UserControl) (object) form;//这样才成
 				// Captures the screen for the open chat's box. The box is created
 				// first if it is not open yet.
-				((IOwnerChatForm) (object) c).CaptureScreen(false);
+				form.CaptureScreen(false);
 			}
 			return Ret_Value;
 		}
