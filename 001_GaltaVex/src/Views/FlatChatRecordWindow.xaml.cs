@@ -273,9 +273,7 @@ namespace GaltaVex.Views
         {
             ChatRecordPage record;
             List<ChatMessageRecord> messageall;
-            bool isFreindAll;
-            isFreindAll = isFriendChat;
-            if (isFreindAll)
+            if (isFriendChat)
             {
                 record = ((IChatRecordPersister)this.CurrentChatRecordGetter).GetChatRecordPage4Type(AllMessageType, App.ResourceCenter.CurrentUserID, friendOrGroupID, pageSize, index, null);
             }
@@ -295,7 +293,7 @@ namespace GaltaVex.Views
             {
                 // Read before the overload below, which may reverse messageall in place: the page
                 // is in time order, so its first record is the oldest shown so far.
-                LastAllRecordMsgID = (string)(messageall[0].GUID);
+                LastAllRecordMsgID = messageall[0].GUID;
                 InitializeAll(messageall);
             }
             else
@@ -312,7 +310,7 @@ namespace GaltaVex.Views
                         ((IClientOutter)App.ResourceCenter.ClientOutter).StoreChatMessageRecord(item.SpeakerID, item);
                     }
                     // The anchor for the next remote fetch becomes the first record of this batch.
-                    LastAllRecordMsgID = (string)(messageall1[0].GUID);
+                    LastAllRecordMsgID = messageall1[0].GUID;
                     InitializeAll(messageall1);
                 }
                 else
@@ -483,15 +481,13 @@ namespace GaltaVex.Views
         private void InitializeAllFile(int index)
         {
             List<ChatMessageRecord> messageall;
-            bool isFreind;
             ChatRecordPage record;
             // The first file page is loaded only once; later calls with index 0 are ignored.
             if (IsSeltedFileTx && index == 0)
             {
                 return;
             }
-            isFreind = isFriendChat;
-            if (isFreind)
+            if (isFriendChat)
             {
                 record = ((IChatRecordPersister)this.CurrentChatRecordGetter).GetChatRecordPage4Type(FileMessageType, App.PassiveEngine.CurrentUserID, friendOrGroupID, pageSize, index, null);
             }
@@ -557,9 +553,7 @@ namespace GaltaVex.Views
         {
             ChatRecordPage record;
             List<ChatMessageRecord> messageall;
-            bool isFreind;
-            isFreind = isFriendChat;
-            if (isFreind)
+            if (isFriendChat)
             {
                 // Picture pages hold 30 records regardless of pageSize.
                 record = ((IChatRecordPersister)this.CurrentChatRecordGetter).GetChatRecordPage4Type(PictureMessageType, App.PassiveEngine.CurrentUserID, friendOrGroupID, 30, index, null);
