@@ -8,7 +8,7 @@ namespace TalkServer
     class Program
     {
         /// <summary>
-        /// The port in 001_GaltaVex/App.config (ServerPort).
+        /// The port in GaltaVex/App.config (ServerPort).
         /// </summary>
         private const int DefaultPort = 4530;
 
