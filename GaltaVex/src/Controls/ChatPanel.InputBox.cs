@@ -63,11 +63,13 @@ namespace GaltaVex.Controls
                         var bitmap = screenCapturerWindow.cutBit.Clone() as Bitmap;
 
                         ImageSelectorWindow imageSelectorWindow = new ImageSelectorWindow(bitmap, "");
-                        imageSelectorWindow.ShowDialog();
+                        // The capture is sent only when the selector is confirmed.
+                        if (imageSelectorWindow.ShowDialog().GetValueOrDefault())
+                        {
+                            var b = screenCapturerWindow.cutBit.Clone() as Bitmap;
 
-                        var b = screenCapturerWindow.cutBit.Clone() as Bitmap;
-
-                        SendImageMessage(null, b);
+                            SendImageMessage(null, b);
+                        }
 
                         App.MainWindow.WindowState = WindowState.Normal;
                     }
@@ -236,7 +238,7 @@ namespace GaltaVex.Controls
                             if (k)
                             {
                                 textStr += _run.Text;
-                                if (s.Equals(g) || g.Equals(_span))
+                                if (s.Equals(g) || g.Equals(_run))
                                 {
                                     break;
                                 }
@@ -350,6 +352,7 @@ namespace GaltaVex.Controls
             if (textStr.Length > 999)
             {
                 MessageBoxWindow.Show("输入文字超过最大范围");
+                return;
             }
             PasteToInputBox(textStr);
             #endregion
@@ -361,9 +364,9 @@ namespace GaltaVex.Controls
         private void SendImg4ClipBoard(string path)
         {
             #region 确保是一张图片
-            int i = path.IndexOf(@"base64,");
-            // If "base64," is absent, i is -1 and temp is the whole path. The send goes ahead only
-            // when temp equals one of the listed names exactly.
+            int i = path.LastIndexOf('.');
+            // temp is the extension after the last dot. The send goes ahead only when it equals
+            // one of the listed names exactly.
             string temp = path.Substring(i + 1, (path.Length - i - 1));
             if (!(temp == "png" || temp == "jpg" || temp == "bmp" || temp == "gif" || temp == "jpeg" || temp == "tiff"))
             {
