@@ -194,7 +194,7 @@ namespace GaltaVex.Controls
 
                 FileStream fs = new FileStream(filepath2, FileMode.Append, FileAccess.Write);
                 StreamWriter m_streamWriter = new StreamWriter(fs, Encoding.UTF8);
-                string n = $"昵称,账号,发送消息,发送时间";
+                string n = $"昵称,群昵称,发送时间";
                 m_streamWriter.WriteLine(n);
 
                 m_streamWriter.WriteLine("");
