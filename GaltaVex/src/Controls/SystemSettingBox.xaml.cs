@@ -178,8 +178,8 @@ namespace GaltaVex.Controls
                     }
                     else
                     {
-                        string Text2 = @"""autoAuthorization"":""1""";
-                        string json = string.Format("{0}", Text2, SystemSettings.Singleton.AutoRun.ToString());
+                        string Text2 = @"""autoAuthorization"":""{0}""";
+                        string json = string.Format(Text2, Convert.ToInt32(SystemSettings.Singleton.AutoRun));
                         string configPath = AppDomain.CurrentDomain.BaseDirectory + @"\client\config.json";
                         Process.Start(configPath, json);
                     }
