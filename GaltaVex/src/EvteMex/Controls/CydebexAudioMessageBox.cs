@@ -539,7 +539,7 @@ namespace EvteMex.Controls
 
         public void OnDeleteMsg()
         {
-            DeleteMsgWindow deleteMsg = new DeleteMsgWindow((ChatContentBoxNew)null);
+            DeleteMsgWindow deleteMsg = new DeleteMsgWindow(this.chatterID, this.msgID, false);
             deleteMsg.ShowDialog();
         }
 

@@ -121,7 +121,7 @@ namespace EvteMex.Controls
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void OnDeleteMsg()
         {
-            DeleteMsgWindow deleteMsgWindow = new DeleteMsgWindow((ChatContentBoxNew)null);
+            DeleteMsgWindow deleteMsgWindow = new DeleteMsgWindow(this.chatterID, this.MsgID, false);
             deleteMsgWindow.ShowDialog();
         }
 

@@ -522,7 +522,7 @@ namespace EvteMex.Controls
         /// </summary>
         public void OnDeleteMsg()
         {
-            DeleteMsgWindow deleteMsgWindow = new DeleteMsgWindow((ChatContentBoxNew)null);
+            DeleteMsgWindow deleteMsgWindow = new DeleteMsgWindow((this.chatpanel as ChatPanel).ChatUnit.ID, (string)msgID, false);
             deleteMsgWindow.ShowDialog();
 
         }

@@ -135,7 +135,7 @@ namespace EvteMex.Controls
         public void OnDeleteMsg()
         {
 
-            DeleteMsgWindow d = new DeleteMsgWindow((GaltaVex.Controls.ChatContentBoxNew)null);
+            DeleteMsgWindow d = new DeleteMsgWindow(chatterID, (string)msgID, false);
 
             d.ShowDialog();
         }
