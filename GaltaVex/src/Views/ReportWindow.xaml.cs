@@ -53,6 +53,7 @@ namespace GaltaVex.Views
                 report.GroupID = this.groupID;
                 report.Comment2 = comment2;
                 App.ResourceCenter.ClientOutter.AddReport(report);
+                CommonHelper.ShowToolTip("您已举报成功。");
             }
             catch (Exception ex)
             {
@@ -65,7 +66,6 @@ namespace GaltaVex.Views
                 // reset and the window always closes.
                 this.Cursor = Cursors.Arrow;
                 this.Close();
-                CommonHelper.ShowToolTip("您已举报成功。");
             }
         }
     }
