@@ -236,7 +236,7 @@ namespace GaltaVex.BackManagement
         /// </summary>
         private void SetCheckBoxState()
         {
-            List<Member> mebs = this.dataGrid.DataContext as List<Member>;
+            List<Member> mebs = this.dataGrid.ItemsSource as List<Member>;
             if (mebs != null)
             {
                 foreach (var item in mebs)
