@@ -15,6 +15,8 @@ namespace GaltaVex.Controls.GuidePage
         public HintBox(string xh, string content, int width = 640, int height = 480)
         {
             InitializeComponent();
+            this.tb_xh.Text = xh;
+            this.tb_nr.Text = content;
             this.Width = width;
             this.Height = height;
         }
