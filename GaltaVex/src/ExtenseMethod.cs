@@ -164,7 +164,10 @@ namespace GaltaVex
                             // If no number can be read, id stays -1 and the image adds nothing to
                             // the text.
                             int id = -1;
-                            int.TryParse(charId[charId.Length - 1], out id);
+                            if (!int.TryParse(charId[charId.Length - 1], out id))
+                            {
+                                id = -1;
+                            }
 
                             if (id > -1)
                             {
@@ -277,7 +280,7 @@ namespace GaltaVex
 
             // The bitmap passed in is disposed here, so the caller must not use it after this
             // call.
-            bitmap.Dispose();
+            bitmap?.Dispose();
 
             return ims;
         }
