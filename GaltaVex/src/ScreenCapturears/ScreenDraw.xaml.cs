@@ -116,7 +116,7 @@ namespace GaltaVex.ScreenCapturears
                     break;
                 case DrawStyle.Ellipse:
                     ellipseRect = HADrawing.GetRectangle(_mouseDownPoint.X, _mouseDownPoint.Y, point.X, point.Y);
-                    g.DrawEllipse(null, CommonHelper.ConvertPenForW(SelectBrush, 1), new System.Windows.Point(ellipseRect.X, ellipseRect.Y), ellipseRect.Width, ellipseRect.Height);
+                    g.DrawEllipse(null, CommonHelper.ConvertPenForW(SelectBrush, 1), new System.Windows.Point(ellipseRect.X + ellipseRect.Width / 2, ellipseRect.Y + ellipseRect.Height / 2), ellipseRect.Width / 2, ellipseRect.Height / 2);
                     break;
                 case DrawStyle.Text:
                     pen = CommonHelper.ConvertPenForW(SelectBrush, 1);
@@ -223,7 +223,7 @@ namespace GaltaVex.ScreenCapturears
                     case OperateType.DrawEllipse:
                         Pen brash1 = CommonHelper.ConvertPenForW(item.SelectedBrush, 1);
                         Rect rect = (Rect)item.OperateContent;
-                        g.DrawEllipse(null, brash1, new System.Windows.Point(rect.X, rect.Y), rect.Width, rect.Height);
+                        g.DrawEllipse(null, brash1, new System.Windows.Point(rect.X + rect.Width / 2, rect.Y + rect.Height / 2), rect.Width / 2, rect.Height / 2);
                         break;
                     case OperateType.DrawArrow:
                         // points[0] is the arrow start and points[1] its tip. The head uses the
