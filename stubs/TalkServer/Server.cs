@@ -149,7 +149,7 @@ namespace TalkServer
                 int eq = pair.IndexOf('=');
                 if (eq > 0)
                 {
-                    args[pair.Substring(0, eq)] = pair.Substring(eq + 1);
+                    args[pair.Substring(0, eq)] = Uri.UnescapeDataString(pair.Substring(eq + 1));
                 }
             }
             string pass;

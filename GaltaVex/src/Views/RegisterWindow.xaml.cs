@@ -166,13 +166,14 @@ namespace GaltaVex.Views
             ConFirm.IsEnabled = false;
             try
             {
-                String param = "account" + string.Format("?userName={0}&name={1}&pass={2}", account, name, pass);
+                // Each value is escaped, so a '&' or '=' in it cannot split the parameter string.
+                String param = "account" + string.Format("?userName={0}&name={1}&pass={2}", Uri.EscapeDataString(account), Uri.EscapeDataString(name), Uri.EscapeDataString(pass));
                 if (registerMode == RegisterMode.phone)
                 {
                     // In phone mode the nickname goes in userName, and the phone number is sent
                     // twice, as phone and as account.
                     param = "phone" + string.Format("?userName={0}&pass={1}&phone={2}&smsToken={3}&verificationMode={4}&phoneType={5}&registerModName={6}&account={7}",
-                        new object[] { name, pass, phone, smsCode, "2", 1, "", phone });
+                        new object[] { Uri.EscapeDataString(name), Uri.EscapeDataString(pass), Uri.EscapeDataString(phone), Uri.EscapeDataString(smsCode), "2", 1, "", Uri.EscapeDataString(phone) });
                 }
 
                 // The reply is read as a LogonResponse whose FailureCause carries the result code:
