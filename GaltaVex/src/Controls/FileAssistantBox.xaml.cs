@@ -276,7 +276,9 @@ namespace GaltaVex.Controls
             string senderID = EvteMex.CommonHelper.GetUserID4OMCS(pro.SenderID);
             IUnit unit = resourceCenter.ClientGlobalCache.GetUnit(targetID);
             bool isGroup = unit != null && unit.UnitType == UnitType.Group;
-            ChatMessageRecord record = new ChatMessageRecord(senderID, targetID, isGroup, 2, pro.OriginPath, pro.OriginPath);
+            // As shown above, the record keeps the source path for the sender and the saved path for the receiver.
+            string path = pro.IsSender ? pro.OriginPath : pro.LocalSavePath;
+            ChatMessageRecord record = new ChatMessageRecord(senderID, targetID, isGroup, 2, path, path);
             record.GUID = Comment4OfflineFile.ParseGuID(pro.Comment);
             // The record keeps the total size so the history can show it without the file.
             record.SourceFileSize = (long)pro.TotalSize;
