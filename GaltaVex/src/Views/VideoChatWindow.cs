@@ -97,15 +97,14 @@ namespace GaltaVex.Views
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            // TimeSpan.Minutes is only the minutes part, so the shown count restarts each hour; 65
-            // min 10 s shows 5 and 10.
+            // The whole minutes are shown, so 65 min 10 s shows 65 and 10.
             TimeSpan timeSpan = DateTime.Now - this.startTime;
             // Dispatcher.Invoke is synchronous, so the timer thread waits here until the UI thread
             // has updated the label.
             Application.Current.Dispatcher.Invoke(delegate
             {
                 // CallDuration is the text saved with the call record on close.
-                this.CallDuration = string.Format(MyResourcesManager.Str141, timeSpan.Minutes, timeSpan.Seconds);
+                this.CallDuration = string.Format(MyResourcesManager.Str141, (int)timeSpan.TotalMinutes, timeSpan.Seconds);
                 this.time_tip.Content = this.CallDuration;
             });
         }
@@ -435,8 +434,9 @@ namespace GaltaVex.Views
             }
             try
             {
-                // videoTimer is disposed apart from the first block, so its failure cannot skip
+                // The timers are disposed apart from the first block, so their failure cannot skip
                 // FormClosed, and errors here are dropped.
+                this.timer.Dispose();
                 if (this.videoTimer != null)
                 {
                     this.videoTimer.Dispose();

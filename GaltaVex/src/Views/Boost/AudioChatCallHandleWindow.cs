@@ -98,9 +98,9 @@ namespace GaltaVex.Views.Boost
             // through the dispatcher.
             System.Windows.Application.Current.Dispatcher.Invoke(() =>
             {
-                // The text is minutes and seconds without zero padding. For example, 65 seconds
+                // The text is whole minutes and seconds without zero padding. For example, 65 seconds
                 // shows as "1:5". The same string is what hang-up saves to history.
-                this.callDuration = $"{timeSpan.Minutes}:{timeSpan.Seconds}";
+                this.callDuration = $"{(int)timeSpan.TotalMinutes}:{timeSpan.Seconds}";
                 this.time_tip.Text = this.callDuration;
             });
         }
