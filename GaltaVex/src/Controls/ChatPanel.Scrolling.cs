@@ -183,12 +183,12 @@ namespace GaltaVex.Controls
 
         private void inputbox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            // While the list is collapsed, text input with an empty filter opens it. The typed
+            // While the list is collapsed, an "@" typed with an empty filter opens it. The typed
             // character is not used as a filter.
             bool isSelectEnd = groupChatUserListPanel.Visibility == Visibility.Collapsed;
             if(isSelectEnd)
             {
-                if(AtFilter == string.Empty)
+                if(e.Text == "@" && AtFilter == string.Empty)
                 { 
                     groupChatUserListPanel.Visibility = Visibility.Visible;
                     Inputbox_TAToolTapped();
