@@ -276,7 +276,8 @@ namespace GaltaVex.Controls
             string senderID = EvteMex.CommonHelper.GetUserID4OMCS(pro.SenderID);
             IUnit unit = resourceCenter.ClientGlobalCache.GetUnit(targetID);
             bool isGroup = unit != null && unit.UnitType == UnitType.Group;
-            // As shown above, the record keeps the source path for the sender and the saved path for the receiver.
+            // As with the file event above, the record keeps the sender's source path or the
+            // receiver's saved path.
             string path = pro.IsSender ? pro.OriginPath : pro.LocalSavePath;
             ChatMessageRecord record = new ChatMessageRecord(senderID, targetID, isGroup, 2, path, path);
             record.GUID = Comment4OfflineFile.ParseGuID(pro.Comment);

@@ -195,7 +195,8 @@ namespace GaltaVex.Controls
             string senderID = (string)EvteMex.CommonHelper.GetUserID4OMCS(pro.SenderID);
             TalkBase.IUnit unit = resourceCenter.ClientGlobalCache.GetUnit(UserId);
             bool IsGroup = (unit != null) && (unit.UnitType == TalkBase.UnitType.Group);
-            // The sender's source path, or the receiver's saved path, is used for both text fields of the record.
+            // The sender's source path, or the receiver's saved path, is used for both text fields
+            // of the record.
             string path = pro.IsSender ? pro.OriginPath : pro.LocalSavePath;
             TalkBase.ChatMessageRecord record = new TalkBase.ChatMessageRecord(senderID, UserId, IsGroup, (int)TalkBase.ChatMsgType.File, path, path);
             record.GUID = TalkBase.Comment4OfflineFile.ParseGuID(pro.Comment);

@@ -17,7 +17,8 @@ namespace GaltaVex.Views
             InitializeComponent();
             Initialize();
             textBlock.Text = "";
-            // A copy, so the keys pressed here change the saved hot key only when the dialog is confirmed.
+            // A copy, so the keys pressed here change the saved hot key only when the dialog is
+            // confirmed.
             HotKeyModel saved = SystemSettings.Singleton.HotKeyData;
             inputHotKey = new HotKeyModel { fsModifiersStr = saved.fsModifiersStr, fsModifiers = saved.fsModifiers, vkStr = saved.vkStr, vk = saved.vk };
             textBlock.Text = inputHotKey.GetString();
