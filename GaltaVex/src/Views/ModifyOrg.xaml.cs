@@ -301,6 +301,7 @@ namespace GaltaVex.Views
                     {
                         // 逐个移动到同一个组织
                         int i = 0;
+                        bool failed = false;
                         while (i < this.listID.Count)
                         {
                             ZaltaVex oray = App.ResourceCenter.ClientGlobalCache.GetUser(listID[i]);
@@ -318,9 +319,15 @@ namespace GaltaVex.Views
                                     iD,//所属组织ID
                                     phone,//手机号
                                     oray.Position);//职务
+                                if (result.ErrorCode != 0)
+                                {
+                                    failed = true;
+                                    CommonHelper.ShowToolTip(result.ErrorCause);
+                                }
                                 // Only the last user's task refreshes the staff and organisation
                                 // views. This runs on the worker thread, after that user's server
-                                // call has returned.
+                                // call has returned. Success is shown only when no user was
+                                // refused.
                                 if (this.listID.Count - 1 == i)
                                 {
                                     System.Threading.Thread.Sleep(100);
@@ -328,7 +335,10 @@ namespace GaltaVex.Views
                                     App.MainWindow.BackMain.personBack.AgainLoadUserData(listID);
                                     //刷新组织界面
                                     App.MainWindow.BackMain.orgBack.AgainLoadData(listID);
-                                    CommonHelper.ShowToolTip("修改成功");
+                                    if (!failed)
+                                    {
+                                        CommonHelper.ShowToolTip("修改成功");
+                                    }
                                 }
                             });
 
