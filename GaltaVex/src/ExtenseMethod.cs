@@ -328,7 +328,12 @@ namespace GaltaVex
             // The cast throws unless the source is a BitmapSource.
             be.Frames.Add(System.Windows.Media.Imaging.BitmapFrame.Create((System.Windows.Media.Imaging.BitmapSource)_imagesource));
             be.Save(ms);
-            _bitmap = new System.Drawing.Bitmap((System.IO.Stream)ms);
+            // A bitmap read from a stream needs that stream for its whole life, so a copy is
+            // returned and the stream can be closed.
+            using (System.Drawing.Bitmap source = new System.Drawing.Bitmap((System.IO.Stream)ms))
+            {
+                _bitmap = new System.Drawing.Bitmap(source);
+            }
             ms.Close();
             return _bitmap;
         }
@@ -364,8 +369,10 @@ namespace GaltaVex
         public static Bitmap Bytes2Bitmap(this byte[] buffer)
         {
             using (MemoryStream ms = new MemoryStream(buffer))
+            using (Bitmap source = new Bitmap(ms))
             {
-                Bitmap bit = new Bitmap(ms);
+                // A copy, as the stream is closed here and a bitmap read from it needs it open.
+                Bitmap bit = new Bitmap(source);
                 ms.Close();
                 return bit;
             }
