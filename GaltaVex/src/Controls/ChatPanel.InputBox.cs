@@ -196,10 +196,12 @@ namespace GaltaVex.Controls
                                 string all = _span.ToString();
                                 int x = all.IndexOf("italic,edgecolor=#00000000;\"/>");
 
-                                // If the marker is absent, the text of every Run in the paragraph
-                                // is appended, not only the selected ones.
+                                // If the marker is absent, the copy is the text of every Run in
+                                // the paragraph, once: what was collected before is dropped and
+                                // the collecting stops.
                                 if (x == -1)
                                 {
+                                    textStr = string.Empty;
                                     foreach (Inline item1 in ff)
                                     {
                                         Run runn = item1 as Run;
@@ -209,6 +211,7 @@ namespace GaltaVex.Controls
                                         }
                                         textStr += runn.Text;
                                     }
+                                    break;
                                 }
                                 else
                                 {
@@ -406,9 +409,9 @@ namespace GaltaVex.Controls
                     //插入表情
                     var code = dictionary[(uint)i] + 1;
 
-                    // A zero-based index becomes a two-digit one-based name. For example, 4 gives
-                    // "05/".
-                    var s = code.ToString().PadLeft(2, '0') + @"/";
+                    // A zero-based index becomes a two-digit one-based file name, as the emotion
+                    // panel inserts it. For example, 4 gives "05.png".
+                    var s = code.ToString().PadLeft(2, '0') + ".png";
 
                     System.Windows.Controls.Image image = new System.Windows.Controls.Image();
                     BitmapImage bitmapImage = new BitmapImage();
@@ -418,7 +421,7 @@ namespace GaltaVex.Controls
                     // GetInputBoxContent reads the emoticon number (index + 1) back from the Uid.
                     image.Uid = code.ToString();
                     bitmapImage.BeginInit();
-                    bitmapImage.UriSource = new Uri(AppDomain.CurrentDomain.BaseDirectory + @"/Res/lonelygirl/" + s, UriKind.RelativeOrAbsolute);
+                    bitmapImage.UriSource = new Uri(App.commentEmotion + s, UriKind.RelativeOrAbsolute);
                     bitmapImage.EndInit();
                     image.Source = bitmapImage;
 
