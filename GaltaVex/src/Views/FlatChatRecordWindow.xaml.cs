@@ -39,6 +39,11 @@ namespace GaltaVex.Views
         /// This stays -1 until the first non-empty page reports its total.
         /// </summary>
         int countMsg = -1;
+        /// <summary>
+        /// The records that paging has loaded into the all and file tabs, shown or not.
+        /// </summary>
+        int loadedRecordCount;
+        int loadedFileRecordCount;
         string LastAllRecordMsgID;
         bool IsLoadAllRecord;
         int AllPicMsgCount;
@@ -135,7 +140,9 @@ namespace GaltaVex.Views
                     // Older records load only when the view is at its very top.
                     if (allScrollViewer.VerticalOffset == 0 && !IsLoadAllRecord)
                     {
-                        int pageindex = CurrentRecoedIndex(AllMsgCount);
+                        // The page follows the records loaded, as a hidden or skipped record is not
+                        // shown. While a search shows its matches, those are counted.
+                        int pageindex = CurrentRecoedIndex(isFirst ? loadedRecordCount : AllMsgCount);
                         if (pageindex != 0)
                         {
                             // The extent height before the older page is added lets
@@ -161,7 +168,7 @@ namespace GaltaVex.Views
                 {
                     if (fileScrollViewer.VerticalOffset == 0)
                     {
-                        int FileMsgIndex = CurrentRecoedIndex(FileMsgCount);
+                        int FileMsgIndex = CurrentRecoedIndex(isFirstFile ? loadedFileRecordCount : FileMsgCount);
                         if (FileMsgIndex != 0)
                         {
                             oldscrollHeight = (int)fileScrollViewer.ExtentHeight;
@@ -289,6 +296,7 @@ namespace GaltaVex.Views
                 countMsg = record.TotalCount;
             }
             messageall = record.Content;
+            loadedRecordCount += messageall.Count;
             if (messageall.Count > 0)
             {
                 // Read before the overload below, which may reverse messageall in place: the page
@@ -309,6 +317,7 @@ namespace GaltaVex.Views
                     {
                         ((IClientOutter)App.ResourceCenter.ClientOutter).StoreChatMessageRecord(item.SpeakerID, item);
                     }
+                    loadedRecordCount += messageall1.Count;
                     // The anchor for the next remote fetch becomes the first record of this batch.
                     LastAllRecordMsgID = messageall1[0].GUID;
                     InitializeAll(messageall1);
@@ -496,6 +505,7 @@ namespace GaltaVex.Views
                 record = ((IChatRecordPersister)this.CurrentChatRecordGetter).GetGroupChatRecordPage4Type(FileMessageType, friendOrGroupID, pageSize, index, null);
             }
             messageall = record.Content;
+            loadedFileRecordCount += messageall.Count;
             InitializeAllFile(messageall);
             if (!IsSeltedFileTx)
             {
