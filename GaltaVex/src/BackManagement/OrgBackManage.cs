@@ -939,9 +939,10 @@ namespace GaltaVex.BackManagement {
                     CommonHelper.ShowToolTip("部门名称已存在");
                     return;
                 }
-                // The ID is the parent's FullPath, a slash and the current time as HHmmss.
-                // Example: a parent path P at 09:05:07 gives "P/090507".
-                string id = parentItem.FullPath + "/" + DateTime.Now.Hour.ToString("00") + DateTime.Now.Minute.ToString("00") + DateTime.Now.Second.ToString("00");
+                // The ID is the parent's FullPath, a slash and the current date and time to the
+                // millisecond. Example: a parent path P on 2026-12-17 at 09:05:07.250 gives
+                // "P/20261217090507250".
+                string id = parentItem.FullPath + "/" + DateTime.Now.ToString("yyyyMMddHHmmssfff");
                 OrayOrganization orayOrganization = new OrayOrganization(id, orgName);
                 // The server add comes before the local insert, so a failed call leaves the tree
                 // unchanged.

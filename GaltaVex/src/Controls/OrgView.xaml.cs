@@ -804,9 +804,10 @@ namespace GaltaVex.Controls
             parentItem.IsExpanded = true;
 
             // The first constructor argument is the parent's FullPath, a backslash and a name
-            // built from the current time. A parent path P at 09:05:07 gives P, a backslash, then
-            // the prefix followed by 09:05:07. The display name is the text the user typed.
-            var name = string.Format("添加组织{0}{1}:{2}:{3}", string.Empty, DateTime.Now.Hour.ToString("00"), DateTime.Now.Minute.ToString("00"), DateTime.Now.Second.ToString("00"));
+            // built from the current date and time. A parent path P on 2026-12-17 at 09:05:07.250
+            // gives P, a backslash, then the prefix followed by 2026121709:05:07.250. The display
+            // name is the text the user typed.
+            var name = string.Format("添加组织{0}{1}", string.Empty, DateTime.Now.ToString("yyyyMMddHH:mm:ss.fff"));
             OrayOrganization orgItem = new OrayOrganization(parentItem.FullPath + ("\\"+ name), orgName);
             resourceCenter.ClientOutter.AddOrgItem(orgItem);
 
