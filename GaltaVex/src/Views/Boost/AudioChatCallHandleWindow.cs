@@ -98,8 +98,8 @@ namespace GaltaVex.Views.Boost
             // through the dispatcher.
             System.Windows.Application.Current.Dispatcher.Invoke(() =>
             {
-                // The text is whole minutes and seconds without zero padding. For example, 65 seconds
-                // shows as "1:5". The same string is what hang-up saves to history.
+                // The text is whole minutes and seconds without zero padding. For example, 65
+                // seconds shows as "1:5". The same string is what hang-up saves to history.
                 this.callDuration = $"{(int)timeSpan.TotalMinutes}:{timeSpan.Seconds}";
                 this.time_tip.Text = this.callDuration;
             });
